@@ -1,0 +1,10 @@
+namespace Selroto.Browsing.Core.Interfaces
+{
+  /// <summary>
+  /// Thumbnail given as a ready object rather than a location.
+  /// </summary>
+  public interface IThumbnail
+  {
+    object Thumbnail { get; }
+  }
+}

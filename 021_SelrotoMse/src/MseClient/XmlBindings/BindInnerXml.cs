@@ -1,0 +1,28 @@
+namespace Selroto.Mse.MseClient.XmlBindings
+{
+    /// <summary>
+    /// Binds the inner xml of the current node to a property of type string.
+    /// </summary>
+    public class BindInnerXml : BindBase
+    {
+        /// <summary>
+        /// Gets or sets the relative path (from the XmlScope) to the binding. This path may include
+        /// element names (e.g. "Root/Node1/Node2") and the "@" placeholders to indicate which 
+        /// attribute name to bind to.
+        /// </summary>
+        public string SubPath
+        {
+            get { return base.SubPath; }
+            set { base.SubPath = value; }
+        }
+
+        /// <summary>
+        /// Fills the specified data into the Property.
+        /// </summary>
+        /// <param name="xmlParser">The XmlParser to fetch the data from.</param>
+        /// <param name="dispatcher">The dispatcher.</param>
+        internal override void FillData(XmlParser.VdomParser xmlParser, ListenerTree.ElementDispatcher dispatcher) {
+            SetValue(xmlParser.GetInnerXml(), dispatcher.Receiver);
+        }
+    }
+}

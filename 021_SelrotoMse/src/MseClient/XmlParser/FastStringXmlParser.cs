@@ -1,0 +1,7 @@
+namespace Selroto.Mse.MseClient.XmlParser {
+    internal sealed class FastStringXmlParser : FastXmlParserBase {
+        public FastStringXmlParser(string xml) : 
+            base(new FastStringXmlParserInput(xml)) {
+        }
+    }
+}

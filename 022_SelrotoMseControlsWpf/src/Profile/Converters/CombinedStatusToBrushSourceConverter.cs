@@ -1,0 +1,72 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Media;
+using Selroto.Mse.Handler.Model;
+
+namespace Selroto.Mse.Controls.Wpf.Profile.Converters
+{
+    /// <summary>
+    ///     Class that provides the logic for converting a boolean + HandlerStatus value pair into
+    ///     a brush used for the status indicator of a MVCP channel.
+    /// </summary>
+    public class CombinedStatusToBrushSourceConverter : DependencyObject, IMultiValueConverter
+    {
+        /// <summary>
+        /// Each instance holds its own brushes and returns the same brush objects on every call.
+        /// </summary>
+        private readonly Brush yellowBrush = new SolidColorBrush(Colors.Yellow);
+        private readonly Brush greenBrush = new SolidColorBrush(Colors.Green);
+        private readonly Brush grayBrush = new SolidColorBrush(Colors.Gray);
+        private readonly Brush redBrush = new SolidColorBrush(Colors.Red);
+
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Only values[0] is checked for UnsetValue; values[1] is cast directly and throws if
+            // it is unset or not a HandlerStatus.
+            if (values[0] == DependencyProperty.UnsetValue) { return null; }
+            var runinngStatus = (bool)values[0];
+            var handlerStatus = (HandlerStatus)values[1];
+
+            Brush brushResult = null;
+            if (runinngStatus)
+            {
+                // While running, a status not listed here leaves the result null, so nothing is
+                // painted. This differs from the image converters, which use red.
+                switch (handlerStatus)
+                {
+                    case HandlerStatus.Caching:
+                        brushResult = yellowBrush;
+                        break;
+                    case HandlerStatus.Connecting:
+                        brushResult = yellowBrush;
+                        break;
+                    case HandlerStatus.Connected:
+                        brushResult = greenBrush;
+                        break;
+                    case HandlerStatus.Unknown:
+                        brushResult = grayBrush;
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else
+            {
+                // When not running, only Unknown stays gray; every other status is red.
+                brushResult = handlerStatus == HandlerStatus.Unknown ? grayBrush : redBrush;
+            }
+            return brushResult;
+        }
+
+        /// <summary>
+        /// ConvertBack method is not implemented.
+        /// </summary>
+        /// <exception cref="NotImplementedException">This method is never implemented. It throws upon use.</exception>
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Windows.Controls;
+using Selroto.Vdf.Modeling;
+using Selroto.Vdf.Validation;
+
+namespace Selroto.Vdf.Controls.Wpf
+{
+    /// <summary>
+    /// Delegate used in order to decouple mandatory marker criteria from the rendering of the field marker.
+    /// </summary>
+    public delegate bool FieldCriteriaDelegate(Field field);
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Selroto.FenleRio.Client.Parsers;
+
+namespace Selroto.FenleRio.Commands {
+	public static class VizArchiveCommands {
+		public static string GetIsImportableCommand(string vizArchiveFilePath) {
+			if (string.IsNullOrEmpty(vizArchiveFilePath)) {
+				throw new ArgumentException("File path null or empty", "vizArchiveFilePath");
+			}
+			return "MAIN IS_IMPORTABLE " + vizArchiveFilePath;
+		}
+
+		public static string GetImportCommand(string vizArchiveFilePath, IEnumerable<string> objects) {
+			// The path is quoted because it may contain spaces, while the object names are joined
+			// unquoted with single spaces.
+			return "ARCHIVE IMPORT_FORCE \"" + vizArchiveFilePath + "\" " + string.Join(" ", objects);
+		}
+
+		/// <summary>
+		/// Parses the response for isImportableResponse
+		/// </summary>
+		/// <param name="isImportableResponse">Example: C:/Users/Public/Documents/Viz Artist/Scenes/SceneA.viz_data{Style projects {SceneA}} C:/Users/Public/Documents/Viz Artist/Projects/ProjectB.viz_data{Base projects {ProjectB}} BASE_FONT{Anton} BASE_FONT{Arial} BASEFONT{ ... }</param>
+		/// <returns>Returns a string array with only Viz objects.</returns>
+		public static IEnumerable<string> ParseIsImportableResponse(string isImportableResponse) {
+			// Each token's text before the first brace is kept, and font entries are dropped so
+			// that only Viz objects are returned.
+			return BracketParser.GetTokens(isImportableResponse, '{', '}', true).Select(match => {
+				string removedBraces = match.Split('{')[0]; //returns "Base projects" or "BASE_FONT"
+				return removedBraces.Trim();
+			}).Where(vizObject => !vizObject.StartsWith("BASE_FONT"));
+		}
+	}
+}

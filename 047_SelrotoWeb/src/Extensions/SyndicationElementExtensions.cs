@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel.Syndication;
+using System.Xml.Linq;
+using Selroto.Web.OpenSearch;
+
+namespace Selroto.Web.Extensions
+{
+    /// <summary>
+    /// Finds OpenSearch description addresses in a service catalogue.
+    /// </summary>
+    public static class SyndicationElementExtensions
+    {
+        public static IEnumerable<string> GetAssetSearchLinks(this ServiceDocument service)
+        {
+            // Only collections carrying both an "asset" and a "search" category are searched.
+            var all = from workspace in service.Workspaces from col in workspace.Collections where IsAssetSearchCategory(col) select col;
+            return all.Select(r => r.ElementExtensions).SelectMany(seec => GetOpenSearchLinks(seec));
+        }
+
+        public static IEnumerable<string> GetOpenSearchLinks(this SyndicationElementExtensionCollection syndicationElementExtensionCollection)
+        {
+            return GetAtomLinks(syndicationElementExtensionCollection, "search", "application/opensearchdescription+xml");
+        }
+
+        public static IEnumerable<string> GetAtomLinks(this SyndicationElementExtensionCollection syndicationElementExtensionCollection, string rel, string type)
+        {
+            // Links with missing type or rel compare as null and are skipped.
+            return syndicationElementExtensionCollection
+                .ReadElementExtensions<XElement>("link", AssetSearchConstants.AtomNs.NamespaceName)
+                .Where(link => (string) link.Attribute("type") == type && (string) link.Attribute("rel") == rel)
+                .Select(link => (string) link.Attribute("href"));
+        }
+
+        private static bool IsAssetSearchCategory(ResourceCollectionInfo col)
+        {
+            // The cast throws when a collection holds referenced rather than inline categories.
+            return col.Categories.Cast<InlineCategoriesDocument>().Any(cat => cat.Categories.Any(syncat => syncat.Name == "asset")
+                && cat.Categories.Any(syncat => syncat.Name == "search"));
+        }
+    }
+}

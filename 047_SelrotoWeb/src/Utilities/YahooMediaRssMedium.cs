@@ -1,0 +1,14 @@
+namespace Selroto.Web.Utilities
+{
+    /// <summary>
+    /// the yahoo medium 
+    /// </summary>
+    public enum YahooMediaRssMedium
+    {
+        image,
+        audio,
+        video,
+        document,
+        executable
+    }
+}
