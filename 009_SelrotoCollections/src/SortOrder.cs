@@ -7,6 +7,8 @@ namespace Selroto.Collections
     {
         NoSort,
         Ascending,
-        Descending
+        Descending,
+        None = NoSort,
+        Unordered = NoSort
     }
 }

@@ -46,8 +46,8 @@ namespace Selroto.Data.Management
                 {
                     case "start":
                         pos.Skip(OptionalWhitespaceRe);
-                        // The "with" keyword is optional here and is matched in lowercase only.
-                        pos.Skip(new Regex(@"^with\s*"));
+                        // The "with" keyword is optional here and is matched in any case.
+                        pos.Skip(new Regex(@"(?i)^with\s*"));
 
                         var startSpans = pos.Parse(new Regex(@"^[0-9]+"));
                         // The value keeps the digits' span as its origin, so errors can point back
@@ -57,7 +57,7 @@ namespace Selroto.Data.Management
 
                     case "increment":
                         pos.Skip(OptionalWhitespaceRe);
-                        pos.Skip(new Regex(@"^by\s*"));
+                        pos.Skip(new Regex(@"(?i)^by\s*"));
 
                         var incrementSpans = pos.Parse(new Regex(@"^[0-9]+"));
                         increment = incrementSpans.AsResolvedString().DeriveValue(int.Parse(incrementSpans.ToString()));

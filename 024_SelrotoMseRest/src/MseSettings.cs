@@ -39,7 +39,7 @@ namespace Selroto.Mse.Rest
             // FromAsync adapts the Begin/End response pair into a task, and parsing runs in the
             // continuation.
             return Task.Factory.FromAsync(webrequest.BeginGetResponse, webrequest.EndGetResponse, null)
-                .ContinueWith(task => GetSettingsLink(ResponseToServiceDocument(task.Result)));
+                .ContinueWith(task => GetSettingsLink(ResponseToServiceDocument(task.Result), serviceDocumentUrl));
         }
 
         /// <summary>
@@ -163,13 +163,14 @@ namespace Selroto.Mse.Rest
             }
         }
 
-        private static Uri GetSettingsLink(ServiceDocument serviceDocument)
+        private static Uri GetSettingsLink(ServiceDocument serviceDocument, Uri serviceDocumentUrl)
         {
             // Only the first workspace is searched, and the title must match exactly. If no
-            // collection has that title, the result is null.
+            // collection has that title, the result is null. A relative link is resolved against
+            // the service document URL.
             return serviceDocument.Workspaces[0].Collections
                 .Where(collection => collection.Title.Text == "MSE settings collection")
-                .Select(collection => collection.Link)
+                .Select(collection => new Uri(serviceDocumentUrl, collection.Link))
                 .FirstOrDefault();
         }
 

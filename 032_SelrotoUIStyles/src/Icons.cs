@@ -408,7 +408,7 @@ namespace Selroto.UI.Styles
                     // For any status without a case, lineBrush stays null.
                     default:
                         // Not sure this will set the brush to null, keeping safe with this.
-                        renderBrush = Brushes.Transparent;
+                        renderBrush = System.Windows.Media.Brushes.Transparent;
                         break;
                 }
             }

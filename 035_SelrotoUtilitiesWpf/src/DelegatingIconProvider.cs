@@ -120,7 +120,7 @@ namespace Selroto.Utilities.Wpf
 			if (bitmapBytes != null && bitmapBytes.Length != 0) {
 
 				// Cast-to-bitmap could return a Metafile here whichy we would want to handle separately from a Bitmap
-				var bitmap = Image.FromStream(new MemoryStream(bitmapBytes)) as System.Drawing.Bitmap;
+				var bitmap = System.Drawing.Image.FromStream(new MemoryStream(bitmapBytes)) as System.Drawing.Bitmap;
 
 				// Data that decodes to something other than a Bitmap, such as a metafile, also
 				// ends with the placeholder.

@@ -8,9 +8,10 @@ using Selroto.Utilities.Logging;
 namespace Selroto.Utilities.Wpf
 {
 	/// <summary>
-	/// Static helpers that search the visual and logical trees without changing them.
+	/// Static helpers that search the visual and logical trees without changing them. The child and
+	/// ancestor searches by type also serve as extension methods on DependencyObject.
 	/// </summary>
-	public class VisualHelper
+	public static class VisualHelper
 	{
 		/// <summary>
 		/// Finds a Child of a given item in the visual tree. 
@@ -22,7 +23,7 @@ namespace Selroto.Utilities.Wpf
 		/// <remarks>
 		/// Copies the implementation of FindVisualChildDepthFirstSearch, but provides pretty "old-school" call syntax (fn(T) vs. fn<T>().fn())
 		/// </remarks>
-		public static T FindVisualChild<T>(DependencyObject obj) where T : DependencyObject
+		public static T FindVisualChild<T>(this DependencyObject obj) where T : DependencyObject
 		{
 			// Same result as the depth-first search: the first match in pre-order, not necessarily
 			// the shallowest.
@@ -75,7 +76,7 @@ namespace Selroto.Utilities.Wpf
 		}
 
 
-		public static T FindVisualChildBreadthFirstSearch<T>(DependencyObject obj) where T : DependencyObject
+		public static T FindVisualChildBreadthFirstSearch<T>(this DependencyObject obj) where T : DependencyObject
 		{
 			//breadth-first search-pattern
 			Queue<DependencyObject> queue = new Queue<DependencyObject>();
@@ -110,7 +111,7 @@ namespace Selroto.Utilities.Wpf
 		/// <remarks>
 		/// Checks for both visuals and Visual3Ds.
 		/// </remarks>
-		public static T FindVisualAncestor<T>(DependencyObject obj) where T : class
+		public static T FindVisualAncestor<T>(this DependencyObject obj) where T : class
 		{
 			try {
 				// Only Visual and Visual3D have visual parents, so any other object gives null.

@@ -258,7 +258,7 @@ namespace Selroto.Vdf.Converters.Vdom
                     case "richtext":
                         return new TypeDef(new TypeDefAttrs("application/vnd.selroto.richtext+xml", isSingleline ? "normalizedString" : null, null, GetMaxLength(field)));
                     case "duplet":
-                        return new TypeDef(new TypeDefAttrs("application/vnd.selroto.viz.clockcommands"));
+                        return new TypeDef(new TypeDefAttrs(MediaTypes.Duplet));
                     case "triplet":
                         return new TypeDef(new TypeDefAttrs("application/vnd.selroto.triplet"));
                     case "material":
@@ -377,7 +377,7 @@ namespace Selroto.Vdf.Converters.Vdom
                 alternatives.Add(new Alternative(subchoice, new DisplayAttributes(concept.Key, string.Empty)));
             }
 
-            return new Choice(ChoiceScope.InModel, alternatives, new DisplayAttributes("Concept", string.Empty));
+            return new Choice(ChoiceScope.Limit, alternatives, new DisplayAttributes("Concept", string.Empty));
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace Selroto.Vdf.Converters.Vdom
             };
             alternatives.AddRange(layer.Alternatives.Select(layeralternative => new Alternative(layeralternative, new DisplayAttributes(layeralternative))));
 
-            return new Choice(ChoiceScope.InModel, alternatives, new DisplayAttributes(layer.Name));
+            return new Choice(ChoiceScope.Limit, alternatives, new DisplayAttributes(layer.Name));
         }
     }
 }

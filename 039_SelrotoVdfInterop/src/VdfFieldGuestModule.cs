@@ -45,7 +45,7 @@ namespace Selroto.Vdf.Interop
                     if (field.Definition != null)
                     {
                         //Feed in this field
-                        if (field.Definition.TypeDef.FeedSelectMode != Modeling.FeedSelectMode.None)
+                        if (field.Definition.TypeDef.FeedSelectMode != Modeling.FeedSelectMode.NotSpecified)
                         {
                             return true;
                         }

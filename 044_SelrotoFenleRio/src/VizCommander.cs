@@ -715,7 +715,7 @@ namespace Selroto.FenleRio
             }
             else
             {
-                task = task.ContinueWith(p => StartNewTextQuery(toggleLoc + "*sitch_no_anim INVOKE", false));
+                task = task.ContinueWith(p => StartNewTextQuery(toggleLoc + "*switch_no_anim INVOKE", false));
             }
             // Move to "JUMP to" position if it exists - Concurrently
             if (stillImagePreview || sceneInfo.HasJumpToTag)

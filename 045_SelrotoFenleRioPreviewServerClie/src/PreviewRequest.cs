@@ -55,7 +55,11 @@ namespace Selroto.FenleRio.PreviewServer.Client
         public string Scene
         {
             get { return scene; }
-            set { scene = value; }
+            set
+            {
+                scene = value;
+                queryParameterScene = null;
+            }
         }
 
         /// <summary>
@@ -189,17 +193,17 @@ namespace Selroto.FenleRio.PreviewServer.Client
 
         public PreviewRequest WithScene(string scene)
         {
-            // Setting Scene directly does not clear the cached scene value, so once a query string
-            // has been built, a later scene change does not reach it.
+            // The Scene setter clears the cached scene value, so a later scene change reaches the
+            // next query string.
             Scene = scene;
             return this;
         }
 
         /// <summary>
         /// Clears Payload and PayloadUri, since either of them would take precedence over this
-        /// string.
+        /// string. Public for callers that hand on a payload address as they hold it, unparsed.
         /// </summary>
-        internal PreviewRequest WithPayload(string payloadUriString)
+        public PreviewRequest WithPayload(string payloadUriString)
         {
             PayloadUriStringToBeUsedWithCaution = payloadUriString;
             payload = null;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
@@ -340,8 +342,12 @@ namespace Selroto.FenleRio.PreviewServer.Client
             XNamespace atomNamespace = XNamespace.Get("http://www.w3.org/2005/Atom");
             List<XElement> entries = feed.Elements(atomNamespace + "entry").ToList();
             // Set before any entry request starts, so early image replies count down from the full
-            // total. An empty feed sets 0 and never completes the subject.
+            // total. An empty feed has nothing to wait for and completes the subject at once.
             state.OutstandingRequestCount = entries.Count;
+            if (entries.Count == 0)
+            {
+                state.Subject.OnCompleted();
+            }
             foreach (XElement entry in entries)
             {
                 XElement linkElement = entry.Elements(atomNamespace + "link")

@@ -7,6 +7,16 @@ namespace Selroto.VizProtocol
     /// </summary>
     public class VizException : ErrorResponseException
     {
+        public VizException(string message)
+            : this(message, null, null)
+        {
+        }
+
+        public VizException(string message, VizMessage response)
+            : this(message, response, null)
+        {
+        }
+
         public VizException(string message, VizMessage response, System.Exception inner)
             : base(message, inner)
         {

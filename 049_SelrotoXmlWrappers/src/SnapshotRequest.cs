@@ -555,9 +555,9 @@ namespace Selroto.XmlWrappers
                 break;
             case JumpType.FPosition:
                 position.ItemElementName = ItemChoiceType.fposition;
-                // An FPosition is stored here as its decimal text, so 25 becomes "25", while
-                // SetSingleImageRequest stores the int itself. ToInt reads both forms back.
-                position.Item = string.Empty + pos.FPosition;
+                // Stored as the int itself, as SetSingleImageRequest does; the fposition element
+                // holds an int. ToInt also reads text back.
+                position.Item = pos.FPosition;
                 break;
             case JumpType.NamedPosition:
                 position.ItemElementName = ItemChoiceType.namedposition;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -49,7 +50,7 @@ namespace Selroto.Browsing.Wpf.ViewModels
 		/// <param name="propertyName">The name of the changed property, usually supplied by
 		/// [CallerMemberName].</param>
 		/// <returns>true if the field value was changed, false if it was left unchanged.</returns>
-		protected bool Set<T>(ref T field, T value, string propertyName)
+		protected bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
 		{
 			// Object.Equals accepts null on either side.
 			if (!Object.Equals(field, value))

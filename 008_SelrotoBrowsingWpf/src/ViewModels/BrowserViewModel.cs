@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using Selroto.Browsing.Core;
 using Selroto.Browsing.Core.Interfaces;
 using Selroto.Browsing.Core.Models;
-using Selroto.Browsing.Core.Plugin;
 using Selroto.Browsing.Wpf.Interfaces;
 
 namespace Selroto.Browsing.Wpf.ViewModels
@@ -133,6 +132,33 @@ namespace Selroto.Browsing.Wpf.ViewModels
         /// Occurs when SelectedFolderChanged.
         /// </summary>
         public event EventHandler SelectedFolderChanged;
+
+        /// <summary>
+        /// Creates a browser with no root folders yet (see <see cref="Add(IFolder[])"/>), default
+        /// settings, and selection and refresh that load folders as they are selected.
+        /// </summary>
+        public BrowserViewModel()
+            : base(new Folder())
+        {
+            // The browser is the folder view model of its own root level.
+            Browser = this;
+            SelectedEntries = new List<IEntryViewModel>();
+            autoLoadOnExpand = AutoLoadOnExpandDefaultValue;
+            searchDelay = SearchDelayDefaultValue;
+            autoRefresh = true;
+            autoUpdateShowTree = true;
+
+            sorting = new SortingViewModel();
+            sorting.PropertyChanged += Sorting_PropertyChanged;
+            Settings = new BrowserSettingsViewModel();
+            RootFolders.CollectionChanged += RootFolders_CollectionChanged;
+
+            EntrySelectedByUserCommand = new RelayCommand(entry => FireEntrySelectedByUserEvent(entry as IEntryViewModel));
+            DeselectEntryCommand = new RelayCommand(_ => FireDeselectEntryEvent(null), _ => SelectedFolder != null);
+            RefreshCommand = new RelayCommand(_ => Refresh());
+            RefreshSelectedFolderCommand = new RelayCommand(_ => RefreshSelectedFolder());
+            InitializeMenuItemsForEntries();
+        }
 
         public object DetailViewDataContext
         {

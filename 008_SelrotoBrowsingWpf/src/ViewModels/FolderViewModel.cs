@@ -94,6 +94,17 @@ namespace Selroto.Browsing.Wpf.ViewModels
         {
             get { return folder; }
         }
+        IEntry IEntryViewModel.Model
+        {
+            get { return folder; }
+        }
+        /// <summary>
+        /// Folders are shown without a thumbnail.
+        /// </summary>
+        object IEntryViewModel.Thumbnail
+        {
+            get { return null; }
+        }
         public ListCollectionView Folders
         {
             get;

@@ -179,6 +179,9 @@ namespace Selroto.Collections.Trees {
             child.index = -1;
 
             WrapChildManipulation(child, ch => Children.Remove(ch));
+            // The later siblings moved up one place; their indexes follow so sibling links stay right.
+            for (var i = oldIndex; i < Children.Count; i++)
+                ((TreeNodeBase)Children[i]).index = i;
             
             FireCollectionChangedEvent(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, child, oldIndex));
         }

@@ -93,7 +93,7 @@ namespace Selroto.Media.Imaging.Photoshop
                             byte r = colorModeData[i];                                                                        
                             int pixel = unchecked((int)0xFF000000) | r << 16 | g << 8 | b;                 
                             Marshal.WriteInt32(bitmapDataPointer, destinationIndex, pixel);
-                            sourceIndex += header.Channels;
+                            sourceIndex += decodedChannels;
                             destinationIndex += 4;                    
                         }
                     }
@@ -111,10 +111,10 @@ namespace Selroto.Media.Imaging.Photoshop
                         for (int x = 0; x < result.Width; x++)
                         {
                             byte i = pixels[sourceIndex];
-                            int alpha = header.Channels > 1 ? pixels[sourceIndex + 1] : 255;
+                            int alpha = decodedChannels > 1 ? pixels[sourceIndex + 1] : 255;
                             int pixel = alpha << 24 | i << 16 | i << 8 | i;                 
                             Marshal.WriteInt32(bitmapDataPointer, destinationIndex, pixel);
-                            sourceIndex += header.Channels;
+                            sourceIndex += decodedChannels;
                             destinationIndex += 4;                    
                         }
                     }
@@ -218,13 +218,14 @@ namespace Selroto.Media.Imaging.Photoshop
 
                 switch (imageHeader.Mode)
                 {
-                    // Grayscale images need to be expanded + have the R,G,B channels duplicated
+                    // Grayscale images need to be expanded + have the R,G,B channels duplicated;
+                    // a second channel, if any, is kept as alpha
                     case ColorMode.Bitmap:
                     case ColorMode.Grayscale:                    
                     case ColorMode.Indexed:
                     case ColorMode.Duotone:
                     {                    
-                        decodedChannels = 1;
+                        decodedChannels = Math.Min(sourceChannels, 2);
                         outByteData = InterleaveClannels(imageHeader, br, decodedChannels, mapChannels);
                         break;
                     }
@@ -305,11 +306,6 @@ namespace Selroto.Media.Imaging.Photoshop
         /// <returns>The correct color channel</returns>
         private int MapChannel(int channel, int channels)
         {
-            if (channels == 3)
-            {
-                return channel;
-            }
-
             switch(channel)
             {
                 case 0: return 2;

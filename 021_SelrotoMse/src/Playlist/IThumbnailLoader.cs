@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using Selroto.Mse.Log;
 using Selroto.Mse.MseClient.ListenerTree;
 using Selroto.Utilities.General;
 

@@ -30,7 +30,6 @@ using Selroto.Mse.Preview;
 using Selroto.Mse.Profile;
 using Selroto.Mse.ShowStructure;
 using Selroto.Utilities;
-using Selroto.Utilities.Autoprompter;
 using Selroto.Utilities.DragDrop;
 using Selroto.Utilities.General;
 using Selroto.Utilities.Logging;
@@ -88,7 +87,7 @@ namespace Selroto.Mse.Playlist
 		private IUriGetter uriGetter;
 		private ObservableCollection<string> sceneTransitions;
 		private string sceneTransitionPath = "transitions";
-		private Model externalDataDefinition;
+		private Selroto.Vdf.Modeling.Model externalDataDefinition;
 		private Playlist showPlaylist;
 		private bool isVdcpTarget;
 		private string lastSetConcept;
@@ -277,7 +276,7 @@ namespace Selroto.Mse.Playlist
 			}
 		}
 
-		public Model ExternalDataDefinition
+		public Selroto.Vdf.Modeling.Model ExternalDataDefinition
 		{
 			get
 			{

@@ -18,7 +18,6 @@ using Selroto.Mse.Playlist.Filters;
 using Selroto.Mse.Playlist.Model;
 using Selroto.Mse.Vdf;
 using Selroto.Utilities;
-using Selroto.Utilities.Commands;
 using Selroto.Utilities.DragDrop;
 using Selroto.Utilities.General;
 using Selroto.Utilities.Logging;

@@ -14,7 +14,6 @@ using Selroto.Collections.Trees;
 using Selroto.Mse.Handler;
 using Selroto.Mse.MseClient.ListenerTree;
 using Selroto.Mse.Playlist.Model;
-using Selroto.Mse.Presentation;
 using Selroto.Utilities.General;
 using Selroto.Utilities.Logging;
 using Selroto.Vdf.Serializing;

@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using Selroto.Collections;
 using Selroto.Mse.MseClient;
 using Selroto.Mse.MseClient.Common;
-using Selroto.Mse.MseClient.Common.Toolbox;
 using Selroto.Mse.MseClient.Model;
 using Selroto.Mse.MseClient.XmlBindings;
 

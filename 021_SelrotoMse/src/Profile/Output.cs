@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Selroto.Collections;
 using Selroto.Mse.Handler;
-using Selroto.Mse.Handler.Handlers;
 using Selroto.Mse.Handler.Model;
 using Selroto.Mse.Profile.Model;
 using Selroto.Utilities;

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Selroto.Collections;
 using Selroto.Collections.Trees;
-using Selroto.Mse.Filter;
 using Selroto.Mse.Playlist;
 using Selroto.Mse.Playlist.DragDrop;
 using Selroto.Utilities.DragDrop;

@@ -633,7 +633,7 @@ namespace Selroto.UI.Styles.Behaviors
                 // until 25% and is fully visible at 75% of the 400 ms.
                 fadeIn.KeyFrames.Add(new LinearDoubleKeyFrame(0, KeyTime.FromPercent((i)/((double) buttons.Count)/2)));
                 fadeIn.KeyFrames.Add(new LinearDoubleKeyFrame(1, KeyTime.FromPercent((i + 1)/((double) buttons.Count))));
-                button.BeginAnimation(OpacityProperty, fadeIn);
+                button.BeginAnimation(UIElement.OpacityProperty, fadeIn);
             }
 
             // scroll all buttons

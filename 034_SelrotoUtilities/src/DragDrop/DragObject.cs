@@ -301,6 +301,15 @@ namespace Selroto.Utilities.DragDrop
                 {
                     result |= DragDropOperation.Reference;
                 }
+                else
+                {
+                    // The other names ToXml can write ("link", "both", ...) parse by enum name.
+                    DragDropOperation named;
+                    if (Enum.TryParse(op, true, out named))
+                    {
+                        result |= named;
+                    }
+                }
             }
             // No recognised operation falls back to Move, matching the constructor default.
             if (result == DragDropOperation.None)

@@ -34,7 +34,7 @@ namespace Selroto.Utilities.General
         /// Finds a child element of parent element named tag
         /// If create is true a new element of this type is created and added as a child of parentElement
         /// </summary>
-        public static XElement GetChild(XElement parentElement, XName tag, bool create = false)
+        public static XElement GetChild(this XElement parentElement, XName tag, bool create = false)
         {
             // Unlike the other helpers here, a null parentElement throws rather than returning a
             // default.
@@ -56,7 +56,7 @@ namespace Selroto.Utilities.General
         /// Else if element is not null returns its element value as a string
         /// Otherwise returns ""
         /// </summary>
-        public static string ValueOrEmptyString(XElement el, string attributeName = null)
+        public static string ValueOrEmptyString(this XElement el, string attributeName = null)
         {
             if (el == null)
             {

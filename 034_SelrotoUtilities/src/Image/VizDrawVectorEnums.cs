@@ -52,7 +52,15 @@ namespace Selroto.Utilities.Image
         /// <summary>
         /// The even field
         /// </summary>
-        EvenField
+        EvenField,
+        /// <summary>
+        /// The odd field, as the snapshot request names it
+        /// </summary>
+        FromOdd = OddField,
+        /// <summary>
+        /// The even field, as the snapshot request names it
+        /// </summary>
+        FromEven = EvenField
     };
 
     /// <summary>
@@ -71,7 +79,23 @@ namespace Selroto.Utilities.Image
         /// <summary>
         /// Jumps to an animation frame derived from frame time
         /// </summary>
-        Absolute
+        Absolute,
+        /// <summary>
+        /// A few frames forward or backward, as the snapshot request names it
+        /// </summary>
+        FPosition = FJump,
+        /// <summary>
+        /// A saved control point, as the snapshot request names it
+        /// </summary>
+        NamedPosition = Named,
+        /// <summary>
+        /// An animation frame derived from frame time, as the snapshot request names it
+        /// </summary>
+        AbsolutePosition = Absolute,
+        /// <summary>
+        /// An animation frame derived from a time in seconds
+        /// </summary>
+        ANSInSec = Absolute
     };
 
     /// <summary>
@@ -89,6 +113,10 @@ namespace Selroto.Utilities.Image
         /// <summary>
         /// Snapshot of the key signal
         /// </summary>
-        Key
+        Key,
+        /// <summary>
+        /// Snapshot of entire output, as the snapshot request names it
+        /// </summary>
+        AllPixels = All
     };
 }

@@ -267,7 +267,7 @@ namespace Selroto.Vdf.Modeling
 
         public ListConstraints ListConstraints
         {
-            get { return new ListConstraints(MinimumCount, MaximumCount); }
+            get { return new ListConstraints(MaximumCount, MinimumCount, UniquePayloads); }
         }
 
         private string mediaType;

@@ -21,6 +21,18 @@ namespace Selroto.Vdf.Serializing
         {
         }
 
+        /// <summary>
+        /// With inline types, named types are written on each field element rather than as
+        /// shared typedefs, so a field definition can be written on its own.
+        /// </summary>
+        internal ModelBuilder(bool inlineTypes)
+        {
+            if (inlineTypes)
+            {
+                typeMap = null;
+            }
+        }
+
         internal XElement BuildModelElement(Modeling.Model model)
         {
             // This is an optimization, to avoid recreating the unchanged XML for every write.
@@ -136,7 +148,7 @@ namespace Selroto.Vdf.Serializing
             var collectionElem = new XElement(VdfConstants.CollectionTag);
             collectionElem.SetAttributeValue(VdfConstants.SrcAttr, collectionSource.FeedUri.AbsoluteUri);
             // Only write if not default
-            if (collectionSource.Mode != FeedSelectMode.Default)
+            if (collectionSource.Mode != FeedSelectMode.NotSpecified)
             {
                 // The enum name is lowercased, for example a Link mode becomes "link".
                 collectionElem.SetAttributeValue(VdfConstants.SelectAttr, collectionSource.Mode.ToString().ToLower());
@@ -262,11 +274,11 @@ namespace Selroto.Vdf.Serializing
                 typeDefElem.Add(new XElement(VdfConstants.RegExTag, typedef.Regex.ToString()));
             }
 
-            if (typedef.FeedSelectMode != FeedSelectMode.Default)
+            if (typedef.FeedSelectMode != FeedSelectMode.NotSpecified)
             {
                 // fromAtom is written only when no choice exists or the choice's collection source
                 // leaves the mode at default, so the select mode is not written twice.
-                if ((typedef.Choice == null) || ((typedef.Choice.CollectionSource != null) && (typedef.Choice.CollectionSource.Mode == FeedSelectMode.Default)))
+                if ((typedef.Choice == null) || ((typedef.Choice.CollectionSource != null) && (typedef.Choice.CollectionSource.Mode == FeedSelectMode.NotSpecified)))
                 {
                     var fromAtom = new XElement(VdfConstants.FromAtomTag);
                     fromAtom.SetAttributeValue(VdfConstants.SelectAttr, typedef.FeedSelectMode.ToString().ToLower());

@@ -294,7 +294,7 @@ namespace Selroto.FenleRio.Client
 					response = ReadAndParse(request, parser, arraySegments, out neededBytes);
 					if (response != null)
 					{
-						if (parser.Type == ParserType.Text)
+						if (parser.Type == QueryType.Text)
 							AppLog.Debug("[viz] Response: {0} {1}", response.Id, ((VizResponse<string>)response).PayLoad);
 						else
 						{

@@ -100,9 +100,9 @@ namespace Selroto.FenleRio.Client
                 if (string.IsNullOrEmpty(durationString))
                     return TimeSpan.Zero;
                 var durationNumbers = durationString.Split(VizKeyframe.SingleSpaceArray, StringSplitOptions.RemoveEmptyEntries).Select(t => double.Parse(t, CultureInfo.InvariantCulture)).ToList();
-                // The example "0.0 157680000.0 4" has three numbers and takes this branch, so only
-                // a two-number string gives a non-zero duration.
-                if (2 != durationNumbers.Count)
+                // Start and end come first; the frame count that follows (as in "0.0 157680000.0 4")
+                // is not needed here.
+                if (2 > durationNumbers.Count)
                 {
                     AppLog.Error("VizDirectorData.ParseDuration: Unable to parse duration from string: " + durationString);
                     return TimeSpan.Zero;
@@ -130,10 +130,10 @@ namespace Selroto.FenleRio.Client
         {
             var keyFrames = keyframesString.Split(VizKeyframe.SingleSpaceArray, StringSplitOptions.RemoveEmptyEntries);
             var idList = new List<long>();                
-            // Three parameters are used for each keyframe, the keyframeId, relative keyframe point and an unknown parameter.
-            for (var i = 0; i < keyFrames.Length; i += 3)
+            // Four parameters are used for each keyframe: the "#"-prefixed keyframeId, relative keyframe point and two unknown parameters.
+            for (var i = 0; i < keyFrames.Length; i += 4)
             {
-                var keyFrameId = long.Parse(keyFrames[i]);
+                var keyFrameId = long.Parse(keyFrames[i].TrimStart('#'));
                 idList.Add(keyFrameId);
             }
             return idList;

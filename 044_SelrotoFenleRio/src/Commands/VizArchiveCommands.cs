@@ -24,12 +24,10 @@ namespace Selroto.FenleRio.Commands {
 		/// <param name="isImportableResponse">Example: C:/Users/Public/Documents/Viz Artist/Scenes/SceneA.viz_data{Style projects {SceneA}} C:/Users/Public/Documents/Viz Artist/Projects/ProjectB.viz_data{Base projects {ProjectB}} BASE_FONT{Anton} BASE_FONT{Arial} BASEFONT{ ... }</param>
 		/// <returns>Returns a string array with only Viz objects.</returns>
 		public static IEnumerable<string> ParseIsImportableResponse(string isImportableResponse) {
-			// Each token's text before the first brace is kept, and font entries are dropped so
-			// that only Viz objects are returned.
-			return BracketParser.GetTokens(isImportableResponse, '{', '}', true).Select(match => {
-				string removedBraces = match.Split('{')[0]; //returns "Base projects" or "BASE_FONT"
-				return removedBraces.Trim();
-			}).Where(vizObject => !vizObject.StartsWith("BASE_FONT"));
+			// The objects sit in the inner braces ("{Style projects {SceneA}}" gives "SceneA");
+			// descriptions stay outside them, and font entries have no inner braces, so only Viz
+			// objects are returned.
+			return BracketParser.GetTokens(isImportableResponse, '{', '}', true, 1).Select(match => match.Trim());
 		}
 	}
 }

@@ -19,5 +19,10 @@ namespace Selroto.FenleRio.Image
         /// BGRA-formatted byte image type
         /// </summary>
         Bgra,
+
+        /// <summary>
+        /// ARGB-formatted byte image type, which the snapshot decoder does not convert
+        /// </summary>
+        Argb01,
     }
 }

@@ -28,13 +28,20 @@ namespace Selroto.FenleRio.Mock
         private int numberOfBytesReceived;
         private TaskStream taskStream;
         private TcpClient currentClient;
+        private byte[] unfinishedCommand = new byte[0];
 
         public VizMock()
         {
             Encoding = Encoding.UTF8;
             ShutUp = false;
             MaxSendBlockSize = 128*1024;
+            Address = IPAddress.Any;
         }
+
+        /// <summary>
+        /// The address the listener binds (default: all addresses); set it before Start.
+        /// </summary>
+        public IPAddress Address { get; set; }
 
         /// <summary>
         /// This is zero until the task from Start has bound the listener.
@@ -183,7 +190,7 @@ namespace Selroto.FenleRio.Mock
             return Task.Factory.StartNew(() =>
             {
                 // Port 0 lets the operating system choose a free port, which Port then reports.
-                TcpListener listener = new TcpListener(new IPEndPoint(IPAddress.Any, 0));
+                TcpListener listener = new TcpListener(new IPEndPoint(Address, 0));
                 // The backlog is 1 and only one accept is issued, so only the first client is
                 // served.
                 listener.Start(1);
@@ -257,11 +264,16 @@ namespace Selroto.FenleRio.Mock
             }
         }
 
-        private void ParseBytes(byte[] bytes)
+        private void ParseBytes(byte[] read)
         {
+            // A command split across reads is finished by the next read: the bytes after the last
+            // zero byte are kept and put in front of it.
+            var bytes = unfinishedCommand.Concat(read).ToArray();
             int commandStart = 0;
 
-            for (int i = 0; i < bytes.Length; i++)
+            // The kept bytes hold no zero byte and were counted already, so the scan starts after
+            // them.
+            for (int i = unfinishedCommand.Length; i < bytes.Length; i++)
             {
                 // The byte count runs across reads, so the disconnect limit applies to the whole
                 // session.
@@ -284,6 +296,7 @@ namespace Selroto.FenleRio.Mock
                     i = commandStart = i + 1;
                 }
             }
+            unfinishedCommand = bytes.Skip(Math.Min(commandStart, bytes.Length)).ToArray();
         }
 
         private void ParseCommandAndSendResponse(string command)

@@ -33,6 +33,9 @@ namespace Selroto.Web.Authentication
             loginRequest = AddCredentialsToUri(loginRequest, networkCredentials);
 
             loginRequest.Method = "POST";
+            // The body is empty; Mono, unlike .NET, sends no length for it unless told, and servers
+            // answer a POST without one with 411.
+            loginRequest.ContentLength = 0;
             var httpWebRequest = loginRequest as HttpWebRequest;
             if (httpWebRequest != null)
             {

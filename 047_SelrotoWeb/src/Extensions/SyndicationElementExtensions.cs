@@ -33,6 +33,33 @@ namespace Selroto.Web.Extensions
                 .Select(link => (string) link.Attribute("href"));
         }
 
+        /// <summary>
+        /// The kind of the item's content from its media type, e.g. "image/png" gives image and
+        /// "text/html" gives web; no content or an unknown type gives unknown.
+        /// </summary>
+        public static ContentType GetTypeOfContent(this SyndicationItem item)
+        {
+            var type = item.Content == null || item.Content.Type == null ? string.Empty : item.Content.Type.ToLowerInvariant();
+            ContentType kind;
+            if (Enum.TryParse(type.Split('/')[0], out kind) && kind != ContentType.unknown)
+            {
+                return kind;
+            }
+            if (type == "html" || type == "xhtml" || type.StartsWith("text/html") || type.StartsWith("application/xhtml"))
+            {
+                return ContentType.web;
+            }
+            if (type.StartsWith("application/zip") || type.StartsWith("application/x-tar") || type.StartsWith("application/x-7z"))
+            {
+                return ContentType.archive;
+            }
+            if (type.StartsWith("text/") || type.StartsWith("application/pdf") || type.StartsWith("application/msword"))
+            {
+                return ContentType.document;
+            }
+            return ContentType.unknown;
+        }
+
         private static bool IsAssetSearchCategory(ResourceCollectionInfo col)
         {
             // The cast throws when a collection holds referenced rather than inline categories.

@@ -66,11 +66,7 @@ namespace Selroto.Web.OpenSearch
 
         public Uri PersonUri { get; private set; }
 
-        public Uri AssetUri { get; set; }
-
         public string AssetXml { get; set; }
-
-        public Uri MediaUri { get; set; }
 
         public Uri PlayableRelativeTimelineUri { get; private set; }
 

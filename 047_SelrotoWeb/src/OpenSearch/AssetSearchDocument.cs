@@ -27,6 +27,18 @@ namespace Selroto.Web.OpenSearch
         public static readonly string TotalResultString = "totalResults";
         public static readonly string StartIndexString = "startIndex";
         public static readonly string ItemsPerPageString = "itemsPerPage";
+
+        /// <summary>
+        /// Names read by <see cref="BaseItem"/>: the rel of the media link, the attribute names of
+        /// the rules and location extensions, and the namespaces of the visual info extension, the
+        /// item categories and the "deleted" marker.
+        /// </summary>
+        public const string EditMedia = RelationTypes.EditMedia;
+        public static readonly string VizRulesName = "vizrules";
+        public static readonly string GeoLocationName = "geolocation";
+        public static readonly XNamespace VisualInfoNamespace = "http://www.selroto.com/visualinfo";
+        public static readonly XNamespace CategoriesNamespace = "http://www.selroto.com/types";
+        public static readonly string Opstate = "http://www.selroto.com/opstate";
     }
 
     public sealed class AssetSearchDocument : OpenSearchDocument

@@ -11,17 +11,13 @@ namespace Selroto.Web.OpenSearch
     /// Entry built from one result feed item; the item constructor fills every field from links,
     /// categories and extensions of that item.
     /// </summary>
-    public class BaseItem
+    public partial class BaseItem
     {
-        public BaseItem()
-        {
-        }
-
         /// <summary>
-        /// Each link lookup here uses Single, so an item lacking exactly one "alternate", "edit"
-        /// and "edit-media" link throws instead of yielding a partial entry.
+        /// Called by the item constructor. A link, category or content the item lacks leaves its
+        /// property unset; two links of one relation throw, as in GetLink.
         /// </summary>
-        public BaseItem(SyndicationItem item)
+        private void ReadEntryDetails(SyndicationItem item)
         {
             // Both flags are read from the raw item before any field is set, so they do not depend
             // on the lookups below.
@@ -30,19 +26,20 @@ namespace Selroto.Web.OpenSearch
             AssetId = item.Id;
             AssetUri = GetLink(item, "alternate");
             Authors = item.Authors.Select(a => a.Name).ToList();
-            // Throws when the item has no category in the categories scheme named "asset".
+            // Null when the item has no category in the categories scheme named "asset".
             Category = GetCategory(item, "asset");
             ContentType = item.GetTypeOfContent();
             Contributors = item.Contributors.Select(c => c.Name).ToList();
             // The three image addresses share one edit-media link and differ only in the appended
             // query, so that link must not already carry a query string.
-            ThumbnailUri = new Uri(item.Links.Single(l => l.RelationshipType == "edit-media").Uri.ToString() + "?format=jpg&width=100&height=100");
-            ImageThumbnailUri = new Uri(item.Links.Single(l => l.RelationshipType == "edit-media").Uri.ToString() + "?format=jpg&width=300");
-            ImageViewUri = new Uri(item.Links.Single(l => l.RelationshipType == "edit-media").Uri.ToString() + "?format=jpg&width=105");
+            var editMedia = GetLink(item, AssetSearchConstants.EditMedia);
+            if (editMedia != null)
+            {
+                ThumbnailUri = new Uri(editMedia + "?format=jpg&width=100&height=100");
+                ImageThumbnailUri = new Uri(editMedia + "?format=jpg&width=300");
+                ImageViewUri = new Uri(editMedia + "?format=jpg&width=105");
+            }
             Links = item.Links.Select(l => l.Uri).ToList();
-            // A missing summary becomes an empty string rather than null.
-            Summary = GetSummary(item.Summary);
-            Title = item.Title.Text;
             VizRules = GetAttributeExtensionValueAsString(item, AssetSearchConstants.VizRulesName);
             MetadataUri = GetLink(item, "edit");
             Geolocation = GetAttributeExtensionValueAsString(item, AssetSearchConstants.GeoLocationName);
@@ -67,20 +64,10 @@ namespace Selroto.Web.OpenSearch
         public Uri ThumbnailUri { get; set; }
         public Uri ImageThumbnailUri { get; set; }
         public Uri ImageViewUri { get; set; }
-        public string Summary { get; set; }
-        public string Title { get; set; }
 
         public bool Checkout { get; set; }
         public bool CheckIn { get; set; }
         public bool CancelUpdate { get; set; }
-
-        /// <summary>
-        /// Throws when the item has no link of this relation or more than one.
-        /// </summary>
-        public static Uri GetLink(SyndicationItem item, string rel)
-        {
-            return item.Links.Single(l => l.RelationshipType == rel).Uri;
-        }
 
         public static DateTimeOffset GetLastUpdated(SyndicationItem item)
         {
@@ -95,7 +82,7 @@ namespace Selroto.Web.OpenSearch
         {
             return item.Links.Any(link => link.RelationshipType == AssetSearchConstants.EditMedia) && 
                 (item.ElementExtensions.Any(extension => extension.OuterNamespace == AssetSearchConstants.VisualInfoNamespace.NamespaceName) || 
-                item.Content.Type.Contains("image/jpeg"));
+                (item.Content != null && (item.Content.Type ?? string.Empty).Contains("image/jpeg")));
         }
 
         /// <summary>
@@ -106,12 +93,12 @@ namespace Selroto.Web.OpenSearch
         {
             return item.ElementExtensions.Any(e => e.OuterName == "deleted" && e.OuterNamespace == AssetSearchConstants.Opstate) ||
                 (!item.Links.Any(l => l.RelationshipType == AssetSearchConstants.EditMedia) &&
-                !item.Content.Type.ToString().StartsWith("image/"));
+                !(item.Content != null && (item.Content.Type ?? string.Empty).StartsWith("image/")));
         }
 
         private static string GetCategory(SyndicationItem item, string categoryToCheck)
         {
-            return item.Categories.Where(category => category.Scheme == AssetSearchConstants.CategoriesNamespace.NamespaceName).First(c => c.Name == categoryToCheck).Label;
+            return item.Categories.Where(category => category.Scheme == AssetSearchConstants.CategoriesNamespace.NamespaceName).Where(c => c.Name == categoryToCheck).Select(c => c.Label).FirstOrDefault();
         }
 
         private static string GetSummary(TextSyndicationContent content)

@@ -10,7 +10,7 @@ namespace Selroto.Web.OpenSearch
   /// Represents a search result either in the context of an asset search result or as the basis 
   /// for a hierarchical tree tag yields.
   /// </summary>
-  public class BaseItem
+  public partial class BaseItem
   {
     /// <summary>
     /// No argument constructor is needed for serialization.
@@ -36,6 +36,7 @@ namespace Selroto.Web.OpenSearch
       // an absent date gives DateTime.MinValue.
       Updated = item.LastUpdatedTime.DateTime;
       Published = item.PublishDate.DateTime;
+      ReadEntryDetails(item);
     }
 
     public string Summary { get; set; }

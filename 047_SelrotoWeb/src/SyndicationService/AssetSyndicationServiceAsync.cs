@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reactive;
+using System.Reactive.Linq;
 using System.ServiceModel.Syndication;
 using System.Xml;
 using Selroto.Vdf;
@@ -106,10 +108,14 @@ namespace Selroto.Web.SyndicationService
         {
 
             using (var stream = response.GetResponseStream())
+            using (var body = new MemoryStream())
             {
-                if (stream != null)
+                // The stream is never null, so the body is read to tell an empty one.
+                stream.CopyTo(body);
+                if (body.Length > 0)
                 {
-                    return new AssetItem(SyndicationItem.Load(XmlReader.Create(stream)));
+                    body.Position = 0;
+                    return new AssetItem(SyndicationItem.Load(XmlReader.Create(body)));
                 }
             }
             // With no response body, the created entry is fetched again from the Location header.

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reactive;
 using System.ServiceModel.Syndication;
 using Selroto.Vdf;
 using Selroto.Web.OpenSearch;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
+using System.Reactive;
+using System.Reactive.Linq;
 using System.Threading;
 using Selroto.Web.OpenSearch;
 
@@ -14,7 +16,7 @@ namespace Selroto.Web.SyndicationService
     /// </summary>
     public class MultiHostAssetSearcher
     {
-        private readonly IObservable<AssetItem> searchResultObservable;
+        private IObservable<AssetItem> searchResultObservable;
         private CancellationTokenSource tokenSource;
 
         public MultiHostAssetSearcher()
@@ -103,20 +105,16 @@ namespace Selroto.Web.SyndicationService
                     // are queried one after another.
                     var result = provider.Search(searchParam, tokenSource.Token);
 
-                    if (result.Result is AssetSearchResult)
-                    {
-                        foreach (var item in result.Result.ResultSet)
-                        {
-                            items.Add(item as AssetItem);
-                        }
-                    }
+                    // Providers return plain OpenSearchResults; their asset entries are kept.
+                    items.AddRange(result.Result.ResultSet.OfType<AssetItem>());
                 }
 
             }
 
             // Results keep the order of the providers and are capped at count in total, not per
-            // provider.
-            return items.ToObservable().Take(count);
+            // provider. Get pages through the whole list.
+            searchResultObservable = items.ToObservable();
+            return searchResultObservable.Take(count);
         }
 
         public IObservable<AssetItem> Get(int start, int count)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using Selroto.Data.Models;
 using Selroto.Vdf;
 using Selroto.Web.Converters;

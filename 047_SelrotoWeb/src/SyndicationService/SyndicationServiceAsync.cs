@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reactive.Linq;
 using System.ServiceModel.Syndication;
 using System.Threading;
 using System.Threading.Tasks;
@@ -111,9 +112,10 @@ namespace Selroto.Web.SyndicationService
 
         private static SyndicationItem GetItem(WebResponse response)
         {
-            // Only an exact match on the Atom entry content type is parsed; any other response,
-            // including one with a charset suffix, yields null.
-            if (response.ContentType != "application/atom+xml;type=entry")
+            // Only the Atom entry content type is parsed, whatever the spacing and other
+            // parameters (such as a charset); any other response yields null.
+            var contentType = (response.ContentType ?? string.Empty).ToLowerInvariant().Split(';').Select(p => p.Trim()).ToList();
+            if (contentType[0] != "application/atom+xml" || !contentType.Contains("type=entry"))
             {
                 return null;
             }

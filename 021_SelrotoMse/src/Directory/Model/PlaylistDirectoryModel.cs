@@ -6,7 +6,6 @@ namespace Selroto.Mse.Directory.Model
     using Selroto.Mse.MseClient.Common;
     using Selroto.Mse.MseClient.XmlBindings;
     using Selroto.Mse.MseClient.XmlParser;
-    using Selroto.XmlWrappers.Xml;
 
     using System.Collections.ObjectModel;
 

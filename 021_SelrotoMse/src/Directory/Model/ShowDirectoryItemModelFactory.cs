@@ -1,6 +1,5 @@
 namespace Selroto.Mse.Directory.Model
 {
-    using Selroto.XmlWrappers.Xml;
     using Selroto.Mse.MseClient.XmlBindings;
     using Selroto.Mse.MseClient.XmlParser;
 

@@ -8,7 +8,6 @@ namespace Selroto.Mse.Directory.Model
     using Selroto.Mse.MseClient.Model;
     using Selroto.Mse.MseClient.XmlParser;
     using Selroto.Mse.ShowStructure;
-    using Selroto.XmlWrappers.Xml;
 
     using System;
     using System.ComponentModel;

@@ -5,7 +5,6 @@ using Selroto.Collections;
 using Selroto.Mse.MseClient.Model;
 using Selroto.Mse.MseClient.XmlBindings;
 using Selroto.Mse.MseClient.XmlParser;
-using Selroto.Mse.MseClient.XmlWriter;
 
 namespace Selroto.Mse.Handler.Model
 {

@@ -418,7 +418,7 @@ namespace Selroto.Mse.MseClient.ListenerTree
 		/// AddChild for the missing part of the path, carrying the value as an attribute or inner
 		/// XML, and returns false so the caller skips its own update.
 		/// </summary>
-		internal bool EnsurePathExists(string subPath, string attributeName, string attributeValue, string innerXml)
+		internal bool EnsurePathExists(string subPath, string attributeName = null, string attributeValue = null, string innerXml = null)
 		{
 			var node = BindingsRoot.GetChild(subPath);
 

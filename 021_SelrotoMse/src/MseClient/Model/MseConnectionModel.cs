@@ -180,7 +180,7 @@ namespace Selroto.Mse.MseClient.Model
 		}
 
 		// Sync and async
-		public void GetXml(string path, XmlByteCallback callback, bool logInexistent, int depth = -1)
+		public void GetXml(string path, XmlByteCallback callback, bool logInexistent = true, int depth = -1)
 		{
 			SendCommand(new Get(path, callback, !logInexistent, depth));
 		}
@@ -216,22 +216,22 @@ namespace Selroto.Mse.MseClient.Model
 			SendCommand(new EnsurePath(path));
 		}
 
-		public void AddChild(string parentPath, string xml, StringValueCallback actualNameCallback)
+		public void AddChild(string parentPath, string xml, StringValueCallback actualNameCallback = null)
 		{
 			SendCommand(new Insert(parentPath, Where.last, null, xml, actualNameCallback));
 		}
 
-		public void AddChild(string parentPath, byte[] xml,StringValueCallback actualNameCallback)
+		public void AddChild(string parentPath, byte[] xml,StringValueCallback actualNameCallback = null)
 		{
 			SendCommand(new Insert(parentPath, Where.last, null, xml, actualNameCallback));
 		}
 
-		public void AddChild(string parentPath, string xml, Where insertionPoint, StringValueCallback actualNameCallback)
+		public void AddChild(string parentPath, string xml, Where insertionPoint, StringValueCallback actualNameCallback = null)
 		{
 			SendCommand(new Insert(parentPath, insertionPoint, null, xml, actualNameCallback));
 		}
 
-		public void InsertChildAt(string path, string xml, string sibling, bool insertBefore, StringValueCallback actualNameCallback)
+		public void InsertChildAt(string path, string xml, string sibling, bool insertBefore, StringValueCallback actualNameCallback = null)
 		{
 			SendCommand(new Insert(path, insertBefore ? Where.before : Where.after, sibling, xml, actualNameCallback));
 		}
@@ -329,7 +329,7 @@ namespace Selroto.Mse.MseClient.Model
 					{
 						if (msg[1].Equals("error") && !command.IgnoreError)
 						{
-							if (msg[2].Equals("inexistent"))
+							if (msg.Count > 2 && msg[2].Equals("inexistent"))
 							{
 								string path = "(unknown)";
 								if (command is IPathCommand)

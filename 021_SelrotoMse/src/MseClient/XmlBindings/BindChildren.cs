@@ -12,7 +12,6 @@ namespace Selroto.Mse.MseClient.XmlBindings
     using Selroto.Collections.Trees;
     using Selroto.Mse.MseClient.ListenerTree;
     using Selroto.Mse.MseClient.Protocol.Commands;
-    using Selroto.Mse.MseClient.Xml;
     using Selroto.Mse.MseClient.XmlParser;
 
     /// <summary>

@@ -2,7 +2,6 @@ namespace Selroto.Mse.Playlist.DragDrop
 {
     using Collections.Trees;
     using Mse.DragDrop;
-    using MseMonitor;
     using Utilities.DragDrop;
 
     #region Model entry drag object and adjusted drop event model

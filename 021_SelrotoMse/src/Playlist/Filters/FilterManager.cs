@@ -2,7 +2,6 @@ namespace Selroto.Mse.Playlist.Filters
 {
 	using MseClient.XmlBindings;
 	using MseClient.Model;
-	using MseClient.Workers;
 	using System.Collections.ObjectModel;
 	using OldFilterPresets;
 	using System.ComponentModel;

@@ -1,4 +1,3 @@
-using Selroto.Mse.PlaylistView;
 
 namespace Selroto.Mse.Playlist.Filters
 {

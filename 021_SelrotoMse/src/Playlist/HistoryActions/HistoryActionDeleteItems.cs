@@ -5,7 +5,6 @@ using System.Linq;
 using Selroto.Collections;
 using Selroto.Mse.History;
 using Selroto.Mse.MseClient;
-using Selroto.Mse.MseClient.Common.Toolbox;
 using Selroto.Mse.MseClient.Model;
 using Selroto.Utilities.Logging;
 

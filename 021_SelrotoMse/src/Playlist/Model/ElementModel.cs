@@ -10,12 +10,9 @@ using Selroto.Mse.MseClient.XmlBindings;
 using Selroto.Mse.MseClient.XmlBindings.KeyConverters;
 using Selroto.Mse.ShowStructure;
 using Selroto.Mse.Vdf;
-using Selroto.Mse.Vdf.Extensions;
 using Selroto.Vdf.Extensions;
-using Selroto.Vdf.Mapping;
 using Selroto.Vdf.Modeling;
 using Selroto.Vdf.Serializing;
-using Selroto.Vdf.Serializing.Exceptions;
 
 namespace Selroto.Mse.Playlist.Model
 {

@@ -6,7 +6,7 @@ namespace Selroto.Mse.Playlist.Model
     using MseClient.XmlBindings;
     using MseClient.XmlParser;
     using ShowStructure;
-    using Vdf.Modeling;
+    using Selroto.Vdf.Modeling;
 
     /// <summary>
     /// Returns null for "group" tags and "client_settings" nodes, so the parser creates no template

@@ -11,17 +11,14 @@ using Selroto.Collections;
 using Selroto.Collections.Trees;
 using Selroto.Mse.Handler.Model;
 using Selroto.Mse.MseClient.Common;
-using Selroto.Mse.MseClient.Data;
 using Selroto.Mse.MseClient.ListenerTree;
 using Selroto.Mse.MseClient.Model;
 using Selroto.Mse.MseClient.XmlBindings;
 using Selroto.Mse.MseClient.XmlBindings.KeyConverters;
 using Selroto.Mse.MseClient.XmlBindings.Transformers;
-using Selroto.Mse.Playlist.Presentation.ViewModels;
 using Selroto.Mse.Profile.Model;
 using Selroto.Utilities.General;
 using Selroto.Utilities.Logging;
-using Selroto.Web.URL;
 
 namespace Selroto.Mse.Playlist.Model
 {

@@ -7,7 +7,6 @@ using System.Linq;
 using Selroto.Mse.MseClient.Common;
 using Selroto.Mse.MseClient.XmlBindings;
 using Selroto.Mse.MseClient.XmlBindings.Predicates;
-using Selroto.Mse.Playlist.Utilities;
 using Selroto.Mse.ShowStructure;
 using Selroto.Utilities.General;
 using Selroto.Utilities.Logging;

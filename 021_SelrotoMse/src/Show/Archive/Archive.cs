@@ -1,6 +1,5 @@
 using System;
 
-using Selroto.Mse.Show.Model.IO;
 
 namespace Selroto.Mse.Show.Archive
 {

@@ -13,31 +13,31 @@ namespace ODataServerLib.Views {
     public class GeneratedTemplatesVariantKonseptPlakatInfoPlakatVariants : View {
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private PlakatVariants _plakat_variants;
+        private ODataServerLib.Tables.PlakatVariants _plakat_variants;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _plakat_variantsInitialized;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private PlakatInfo _plakat_info;
+        private ODataServerLib.Tables.PlakatInfo _plakat_info;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _plakat_infoInitialized;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private Konsept _konsept;
+        private ODataServerLib.Tables.Konsept _konsept;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _konseptInitialized;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private Variant _variant;
+        private ODataServerLib.Tables.Variant _variant;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _variantInitialized;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private GeneratedTemplates _generated_templates;
+        private ODataServerLib.Tables.GeneratedTemplates _generated_templates;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _generated_templatesInitialized;
@@ -50,11 +50,11 @@ namespace ODataServerLib.Views {
         }
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public PlakatVariants plakat_variants {
+        public ODataServerLib.Tables.PlakatVariants plakat_variants {
             get {
                 if (((this._plakat_variants == null) 
                             && (this._plakat_variantsInitialized == false))) {
-                    this._plakat_variants = new PlakatVariants();
+                    this._plakat_variants = new ODataServerLib.Tables.PlakatVariants();
                     this._plakat_variantsInitialized = true;
                 }
                 return this._plakat_variants;
@@ -67,11 +67,11 @@ namespace ODataServerLib.Views {
         }
 
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public PlakatInfo plakat_info {
+        public ODataServerLib.Tables.PlakatInfo plakat_info {
             get {
                 if (((this._plakat_info == null) 
                             && (this._plakat_infoInitialized == false))) {
-                    this._plakat_info = new PlakatInfo();
+                    this._plakat_info = new ODataServerLib.Tables.PlakatInfo();
                     this._plakat_infoInitialized = true;
                 }
                 return this._plakat_info;
@@ -84,11 +84,11 @@ namespace ODataServerLib.Views {
         }
 
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public Konsept konsept {
+        public ODataServerLib.Tables.Konsept konsept {
             get {
                 if (((this._konsept == null) 
                             && (this._konseptInitialized == false))) {
-                    this._konsept = new Konsept();
+                    this._konsept = new ODataServerLib.Tables.Konsept();
                     this._konseptInitialized = true;
                 }
                 return this._konsept;
@@ -101,11 +101,11 @@ namespace ODataServerLib.Views {
         }
 
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public Variant variant {
+        public ODataServerLib.Tables.Variant variant {
             get {
                 if (((this._variant == null) 
                             && (this._variantInitialized == false))) {
-                    this._variant = new Variant();
+                    this._variant = new ODataServerLib.Tables.Variant();
                     this._variantInitialized = true;
                 }
                 return this._variant;
@@ -118,11 +118,11 @@ namespace ODataServerLib.Views {
         }
 
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public GeneratedTemplates generated_templates {
+        public ODataServerLib.Tables.GeneratedTemplates generated_templates {
             get {
                 if (((this._generated_templates == null) 
                             && (this._generated_templatesInitialized == false))) {
-                    this._generated_templates = new GeneratedTemplates();
+                    this._generated_templates = new ODataServerLib.Tables.GeneratedTemplates();
                     this._generated_templatesInitialized = true;
                 }
                 return this._generated_templates;

@@ -13,19 +13,19 @@ namespace ODataServerLib.Views {
     public class KonseptPlakatInfoPlakatVariants : View {
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private PlakatVariants _plakat_variants;
+        private ODataServerLib.Tables.PlakatVariants _plakat_variants;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _plakat_variantsInitialized;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private PlakatInfo _plakat_info;
+        private ODataServerLib.Tables.PlakatInfo _plakat_info;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _plakat_infoInitialized;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private Konsept _konsept;
+        private ODataServerLib.Tables.Konsept _konsept;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _konseptInitialized;
@@ -38,11 +38,11 @@ namespace ODataServerLib.Views {
         }
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public PlakatVariants plakat_variants {
+        public ODataServerLib.Tables.PlakatVariants plakat_variants {
             get {
                 if (((this._plakat_variants == null) 
                             && (this._plakat_variantsInitialized == false))) {
-                    this._plakat_variants = new PlakatVariants();
+                    this._plakat_variants = new ODataServerLib.Tables.PlakatVariants();
                     this._plakat_variantsInitialized = true;
                 }
                 return this._plakat_variants;
@@ -55,11 +55,11 @@ namespace ODataServerLib.Views {
         }
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public PlakatInfo plakat_info {
+        public ODataServerLib.Tables.PlakatInfo plakat_info {
             get {
                 if (((this._plakat_info == null) 
                             && (this._plakat_infoInitialized == false))) {
-                    this._plakat_info = new PlakatInfo();
+                    this._plakat_info = new ODataServerLib.Tables.PlakatInfo();
                     this._plakat_infoInitialized = true;
                 }
                 return this._plakat_info;
@@ -72,11 +72,11 @@ namespace ODataServerLib.Views {
         }
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public Konsept konsept {
+        public ODataServerLib.Tables.Konsept konsept {
             get {
                 if (((this._konsept == null) 
                             && (this._konseptInitialized == false))) {
-                    this._konsept = new Konsept();
+                    this._konsept = new ODataServerLib.Tables.Konsept();
                     this._konseptInitialized = true;
                 }
                 return this._konsept;

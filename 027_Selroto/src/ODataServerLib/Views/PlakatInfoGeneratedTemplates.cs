@@ -13,19 +13,19 @@ namespace ODataServerLib.Views {
     public class PlakatInfoGeneratedTemplates : View {
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private GeneratedTemplates _generated_templates;
+        private ODataServerLib.Tables.GeneratedTemplates _generated_templates;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _generated_templatesInitialized;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private PlakatVariants _plakat_variants;
+        private ODataServerLib.Tables.PlakatVariants _plakat_variants;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _plakat_variantsInitialized;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private PlakatInfo _plakat_info;
+        private ODataServerLib.Tables.PlakatInfo _plakat_info;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _plakat_infoInitialized;
@@ -38,11 +38,11 @@ namespace ODataServerLib.Views {
         }
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public GeneratedTemplates generated_templates {
+        public ODataServerLib.Tables.GeneratedTemplates generated_templates {
             get {
                 if (((this._generated_templates == null) 
                             && (this._generated_templatesInitialized == false))) {
-                    this._generated_templates = new GeneratedTemplates();
+                    this._generated_templates = new ODataServerLib.Tables.GeneratedTemplates();
                     this._generated_templatesInitialized = true;
                 }
                 return this._generated_templates;
@@ -55,11 +55,11 @@ namespace ODataServerLib.Views {
         }
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public PlakatVariants plakat_variants {
+        public ODataServerLib.Tables.PlakatVariants plakat_variants {
             get {
                 if (((this._plakat_variants == null) 
                             && (this._plakat_variantsInitialized == false))) {
-                    this._plakat_variants = new PlakatVariants();
+                    this._plakat_variants = new ODataServerLib.Tables.PlakatVariants();
                     this._plakat_variantsInitialized = true;
                 }
                 return this._plakat_variants;
@@ -72,11 +72,11 @@ namespace ODataServerLib.Views {
         }
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public PlakatInfo plakat_info {
+        public ODataServerLib.Tables.PlakatInfo plakat_info {
             get {
                 if (((this._plakat_info == null) 
                             && (this._plakat_infoInitialized == false))) {
-                    this._plakat_info = new PlakatInfo();
+                    this._plakat_info = new ODataServerLib.Tables.PlakatInfo();
                     this._plakat_infoInitialized = true;
                 }
                 return this._plakat_info;

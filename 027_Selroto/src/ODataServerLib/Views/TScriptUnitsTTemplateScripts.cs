@@ -13,7 +13,7 @@ namespace ODataServerLib.Views {
     public class TScriptUnitsTTemplateScripts : View {
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        private TTemplateScripts _t_template_scripts;
+        private ODataServerLib.Tables.TTemplateScripts _t_template_scripts;
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
         private bool _t_template_scriptsInitialized;
@@ -32,11 +32,11 @@ namespace ODataServerLib.Views {
         }
         
         [GeneratedCodeAttribute("System.Data.Services.Design", "1.0.0")]
-        public TTemplateScripts t_template_scripts {
+        public ODataServerLib.Tables.TTemplateScripts t_template_scripts {
             get {
                 if (((this._t_template_scripts == null) 
                             && (this._t_template_scriptsInitialized == false))) {
-                    this._t_template_scripts = new TTemplateScripts();
+                    this._t_template_scripts = new ODataServerLib.Tables.TTemplateScripts();
                     this._t_template_scriptsInitialized = true;
                 }
                 return this._t_template_scripts;

@@ -22,22 +22,21 @@ namespace Selroto.Mse.MseClient.Protocol.Commands
 
         public override PlainTalkMessage ToPepTalk()
         {
-            if (Where == Where.LastChild || Where == Where.FirstChild)
-                return new PlainTalkMessage(
-                    CommandId,
-                    "copy",
-                    Path,
-                    DestPath,
-                    Where.ToString());
-
-            // Any other Where value, Unknown included, sends Sibling, which may be null.
-            return new PlainTalkMessage(
-                CommandId,
-                "copy",
-                Path,
-                DestPath,
-                Where.ToString(),
-                Sibling);
+            // The position goes out as the wire word, as Move sends it.
+            switch (Where)
+            {
+                case Where.FirstChild:
+                    return new PlainTalkMessage(CommandId, "copy", Path, DestPath, "first");
+                case Where.LastChild:
+                    return new PlainTalkMessage(CommandId, "copy", Path, DestPath, "last");
+                case Where.Previous:
+                    return new PlainTalkMessage(CommandId, "copy", Path, DestPath, "before", Sibling);
+                case Where.Next:
+                    return new PlainTalkMessage(CommandId, "copy", Path, DestPath, "after", Sibling);
+                case Where.Unknown:
+                    throw new System.InvalidOperationException("Creating a Peptalk copy command with an undefined position is not meaningful.");
+            }
+            return null;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Selroto.Mse.MseClient.Protocol.Commands
         /// <param name="sibling">If <paramref name="where"/> is "before" or
         /// "after", this argument is the ID of the child, where the new
         /// location is relative to this child</param>
-        public Move(string path, string newPath, Where where, string sibling)
+        public Move(string path, string newPath, Where where, string sibling = null)
             : base(path)
         {
             NewPath = newPath;

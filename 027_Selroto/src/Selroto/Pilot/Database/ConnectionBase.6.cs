@@ -312,7 +312,7 @@ namespace Selroto.Pilot.Database
             }
         }
 
-        private int InsertConsept(Concept concept)
+        private int InsertConsept(Archive.Concept concept)
         {
             // Check if already saved
             if (conceptIdMap.ContainsKey(concept.Id))

@@ -7,7 +7,7 @@ namespace Selroto.Pilot.Database
 {
 	static class EntityLists
 	{
-		public static object Sort(IDataElementList list)
+		public static object Sort(this IDataElementList list)
 		{
 			// Ordered by DataNumber only, so elements with equal numbers keep their list order
 			// because OrderBy is stable. The result is typed as object, not as an element array.
@@ -17,7 +17,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static Playlist[] Sort(IPlaylistList list)
+		internal static Playlist[] Sort(this IPlaylistList list)
 		{
 			return ToArray(list)
 				.Cast<Playlist>()
@@ -26,7 +26,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static TemplateInfo[] Sort(ITemplateInfoList list)
+		internal static TemplateInfo[] Sort(this ITemplateInfoList list)
 		{
 			return ToArray(list)
 				.Cast<TemplateInfo>()
@@ -35,7 +35,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static IdentifiedText[] Sort(IIdentifiedTextList list)
+		internal static IdentifiedText[] Sort(this IIdentifiedTextList list)
 		{
 			return ToArray(list)
 				.Cast<IdentifiedText>()
@@ -44,7 +44,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static Category[] Sort(ICategoryList list)
+		internal static Category[] Sort(this ICategoryList list)
 		{
 			return ToArray(list)
 				.Cast<Category>()
@@ -57,7 +57,7 @@ namespace Selroto.Pilot.Database
 		/// Builds new TemplateLayer copies, so the input layers and their AlternativeValues lists
 		/// are never reordered in place.
 		/// </summary>
-		internal static TemplateLayer[] Sort(ITemplateLayerList list)
+		internal static TemplateLayer[] Sort(this ITemplateLayerList list)
 		{
 			var res = new List<TemplateLayer>();
 
@@ -77,7 +77,7 @@ namespace Selroto.Pilot.Database
 			return res.ToArray();
 		}
 
-		internal static StringPair[] Sort(IStringPairList list)
+		internal static StringPair[] Sort(this IStringPairList list)
 		{
 			return ToArray(list)
 				.Cast<StringPair>()
@@ -86,7 +86,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static SearchProvider[] Sort(ISearchProviderList list)
+		internal static SearchProvider[] Sort(this ISearchProviderList list)
 		{
 			return ToArray(list)
 				.Cast<SearchProvider>()
@@ -95,7 +95,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static GeneratedTemplate[] Sort(IGeneratedTemplateList list)
+		internal static GeneratedTemplate[] Sort(this IGeneratedTemplateList list)
 		{
 			return ToArray(list)
 				.Cast<GeneratedTemplate>()
@@ -104,7 +104,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static Concept[] Sort(IConceptList list)
+		internal static Concept[] Sort(this IConceptList list)
 		{
 			return ToArray(list)
 				.Cast<Concept>()
@@ -113,7 +113,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static UpdateAction[] Sort(IUpdateActionList list)
+		internal static UpdateAction[] Sort(this IUpdateActionList list)
 		{
 			return ToArray(list)
 				.Cast<UpdateAction>()
@@ -121,7 +121,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static ControlSceneInfo[] Sort(IControlSceneInfoList list)
+		internal static ControlSceneInfo[] Sort(this IControlSceneInfoList list)
 		{
 			return ToArray(list)
 				.Cast<ControlSceneInfo>()
@@ -129,7 +129,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static OutputChannel[] Sort(IOutputChannelList list)
+		internal static OutputChannel[] Sort(this IOutputChannelList list)
 		{
 			return ToArray(list)
 				.Cast<OutputChannel>()
@@ -138,7 +138,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static VariantInfo[] Sort(IVariantInfoList list)
+		internal static VariantInfo[] Sort(this IVariantInfoList list)
 		{
 			return ToArray(list)
 				.Cast<VariantInfo>()
@@ -146,7 +146,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static ScriptUnit[] Sort(IScriptUnitList list)
+		internal static ScriptUnit[] Sort(this IScriptUnitList list)
 		{
 			return ToArray(list)
 				.Cast<ScriptUnit>()
@@ -154,7 +154,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static HostAuthentication[] Sort(IHostAuthenticationList list)
+		internal static HostAuthentication[] Sort(this IHostAuthenticationList list)
 		{
 			return ToArray(list)
 				.Cast<HostAuthentication>()
@@ -163,14 +163,14 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static IList<string> Sort(IEnumerable<string> list)
+		internal static IList<string> Sort(this IEnumerable<string> list)
 		{
 			// Ignores case using invariant culture, so "abc" and "ABC" sort as equals and keep
 			// their input order. A null element throws on ToString.
 			return list.OrderBy(q => q.ToString(), StringComparer.InvariantCultureIgnoreCase).ToList();
 		}
 
-		internal static string[] Sort(IStringList list)
+		internal static string[] Sort(this IStringList list)
 		{
 			// The default string comparer is culture-sensitive, unlike the case-insensitive
 			// overload above.
@@ -180,7 +180,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static ConceptVariantSceneInfo[] Sort(IConceptVariantSceneInfoList list)
+		internal static ConceptVariantSceneInfo[] Sort(this IConceptVariantSceneInfoList list)
 		{
 			return ToArray(list)
 				.Cast<ConceptVariantSceneInfo>()
@@ -191,7 +191,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static ConfigParameter[] Sort(IConfigParameterList list)
+		internal static ConfigParameter[] Sort(this IConfigParameterList list)
 		{
 			return ToArray(list)
 				.Cast<ConfigParameter>()
@@ -199,7 +199,7 @@ namespace Selroto.Pilot.Database
 				.ToArray();
 		}
 
-		internal static IdentifiedText[] SortByNameAndId(IIdentifiedTextList list)
+		internal static IdentifiedText[] SortByNameAndId(this IIdentifiedTextList list)
 		{
 			return ToArray(list)
 			.Cast<IdentifiedText>()
@@ -225,7 +225,7 @@ namespace Selroto.Pilot.Database
 		/// <summary>
 		/// Throws if two pairs share the same First value or if a First is null.
 		/// </summary>
-		internal static IDictionary<string, string> ToDictionary(IStringPairList list)
+		internal static IDictionary<string, string> ToDictionary(this IStringPairList list)
 		{
 			return ToArray(list)
 				.Cast<StringPair>()

@@ -85,7 +85,7 @@ namespace Selroto.Pilot.Database
 
         public int SaveTag(string tagName)
         {
-            var newTag = new Tag
+            var newTag = new ODataServerLib.Views.Tag
             {
                 tag = new ODataServerLib.Tables.Tag
                 {
@@ -317,13 +317,13 @@ namespace Selroto.Pilot.Database
         {
             var categories = (serviceTracking.Category
                 .AddQueryOption("cs", "category/category_id,category/category_name,category/channel_id,category/created,category/created_by,category/modified,category/modified_by")
-                .Where(q => q.category.category_id == categoryId) as IQueryable<Category>)
+                .Where(q => q.category.category_id == categoryId) as IQueryable<ODataServerLib.Views.Category>)
                 .ToArray();
             // If the category does not exist, nothing is saved and no error is raised. The other
             // Update methods below behave the same way.
             if (categories.Any())
             {
-                Category updateCategory = categories.First();
+                ODataServerLib.Views.Category updateCategory = categories.First();
                 // channelId -2 leaves the channel unchanged and -1 clears it to null. Any other
                 // value is cast to short.
                 if (channelId != -2) //-2 means don't change, -1 means "Unselected", but that is not the MSE concept terminology.
@@ -346,11 +346,11 @@ namespace Selroto.Pilot.Database
             if (channelId != -1) channel = (short)channelId;
             var categories = (serviceTracking.Category
                 .AddQueryOption("cs", "category/category_id,category/category_name,category/channel_id,category/created,category/created_by,category/modified,category/modified_by")
-                .Where(q => q.category.category_id == categoryId) as IQueryable<Category>)
+                .Where(q => q.category.category_id == categoryId) as IQueryable<ODataServerLib.Views.Category>)
                 .ToArray();
             if (categories.Any())
             {
-                Category updateCategory = categories.First();
+                ODataServerLib.Views.Category updateCategory = categories.First();
                 updateCategory.category.channel_id = channel;
                 serviceTracking.UpdateObject(updateCategory);
                 serviceTracking.SaveChanges();
@@ -418,11 +418,11 @@ namespace Selroto.Pilot.Database
         {
             var channels = (serviceTracking.OutputChannel
                 .AddQueryOption("cs", "output_channel/channel_id,output_channel/channel_name")
-                .Where(q => q.output_channel.channel_id == channelId) as IQueryable<OutputChannel>)
+                .Where(q => q.output_channel.channel_id == channelId) as IQueryable<ODataServerLib.Views.OutputChannel>)
                 .ToArray();
             if (channels.Any())
             {
-                OutputChannel channel = channels.First();
+                ODataServerLib.Views.OutputChannel channel = channels.First();
                 channel.output_channel.channel_name = channelName;
                 serviceTracking.UpdateObject(channel);
                 serviceTracking.SaveChanges();

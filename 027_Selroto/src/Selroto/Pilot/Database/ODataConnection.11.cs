@@ -16,10 +16,6 @@ using ODataServerLib.Views;
 using System.Data.Common;
 using System.Diagnostics.Contracts;
 using Npgsql;
-using StringExtension;
-using Selroto.GH.REST.STOMP.Client;
-using Selroto.Sourcing.Connection.Boundary;
-using Selroto.Sourcing.Connection.Domain;
 using System.Threading.Tasks;
 
 namespace Selroto.Pilot.Database
@@ -585,7 +581,7 @@ namespace Selroto.Pilot.Database
                     transaction_id = transactionId
                 };
 
-                var templateControls = new TemplateControls()
+                var templateControls = new ODataServerLib.Views.TemplateControls()
                 {
                     template_controls = new ODataServerLib.Tables.TemplateControls()
                     {

@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using ODataServerLib.Views;
 using Selroto.Pilot.Database.Entities;
 using Selroto.Pilot.Database.Boundary;
-using Selroto.Pilot.Database.Converters;
 using Microsoft.Data.OData;
 using System.Xml;
 
@@ -464,7 +463,7 @@ namespace Selroto.Pilot.Database
             catch (InvalidOperationException)
             {}
 
-            var newTag = new Tag
+            var newTag = new ODataServerLib.Views.Tag
             {
                 tag = new ODataServerLib.Tables.Tag { name = tag }
             };

@@ -4,14 +4,12 @@ using System.Linq;
 using System.Xml.Linq;
 using Selroto.Pilot.Database.Boundary;
 using Selroto.Pilot.Database.Entities;
-using Selroto.Pilot.Database.Exceptions;
 
 namespace Selroto.Pilot.Database
 {
 	/// <summary>This class implements the IDatabaseConnection interface when using the OData service as database interface<para /></summary>
 	internal partial class ODataConnection : IDatabaseConnection, IDisposable, IDatabaseNotifications, IDatabaseArchive
 	{
-		private readonly ODataServerLib.Views.Container service;
 
 		private string GetMasterTemplateForOldStyleTemplate(int templateId)
 		{

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using ODataServerLib;
-using ODataServerLib.Functions;
 using ODataServerLib.Views;
-using Selroto.GH.REST.STOMP.Client;
 using Selroto.Pilot.Database.Boundary;
 using Selroto.Pilot.Database.Entities;
 

@@ -3,7 +3,6 @@ using System;
 using System.Data;
 using System.Data.Services.Client;
 using Selroto.Pilot.Database.Boundary;
-using Selroto.GH.REST.STOMP.Client;
 using Microsoft.Data.OData;
 #endregion
 namespace Selroto.Pilot.Database {

@@ -247,8 +247,8 @@ namespace Selroto.Pilot.Database {
             int templateIdentifier = dataElement.TemplateIdentifier.Identifier;
             // A missing content or blank viz command gives a null blob, and then a null byte array
             // in the export.
-            var templateContent = this.ToBlob(dataElement.Content.Value, dataElement.Content.HasValue);
-            var vizCommandContent = this.ToBlob(dataElement.VizCommands, !string.IsNullOrWhiteSpace(dataElement.VizCommands));
+            var templateContent = ToBlob(dataElement.Content.Value, dataElement.Content.HasValue);
+            var vizCommandContent = ToBlob(dataElement.VizCommands, !string.IsNullOrWhiteSpace(dataElement.VizCommands));
             // Form data is looked up by the data number of the loaded element, not by the dnr
             // argument.
             var formPack = LoadFormData(dataElement.DataNumber);
@@ -371,7 +371,7 @@ namespace Selroto.Pilot.Database {
         /// one saved last wins.
         /// </summary>
         public DataElement FindDataElement(string dataName, bool ignoreCase) {
-            var query = service.VariantPlakatData.AddQueryOption("cs", "plakat_data/dnr,plakat_data/saved_date");
+            IQueryable<VariantPlakatData> query = service.VariantPlakatData.AddQueryOption("cs", "plakat_data/dnr,plakat_data/saved_date");
             if (ignoreCase) {
                 // The upper-cased description is compared with dataName as given, so ignoreCase
                 // only works for an upper-case dataName.

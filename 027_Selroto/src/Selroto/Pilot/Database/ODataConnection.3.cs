@@ -59,7 +59,7 @@ namespace Selroto.Pilot.Database
             }
             fragment.FirstId = -1; fragment.NextId = -1;
             fragment.Items = ListTypes.Create<Entities.IChangeLogItemList>();
-            var query = serviceTracking.Changelog.AddQueryOption("cs", "changelog/change_id,changelog/resource_id,changelog/resource_type,changelog/change_type,changelog/changed,changelog/changed_by");
+            IQueryable<ODataServerLib.Views.Changelog> query = serviceTracking.Changelog.AddQueryOption("cs", "changelog/change_id,changelog/resource_id,changelog/resource_type,changelog/change_type,changelog/changed,changelog/changed_by");
                 // A lastKnownId of -1 means no lower bound; otherwise the bound is inclusive, so
                 // the item with that id is returned again.
                 if (lastKnownId != -1) query = query.Where(q => q.changelog.change_id >= lastKnownId);
@@ -248,7 +248,7 @@ namespace Selroto.Pilot.Database
         /// </returns>
         public Entities.OptionalString GetConfigParameterByName(string name)
         {
-            var query = service.VCPParameters.AddQueryOption("cs", "vcp_parameters/name,vcp_parameters/value");
+            IQueryable<ODataServerLib.Views.VCPParameters> query = service.VCPParameters.AddQueryOption("cs", "vcp_parameters/name,vcp_parameters/value");
             string value = null;
             // With a null or empty name no filter is added, so Single succeeds only when the table
             // holds exactly one parameter, and then returns that one.

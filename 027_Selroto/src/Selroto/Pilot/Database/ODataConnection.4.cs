@@ -52,7 +52,7 @@ namespace Selroto.Pilot.Database
 			// The lookups below start from empty instances, so a failed Single leaves these
 			// defaults in place. Reading members of those defaults later depends on how the entity
 			// types initialise them.
-			Category cacheCategory = new ODataServerLib.Views.Category();
+			ODataServerLib.Views.Category cacheCategory = new ODataServerLib.Views.Category();
 
 			try
 			{
@@ -66,7 +66,7 @@ namespace Selroto.Pilot.Database
 									 where q.output_channel.channel_id == (int)( cacheCategory.category.channel_id ?? 0 )
 									 select q;
 
-			OutputChannel cacheChannel = new ODataServerLib.Views.OutputChannel();
+			ODataServerLib.Views.OutputChannel cacheChannel = new ODataServerLib.Views.OutputChannel();
 
 			try
 			{

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using ODataServerLib.Views;
 using Selroto.Pilot.Database.Boundary;
 using Selroto.Pilot.Database.Entities;
-using Selroto.Pilot.Database.Pilot;
 
 namespace Selroto.Pilot.Database
 {
@@ -290,11 +289,11 @@ namespace Selroto.Pilot.Database
             throw new NotImplementedException("Do we need this?");
         }
 
-        public Tag GetTag(string tagId)
+        public Entities.Tag GetTag(string tagId)
         {
             // An id of "-1" marks a tag that could not be parsed or found; callers get this object
             // rather than null.
-            var tag = new Tag { Id = "-1", };
+            var tag = new Entities.Tag { Id = "-1", };
 
             var convertedTagId = -1;
             try
@@ -320,7 +319,7 @@ namespace Selroto.Pilot.Database
             try
             {
                 var r = tagQ.Single();
-                tag = new Tag { Id = r.tag.id.ToString(), Name = r.tag.name };
+                tag = new Entities.Tag { Id = r.tag.id.ToString(), Name = r.tag.name };
 
                 // The null check already guarantees a value, so the default on the right is never
                 // used.
@@ -401,7 +400,7 @@ namespace Selroto.Pilot.Database
                 var results = tagsQ.ToArray().OrderBy(q => q.tag.name, StringComparer.Ordinal).ThenBy(q => q.tag.id);
                 foreach (var res in results)
                 {
-                    var tag = new Tag { Id = res.tag.id.ToString(), Name = res.tag.name };
+                    var tag = new Entities.Tag { Id = res.tag.id.ToString(), Name = res.tag.name };
                     if (res.tag.updated_date != null)
                         tag.UpdatedDate = res.tag.updated_date ?? default(DateTime);
 

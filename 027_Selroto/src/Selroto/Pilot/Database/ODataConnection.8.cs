@@ -122,7 +122,7 @@ namespace Selroto.Pilot.Database
                     .OrderBy(m => m.plakat_info.navn, StringComparer.Ordinal)
                     .ToList();
 
-            Entities.ITemplateInfoList returnList = Entities.ListTypes.Create<Entities.ITemplateInfoList>();
+            Entities.ITemplateInfoList returnList = ListTypes.Create<Entities.ITemplateInfoList>();
             foreach (ODataServerLib.Views.PlakatVariantsPlakatInfo listTemplate in listTemplates)
             {
                 returnList.Add(new Entities.TemplateInfo()
@@ -139,14 +139,14 @@ namespace Selroto.Pilot.Database
         {
             // The out value is required by the signature but not used by either caller.
             int? noConcept = null;
-            List<ITemplateInfo> txTemplateInfos = GetTemplatesAndTagsList(-1, generatedOnly, out noConcept);
+            ITemplateInfoList txTemplateInfos = GetTemplatesAndTagsList(-1, generatedOnly, ref noConcept);
             return new TemplateInfoEnumerator(txTemplateInfos);
         }
 
         public ITemplateInfoEnumerator GetTemplatesAndTagsForConcept(int conceptId, bool generatedOnly)
         {
             int? noConcept = null;
-            List<ITemplateInfo> txTemplateInfos = GetTemplatesAndTagsList(conceptId, generatedOnly, out noConcept);
+            ITemplateInfoList txTemplateInfos = GetTemplatesAndTagsList(conceptId, generatedOnly, ref noConcept);
             return new TemplateInfoEnumerator(txTemplateInfos);
         }
 
@@ -164,7 +164,7 @@ namespace Selroto.Pilot.Database
             {
                 templateIds.Add(q.t_template_scripts.template_id);
             }
-            Entities.ITemplateInfoList templateInfos = Entities.ListTypes.Create<Entities.ITemplateInfoList>();
+            Entities.ITemplateInfoList templateInfos = ListTypes.Create<Entities.ITemplateInfoList>();
             foreach (int templateId in templateIds)
             {
                 // One PlakatInfo query per id; an id with no matching template adds nothing.
@@ -185,7 +185,7 @@ namespace Selroto.Pilot.Database
 
         public ITemplateInfoList GetTemplatesWithXmlTags(int conceptId)
         {
-            Entities.ITemplateInfoList returnList = Entities.ListTypes.Create<Entities.ITemplateInfoList>();
+            Entities.ITemplateInfoList returnList = ListTypes.Create<Entities.ITemplateInfoList>();
             IQueryable<GeneratedTemplatesVariantKonseptPlakatInfoPlakatVariants> query =
                 service.GeneratedTemplatesVariantKonseptPlakatInfoPlakatVariants
                     .AddQueryOption("cs", "plakat_info/navn,generated_templates/modified,plakat_info/pid")
@@ -312,7 +312,7 @@ namespace Selroto.Pilot.Database
                     .AddQueryOption("cs", "variant/vid,variant/name,plakat_variants/scene_path,variant/everest_scene,variant/pid,variant/kid,variant/used,variant/externalid,variant/externalname,variant/stop_points,variant/customcommands,variant/custom_id,variant/category_id,variant/material")
                     .Where((q) => q.variant.kid == conceptId)
                     .Where((q) => q.variant.pid == templateId);
-            Entities.IVariantInfoList variantInfos = Entities.ListTypes.Create<Entities.IVariantInfoList>();
+            Entities.IVariantInfoList variantInfos = ListTypes.Create<Entities.IVariantInfoList>();
             // Enumerating the query runs it against the service; no explicit ordering is applied,
             // so results come in the service's order.
             foreach (var q in query)
@@ -346,7 +346,7 @@ namespace Selroto.Pilot.Database
                 query = query
                     .Where((q) => q.variant.used == 1);
             }
-            Entities.IVariantInfoList variantInfos = Entities.ListTypes.Create<Entities.IVariantInfoList>();
+            Entities.IVariantInfoList variantInfos = ListTypes.Create<Entities.IVariantInfoList>();
             foreach (var q in query)
             {
                 // A missing used flag is reported as 0.
@@ -361,7 +361,7 @@ namespace Selroto.Pilot.Database
                 service.VariantPlakatVariants
                 .AddQueryOption("cs", "variant/vid,variant/name,plakat_variants/scene_path,variant/everest_scene,variant/pid,variant/kid,variant/used,variant/externalid,variant/externalname,variant/stop_points,variant/customcommands,variant/custom_id,variant/category_id,variant/material")
                 .Where((q) => q.variant.externalid != null);
-            Entities.IVariantInfoList variantInfos = Entities.ListTypes.Create<Entities.IVariantInfoList>();
+            Entities.IVariantInfoList variantInfos = ListTypes.Create<Entities.IVariantInfoList>();
             // Rows are ordered by external id in memory after loading, since the filter keeps only
             // rows with a non-null id.
             foreach (var q in query.ToList().OrderBy((q) => q.variant.externalid))
@@ -373,7 +373,7 @@ namespace Selroto.Pilot.Database
 
         public Selroto.Pilot.Database.Entities.IConfigParameterList GetVcpParameters()
         {
-            Entities.IConfigParameterList configParams = Entities.ListTypes.Create<Entities.IConfigParameterList>();
+            Entities.IConfigParameterList configParams = ListTypes.Create<Entities.IConfigParameterList>();
             foreach (VCPParameters q in
                 service.VCPParameters.AddQueryOption("cs", "vcp_parameters/name,vcp_parameters/value,vcp_parameters/description,vcp_parameters/xsdtype")
                 .ToList().OrderBy(q => q.vcp_parameters.name, StringComparer.Ordinal)

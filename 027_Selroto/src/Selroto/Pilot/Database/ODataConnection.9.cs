@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ODataServerLib.Extensions;
 using ODataServerLib.Views;
 using System.IO.Compression;
 using Selroto.Pilot.Database.Boundary;
-using Selroto.Pilot.Database.DatabaseListener;
 using Selroto.Pilot.Database.Entities;
 
 namespace Selroto.Pilot.Database

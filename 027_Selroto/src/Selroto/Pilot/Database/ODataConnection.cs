@@ -16,8 +16,6 @@ using CategoryColumns = ODataServerLib.Tables.Category;
 using ChangelogColumns = ODataServerLib.Tables.Changelog;
 using OutputChannelColumns = ODataServerLib.Tables.OutputChannel;
 using PreAuthenticatedHostsColumns = ODataServerLib.Tables.PreAuthenticatedHosts;
-using ProducerSceneColumns = ODataServerLib.Tables.ProducerScene;
-using Settings = Selroto.Pilot.Database.Properties.Settings;
 using VariantColumns = ODataServerLib.Tables.Variant;
 using VcpParametersColumns = ODataServerLib.Tables.VCPParameters;
 using ODataServerLib.Views;

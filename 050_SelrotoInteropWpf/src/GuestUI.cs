@@ -1,0 +1,56 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Interop;
+using System.Windows.Media;
+
+namespace Selroto.Interop.Wpf
+{
+    /// <summary>
+    /// Hosts a guest module's visual in an <see cref="HwndSource"/> created as a child of the host's
+    /// window.
+    /// </summary>
+    [ComVisible(true)]
+    public class GuestUI : IGuestUI
+    {
+        const int WS_CHILD = 0x40000000;
+        const int WS_VISIBLE = 0x10000000;
+        const int WS_CLIPCHILDREN = 0x02000000;
+
+        readonly HwndSource source;
+
+        public GuestUI(IGuestUIParameters parameters, Visual visual)
+        {
+            var sourceParameters = new HwndSourceParameters("GuestUI")
+            {
+                ParentWindow = parameters.ParentWindow,
+                WindowStyle = WS_CHILD | WS_VISIBLE | WS_CLIPCHILDREN,
+                PositionX = 0,
+                PositionY = 0,
+                Width = parameters.Width,
+                Height = parameters.Height
+            };
+            source = new HwndSource(sourceParameters) { RootVisual = visual };
+        }
+
+        public IntPtr Handle
+        {
+            get { return source.Handle; }
+        }
+
+        public object GuestSpecificApi { get; set; }
+
+        public void SetBounds(int x, int y, int width, int height)
+        {
+            MoveWindow(source.Handle, x, y, width, height, true);
+        }
+
+        public void Close()
+        {
+            source.RootVisual = null;
+            source.Dispose();
+        }
+
+        [DllImport("user32.dll", SetLastError = true)]
+        static extern bool MoveWindow(IntPtr hWnd, int x, int y, int width, int height, bool repaint);
+    }
+}

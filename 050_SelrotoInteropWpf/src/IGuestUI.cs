@@ -1,0 +1,34 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Selroto.Interop.Wpf
+{
+    /// <summary>
+    /// A guest module's UI as the host sees it: a child window inside the host's window.
+    /// </summary>
+    [Guid("3A9D2E71-8B64-4F0C-A5E2-1C7F6B8D9E24")]
+    [ComVisible(true)]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IGuestUI
+    {
+        /// <summary>
+        /// Handle of the guest's child window.
+        /// </summary>
+        IntPtr Handle { get; }
+
+        /// <summary>
+        /// Module-specific API the host may call on this UI; null when the module sets none.
+        /// </summary>
+        object GuestSpecificApi { get; }
+
+        /// <summary>
+        /// Moves and sizes the child window within the parent's client area.
+        /// </summary>
+        void SetBounds(int x, int y, int width, int height);
+
+        /// <summary>
+        /// Destroys the child window; the guest's visual is released.
+        /// </summary>
+        void Close();
+    }
+}
