@@ -2,7 +2,7 @@
 
 using System;
 using Selroto.Browsing.Wpf.Interfaces;
-using Selroto.Browsing.Wpf.Extensions;
+using static Selroto.Browsing.Wpf.Extensions;
 using Selroto.Browsing.Wpf.ViewModels;
 using Selroto.Browsing.Feeds.Models;
 using Selroto.Browsing.Core.Interfaces;

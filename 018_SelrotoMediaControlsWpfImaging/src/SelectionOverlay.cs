@@ -59,7 +59,7 @@ namespace Selroto.Media.Controls.Wpf.Imaging
             DependencyProperty.Register(
             "CropRectangleBorderThickness",
             typeof(double),
-            typeof(ImageCropper),
+            typeof(SelectionOverlay),
             new UIPropertyMetadata(1.0));
 
         static SelectionOverlay()

@@ -37,6 +37,11 @@ namespace Selroto
 				GH_SQL_FILE,
 				GH_SQL_VOID,
 				GH_SQL_LAST,
+				// The names the importer uses, for the same codes
+				kGHSqlFieldSmallint = GH_SQL_SHORT,
+				kGHSqlFieldInteger = GH_SQL_LONG,
+				kGHSqlFieldDateTime = GH_SQL_TIME,
+				kGHSqlFieldBigint = GH_SQL_BIGINT,
 			}
 
 			public partial class GHSqlFieldBase : System.IDisposable
@@ -174,6 +179,10 @@ namespace Selroto
 			public class GHSqlRow : System.Collections.Generic.List<GHSqlField>
 			{
 				public CVDBRow.EState m_state;
+
+				public GHSqlRow()
+				{
+				}
 
 				/// <summary>
 				/// Each field is copied through its own copy constructor, so the new row shares no

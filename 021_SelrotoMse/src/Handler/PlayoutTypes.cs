@@ -11,6 +11,7 @@ namespace Selroto.Mse.Handler
         TimeMatch,
         TimeTrigger,
         Relative,
-        Normal
+        Normal,
+        Scheduled
     }
 }

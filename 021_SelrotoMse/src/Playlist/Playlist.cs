@@ -130,7 +130,7 @@ namespace Selroto.Mse.Playlist
 			profiles.PropertyChanged += ProfilesPropertyChanged;
 
 			vdcpTargetMonitor = new VdcpTargetMonitor(profiles.Handlers);
-			vdcpTargetMonitor.TargetedCollectionStoragePaths.CollectionChanged += OnVdcpTargetsChanged;
+			((INotifyCollectionChanged)vdcpTargetMonitor.TargetedCollectionStoragePaths).CollectionChanged += OnVdcpTargetsChanged;
 			readOnlyTargetingVdcpHandlers = new ReadOnlyObservableCollection<VdcpHandler>(targetingVdcpHandlers);
 
 			Filters = new SortedObservableCollection<IPlaylistFilter>(new SortingCriteria<IPlaylistFilter>(SortOrder.Ascending, filterPriorityComparison));
@@ -1251,7 +1251,7 @@ namespace Selroto.Mse.Playlist
 
 		public PlaylistEntry GetEntry(string fullPath)
 		{
-			var entry = InvisibleRoot;
+			PlaylistEntry entry = InvisibleRoot;
 
 			try
 			{

@@ -1760,7 +1760,7 @@ namespace Selroto.Mse.Playlist
             return GetNextTreeNode(wrap, false, false);
         }
 
-        public ITreeNode GetNextTreeNode(bool wrap, bool treatRunnableGroupsAsElements, bool allowHidden)
+        public ITreeNode GetNextTreeNode(bool wrap, bool treatRunnableGroupsAsElements, bool allowHidden = false)
         {
             var next = InternalGetNextTreeNode(wrap, treatRunnableGroupsAsElements);
             // Hidden nodes are skipped. Reaching this entry again after a full wrap ends the
@@ -1781,7 +1781,7 @@ namespace Selroto.Mse.Playlist
             return GetPreviousTreeNode(wrap, false, false);
         }
 
-        public ITreeNode GetPreviousTreeNode(bool wrap, bool treatRunnableGroupsAsElements, bool allowHidden)
+        public ITreeNode GetPreviousTreeNode(bool wrap, bool treatRunnableGroupsAsElements, bool allowHidden = false)
         {
             var prev = InternalGetPreviousTreeNode(wrap, treatRunnableGroupsAsElements);
             // The same guard as the forward search, for the backward direction.
@@ -2679,7 +2679,7 @@ namespace Selroto.Mse.Playlist
                 {
                     return Parent.BeginTime;
                 }
-                return (parentBeginTimeCode + timeCode).GetTimeOfDay().ToString();
+                return TimeCode.GetTimeOfDay(parentBeginTimeCode + timeCode).ToString();
             }
 
             DateTime targetDateTime;

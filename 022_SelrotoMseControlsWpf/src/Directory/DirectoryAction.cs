@@ -1,5 +1,3 @@
-using Selroto.Controls.Wpf.Services;
-using Selroto.Utilities.Helpers;
 
 namespace Selroto.Mse.Controls.Wpf.Directory
 {

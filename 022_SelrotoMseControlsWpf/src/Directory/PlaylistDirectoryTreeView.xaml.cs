@@ -11,7 +11,6 @@ using Selroto.Mse.Directory;
 using Selroto.Collections;
 using Selroto.Collections.Trees;
 using System.Windows.Controls.Primitives;
-using Selroto.IO;
 using System.IO;
 using Selroto.Utilities.DragDrop;
 using Selroto.Utilities.Wpf;

@@ -110,11 +110,11 @@ namespace Selroto.Mse.Controls.Wpf.Profile
             DataContext = channelStatusViewModel;
             if (ChannelStatusViewModelChanged != null)
             {
-                ChannelStatusViewModelChanged(channelStatusViewModel, EventArgs.Empty);
+                ChannelStatusViewModelChanged(channelStatusViewModel, System.EventArgs.Empty);
             }
             // Re-filters both channel lists right away, because a newly bound source may hold
             // channels the filters have not seen yet.
-            RefreshFilters(this, EventArgs.Empty);
+            RefreshFilters(this, System.EventArgs.Empty);
             AppLog.Info("ChannelStatusView.SetViewModel done");
         }
 
@@ -130,7 +130,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile
         /// Either view source may be missing or not yet have a view, so each one is checked before
         /// it is refreshed.
         /// </summary>
-        private void RefreshFilters(object sender, EventArgs e)
+        private void RefreshFilters(object sender, System.EventArgs e)
         {
             var view = Resources["VizViewSource"] as CollectionViewSource;
             if (view != null && view.View != null)
@@ -214,7 +214,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile
         /// When the Viz popup closes, memory usage is cleared on every output of the selected
         /// channel; with nothing selected nothing happens.
         /// </summary>
-        private void PopupVizClosed(object sender, EventArgs e)
+        private void PopupVizClosed(object sender, System.EventArgs e)
         {
             var channel = VizListBox.SelectedItem as ChannelViewModel;
             if (channel == null)

@@ -27,7 +27,7 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 		private readonly VdcpTargetCandidateListViewModel targetCandidates;
 
 		private readonly Profiles profiles;
-		private readonly ReadOnlyObservableCollection<Profile.Profile> allProfilesReadOnly;
+		private readonly ReadOnlyObservableCollection<Selroto.Mse.Profile.Profile> allProfilesReadOnly;
 		private readonly ICollectionView allVdcpHandlersCollectionView;
 		private readonly PlaylistDirectory playlistDirectory;
 		private readonly ShowDirectory showDirectory;
@@ -67,7 +67,7 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 				this.profiles.Handlers.VdcpHandlers);
 
 			this.allVdcpHandlersCollectionView = CollectionViewSource.GetDefaultView(allVdcpHandlers);
-			this.allProfilesReadOnly = new ReadOnlyObservableCollection<Profile.Profile>(profiles.ProfilesList);
+			this.allProfilesReadOnly = new ReadOnlyObservableCollection<Selroto.Mse.Profile.Profile>(profiles.ProfilesList);
 			this.playlistDirectory = new PlaylistDirectory(mseConnection);
 			this.showDirectory = new ShowDirectory(mseConnection);
 
@@ -274,7 +274,7 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 			}
 		}
 
-		public ReadOnlyObservableCollection<Profile.Profile> ExistingProfiles
+		public ReadOnlyObservableCollection<Selroto.Mse.Profile.Profile> ExistingProfiles
 		{
 			get
 			{

@@ -24,10 +24,11 @@ namespace Selroto.FenleRio.Commands {
 		/// <param name="isImportableResponse">Example: C:/Users/Public/Documents/Viz Artist/Scenes/SceneA.viz_data{Style projects {SceneA}} C:/Users/Public/Documents/Viz Artist/Projects/ProjectB.viz_data{Base projects {ProjectB}} BASE_FONT{Anton} BASE_FONT{Arial} BASEFONT{ ... }</param>
 		/// <returns>Returns a string array with only Viz objects.</returns>
 		public static IEnumerable<string> ParseIsImportableResponse(string isImportableResponse) {
-			// The objects sit in the inner braces ("{Style projects {SceneA}}" gives "SceneA");
-			// descriptions stay outside them, and font entries have no inner braces, so only Viz
-			// objects are returned.
-			return BracketParser.GetTokens(isImportableResponse, '{', '}', true, 1).Select(match => match.Trim());
+			// The objects sit in the inner braces ("{Style projects {SceneA}}" gives "SceneA"), several
+			// split by spaces as the import command joins them; descriptions stay outside them, and
+			// font entries have no inner braces, so only Viz objects are returned.
+			return BracketParser.GetTokens(isImportableResponse, '{', '}', true, 1)
+				.SelectMany(match => match.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 		}
 	}
 }

@@ -90,7 +90,8 @@ namespace Selroto.Tests.FenleRio
       Assert.Equal(new object[] { true, 1920, 1080, 25.0, 1.777 }, new object[] { mode.IsUserDefined, mode.Width, mode.Height, mode.FieldRate, mode.AspectRatio });
       Assert.True(Within(commander.GetVideoMode()).IsUserDefined);
       Within(commander.SetAspect(1.5, true));
-      Assert.Throws<ArgumentException>(() => commander.SetAspect(double.NaN));
+      Action nan = () => commander.SetAspect(double.NaN);
+      Assert.Throws<ArgumentException>(nan);
       Assert.Contains(engine.Received(), c => c.EndsWith(" MAIN*CONFIGURATION*VIDEO*ASPECT SET 1.5"));
     }
 
@@ -143,7 +144,7 @@ namespace Selroto.Tests.FenleRio
       var first = Within(commander.GetLicenseProductDaysRemaining());
       var states = new[] { first }.Concat(Enumerable.Range(0, 5).Select(i => Within(commander.GetLicenseFeatureDaysRemaining()))).ToArray();
       Assert.Equal(new[] { VizLicenseState.Permanent, VizLicenseState.Valid, VizLicenseState.Expired, VizLicenseState.Invalid, VizLicenseState.Expired, VizLicenseState.Unknown },
-        states.Select(s => s.State));
+        states.Select(s => s.State).ToArray());
       Assert.Equal("30 days remaining.", states[1].ToString());
     }
 
@@ -187,7 +188,8 @@ namespace Selroto.Tests.FenleRio
       Assert.Equal(new byte[] { 255, 0, 0, 0, 0, 255 }, icon.Data);
       Assert.True(Within(commander.GetIcon("GEOM*none")).Failed);
       Assert.Contains("peak_get_icon GEOM*ball", engine.Received());
-      Assert.Throws<ArgumentOutOfRangeException>(() => commander.GetIcon(""));
+      Action noPath = () => commander.GetIcon("");
+      Assert.Throws<ArgumentOutOfRangeException>(noPath);
     }
 
     [Fact]

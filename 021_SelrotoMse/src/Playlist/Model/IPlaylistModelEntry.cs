@@ -64,6 +64,7 @@ namespace Selroto.Mse.Playlist.Model
         /// Lets callers check a schedule command before issuing it to this entry.
         /// </summary>
         bool SupportsScheduleCommand(string command);
+        void FirePropertyChanged(string propertyName);
     }
 
     /// <summary>

@@ -1,15 +1,11 @@
 using System.Windows;
 using Selroto.Collections;
-using Selroto.Controls.Wpf.Progress;
 using Selroto.Mse.DragDrop;
 using Selroto.Mse.Handler;
 using Selroto.Mse.Handler.Clip;
 using Selroto.Mse.MseClient;
 using Selroto.Mse.Playlist.DragDrop;
-using Selroto.Utilities.Contracts;
 using Selroto.Utilities.DragDrop;
-using Selroto.Utilities.Helpers;
-using Selroto.Utilities.Progress;
 
 namespace Selroto.Mse.Controls.Wpf.Clip.ViewModels
 {

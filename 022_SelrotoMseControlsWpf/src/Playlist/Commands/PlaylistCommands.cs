@@ -27,9 +27,9 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Commands
             // Request and release are mutually exclusive on the MosMetaData.Active flag, so
             // exactly one of the two is enabled for a MOS rundown and neither for any other type.
             MosRequest = new RelayCommand(_ => vm.Playlist.MosRequest(),
-                _ => vm.Playlist.PlaylistType == PlaylistType.MOS && !vm.Playlist.MosMetaData.Active);
+                _ => vm.Playlist.PlaylistType == PlaylistType.Mos && !vm.Playlist.MosMetaData.Active);
             MosRelease = new RelayCommand(_ => vm.Playlist.MosRelease(),
-                _ => vm.Playlist.PlaylistType == PlaylistType.MOS && vm.Playlist.MosMetaData.Active);
+                _ => vm.Playlist.PlaylistType == PlaylistType.Mos && vm.Playlist.MosMetaData.Active);
             // Searching needs a non-empty string parameter and at least one element; a null or
             // non-string parameter becomes null through "as" and disables the command.
             FindNext =
@@ -38,12 +38,12 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Commands
             FindPrevious =
                 new RelayCommand(p => vm.Playlist.DoFindPrevious(p as string, true),
                     p => (vm.Playlist.Elements.Count > 0 && !string.IsNullOrEmpty(p as string)));
-            // Activation is refused once the profile status is INITIALIZED, while Deactivate
-            // accepts both INITIALIZED and ACTIVE.
-            Activate = new RelayCommand(ExecuteActivate, p => HasProfile() && vm.Playlist.PlaylistProfileStatus != PlaylistProfileStatus.INITIALIZED);
+            // Activation is refused once the playlist is active in the current profile, while Deactivate
+            // accepts active in the current or in another profile.
+            Activate = new RelayCommand(ExecuteActivate, p => HasProfile() && vm.Playlist.PlaylistProfileStatus != PlaylistProfileStatus.ActiveInCurrent);
             Deactivate = new RelayCommand(_ => vm.Playlist.Deactivate(),
-                    _ => (vm.Playlist.PlaylistProfileStatus == PlaylistProfileStatus.INITIALIZED
-                        || vm.Playlist.PlaylistProfileStatus == PlaylistProfileStatus.ACTIVE));
+                    _ => (vm.Playlist.PlaylistProfileStatus == PlaylistProfileStatus.ActiveInCurrent
+                        || vm.Playlist.PlaylistProfileStatus == PlaylistProfileStatus.ActiveInOther));
             Initialize = new RelayCommand(_ => vm.Playlist.Initialize(),
                 _ => NotLocal() && HasProfile() && !vm.Playlist.DisablePlayout);
             InitializeElement = new RelayCommand(_ => vm.Playlist.InitializeElement(GetSelectedEntry()),
@@ -58,13 +58,13 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Commands
                 _ => NotLocal() && HasProfile() && !vm.Playlist.DisablePlayout);
             // Fewer than two selected means zero or one; with none, GetSelectedEntry passes null
             // to CreateAndAddGroup.
-            AddGroup = new RelayCommand(_ => vm.Playlist.CreateAndAddGroup(GetSelectedEntry()),
+            AddGroup = new RelayCommand(_ => vm.Playlist.CreateAndAddGroup(GetSelectedEntry(), null, null, null, null),
                     _ => (!vm.Playlist.IsReadOnly && vm.Playlist.SelectedItems.Count < 2 && !IsInsideVideoCompositeGroup()));
-            AddRelativeGroup = new RelayCommand(_ => vm.Playlist.CreateAndAddGroup(GetSelectedEntry(), null, "Clip", "relative"),
+            AddRelativeGroup = new RelayCommand(_ => vm.Playlist.CreateAndAddGroup(GetSelectedEntry(), null, "Clip", "relative", null),
                     _ => (!vm.Playlist.IsReadOnly && vm.Playlist.SelectedItems.Count < 2 && !IsInsideVideoCompositeGroup()));
             // A show group gets a fresh braced GUID as its name, so each new group is distinct
             // from every earlier one.
-            AddShowGroup = new RelayCommand(_ => vm.Playlist.CreateAndAddGroup(GetSelectedEntry(), "{" + Guid.NewGuid().ToString() + "}", type: "group"),
+            AddShowGroup = new RelayCommand(_ => vm.Playlist.CreateAndAddGroup(GetSelectedEntry(), "{" + Guid.NewGuid().ToString() + "}", null, null, presentation: "group"),
                     _ => (!vm.Playlist.IsReadOnly && vm.Playlist.SelectedItems.Count < 2 && !IsInsideVideoCompositeGroup()));
             RemoveSelectedItems =
                 new RelayCommand(ExecuteRemoveSelectedItems, _ => CanExecuteRemove());

@@ -5,7 +5,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Commands
     /// <summary>
     /// Eventargs describing a profile command that has been executed.
     /// </summary>
-    public class ProfileCommandExecutedEventArgs : EventArgs
+    public class ProfileCommandExecutedEventArgs : System.EventArgs
     {
         private readonly ProfileCommandBase executedCommand;
         private readonly object parameter;

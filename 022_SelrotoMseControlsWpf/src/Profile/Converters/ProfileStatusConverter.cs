@@ -112,7 +112,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
             // values[0] must be the status; values[1] may be a Playlist or anything else.
             PlaylistProfileStatus? playlistProfileStatus = values[0] as PlaylistProfileStatus?;
             if (playlistProfileStatus == null) return null;
-            Playlist.Playlist playlist = values[1] as Playlist.Playlist;
+            Selroto.Mse.Playlist.Playlist playlist = values[1] as Selroto.Mse.Playlist.Playlist;
             if (targetType == typeof (string) && playlist != null)
             {
                 // Only ActiveInAnotherProfile gains the profile name; every other case defers to

@@ -241,7 +241,7 @@ namespace Selroto.Pilot.Database
 		public ITableInfoList GetTableInfoList() {
 			var result = ListTypes.Create<ITableInfoList>();
 			using (var cmd = CreateNamedCommand("GetListOfTables")) {
-				var dr = ExecuteReader(cmd);
+				using (var dr = ExecuteReader(cmd))
 				while (dr.Read()) {
 					result.Add(new TableInfo { Name = CastToString(dr["table_name"]) });
 				}
@@ -255,7 +255,7 @@ namespace Selroto.Pilot.Database
 				using (var cmd = CreateSqlCommand(String.Format("SELECT COUNT(*) COUNT FROM {0}", tableInfo.Name))) {
 					cmd.Parameters.AddWithValue("table", tableInfo.Name);
 
-					var dr = ExecuteReader(cmd);
+					using (var dr = ExecuteReader(cmd))
 					while (dr.Read()) {
 						// The column is aliased COUNT in the SQL and read here as "count"; if
 						// several rows came back, the last one would win.
@@ -555,7 +555,7 @@ namespace Selroto.Pilot.Database
 			var result = ListTypes.Create<IUpdateActionList>();
 			using (var query = CreateNamedCommand("GetTemplateUpdateScriptCommands")) {
 				query.Parameters.AddWithValue("@templateId", templateId);
-				var reader = ExecuteReader(query);
+				using (var reader = ExecuteReader(query))
 				while (reader.Read()) {
 					result.Add(new UpdateAction {
 						Command = CastToString(reader["COMMAND_NAME"]), 

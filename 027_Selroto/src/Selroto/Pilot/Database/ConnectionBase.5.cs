@@ -128,7 +128,7 @@ namespace Selroto.Pilot.Database
                 var parameters = command.Parameters;
                 parameters.AddWithValue("templateId", templateId);
                 parameters.AddWithValue("conceptId", conceptId);
-                var reader = ExecuteReader(command);
+                using (var reader = ExecuteReader(command))
                 while (reader.Read())
                 {
                     var item = new ControlSceneInfo();
@@ -485,7 +485,7 @@ namespace Selroto.Pilot.Database
         private List<ControlScene> ReadControlScenesFromCommand(DbCommand command)
         {
             var returnList = new List<ControlScene>();
-            var reader = ExecuteReader(command);
+            using (var reader = ExecuteReader(command))
             while (reader.Read())
             {
                 returnList.Add(new ControlScene
@@ -532,7 +532,7 @@ namespace Selroto.Pilot.Database
             using (var command = CreateNamedCommand("GetScriptUnitsUsedByTemplate"))
             {
                 command.Parameters.AddWithValue("@templateId", id);
-                var reader = ExecuteReader(command);
+                using (var reader = ExecuteReader(command))
                 while (reader.Read())
                 {
                     returnList.Add(new Archive.ScriptUnit

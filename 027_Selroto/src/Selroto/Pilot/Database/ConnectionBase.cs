@@ -596,9 +596,10 @@ namespace Selroto.Pilot.Database
           };
           list.Add(template);
         }
-        // Each thumbnail is fetched with its own query while the outer reader is still open.
-        // Elements are copied out, updated and stored back, which suggests GeneratedTemplate is a
-        // value type.
+        // Each thumbnail is fetched with its own query, after the outer reader is closed: a
+        // PostgreSQL connection runs one command at a time. Elements are copied out, updated and
+        // stored back, which suggests GeneratedTemplate is a value type.
+        reader.Close();
         if (fetchImages)
         {
           for (var i = 0; i < list.Count; i++)

@@ -22,7 +22,8 @@ namespace Selroto.Pilot.Database
             // NotImplementedException.
             if (collection.GetType() == typeof (NpgsqlParameterCollection))
             {
-                return ((NpgsqlParameterCollection)collection).AddWithValue(paramName, value);
+                // Callers pass null for a NULL value; Npgsql takes DBNull.Value for that.
+                return ((NpgsqlParameterCollection)collection).AddWithValue(paramName, value ?? DBNull.Value);
             }
             if (collection.GetType() == typeof(OracleParameterCollection))
             {

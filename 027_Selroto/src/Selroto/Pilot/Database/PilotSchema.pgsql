@@ -351,3 +351,19 @@ end;
 $$ language plpgsql;
 create trigger changelog_updated after insert on changelog
   for each statement execute function changelog_notify();
+
+-- A transition logic template is valid when each of its variants has control scenes.
+create function validate_tl_template(template integer) returns integer as $$
+declare
+  missing integer;
+begin
+  select count(*) into missing from variant v
+  where v.pid = template
+    and not exists (select 1 from variant_control_scenes s
+                    where s.template_id = v.pid and s.concept_id = v.kid and s.variant_id = v.vid);
+  if missing > 0 then
+    raise exception 'Transition logic template % has % variant(s) without control scenes', template, missing;
+  end if;
+  return 0;
+end;
+$$ language plpgsql;

@@ -1,20 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Npgsql;
 
 namespace Selroto.Pilot.Database
 {
     /// <summary>
-    /// PostgreSQL connection. Change notifications arrive through LISTEN/NOTIFY on the same
-    /// connection.
+    /// PostgreSQL connection. Change notifications arrive through LISTEN/NOTIFY on a connection of
+    /// their own.
     /// </summary>
     internal class PostgresqlConnection : ConnectionBase
     {
         NpgsqlCommand subscriptionCmd;
+        readonly string connectString;
+        NpgsqlConnection listenConnection;
+        Thread listenThread;
+        volatile bool listening;
 
         public PostgresqlConnection(string connectString)
         {
+            this.connectString = connectString;
             Connection = new NpgsqlConnection(connectString);
             
             try
@@ -38,27 +44,49 @@ namespace Selroto.Pilot.Database
         {
             // Stopping first prevents a second Notification handler on repeated calls.
             StopSubscribing();
-            var n = (NpgsqlConnection)Connection;
-            n.Notification += OnNotification;
+            // Npgsql raises Notification only while its connection reads, so a connection of its
+            // own waits for the notifications on a background thread.
+            listenConnection = new NpgsqlConnection(connectString);
+            listenConnection.Open();
+            listenConnection.Notification += OnNotification;
             // The channel name must match the one the database side uses in NOTIFY.
-            subscriptionCmd = new NpgsqlCommand("LISTEN changelog_updated;", n);
+            subscriptionCmd = new NpgsqlCommand("LISTEN changelog_updated;", listenConnection);
             subscriptionCmd.ExecuteNonQuery();
+            listening = true;
+            var connection = listenConnection;
+            listenThread = new Thread(() =>
+            {
+                while (listening)
+                {
+                    connection.Wait(100);
+                }
+            }) { IsBackground = true, Name = "PostgresqlConnection LISTEN" };
+            listenThread.Start();
         }
 
         /// <summary>
-        /// Unsubscribes from changes from the DB.
+        /// Unsubscribes from changes from the DB: the listening connection is closed.
         /// </summary>
         public override void StopSubscribing()
         {
-            // Removing a handler that was never attached does nothing. No UNLISTEN is sent, so the
-            // session stays subscribed.
-            var n = (NpgsqlConnection)Connection;
-            n.Notification -= OnNotification;
+            listening = false;
+            if (listenThread != null)
+            {
+                listenThread.Join();
+                listenThread = null;
+            }
 
             if (subscriptionCmd != null)
             {
                 subscriptionCmd.Dispose();
                 subscriptionCmd = null;
+            }
+
+            if (listenConnection != null)
+            {
+                listenConnection.Notification -= OnNotification;
+                listenConnection.Dispose();
+                listenConnection = null;
             }
         }
         #endregion

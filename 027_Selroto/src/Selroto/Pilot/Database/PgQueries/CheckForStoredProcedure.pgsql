@@ -1,0 +1,1 @@
+select count(*) from pg_proc where proname = lower(@name)

@@ -1,0 +1,1 @@
+select count(*) from konsept where upper(navn) = @conceptName

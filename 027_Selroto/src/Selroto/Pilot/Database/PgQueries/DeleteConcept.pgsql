@@ -1,0 +1,1 @@
+delete from konsept where kid = @conceptId

@@ -1,0 +1,1 @@
+delete from vcp_parameters where name = @name

@@ -1,0 +1,1 @@
+delete from generated_templates where gid = @templateId

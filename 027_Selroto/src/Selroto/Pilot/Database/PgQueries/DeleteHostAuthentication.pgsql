@@ -1,0 +1,1 @@
+delete from pre_authenticated_hosts where id = @id

@@ -1,0 +1,1 @@
+delete from t_mse_playlist_xml where sid = @playlistId

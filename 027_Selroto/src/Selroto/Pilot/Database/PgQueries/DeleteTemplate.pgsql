@@ -1,0 +1,1 @@
+delete from plakat_info where pid = @templateId

@@ -1,0 +1,1 @@
+delete from plakat_variants where kid = @conceptId and pid = @templateId

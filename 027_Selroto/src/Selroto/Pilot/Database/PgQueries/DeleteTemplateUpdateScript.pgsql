@@ -1,0 +1,1 @@
+delete from template_updatescript where template_id = @templateId

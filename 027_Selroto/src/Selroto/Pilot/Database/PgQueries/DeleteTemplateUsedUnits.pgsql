@@ -1,0 +1,1 @@
+delete from t_template_scripts where template_id = @templateId

@@ -1,0 +1,1 @@
+delete from template_updatescript_command where template_id = @templateId

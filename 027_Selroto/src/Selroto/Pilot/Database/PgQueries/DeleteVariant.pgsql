@@ -1,0 +1,1 @@
+delete from variant where pid = @templateId and kid = @conceptId and vid = @variantId

@@ -1,0 +1,1 @@
+select value as VALUE from vcp_parameters where name = @name

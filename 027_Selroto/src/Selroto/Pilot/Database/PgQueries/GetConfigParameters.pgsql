@@ -1,0 +1,1 @@
+select name, value from vcp_parameters order by name collate "C"

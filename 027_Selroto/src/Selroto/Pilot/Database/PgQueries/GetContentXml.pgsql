@@ -1,0 +1,1 @@
+select content from plakat_data where dnr = @dataNumber

@@ -1,0 +1,1 @@
+select cast(current_schema() as text)

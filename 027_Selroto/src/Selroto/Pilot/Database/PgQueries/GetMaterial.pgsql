@@ -1,0 +1,1 @@
+select material from variant where pid = @templateId and kid = @conceptId and vid = @variantId

@@ -1,0 +1,1 @@
+select default_material from konsept where kid = @conceptId

@@ -1,0 +1,1 @@
+select nextval('seq_gen_template_id')

@@ -1,0 +1,1 @@
+select name, uri from search_providers order by name collate "C"

@@ -1,0 +1,1 @@
+select name as NAME, id as ID from tag order by name collate "C"

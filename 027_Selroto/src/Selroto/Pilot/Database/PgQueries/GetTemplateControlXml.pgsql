@@ -1,0 +1,1 @@
+select template_xml from template_controls where gid = @templateId

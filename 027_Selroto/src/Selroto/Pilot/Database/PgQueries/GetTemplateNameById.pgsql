@@ -1,0 +1,1 @@
+select navn as NAVN from plakat_info where pid = @templateId

@@ -1,0 +1,7 @@
+select pi.pid as Identity_Identifier, pi.navn as Identity_Text, coalesce(t.id, -1) as Tag_Identifier, t.name as Tag_Text, pv.thumbnail as Thumbnail
+from plakat_info pi
+join plakat_variants pv on pv.pid = pi.pid and pv.kid = @conceptId
+left join tag_template tt on tt.template_id = pi.pid
+left join tag t on t.id = tt.tag_id
+where (@generatedOnly = 0 or pi.has_template = 1)
+order by pi.navn collate "C", pi.pid

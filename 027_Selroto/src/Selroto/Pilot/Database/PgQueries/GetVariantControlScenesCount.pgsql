@@ -1,0 +1,1 @@
+select count(*) from variant_control_scenes where template_id = @templateId and concept_id = @conceptId

@@ -1,0 +1,1 @@
+select strdata as STRDATA from plakat_data_cmd where dnr = @dataNumber

@@ -1,0 +1,1 @@
+select id from search_providers where source = @source

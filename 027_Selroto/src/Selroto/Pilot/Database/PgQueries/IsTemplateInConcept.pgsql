@@ -1,0 +1,1 @@
+select count(*) from plakat_variants where pid = @templateId and kid = @conceptId

@@ -1,0 +1,1 @@
+select data from plakat_data_struct where dnr = @dataNumber

@@ -1,0 +1,1 @@
+update tag set name = @name, updated_date = localtimestamp where id = @tagId

@@ -1,0 +1,2 @@
+update category set channel_id = cast(@channelId as smallint), modified = localtimestamp, modified_by = current_user
+where category_id = @categoryId

@@ -1,0 +1,1 @@
+update konsept set used = @active, audit_date = localtimestamp where kid = @conceptId

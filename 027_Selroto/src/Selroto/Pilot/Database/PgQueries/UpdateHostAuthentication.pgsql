@@ -1,0 +1,1 @@
+update pre_authenticated_hosts set uri = @uri, username = @username, password = @password where id = @id

@@ -1,0 +1,1 @@
+update search_providers set uri = @uri where source = @source

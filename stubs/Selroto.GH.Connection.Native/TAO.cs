@@ -1,0 +1,56 @@
+// Stand-in for the native TAO types of the GH client library: the targets the handles own (opaque).
+namespace TAO
+{
+  public struct DwTarget { }
+  public struct VaTarget { }
+  public struct VbTarget { }
+  public struct VcTarget { }
+  public struct VdTarget { }
+  public struct VeTarget { }
+  public struct VfTarget { }
+  public struct VgTarget { }
+  public struct VhTarget { }
+  public struct ViTarget { }
+  public struct VjTarget { }
+  public struct VkTarget { }
+  public struct VlTarget { }
+  public struct VmTarget { }
+  public struct VnTarget { }
+  public struct VoTarget { }
+  public struct VpTarget { }
+  public struct VqTarget { }
+  public struct VrTarget { }
+  public struct VsTarget { }
+  public struct VtTarget { }
+  public struct VuTarget { }
+  public struct VvTarget { }
+  public struct VwTarget { }
+  public struct VxTarget { }
+  public struct VyTarget { }
+  public struct VzTarget { }
+  public struct WaTarget { }
+  public struct WbTarget { }
+  public struct WcTarget { }
+  public struct WdTarget { }
+  public struct WeTarget { }
+  public struct WfTarget { }
+  public struct WgTarget { }
+  public struct WhTarget { }
+  public struct WiTarget { }
+  public struct WjTarget { }
+  public struct WkTarget { }
+  public struct WlTarget { }
+  public struct WmTarget { }
+  public struct WnTarget { }
+  public struct WoTarget { }
+  public struct WpTarget { }
+  public struct WqTarget { }
+  public struct WrTarget { }
+  public struct WsTarget { }
+  public struct WtTarget { }
+  public struct WuTarget { }
+  public struct WvTarget { }
+  public struct WwTarget { }
+  public struct WxTarget { }
+  public struct WyTarget { }
+}

@@ -1,0 +1,54 @@
+// Stand-in for the native VizDatabaseBlock types of the GH client library: its error classes (opaque).
+namespace VizDatabaseBlock
+{
+  public struct CantAddGroup { }
+  public struct CantAddUser { }
+  public struct CantCloseFile { }
+  public struct CantDeleteGroup { }
+  public struct CantDeleteKeyword { }
+  public struct CantDeleteUser { }
+  public struct CantGetAttributeID { }
+  public struct CantGetFileUnitID { }
+  public struct CantGetFragmentID { }
+  public struct CantGetGroupID { }
+  public struct CantGetGroupMemberCount { }
+  public struct CantGetGroupName { }
+  public struct CantGetGroupRights { }
+  public struct CantGetGroupStatus { }
+  public struct CantGetKeyword { }
+  public struct CantGetNextFileName { }
+  public struct CantGetNextKeyword { }
+  public struct CantGetUserFullName { }
+  public struct CantGetUserGroupID { }
+  public struct CantGetUserID { }
+  public struct CantGetUserNickName { }
+  public struct CantGetUserPassWord { }
+  public struct CantGetUserRights { }
+  public struct CantGetUserStatus { }
+  public struct CantLoadGroupCollection { }
+  public struct CantLoadUserCollection { }
+  public struct CantOpenCreate { }
+  public struct CantOpenRead { }
+  public struct CantOpenTruncate { }
+  public struct CantOpenUpdateUnit { }
+  public struct CantOpenWrite { }
+  public struct CantSaveGroupCollection { }
+  public struct CantSaveUserCollection { }
+  public struct CantSetGroupID { }
+  public struct CantSetGroupName { }
+  public struct CantSetGroupRights { }
+  public struct CantSetGroupStatus { }
+  public struct CantSetKeyword { }
+  public struct CantSetKeywordID { }
+  public struct CantSetUserFullName { }
+  public struct CantSetUserGroupID { }
+  public struct CantSetUserNickName { }
+  public struct CantSetUserPassWord { }
+  public struct CantSetUserRights { }
+  public struct CantSetUserStatus { }
+  public struct FileIDAlreadyOpen { }
+  public struct FileIDNotFound { }
+  public struct FileIDNotOpen { }
+  public struct HQLEngineError { }
+  public struct TimeOut { }
+}

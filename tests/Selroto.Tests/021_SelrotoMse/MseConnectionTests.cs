@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.Text;
+using System.Xml.Linq;
+using Selroto.Collections.Trees;
+using Selroto.Mse.MseClient;
+using Selroto.Mse.MseClient.Protocol;
+using Selroto.Mse.MseClient.Protocol.Commands;
+using Xunit;
+
+namespace Selroto.Tests.Mse
+{
+  public class MseConnectionTests
+  {
+    const string Seed = "<entry name='/'><entry name='system'><entry name='capabilities'><entry name='timetrigger'/></entry></entry>"
+      + "<entry name='config'><entry name='a' k='v'>text</entry><entry name='x'/></entry></entry>";
+
+    static string Xml(byte[] bytes) { return bytes == null ? null : Encoding.UTF8.GetString(bytes); }
+
+    [Fact]
+    public void SyncConnectionRunsThePepTalkCommands()
+    {
+      using (var server = new MseTestServer(Seed))
+      {
+        var mse = new MseConnection(new SyncPlainTalk());
+        mse.Connect(server.Host);
+        Assert.Equal(ConnectionState.Connected, mse.ConnectionState);
+        Assert.True(mse.Capabilities.TimeTrigger);
+        Assert.False(mse.Capabilities.ClearRead);
+        Assert.True(mse.Capabilities.IsComplete);
+
+        string got = null;
+        mse.GetXmlAt("/config/a", (p, x) => got = Xml(x));
+        Assert.Equal("<entry name=\"a\" k=\"v\">text</entry>", got);
+
+        mse.SetAttribute("/config/a", "k", "w");
+        mse.SetChildText("/config/a", "new text");
+        Assert.Equal("<entry name=\"a\" k=\"w\">new text</entry>", server.Get("/config/a"));
+
+        string actual = null;
+        mse.MseConnectionModel.AddChild("/config", "<entry name='a'/>", n => actual = n);
+        Assert.Equal("a#2", actual);
+        mse.InsertChildFirst("/config", "<entry name='f'/>");
+        mse.InsertChildAt("/config", "<entry name='b'/>", "x", true);
+        mse.EnsurePathExists("/config/deep/er");
+        mse.ReplaceWithXml("/config/x", "<entry name='x' r='1'/>");
+        Assert.Equal("<entry name=\"config\"><entry name=\"f\"/><entry name=\"a\" k=\"w\">new text</entry><entry name=\"b\"/>"
+          + "<entry name=\"x\" r=\"1\"/><entry name=\"a#2\"/><entry name=\"deep\"><entry name=\"er\"/></entry></entry>", server.Get("/config"));
+
+        mse.RemovePath("/config/b");
+        bool? exists = null;
+        mse.IsPathExisting("/config/b", e => exists = e);
+        Assert.False(exists);
+        mse.IsPathExisting("/config/a", e => exists = e);
+        Assert.True(exists);
+      }
+    }
+
+    [Fact]
+    public void MoveAndCopySendTheWireWordsOfTheirPositions()
+    {
+      using (var server = new MseTestServer(Seed))
+      {
+        var mse = new MseConnection(new SyncPlainTalk());
+        mse.Connect(server.Host);
+        var model = mse.MseConnectionModel;
+        model.Copy("/config/a", "/config/x", Where.LastChild, null);
+        model.CopyTo("/config/a", "/config/c", Where.Previous, "/config/x");
+        model.Move("/config/x", "/system", Where.FirstChild, null);
+        Assert.Equal("<entry name=\"config\"><entry name=\"a\" k=\"v\">text</entry><entry name=\"c\" k=\"v\">text</entry></entry>", server.Get("/config"));
+        Assert.Equal("<entry name=\"x\"><entry name=\"a\" k=\"v\">text</entry></entry>", server.Get("/system/x"));
+        Assert.Contains("1 copy /config/a /config/x/a last", server.Commands);
+        Assert.Contains("2 copy /config/a /config/c before x", server.Commands);
+      }
+    }
+
+    [Fact]
+    public void ScheduleSendsTheContextAsKeyValueFields()
+    {
+      var schedule = new Schedule("p", null, new Dictionary<string, string> { { "k", "v" } }) { CommandId = "0" };
+      Assert.Equal("0 schedule p {0} schedule 0 {0} k v\r\n", Encoding.UTF8.GetString(schedule.ToPepTalk().ToBytes()));
+      using (var server = new MseTestServer(Seed))
+      {
+        var mse = new MseConnection(new SyncPlainTalk());
+        mse.Connect(server.Host);
+        mse.ScheduleXml(new XElement("entry", new XAttribute("name", "e")), new Dictionary<string, string> { { "k", "v" }, { "empty", "" } });
+        Assert.StartsWith("1 schedule-xml", server.WaitFor("1 schedule-xml"));
+      }
+    }
+  }
+}
