@@ -89,7 +89,6 @@ namespace Selroto.Data.Management
             insertCmd.Parameters.Add(parameter);
             parameters.Add(parameter);
          }
-         insertCmd.Prepare();
 
          //Transaction for insert operations
          transaction = databaseQuirks.BeginTransaction(connection);

@@ -70,6 +70,7 @@ namespace Selroto.Data.Management
 
             dateConvertedColumnList.Add(columnName);
          }
+         firstRow.Close();
          var actualColumnsString = String.Join(", ", dateConvertedColumnList);
          selectCmd.CommandText = "select " + actualColumnsString + " from " + TableName + this.quirks.Wheres(TableName);
          reader = selectCmd.ExecuteReader();
@@ -84,6 +85,8 @@ namespace Selroto.Data.Management
          {
             return false;
          }
+         // The previous table's reader is closed before the next table is counted or read.
+         ResetRows();
          ++tableIndex;
          return true;
       }

@@ -1035,7 +1035,7 @@ namespace Selroto.GH.Importer.Library
                 
             }
 
-            if (settings.Mode == ImporterSettings.ImportMode.ResetToEmpty)
+            if (settings.Mode == ImporterSettings.ImportMode.CleanSchema)
             {
                 try
                 {

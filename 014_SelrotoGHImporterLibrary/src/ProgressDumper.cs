@@ -35,12 +35,12 @@ namespace Selroto.GH.Importer.Library
                 _timePassed = DateTime.Now;
             }
 
-            // A table change is logged only for CopyingTables or TableCleaning, but seen is set
+            // A table change is logged only for CopyingTables or CleaningTables, but seen is set
             // for any status so the new table's first row is reported.
             if (lastName != value.TableName) {
                 if (this.status == ImporterEvents.StatusEvent.CopyingTables)
                     importerRef.Log("Copying to table " + value.TableName.ToLowerInvariant(), Importer.LogLevel.Info);
-                else if (this.status == ImporterEvents.StatusEvent.TableCleaning)
+                else if (this.status == ImporterEvents.StatusEvent.CleaningTables)
                     importerRef.Log("Cleaning table " + value.TableName.ToLowerInvariant(), Importer.LogLevel.Info);
                 lastName = value.TableName;
                 seen = true;

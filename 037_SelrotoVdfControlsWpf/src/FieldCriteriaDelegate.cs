@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using Selroto.Vdf.Modeling;
-using Selroto.Vdf.Validation;
 
 namespace Selroto.Vdf.Controls.Wpf
 {

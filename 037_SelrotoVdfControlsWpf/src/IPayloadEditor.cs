@@ -1,7 +1,6 @@
 using System;
-using Selroto.Vdf.Collections;
+using System.Reactive;
 using Selroto.Vdf.Modeling;
-using Selroto.Vdf.Services;
 
 namespace Selroto.Vdf.Controls.Wpf
 {

@@ -3,15 +3,15 @@ using System.ComponentModel;
 using System.Linq;
 using System.Net;
 using Selroto.Vdf.Controls.Wpf.APISuggestion;
-using Selroto.Vdf.Controls.Wpf.Cache;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using Selroto.Vdf.Controls.Wpf.Choice;
 using Selroto.Vdf.Controls.Wpf.FeedBrowser.EntryEdit;
 using Selroto.Vdf.Controls.Wpf.Geom;
-using Selroto.Vdf.Controls.Wpf.Hotkeys;
 using Selroto.Vdf.Controls.Wpf.Image;
 using Selroto.Vdf.Controls.Wpf.List;
 using Selroto.Vdf.Controls.Wpf.Settings;
-using Selroto.Vdf.HintModeling;
 using Selroto.Vdf.Modeling;
 using System.Windows;
 using System.Windows.Controls;
@@ -95,10 +95,6 @@ namespace Selroto.Vdf.Controls.Wpf {
 			// A method group is passed rather than a request, so EditorResources assigned after
 			// construction is still used for every later download.
 			downloader = new VdfAsyncDownload(GetWebRequest);
-
-			if (DesignerProperties.GetIsInDesignMode(this)) {
-				DataContext = new SampleData.StaticSampleData().EditorViewModel;
-			}
 		}
 		#endregion
 

@@ -37,6 +37,9 @@ namespace Selroto.Interop.Wpf
             get { return source.Handle; }
         }
 
+        /// <summary>
+        /// Set by modules that offer the host an API of their own on this UI.
+        /// </summary>
         public object GuestSpecificApi { get; set; }
 
         public void SetBounds(int x, int y, int width, int height)
@@ -44,8 +47,14 @@ namespace Selroto.Interop.Wpf
             MoveWindow(source.Handle, x, y, width, height, true);
         }
 
+        /// <summary>
+        /// Nothing is left to do when the host already destroyed its window, which destroys this
+        /// child window with it.
+        /// </summary>
         public void Close()
         {
+            if (source.IsDisposed)
+                return;
             source.RootVisual = null;
             source.Dispose();
         }

@@ -26,7 +26,7 @@ namespace Oracle.ManagedDataAccess.Client
         Varchar2
     }
 
-    public sealed class OracleConnection : DbConnection
+    public sealed partial class OracleConnection : DbConnection
     {
         internal readonly NpgsqlConnection Inner;
 
@@ -74,6 +74,7 @@ namespace Oracle.ManagedDataAccess.Client
         public override void Open()
         {
             Inner.Open();
+            CreateDictionaryViews();
         }
 
         public new OracleCommand CreateCommand()
@@ -109,7 +110,7 @@ namespace Oracle.ManagedDataAccess.Client
         public bool IsNotifiedOnce { get; set; }
     }
 
-    public sealed class OracleCommand : DbCommand
+    public sealed partial class OracleCommand : DbCommand
     {
         private static readonly Regex BindVariable = new Regex(@"(?<![:\w]):(\w+)");
         private readonly OracleParameterCollection parameters = new OracleParameterCollection();
@@ -181,7 +182,7 @@ namespace Oracle.ManagedDataAccess.Client
         {
             using (var cmd = ToNpgsql())
             {
-                return cmd.ExecuteScalar();
+                return Run(() => ToOracleNumber(cmd.ExecuteScalar()));
             }
         }
 
@@ -203,7 +204,7 @@ namespace Oracle.ManagedDataAccess.Client
 
         private NpgsqlCommand ToNpgsql()
         {
-            var cmd = new NpgsqlCommand(BindVariable.Replace(CommandText, "@$1"), connection.Inner);
+            var cmd = new NpgsqlCommand(BindVariable.Replace(NextVal.Replace(CommandText, "nextval('$1')"), "@$1"), connection.Inner);
             foreach (var p in parameters.Items)
             {
                 var np = new NpgsqlParameter(p.ParameterName.TrimStart(':', '@'), p.Value ?? DBNull.Value) { Direction = p.Direction };

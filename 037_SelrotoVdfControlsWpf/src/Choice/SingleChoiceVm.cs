@@ -1,5 +1,4 @@
 using System;
-using Selroto.Vdf.Service;
 
 namespace Selroto.Vdf.Controls.Wpf.Choice
 {
@@ -29,7 +28,7 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
         /// <summary>
         /// Static Check
         /// </summary>
-        public static bool Check(Modeling.Field field)
+        public static bool Check(Field field)
         {
             // Every level of the chain must be non-null before Refresh does anything; a field with
             // no alternatives is left untouched.
@@ -59,7 +58,7 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
         }
 
         /// <inheritdoc />
-        public override void Refresh(Modeling.Field field)
+        public override void Refresh(Field field)
         {
             if (Check(field))
             {
@@ -71,7 +70,7 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
 
                 // Notifications go out only for scalar fields and only while property changes are
                 // enabled.
-                if (field is Modeling.ScalarField && ShouldFirePropertyChanges)
+                if (field is ScalarField && ShouldFirePropertyChanges)
                 {
                     var newVal = Choice.SelectedAlternativeVm;
                     if (SelectedAlternativeVmChanged != null)

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Selroto.Browsing.Wpf.EventArgs;
 
 namespace Selroto.Vdf.Controls.Wpf.FeedBrowser
 {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Reactive;
+using System.Reactive.Linq;
 
 namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
 {
@@ -11,12 +13,12 @@ namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
 	/// </summary>
 	public class TemplateViewModel
 	{
-		private readonly Modeling.Payload payload;
+		private readonly Payload payload;
 		private readonly Dictionary<string, FieldVm> fields = new Dictionary<string, FieldVm>();
 
-		public TemplateViewModel(Modeling.Model model) : this(new Modeling.Payload(model)) {}
+		public TemplateViewModel(Modeling.Model model) : this(new Payload(model)) {}
 
-		public TemplateViewModel(Modeling.Payload payload)
+		public TemplateViewModel(Payload payload)
 		{
 			this.payload = payload;
 			CreateFields();
@@ -27,7 +29,7 @@ namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
 			get { return fields; }
 		}
 
-		public Modeling.Payload Payload
+		public Payload Payload
 		{
 			get { return payload; }
 		}
@@ -51,12 +53,12 @@ namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
 				fields.Add(field.Name, fieldVm);
 			}
 
-			IObservable<IEvent<PropertyChangedEventArgs>> theObervableForMe =
-				fields.Values.Select(fieldVm => Observable.FromEvent<PropertyChangedEventArgs>(fieldVm, "PropertyChanged"))
+			IObservable<EventPattern<PropertyChangedEventArgs>> theObervableForMe =
+				fields.Values.Select(fieldVm => Observable.FromEventPattern<PropertyChangedEventArgs>(fieldVm, "PropertyChanged"))
 					  .Merge();
 			if (ConceptVariant != null)
 			{
-				var observable = Observable.FromEvent<PropertyChangedEventArgs>(ConceptVariant, "PropertyChanged");
+				var observable = Observable.FromEventPattern<PropertyChangedEventArgs>(ConceptVariant, "PropertyChanged");
 				theObervableForMe = theObervableForMe.Merge(observable); 
 			}
 

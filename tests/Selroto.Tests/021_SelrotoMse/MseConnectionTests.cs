@@ -1,10 +1,16 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Xml.Linq;
+using Selroto.Collections;
 using Selroto.Collections.Trees;
 using Selroto.Mse.MseClient;
 using Selroto.Mse.MseClient.Protocol;
 using Selroto.Mse.MseClient.Protocol.Commands;
+using Selroto.Mse.MseClient.XmlBindings;
 using Xunit;
 
 namespace Selroto.Tests.Mse
@@ -15,6 +21,12 @@ namespace Selroto.Tests.Mse
       + "<entry name='config'><entry name='a' k='v'>text</entry><entry name='x'/></entry></entry>";
 
     static string Xml(byte[] bytes) { return bytes == null ? null : Encoding.UTF8.GetString(bytes); }
+
+    public class Watched : NotifyPropertyChangedBase
+    {
+      string k;
+      [BindAttribute("k")] public string K { get { return k; } set { Set(ref k, value); } }
+    }
 
     [Fact]
     public void SyncConnectionRunsThePepTalkCommands()
@@ -53,6 +65,67 @@ namespace Selroto.Tests.Mse
         mse.IsPathExisting("/config/a", e => exists = e);
         Assert.True(exists);
       }
+    }
+
+    [Fact]
+    public void AsyncConnectionSendsQueuedCommandsAfterTheHandshakeAndRefreshesAfterAReconnect()
+    {
+      var server = new MseTestServer(Seed);
+      var port = server.Socket.Port;
+      var disp = new QueueDispatcher();
+      var mse = new MseConnection(disp);
+      var states = new List<ConnectionState>();
+      mse.ConnectionChanged += (s, e) => { lock (states) states.Add(e.State); };
+      var watched = new Watched();
+      mse.Load(watched, "/config/a", true);
+      mse.SetAttribute("/config/x", "q", "1");
+      mse.Connect(server.Host);
+      Assert.True(disp.PumpUntil(() => watched.K == "v" && mse.ConnectionState == ConnectionState.Connected));
+      server.WaitFor("2 set attribute /config/x q 1");
+
+      server.Dispose();
+      Assert.True(disp.PumpUntil(() => { lock (states) return states.Contains(ConnectionState.Disconnected); }));
+      using (new MseTestServer(Seed.Replace("k='v'", "k='w'"), port))
+      {
+        Assert.True(disp.PumpUntil(() => watched.K == "w" && mse.ConnectionState == ConnectionState.Connected, 15000));
+        lock (states) Assert.Contains(ConnectionState.Refreshing, states);
+      }
+      mse.Disconnect();
+    }
+
+    [Fact]
+    public void RepliesSkipUnansweredCommandsAndABareErrorGivesNoPayload()
+    {
+      var listener = new TcpListener(IPAddress.Loopback, 0);
+      listener.Start();
+      var replies = new Queue<string>(new[] { "1.handshake peptalk", "0 error", "2 ok <b/>", "2 ok <c/>" });
+      var thread = new Thread(() =>
+      {
+        using (var client = listener.AcceptTcpClient())
+        using (var reader = new StreamReader(client.GetStream()))
+        {
+          var stream = client.GetStream();
+          while (replies.Count > 0 && reader.ReadLine() != null)
+          {
+            var bytes = Encoding.UTF8.GetBytes(replies.Dequeue() + "\r\n");
+            stream.Write(bytes, 0, bytes.Length);
+          }
+        }
+      }) { IsBackground = true };
+      thread.Start();
+      try
+      {
+        var model = new Selroto.Mse.MseClient.Model.MseConnectionModel(new SyncPlainTalk());
+        model.Connect("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+        var got = new Dictionary<string, string>();
+        model.GetXml("/a", (p, x) => got[p] = Xml(x));
+        model.GetXml("/b", (p, x) => got[p] = Xml(x));
+        model.GetXml("/c", (p, x) => got[p] = Xml(x));
+        Assert.Null(got["/a"]);
+        Assert.False(got.ContainsKey("/b"));
+        Assert.Equal("<c/>", got["/c"]);
+      }
+      finally { listener.Stop(); }
     }
 
     [Fact]

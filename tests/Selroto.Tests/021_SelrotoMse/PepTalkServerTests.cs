@@ -42,12 +42,11 @@ namespace Selroto.Tests.Mse
     public void GetHonoursDepthAndXmlFilterAndReplaceOfTheRoot()
     {
       var server = new PepTalkServer();
-      Run(server, "1", "replace", "/", "<entry name='/'><entry name='a' k='v'><entry name='b' m='n'/></entry></entry>");
-      Assert.Equal("<entry name=\"a\" k=\"v\"/>", Run(server, "2", "get", "/a", "0")[2]);
-      Assert.Equal("<entry name=\"a\" k=\"v\"><entry name=\"b\" m=\"n\"/></entry>", Run(server, "3", "get", "/a")[2]);
+      Run(server, "1", "replace", "/", "<entry name='/'><entry name='a' k='v'><entry name='b' m='n'/><entry name='c'/></entry></entry>");
+      Assert.Equal("<entry name=\"a\" k=\"v\">2 element</entry>", Run(server, "2", "get", "/a", "0")[2]);
+      Assert.Equal("<entry name=\"a\" k=\"v\"><entry name=\"b\" m=\"n\"/><entry name=\"c\"/></entry>", Run(server, "3", "get", "/a")[2]);
       Assert.Equal("*", server.Messages.Dequeue()[0]);
-      var filtered = Run(server, "4", "get", "/a", "<entry><entry/></entry>")[2];
-      Assert.Contains("name=\"b\"", filtered);
+      Assert.Equal("<entry name=\"a\" k=\"v\"><entry name=\"b\" m=\"n\"/></entry>", Run(server, "4", "get", "/a", "<f><b/></f>")[2]);
     }
   }
 }

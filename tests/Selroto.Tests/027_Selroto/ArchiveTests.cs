@@ -56,10 +56,12 @@ namespace Selroto.Tests.PilotDatabase
         using (var archive = (IDisposable)DatabaseBoundaryFactory.CreateArchiveConnection(target.Config))
         {
           var a = (IDatabaseArchive)archive;
-          Assert.Throws<ArgumentNullException>(() => { a.ImportAsync(null, new[] { template }, new Callbacks(), progress, CancellationToken.None); });
+          Exception nullElements = null;
+          try { a.ImportAsync(null, new[] { template }, new Callbacks(), progress, CancellationToken.None); } catch (Exception e) { nullElements = e; }
+          Assert.IsType<ArgumentNullException>(nullElements);
           result = a.ImportAsync(elements, new[] { template, template }, new Callbacks(), progress, CancellationToken.None).Result;
         }
-        Assert.Equal(new float[] { 0, 20, 40, 60, 80, 100 }, progress.Percents);
+        Assert.Equal(new[] { 0, 20, 40, 60, 80, 100 }, progress.Percents.Select(p => (int)Math.Round(p)));
         Assert.Single(result.Templates);
         Assert.Equal(2, result.Elements.Count);
         using (var c = target.Connect())

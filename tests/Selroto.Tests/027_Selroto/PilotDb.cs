@@ -34,8 +34,8 @@ insert into control_scenes (cid, scene_name, template_xml, background_scene, lay
   values (7, 'Shows/Intro', '<entry name=""scene""/>', 'Bg', 'main', '100');
 insert into variant_control_scenes (template_id, concept_id, variant_id, cid) values (100, 1, 1, 7);
 insert into plakat_data (dnr, pid, konsept, variant, description, status, lib_template, custom_stops, content, content_data, default_alternatives, saved_date)
-  values (1, 100, 1, 1, 'First', 0, 0, -1, '<entry/>', '<entry name=""data""/>', '<entry name=""default_alternatives""/>', '2024-01-01 10:00'),
-         (2, 100, 1, 1, 'Second', 1, 0, 3, null, null, '<entry name=""default_alternatives""/>', '2024-01-02 10:00');
+  values (1, 100, 1, 1, 'First', 0, 0, -1, '<entry/>', '<entry name=""data""/>', '<entry name=""default_alternatives""><entry name=""concept"">News</entry><entry name=""variant"">Default</entry></entry>', '2024-01-01 10:00'),
+         (2, 100, 1, 1, 'Second', 1, 0, 3, null, null, '<entry name=""default_alternatives""><entry name=""concept"">News</entry><entry name=""variant"">Default</entry></entry>', '2024-01-02 10:00');
 insert into plakat_data_cmd (dnr, strdata) values (2, 'RENDERER SET');
 insert into tag (id, name) values (1, 'Sport');
 insert into tag_template (template_id, tag_id) values (100, 1);

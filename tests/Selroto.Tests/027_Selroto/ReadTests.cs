@@ -41,6 +41,11 @@ namespace Selroto.Tests.PilotDatabase
         Assert.Equal(2, c.GetConfigParameters().Count);
         Assert.True(c.GetSearchProviders()[0].Active);
         Assert.Equal("A", c.GetChannelName(100, 1, 1));
+        int variantId;
+        Assert.Equal("Shows/Intro", c.GetScenesForTLTemplateConcept(1, 100, out variantId)[0].SceneName);
+        Assert.Equal(1, variantId);
+        var tables = c.GetTableInfoList();
+        Assert.Contains("konsept", Enumerable.Range(0, tables.Count).Select(i => tables[i].Name));
         var info = c.GetAdditionalElementInfo(1);
         Assert.Equal("News/Default/Breaking/A/Lower third", string.Join("/", info.ConceptName, info.VariantName, info.CategoryName, info.ChannelName, info.TemplateName));
       }

@@ -156,10 +156,12 @@ namespace Selroto.Tests.Web
             "<field name='note'/><field name='title'><value>Sunset</value></field></payload>", "application/vnd.selroto.payload+xml");
         return request.Path == "/model" ? Reply.Xml(TitleModel.ToString(), "application/vnd.selroto.model+xml") : null;
       });
+      // The extractor leaves its readers open, so each asset has a server (a connection pool) of its own.
       using (server)
+      using (var other = new HttpStandIn(request => null))
       {
         var image = AssetMetaDataExtractor.ExtractMetaData(Asset(server.At("meta"), "image/png"));
-        var video = AssetMetaDataExtractor.ExtractMetaData(Asset(server.At("missing"), "video/mp4"));
+        var video = AssetMetaDataExtractor.ExtractMetaData(Asset(other.At("missing"), "video/mp4"));
 
         Assert.Equal(new[] { "title", "author", "atom.entry.modified-date", "atom.entry.dimensions" }, image.Fields.Select(f => f.Name));
         Assert.Equal("Ann", image.GetFieldValue("author"));

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Selroto.Mse.Controls.Wpf.Profile.Commands;
+using Selroto.Mse.Controls.Wpf.Profile.DragDrop;
 using Selroto.Mse.Controls.Wpf.Profile.ViewModel;
 using Selroto.Utilities.DragDrop;
 using Selroto.Utilities.Wpf.DragDrop;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Selroto.Vdf.Controls.Wpf.Extensions;
-using Selroto.Vdf.Controls.Wpf.Properties;
 using Selroto.Vdf.Controls.Wpf.VdfValidation;
 using Selroto.Vdf.Modeling;
 

@@ -53,6 +53,8 @@ namespace Selroto.Mse.MseClient.Protocol.Commands
             switch (where)
             {
                 case Where.LastChild:
+                // The dictionary bindings insert "in sequence" with no sibling: appended last.
+                case Where.InSequence:
                     return new PlainTalkMessage(id, InsertCommandBytes, itemname, LastPositionBytes, xml);
                 case Where.FirstChild:
                     return new PlainTalkMessage(id, InsertCommandBytes, itemname, FirstPositionBytes, xml);

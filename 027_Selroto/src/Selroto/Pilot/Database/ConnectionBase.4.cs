@@ -655,7 +655,7 @@ namespace Selroto.Pilot.Database
 							{
 								if (ifTags.ContainsKey(tag))
 								{
-									include = ifTags[tag] == sense;
+									include &= ifTags[tag] == sense;
 								}
 								else
 								{

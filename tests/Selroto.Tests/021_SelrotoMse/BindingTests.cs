@@ -1,0 +1,73 @@
+using Selroto.Collections;
+using Selroto.Mse.MseClient;
+using Selroto.Mse.MseClient.ListenerTree;
+using Selroto.Mse.MseClient.Protocol;
+using Selroto.Mse.MseClient.XmlBindings;
+using Xunit;
+
+namespace Selroto.Tests.Mse
+{
+  public class BindingTests
+  {
+    public class Item : NotifyPropertyChangedBase
+    {
+      string v;
+      [BindAttribute("v")] public string V { get { return v; } set { Set(ref v, value); } }
+    }
+
+    public class Obj : NotifyPropertyChangedBase
+    {
+      string x, t;
+      readonly ObservableDictionary<string, Item> items = new ObservableDictionary<string, Item>();
+      [BindAttribute("x")] public string X { get { return x; } set { Set(ref x, value); } }
+      [BindText(SubPath = "t")] public string T { get { return t; } set { Set(ref t, value); } }
+      [BindChildren(SubPath = "items")] public ObservableDictionary<string, Item> Items { get { return items; } }
+    }
+
+    const string Seed = "<entry name='/'><entry name='obj' x='1'><entry name='t'>tt</entry>"
+      + "<entry name='items'><entry name='i1' v='a'/></entry></entry></entry>";
+
+    [Fact]
+    public void BoundObjectFollowsTheServerAndSendsItsChangesBack()
+    {
+      using (var server = new MseTestServer(Seed))
+      {
+        var disp = new QueueDispatcher();
+        var mse = new MseConnection(disp);
+        var obj = new Obj();
+        var dispatcher = new ElementDispatcher(obj, mse, "/obj");
+        mse.Connect(server.Host);
+        Assert.True(disp.PumpUntil(() => obj.X == "1" && mse.Capabilities.IsComplete));
+        Assert.Equal("tt", obj.T);
+        Assert.Equal("a", obj.Items["i1"].V);
+        Assert.True(dispatcher.Exists);
+
+        var other = new MseConnection(new SyncPlainTalk());
+        other.Connect(server.Host);
+        other.SetAttribute("/obj", "x", "2");
+        other.SetChildText("/obj/t", "t2");
+        other.SetAttribute("/obj/items/i1", "v", "b");
+        Assert.True(disp.PumpUntil(() => obj.X == "2" && obj.T == "t2" && obj.Items["i1"].V == "b"));
+
+        obj.X = "3";
+        server.WaitFor("2 set attribute /obj x 3");
+        obj.T = "t3";
+        server.WaitFor("3 set text /obj/t t3");
+        obj.Items.Add("i2", new Item { V = "c" });
+        server.WaitFor("4 insert /obj/items/i2");
+        Assert.Equal("<entry name=\"items\"><entry name=\"i1\" v=\"b\"/><entry name=\"i2\" v=\"c\"/></entry>", server.Get("/obj/items"));
+        obj.Items.Remove("i1");
+        server.WaitFor("5 delete /obj/items/i1");
+
+        other.SetAttribute("/obj/items/i2", "name", "i9");
+        Assert.True(disp.PumpUntil(() => obj.Items.ContainsKey("i9") && !obj.Items.ContainsKey("i2")));
+        Assert.Equal("c", obj.Items["i9"].V);
+
+        other.RemovePath("/obj");
+        Assert.True(disp.PumpUntil(() => !dispatcher.Exists));
+        Assert.Equal("", obj.X);
+        Assert.Empty(obj.Items);
+      }
+    }
+  }
+}
