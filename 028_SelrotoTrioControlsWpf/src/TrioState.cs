@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using Selroto.Browsing.Wpf.ViewModels;
 using Selroto.Trio.Core;
 using Selroto.FenleRio;
 

@@ -5,10 +5,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Selroto.Browsing.Wpf;
+using Selroto.Browsing.Wpf.ViewModels;
 using Selroto.Mse.Playlist;
 using Selroto.Trio.Core;
 using Selroto.FenleRio;
-using Selroto.FenleRio.VizArchiveImporter;
+using static Selroto.FenleRio.VizArchiveImporter;
 using static Selroto.Trio.Core.ImportStatus;
 
 namespace Selroto.Trio.Controls.Wpf
@@ -55,10 +56,10 @@ namespace Selroto.Trio.Controls.Wpf
         }
 
         /// <summary>
-        /// IdleOrStart is the only not-done status. The setter below re-raises IsDone, but
+        /// Ongoing is the only not-done status. The setter below re-raises IsDone, but
         /// ModelImportStarted writes the field directly and raises nothing.
         /// </summary>
-        public bool IsDone => importStatus != IdleOrStart;
+        public bool IsDone => importStatus != Ongoing;
 
         public virtual bool IsImporting { get; set; }
 
@@ -104,6 +105,7 @@ namespace Selroto.Trio.Controls.Wpf
         public virtual async Task InitImportProcess(string[] filesToImport, CancellationTokenSource cancelTokenSource, TrioBody trioBody)
         {
             cancellationTokenSource = cancelTokenSource;
+            importCompletionStatus = Ongoing;
             var cancellationToken = cancellationTokenSource.Token;
             // The callback runs synchronously on whatever thread calls Cancel. It sets status
             // Warning before the awaited work notices the token.
@@ -114,7 +116,7 @@ namespace Selroto.Trio.Controls.Wpf
             ImportStarted?.Invoke(this, new ImportEventArgs
             {
                 Message = "Import process started..",
-                Status = IdleOrStart
+                Status = Ongoing
             });
 
             StatusMessage = "Preparing for importing archive...";
@@ -192,7 +194,7 @@ namespace Selroto.Trio.Controls.Wpf
 
         private void ModelImportStarted(object sender, ImportEventArgs e)
         {
-            importStatus = IdleOrStart;
+            importStatus = Ongoing;
             StatusMessage = e.Message;
             IsImporting = true;
         }
@@ -211,7 +213,7 @@ namespace Selroto.Trio.Controls.Wpf
                 case Warning:
                     StatusMessage = "Import completed with Warning!";
                     break;
-                case ImportStatus.Error:
+                case Failure:
                     StatusMessage = "Import completed with Error!";
                     break;
                 default:

@@ -102,7 +102,7 @@ namespace Selroto.Trio.Core
             }
             //get only the objects have duplicate (that exist across multiple archives)
             var duplicateObjects = objectNameFromFileMap
-                .Cast<DictionaryEntry>()
+                .Cast<System.Collections.DictionaryEntry>()
                 .Where(o => ((List<string>)o.Value).Count > 1)
                 .ToDictionary(p => (string)p.Key, p => (List<string>)p.Value);
             if(duplicateObjects.Count <= 0)

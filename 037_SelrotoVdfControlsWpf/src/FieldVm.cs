@@ -209,9 +209,9 @@ namespace Selroto.Vdf.Controls.Wpf
                                    ? null
                                    : value;
 
-                    // A field with normal visibility becomes visible on its first assignment and
+                    // A visible-if-changed field becomes visible on its first assignment and
                     // is never hidden again here.
-                    if (!visible && SourceField.Annotation.Visibility == FieldVisibility.Normal)
+                    if (!visible && SourceField.Annotation.Visibility == FieldVisibility.VisibleIfChanged)
                     {
                         visible = true;
                     }
@@ -261,11 +261,11 @@ namespace Selroto.Vdf.Controls.Wpf
         {
             get
             {
-                // ReadOnly fields are always shown and Hidden fields never. Normal fields are
+                // Visible fields are always shown and Hidden fields never. Other fields are
                 // shown only after a value has been assigned through Value.
                 switch (SourceField.Annotation.Visibility)
                 {
-                    case FieldVisibility.ReadOnly:
+                    case FieldVisibility.Visible:
                         return true;
                     case FieldVisibility.Hidden:
                         return false;

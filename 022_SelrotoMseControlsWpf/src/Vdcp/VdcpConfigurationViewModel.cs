@@ -479,7 +479,7 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 				// Check if the requested move is permitted.
 				&& ((target == null)
 				|| (target.DirectoryItem != null)
-				|| (target.PivotInformation.PivotKind == CompositeEntityPivotInformationKind.Playlist));
+				|| (target.PivotInformation.PivotKind == CompositeEntityPivotInformationKind.CollectionPath));
 			// Note that we can refer to a group by its name only if it is declared in a profile.
 			// Thus we don't have to test if the target is a group: if it is, we will have found
 			// a resolved entity with its DirectoryItem property set.

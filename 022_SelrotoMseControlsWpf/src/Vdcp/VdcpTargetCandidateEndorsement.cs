@@ -13,6 +13,8 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
         OpenInBackground = 0x2,
         OpenInForeground = 0x4,
         Historical = 0x8,
-        Prime = 0x10
+        Prime = 0x10,
+        Current = 0x20,
+        Preview = 0x40
     }
 }

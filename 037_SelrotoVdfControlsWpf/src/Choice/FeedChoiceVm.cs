@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Reactive.Linq;
 using System.ServiceModel.Syndication;
 using System.Text;
 using System.Threading;
@@ -79,7 +80,7 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
             Source = field.Definition.FeedUri;
 
             SelectMode = field.GetFeedSelectionMode();
-            if( SelectMode == FeedSelectMode.ByLinkRel )
+            if( SelectMode == FeedSelectMode.Link )
                 FeedSelectLinkRel = field.GetFeedSelectLinkRel();
 
             var detailViewModel = new PayloadDetailViewModel
@@ -311,7 +312,7 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
                 FieldDef == null ||
                 FieldDef.TypeDef == null ||
                 FieldDef.TypeDef.Choice == null ||
-                FieldDef.TypeDef.Choice.Scope != ChoiceScope.FromFeed ||
+                FieldDef.TypeDef.Choice.Scope != ChoiceScope.Suggest ||
                 FieldDef.SubFieldDefs.IsEmpty() )
                 return null;
 
@@ -321,7 +322,7 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
             vm.EntryAdded += delegate { SelectEntry( LoadingTask ); };
 
             requestAddFeedEntrySignal =
-                Observable.FromEvent<EntryAddEventArgs>( vm, "RequestEntryAdd" )
+                Observable.FromEventPattern<EntryAddEventArgs>( vm, "RequestEntryAdd" )
                     .Select( e => e.EventArgs );
 
             requestAddFeedEntrySignal.Subscribe( RequestAddFeedEntryEvent );
@@ -544,7 +545,7 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
         private Payload CreatePayloadForDetailView( Field field )
         {
             var fieldDefs = new List<FieldDef>();
-            var isReadonly = FieldDef.TypeDef.Choice.Scope == ChoiceScope.PredefinedItems;
+            var isReadonly = FieldDef.TypeDef.Choice.Scope == ChoiceScope.Limit;
 
             if( field.Definition.TypeDef != TypeDef.Empty )
                 fieldDefs.Add( CloneFieldDef( field.Definition, false, isReadonly ) );
@@ -565,8 +566,8 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
 
         private static FieldDef CloneFieldDef( FieldDef sourceFieldDef, bool isIncludeSubFields, bool isReadonly )
         {
-            var typeDef = sourceFieldDef.IsVizGhResource()
-                ? sourceFieldDef.TypeDef.LooseRestriction().ChangeMediaTypeOfGhResource( "text/plain" )
+            var typeDef = VizGhResourceHelper.IsVizGhResource( sourceFieldDef )
+                ? VizGhResourceHelper.ChangeMediaTypeOfGhResource( sourceFieldDef.TypeDef.LooseRestriction(), "text/plain" )
                 : sourceFieldDef.TypeDef.LooseRestriction();
 
             var options = sourceFieldDef.CloneOptions();

@@ -58,7 +58,7 @@ namespace Selroto.Vdf.Controls.Wpf.Extensions
                         break;
                     }
 
-                case FeedSelectMode.Id:
+                case FeedSelectMode.Entry:
                     {
                     selectionSucceeded = TrySelectEntryFromEntry(viewModel, value);
                         break;
@@ -106,8 +106,8 @@ namespace Selroto.Vdf.Controls.Wpf.Extensions
                         break;
                     }
 
-                // UnKnown and any other mode return before a selection is tried.
-                case FeedSelectMode.UnKnown:
+                // NotSpecified and any other mode return before a selection is tried.
+                case FeedSelectMode.NotSpecified:
                     {
                         return ModeNotSpecifiedMessage;
                     }

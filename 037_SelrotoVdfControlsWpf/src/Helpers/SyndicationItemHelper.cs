@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.ServiceModel.Syndication;
+using Selroto.Browsing.Feeds;
 using Selroto.Browsing.Feeds.Interfaces;
 using Selroto.Browsing.Feeds.Models;
 

@@ -105,8 +105,9 @@ namespace Selroto.Vdf.Controls.Wpf.Image
             }
 
             ImageType imageAssetType = GetImageType(imageAssetValueType, fiedDef);
-            // Absolute URIs and unknown values do not count as graphics hub images.
-            return (imageAssetType == ImageType.ControlImage || imageAssetType == ImageType.Unset ||
+            // Absolute URIs do not count as graphics hub images; Unknown is the type of an unset
+            // value.
+            return (imageAssetType == ImageType.ControlImage || imageAssetType == ImageType.Unknown ||
                     imageAssetType == ImageType.AssetXmlImage);
         }
 

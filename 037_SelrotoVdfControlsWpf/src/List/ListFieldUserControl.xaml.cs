@@ -332,7 +332,7 @@ namespace Selroto.Vdf.Controls.Wpf.List
 				// The index counts hidden columns too, so it stays aligned with Fields[i] in each
 				// row.
 				i++;
-				if (subDef.Visibility == FieldVisibility.HiddenPermanently)
+				if (subDef.Visibility == FieldVisibility.Hidden)
 				{
 					dgc.Visibility = Visibility.Collapsed;
 				}

@@ -21,6 +21,8 @@ using Selroto.Vdf.Serializing;
 
 namespace Selroto.Vdf.Controls.Wpf.ModelEditor
 {
+    using Choice = Selroto.Vdf.Modeling.Choice;
+
     public class FieldLinkerViewModel : DependencyObject
     {
         public static readonly DependencyProperty FeedUrisProperty = DependencyProperty.Register("Feeds", typeof(IList<string>), typeof(FieldLinkerViewModel), new UIPropertyMetadata(null));
@@ -30,7 +32,7 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
         public static readonly DependencyPropertyKey AvailableFeedSelectModeValuesProperty = DependencyProperty.RegisterReadOnly("AvailableFeedSelectModeValues", typeof(ObservableCollection<FeedSelectModeViewModel>), typeof(FieldLinkerViewModel), new UIPropertyMetadata(null));
         public static readonly DependencyPropertyKey FieldsProperty = DependencyProperty.RegisterReadOnly("Fields", typeof(ObservableCollection<FieldViewModel>), typeof(FieldLinkerViewModel), new UIPropertyMetadata(null));
         public static readonly DependencyProperty IsDirtyProperty = DependencyProperty.Register("IsDirty", typeof(bool), typeof(FieldLinkerViewModel), new UIPropertyMetadata(false));
-        public static readonly DependencyProperty FieldDefChoiceScopeProperty = DependencyProperty.Register("FieldDefChoiceScope", typeof(ChoiceScope), typeof(FieldLinkerViewModel), new UIPropertyMetadata(ChoiceScope.Enum));
+        public static readonly DependencyProperty FieldDefChoiceScopeProperty = DependencyProperty.Register("FieldDefChoiceScope", typeof(ChoiceScope), typeof(FieldLinkerViewModel), new UIPropertyMetadata(ChoiceScope.Limit));
         public static readonly DependencyPropertyKey CanApplySubfieldsProperty = DependencyProperty.RegisterReadOnly("CanApplySubfields", typeof(bool), typeof(FieldLinkerViewModel), new UIPropertyMetadata(false));
         public static readonly DependencyProperty ApplySubfieldsProperty = DependencyProperty.Register("ApplySubfields", typeof(bool), typeof(FieldLinkerViewModel), new UIPropertyMetadata(false, OnApplySubfieldsValueChanged));
         public static readonly DependencyProperty RefreshDelayProperty = DependencyProperty.Register("RefreshDelay", typeof(int), typeof(FieldLinkerViewModel), new PropertyMetadata(0));
@@ -182,7 +184,7 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
             IEnumerable<FieldDef> transformedSubfields = null;
             if (ApplySubfields)
             {
-                var choice = new Choice(FieldDefChoiceScope, new CollectionSource(new Uri(SelectedFeed), FeedSelectMode.content, null, ApplySubfields));
+                var choice = new Choice(FieldDefChoiceScope, new CollectionSource(new Uri(SelectedFeed), FeedSelectMode.Content, null, ApplySubfields));
                 typeDef = fieldDef.TypeDef.RestrictBy(choice);
 
                 transformedSubfields = from subfield in fieldDef.SubFieldDefs
@@ -191,7 +193,7 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
             }
             else
             {
-                if (string.IsNullOrEmpty(SelectedFeed) || Fields.All(f => f.SelectedItem.Mode == FeedSelectMode.none))
+                if (string.IsNullOrEmpty(SelectedFeed) || Fields.All(f => f.SelectedItem.Mode == FeedSelectMode.NotSpecified))
                 {
                     typeDef = fieldDef.TypeDef.LooseRestriction();
                     transformedSubfields = from subfield in fieldDef.SubFieldDefs
@@ -515,7 +517,7 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
                           select linkrel).Distinct();
             foreach (string curie in curies.ToList())
             {
-                var feedSelectMode = new FeedSelectModeViewModel(FeedSelectMode.curies, curie);
+                var feedSelectMode = new FeedSelectModeViewModel(FeedSelectMode.Link, curie);
                 AvailableFeedSelectModeValues.Add(feedSelectMode);
             }
         }
@@ -632,8 +634,8 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
         /// </summary>
         private void RefreshAvailableFeedSelectModeValues()
         {
-            var availableFeedSelectModeValues = Enum.GetValues(typeof (FeedSelectMode)).Cast<FeedSelectMode>().Where(mode => mode != FeedSelectMode.curies).Select(mode => new FeedSelectModeViewModel(mode)).ToList();
-            foreach (FeedSelectModeViewModel feedSelectModeViewModel in new[] {fieldDef}.Concat(fieldDef.SubFieldDefs).Where(def => def.TypeDef.FeedSelectMode == FeedSelectMode.curies).Select(def => new FeedSelectModeViewModel(def.TypeDef.FeedSelectMode, def.TypeDef.FeedSelectLinkRel)))
+            var availableFeedSelectModeValues = Enum.GetValues(typeof (FeedSelectMode)).Cast<FeedSelectMode>().Where(mode => mode != FeedSelectMode.Link).Select(mode => new FeedSelectModeViewModel(mode)).ToList();
+            foreach (FeedSelectModeViewModel feedSelectModeViewModel in new[] {fieldDef}.Concat(fieldDef.SubFieldDefs).Where(def => def.TypeDef.FeedSelectMode == FeedSelectMode.Link).Select(def => new FeedSelectModeViewModel(def.TypeDef.FeedSelectMode, def.TypeDef.FeedSelectLinkRel)))
             {
                 if (!availableFeedSelectModeValues.Contains(feedSelectModeViewModel))
                 {
@@ -646,7 +648,7 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
             }
             else
             {
-                foreach (FeedSelectModeViewModel val in AvailableFeedSelectModeValues.Where(val => val.Mode == FeedSelectMode.curies).ToList())
+                foreach (FeedSelectModeViewModel val in AvailableFeedSelectModeValues.Where(val => val.Mode == FeedSelectMode.Link).ToList())
                 {
                     AvailableFeedSelectModeValues.Remove(val);
                 }

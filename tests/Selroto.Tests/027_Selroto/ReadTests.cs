@@ -41,6 +41,13 @@ namespace Selroto.Tests.PilotDatabase
         Assert.Equal(2, c.GetConfigParameters().Count);
         Assert.True(c.GetSearchProviders()[0].Active);
         Assert.Equal("A", c.GetChannelName(100, 1, 1));
+        Assert.Equal(1, c.CountTemplatesForConcept(1, true));
+        Assert.Equal(1, c.CountTemplatesForAllConcepts(true));
+        var withTags = c.GetTemplatesAndTagsForConcept(1, false);
+        Assert.True(withTags.MoveNext());
+        Assert.Equal("Sport/3", withTags.Current.Tag.Text + "/" + withTags.Current.Thumbnail.Length);
+        withTags.Dispose();
+        Assert.Equal("<TAGS><TAG>Sport</TAG></TAGS>", c.GetTemplatesWithXmlTags(1)[0].TagsXml);
         int variantId;
         Assert.Equal("Shows/Intro", c.GetScenesForTLTemplateConcept(1, 100, out variantId)[0].SceneName);
         Assert.Equal(1, variantId);

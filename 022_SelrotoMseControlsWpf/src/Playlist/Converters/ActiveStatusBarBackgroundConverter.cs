@@ -15,9 +15,9 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var status = (PlaylistProfileStatus)value;
-            if (status == PlaylistProfileStatus.Active)
+            if (status == PlaylistProfileStatus.ActiveInCurrent)
                 return Brushes.LightGreen;
-            if (status == PlaylistProfileStatus.Default)
+            if (status == PlaylistProfileStatus.ActiveInOther)
                 return Brushes.Red;
             return Brushes.LightGray;
         }

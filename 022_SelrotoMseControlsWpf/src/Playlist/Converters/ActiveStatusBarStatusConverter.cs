@@ -27,11 +27,11 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
         public override object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             var playlist = values[0] as Selroto.Mse.Playlist.Playlist;
-            if (playlist == null || playlist.PlaylistProfileStatus == PlaylistProfileStatus.Disabled)
+            if (playlist == null || playlist.PlaylistProfileStatus == PlaylistProfileStatus.NoCurrent)
                 return "No profile set.";
             // Default counts as active too. The last path level of ActiveProfilePath is shown, so
             // a null path depends on GetLastPathLevel.
-            if (playlist.PlaylistProfileStatus == PlaylistProfileStatus.Active || playlist.PlaylistProfileStatus == PlaylistProfileStatus.Default)
+            if (playlist.PlaylistProfileStatus == PlaylistProfileStatus.ActiveInCurrent || playlist.PlaylistProfileStatus == PlaylistProfileStatus.ActiveInOther)
                 return ("Active for profile: " + playlist.ActiveProfilePath.GetLastPathLevel());
             return "Inactive.";
         }

@@ -53,10 +53,10 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
                     result = channelString + "*";
                     break;
                 case CompositeChannelState.Unavailable:
-                case CompositeChannelState.Unavailable | CompositeChannelState.Undefined:
+                case CompositeChannelState.Unavailable | CompositeChannelState.Unassigned:
                     result = channelString;
                     break;
-                case CompositeChannelState.Undefined:
+                case CompositeChannelState.Unassigned:
                     // An undefined channel replaces the name entirely.
                     result = "[UNASSIGNED]";
                     break;

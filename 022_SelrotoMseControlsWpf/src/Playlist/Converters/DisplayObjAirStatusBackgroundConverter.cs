@@ -14,12 +14,12 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
         #region Overrides of ValueConverterBase<DisplayObjAirStatusBackgroundConverter>
 
         /// <summary>
-        /// Returns Brushes.Red for ExtObjAir.Red, otherwise Brushes.Transparent.
+        /// Returns Brushes.Red for ExtObjAir.NotReady, otherwise Brushes.Transparent.
         /// </summary>
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The value is unboxed directly, so a value that is not an ExtObjAir throws here.
-            if ((ExtObjAir)value == ExtObjAir.Red)
+            if ((ExtObjAir)value == ExtObjAir.NotReady)
             {
                 return Brushes.Red;
             }

@@ -24,7 +24,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
                 return "Ready";
             }
             // Any state other than Ready or Red shows as empty text.
-            return val == ExtObjAir.Red ? "Not Ready" : string.Empty;
+            return val == ExtObjAir.NotReady ? "Not Ready" : string.Empty;
         }
 
         #endregion

@@ -30,7 +30,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
 					return CreatePlayingBrush();
 				case PlayoutState.Stopped:
 					return new SolidColorBrush(Colors.Orange);
-				case PlayoutState.Completed:
+				case PlayoutState.Ended:
 					return CreateCompleteBrush();
 				default:
 					return new SolidColorBrush(Colors.Gray);

@@ -78,7 +78,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.DefaultGUI
 
             // Directions other than Next go backwards, and FindPrevious has no include-current
             // option.
-            if (SearchDirection.Next == e.SearchDirection)
+            if (SearchDirection.Forwards == e.SearchDirection)
             {
                 FindNext(e.SearchText, e.IncludeCurrent, e.TransferFocus);
             }

@@ -42,10 +42,10 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
                     case HandlerStatus.Connecting:
                         brushResult = yellowBrush;
                         break;
-                    case HandlerStatus.Connected:
+                    case HandlerStatus.Good:
                         brushResult = greenBrush;
                         break;
-                    case HandlerStatus.Unknown:
+                    case HandlerStatus.Uninitialized:
                         brushResult = grayBrush;
                         break;
                     default:
@@ -55,7 +55,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
             else
             {
                 // When not running, only Unknown stays gray; every other status is red.
-                brushResult = handlerStatus == HandlerStatus.Unknown ? grayBrush : redBrush;
+                brushResult = handlerStatus == HandlerStatus.Uninitialized ? grayBrush : redBrush;
             }
             return brushResult;
         }

@@ -67,11 +67,11 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
                 case HandlerStatus.Connecting:
                     brush = RedBrush;
                     break;
-                case HandlerStatus.Connected:
+                case HandlerStatus.Good:
                     brush = GreenBrush;
                     break;
                 // Statuses not listed return null.
-                case HandlerStatus.Unknown:
+                case HandlerStatus.Uninitialized:
                     brush = GrayBrush;
                     break;
             }

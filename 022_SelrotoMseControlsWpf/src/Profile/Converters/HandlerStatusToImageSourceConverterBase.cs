@@ -20,7 +20,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
         public virtual object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             var runinngStatus = values[0] is bool && (bool)values[0];
-            var handlerStatus = values[1] is HandlerStatus ? (HandlerStatus)values[1] : HandlerStatus.Unknown;
+            var handlerStatus = values[1] is HandlerStatus ? (HandlerStatus)values[1] : HandlerStatus.Uninitialized;
 
             string imageResource;
             // While running, Caching and Connecting both show the yellow image and any status not
@@ -33,10 +33,10 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
                     case HandlerStatus.Connecting:
                         imageResource = ImageYellow;
                         break;
-                    case HandlerStatus.Connected:
+                    case HandlerStatus.Good:
                         imageResource = ImageGreen;
                         break;
-                    case HandlerStatus.Unknown:
+                    case HandlerStatus.Uninitialized:
                         imageResource = ImageGray;
                         break;
                     default:
@@ -48,7 +48,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
             {
                 // When not running, every known status shows red and only Unknown stays gray, so a
                 // stopped handler never shows green or yellow.
-                imageResource = handlerStatus == HandlerStatus.Unknown ? ImageGray : ImageRed;
+                imageResource = handlerStatus == HandlerStatus.Uninitialized ? ImageGray : ImageRed;
             }
             // A new BitmapImage is built on each call, from a resource name the subclass supplies.
             return new BitmapImage(ProfileResourceLocator.GetImageResourceUri(imageResource));

@@ -31,9 +31,9 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
                 {
                     switch (playlistProfileStatus.Value)
                     {
-                        case PlaylistProfileStatus.ActiveInProfile:
+                        case PlaylistProfileStatus.ActiveInCurrent:
                             return Brushes.Green;
-                        case PlaylistProfileStatus.ActiveInAnotherProfile:
+                        case PlaylistProfileStatus.ActiveInOther:
                             return Brushes.Yellow;
                         case PlaylistProfileStatus.Inactive:
                             return Brushes.LightGray;
@@ -47,9 +47,9 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
                 {
                     switch (playlistProfileStatus.Value)
                     {
-                        case PlaylistProfileStatus.ActiveInProfile:
+                        case PlaylistProfileStatus.ActiveInCurrent:
                             return "active in the current profile";
-                        case PlaylistProfileStatus.ActiveInAnotherProfile:
+                        case PlaylistProfileStatus.ActiveInOther:
                             return "active in another profile. To activate for this profile, you must first deactivate.";
                         case PlaylistProfileStatus.Inactive:
                             return "not active in any profile";
@@ -61,9 +61,9 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
                 {
                     switch (playlistProfileStatus.Value)
                     {
-                        case PlaylistProfileStatus.ActiveInProfile:
+                        case PlaylistProfileStatus.ActiveInCurrent:
                             return "Active";
-                        case PlaylistProfileStatus.ActiveInAnotherProfile:
+                        case PlaylistProfileStatus.ActiveInOther:
                             return "Active in another profile";
                         case PlaylistProfileStatus.Inactive:
                             return "Inactive";
@@ -77,8 +77,8 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
                 if ((string)parameter == "Active")
                 {
                     // Active here means active in any profile, including another one.
-                    if ((playlistProfileStatus.Value == PlaylistProfileStatus.ActiveInProfile) ||
-                        (playlistProfileStatus.Value == PlaylistProfileStatus.ActiveInAnotherProfile))
+                    if ((playlistProfileStatus.Value == PlaylistProfileStatus.ActiveInCurrent) ||
+                        (playlistProfileStatus.Value == PlaylistProfileStatus.ActiveInOther))
                     {
                         return Visibility.Visible;
                     }
@@ -119,7 +119,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
                 // the single-value Convert.
                 switch (playlistProfileStatus)
                 {
-                    case PlaylistProfileStatus.ActiveInAnotherProfile:
+                    case PlaylistProfileStatus.ActiveInOther:
                         // The profile name is the last '/'-separated segment of the path, so
                         // "a/b/News" gives "News". A trailing '/' gives an empty name.
                         string profile = playlist.ActiveProfilePath.Split(new[] {'/'}).Last();

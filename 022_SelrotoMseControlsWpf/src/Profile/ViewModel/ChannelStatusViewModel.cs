@@ -235,10 +235,10 @@ namespace Selroto.Mse.Controls.Wpf.Profile.ViewModel
 		private void RefreshHandlerStatusIfNeeded() {
 			// Refresh status on Unkwnon handlers
 			foreach (var channel in activeProfile.Channels) {
-				if ((channel.IsVideoChannel && channel.VideoStatus == Selroto.Mse.Handler.Model.HandlerStatus.Unknown)
-				                            || (channel.IsVizChannel && channel.VizStatus == Selroto.Mse.Handler.Model.HandlerStatus.Unknown)) {
+				if ((channel.IsVideoChannel && channel.VideoStatus == Selroto.Mse.Handler.Model.HandlerStatus.Uninitialized)
+				                            || (channel.IsVizChannel && channel.VizStatus == Selroto.Mse.Handler.Model.HandlerStatus.Uninitialized)) {
 					foreach (var output in channel.Outputs) {
-						if (output.Status == Selroto.Mse.Handler.Model.HandlerStatus.Unknown) {
+						if (output.Status == Selroto.Mse.Handler.Model.HandlerStatus.Uninitialized) {
 							output.Model.RefreshStatus();
 						}
 					}

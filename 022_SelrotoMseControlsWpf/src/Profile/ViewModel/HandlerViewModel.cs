@@ -82,7 +82,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.ViewModel
             get {
                 // With status Ok and no warning, this leaves only a newline, which Trim removes,
                 // so the tooltip becomes null and none is shown.
-                string sText = string.Format("{0}{1}{2}", (Status != HandlerStatus.Ok ? StatusString : null), Environment.NewLine, WarningText).Trim();
+                string sText = string.Format("{0}{1}{2}", (Status != HandlerStatus.Good ? StatusString : null), Environment.NewLine, WarningText).Trim();
                 return string.IsNullOrEmpty(sText) ? null : sText;
             }
         }

@@ -126,7 +126,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.ViewModel
             get {
                 // Combines status text only when status is not Ok, plus any warning; if both are
                 // absent, the result is null.
-                string sText = string.Format("{0}{1}{2}", (Status != HandlerStatus.Ok ? StatusString : null), Environment.NewLine, WarningText).Trim();
+                string sText = string.Format("{0}{1}{2}", (Status != HandlerStatus.Good ? StatusString : null), Environment.NewLine, WarningText).Trim();
                 return string.IsNullOrEmpty(sText) ? null : sText;
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using Selroto.Vdf.Controls.Wpf.Extensions;
 using Selroto.Vdf.Controls.Wpf.VdfValidation;
 using Selroto.Vdf.Modeling;
@@ -138,7 +139,7 @@ namespace Selroto.Vdf.Controls.Wpf.FeedBrowser.EntryEdit
                 // Modified events are throttled to 400 ms, so validation runs once the user pauses
                 // rather than on every change, and the result is marshalled back to the dispatcher
                 // before it touches IsValidEntry.
-                Observable.FromEvent<EventArgs>(payloadEditor, "Modified")
+                Observable.FromEventPattern<EventArgs>(payloadEditor, "Modified")
                 .Throttle(TimeSpan.FromMilliseconds(400))
                 .ObserveOnDispatcher()
                 .Subscribe(e => OnPayloadModified(e.Sender, e.EventArgs));

@@ -158,7 +158,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Filter.ViewModel
                 if (Values.Any(val => val.Value)) {
                     return true;
                 }
-                if (Field.Type == ComparisonType.Equal) {
+                if (Field.Type == ComparisonType.Equals) {
                     return null != Field.Value;
                 }
                 return !string.IsNullOrEmpty(Field.Value);
@@ -239,7 +239,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Filter.ViewModel
                         // Single-choice fields use Equal. The value falls back to the first
                         // alternative when the current value is none of the keys, or when it is
                         // empty.
-                        AvailableTypes.Add(ComparisonType.Equal);
+                        AvailableTypes.Add(ComparisonType.Equals);
                         {
                             bool setToDefault = true;
                             foreach (var fa in definition.Alternatives) {

@@ -153,11 +153,11 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Filter.ViewModel
         {
             definitionsManager.Load("/config/playlists/filters/definitions", mse.MseConnectionModel);
             switch (playlist.PlaylistType) {
-                case PlaylistType.Template:
+                case PlaylistType.MasterTemplate:
                     definitionsManager.AddDefinitionsForTemplate();
                     FilterManager.Load("/config/playlists/filters/master_template", mse.MseConnectionModel);
                     break;
-                case PlaylistType.Instance:
+                case PlaylistType.TemplateInstance:
                     definitionsManager.AddDefinitionsForTemplate();
                     FilterManager.Load("/config/playlists/filters/instance_template", mse.MseConnectionModel);
                     break;

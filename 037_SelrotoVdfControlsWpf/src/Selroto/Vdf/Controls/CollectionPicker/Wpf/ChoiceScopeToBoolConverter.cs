@@ -18,12 +18,12 @@ namespace Selroto.Vdf.Controls.CollectionPicker.Wpf
         /// <param name="targetType">The type of binding target property.</param>
         /// <param name="parameter">The converter parameter to use.</param>
         /// <param name="culture">The culture to use in the converter.</param>
-        /// <returns>Returns true if value of <paramref name="value"/> equal to <see cref="ChoiceScope.Global"/>, otherwise false.</returns>
+        /// <returns>Returns true if value of <paramref name="value"/> equal to <see cref="ChoiceScope.Limit"/>, otherwise false.</returns>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Only a boxed ChoiceScope.Global yields true; null, Local or any value of another
+            // Only a boxed ChoiceScope.Limit yields true; null, Suggest or any value of another
             // type yields false.
-            return ChoiceScope.Global.Equals(value);
+            return ChoiceScope.Limit.Equals(value);
         }
         
         /// <summary>
@@ -37,8 +37,8 @@ namespace Selroto.Vdf.Controls.CollectionPicker.Wpf
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Anything other than a boxed true, including null or false from an indeterminate
-            // CheckBox, maps back to Local.
-            return true.Equals(value) ? ChoiceScope.Global : ChoiceScope.Local;
+            // CheckBox, maps back to Suggest.
+            return true.Equals(value) ? ChoiceScope.Limit : ChoiceScope.Suggest;
         }
     }
 }

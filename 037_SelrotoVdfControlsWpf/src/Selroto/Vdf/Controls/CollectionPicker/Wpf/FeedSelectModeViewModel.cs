@@ -14,20 +14,20 @@ namespace Selroto.Vdf.Controls.CollectionPicker.Wpf
             Mode = mode;
             switch (mode)
             {
-                case FeedSelectMode.None:
+                case FeedSelectMode.NotSpecified:
                     DisplayText = "None";
                     break;
-                    case FeedSelectMode.Authored:
+                    case FeedSelectMode.AuthorEmail:
                     DisplayText = "Author Email";
                     break;
-                    case FeedSelectMode.Name :
+                    case FeedSelectMode.AuthorName:
                     DisplayText = "Author Name";
                     break;
-                    case FeedSelectMode.Uri  :
+                    case FeedSelectMode.AuthorUri:
                     DisplayText = "Author Uri";
                     break;
-                    case FeedSelectMode.LinkRel:
-                    // LinkRel is the only mode that needs a rel string; null or empty is rejected
+                    case FeedSelectMode.Link:
+                    // Link is the only mode that needs a rel string; null or empty is rejected
                     // here.
                     if (string.IsNullOrEmpty(linkRel))
                         throw new ArgumentNullException("mode");
