@@ -32,7 +32,7 @@ namespace Selroto.Collections
             this.source = source;
             this.target = target;
             this.factory = factory;
-            foreach (var model in source)
+            foreach (var model in source ?? Enumerable.Empty<TModel>())
             {
                 this.Add(this.target.Count, model);
             }

@@ -265,6 +265,11 @@ namespace Selroto.Controls.Wpf
                                              defaultResult != MessageBoxResult.Yes && defaultResult != MessageBoxResult.No && defaultResult != MessageBoxResult.None,
                                              true));
                     break;
+                case MessageDialogButton.None:
+                    // Without buttons the dialog must still close when code (or the red X) closes it.
+                    canCloseUsingRedX = true;
+                    resultWhenClosedWithRedX = MessageBoxResult.None;
+                    break;
                 default:
                     throw new ArgumentException("buttonSpecfication");
             }

@@ -24,6 +24,10 @@ namespace Selroto.Controls.Wpf
     /// <summary>
     /// The message dialog displays Yes, No, and Cancel buttons.
     /// </summary>
-    YesNoCancel
+    YesNoCancel,
+    /// <summary>
+    /// The message dialog displays no button; code closes it.
+    /// </summary>
+    None
   }
 }

@@ -156,7 +156,9 @@ namespace Stomp.Client
 
                 foreach (string strHeader in allHeaders)
                 {
-                    string[] header = strHeader.Split(':');
+                    // Only the first ':' ends the key, so a value such as "ID:host-1:2" keeps its
+                    // own colons.
+                    string[] header = strHeader.Split(new[] { ':' }, 2);
                     // The first occurrence of a repeated header wins; later duplicates are ignored
                     // rather than throwing from Add.
                     if (header.Length < 2 || headers.ContainsKey(header[0]))

@@ -51,7 +51,7 @@ namespace Selroto.Mse.Interop.Wpf
             try
             {
                 // The tar archive is opened again for every call, so each query rereads the file.
-                using (ArchiveAccess archive = new ArchiveAccessTarFile(archiveFilename))
+                using (var archive = new ArchiveAccessTarFile(archiveFilename))
                     return archive.IsContextEnabled();
             }
             catch (Exception e)
@@ -67,7 +67,7 @@ namespace Selroto.Mse.Interop.Wpf
             {
                 // Names are joined with commas. A file name that contains a comma cannot be told
                 // apart from two names on the caller's side.
-                using (ArchiveAccess archive = new ArchiveAccessTarFile(archiveFilename))
+                using (var archive = new ArchiveAccessTarFile(archiveFilename))
                     return string.Join(",", archive.GetArchiveFileList());
             }
             catch (Exception e)
@@ -81,7 +81,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                using (ArchiveAccess archive = new ArchiveAccessTarFile(archiveFilename))
+                using (var archive = new ArchiveAccessTarFile(archiveFilename))
                     return archive.GetArchiveFileAsString(fileNameInArchive);
             }
             catch (Exception e)
@@ -95,7 +95,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                using (ArchiveAccess archive = new ArchiveAccessXmlFile(xmlFilename))
+                using (var archive = new ArchiveAccessXmlFile(xmlFilename))
                     return archive.GetArchiveFileAsString(fileNameInArchive);
             }
             catch (Exception e)
@@ -109,7 +109,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                using (ArchiveAccess archive = new ArchiveAccessTarFile(archiveFilename))
+                using (var archive = new ArchiveAccessTarFile(archiveFilename))
                     return archive.ShowPath;
             }
             catch (Exception e)
@@ -123,7 +123,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                using (ArchiveAccess archive = new ArchiveAccessXmlFile(xmlFilename))
+                using (var archive = new ArchiveAccessXmlFile(xmlFilename))
                     return archive.ShowPath;
             }
             catch (Exception e)
@@ -151,7 +151,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                using (ArchiveAccess archive = new ArchiveAccessTarFile(archiveFilename))
+                using (var archive = new ArchiveAccessTarFile(archiveFilename))
                     return archive.GetParameters();
             }
             catch (Exception e)
@@ -165,7 +165,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                using (ArchiveAccess archive = new ArchiveAccessXmlFile(xmlFilename))
+                using (var archive = new ArchiveAccessXmlFile(xmlFilename))
                     return archive.GetParameters();
             }
             catch (Exception e)
@@ -179,7 +179,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                using (ArchiveAccess archive = new ArchiveAccessTarFile(archiveFilename))
+                using (var archive = new ArchiveAccessTarFile(archiveFilename))
                     return ArchiveImporter.GetPagesFromArchive(archive);
             }
             catch (Exception e)
@@ -193,7 +193,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                using (ArchiveAccess archive = new ArchiveAccessTarFile(archiveFilename))
+                using (var archive = new ArchiveAccessTarFile(archiveFilename))
                     return ArchiveImporter.GetTemplatesFromArchive(archive);
             }
             catch (Exception e)
@@ -207,7 +207,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                using (ArchiveAccess archive = new ArchiveAccessXmlFile(xmlFilename))
+                using (var archive = new ArchiveAccessXmlFile(xmlFilename))
                     return ArchiveImporter.GetPagesFromArchive(archive);
             }
             catch (Exception e)
@@ -286,7 +286,7 @@ namespace Selroto.Mse.Interop.Wpf
                 // other IPageList implementation from a COM caller throws InvalidCastException,
                 // which is logged and rethrown like any other failure.
                 Show.PageList pageList = ((PageListInterop) interopPageList).PageList;
-                using (ArchiveAccess archive = new ArchiveAccessTarFile(archiveFileName))
+                using (var archive = new ArchiveAccessTarFile(archiveFileName))
                     importer.MergeArchive(archive, showPath, pageList, masterTemplatesToUpdate, elementsToImport,
                         elementOffset, itemsToImport);
                 // Timing covers parsing the name lists, opening the archive and the merge itself.
@@ -307,7 +307,7 @@ namespace Selroto.Mse.Interop.Wpf
                 var watch = Stopwatch.StartNew();
                 Show.PageList pageList = ((PageListInterop)interopPageList).PageList;
                 List<string> elementsToImport = CommaSeparatedToList(elementNames);
-                using (ArchiveAccess archive = new ArchiveAccessXmlFile(xmlFileName))
+                using (var archive = new ArchiveAccessXmlFile(xmlFileName))
                     importer.MergeArchive(archive, showPath, pageList, null,
                         elementsToImport, elementOffset, new ImportItems[1]);
                 AppLog.Debug("Merging XML file used {0} milliseconds", watch.ElapsedMilliseconds);
@@ -366,7 +366,7 @@ namespace Selroto.Mse.Interop.Wpf
                 Stopwatch watch = Stopwatch.StartNew();
                 ImportItems[] itemsToImport = MakeImportItemsArray(importMasterTemplates, importElements,
                     importViews, importMacros, importKeymap, importScripts, importVtwTemplates, importDatabases, importVariables, importPlaylists);
-                using (ArchiveAccess archive = new ArchiveAccessTarFile(archiveFileName))
+                using (var archive = new ArchiveAccessTarFile(archiveFileName))
                     importer.ImportArchive(archive, showPath, itemsToImport);
                 AppLog.Debug("Importing archive used {0} milliseconds", watch.ElapsedMilliseconds);
             }
@@ -382,7 +382,7 @@ namespace Selroto.Mse.Interop.Wpf
             try
             {
                 var watch = Stopwatch.StartNew();
-                using (ArchiveAccess archive = new ArchiveAccessXmlFile(xmlFileName))
+                using (var archive = new ArchiveAccessXmlFile(xmlFileName))
                     importer.ImportArchive(archive, showPath, new ImportItems[1]);
                 AppLog.Debug("Importing XML file used {0} milliseconds", watch.ElapsedMilliseconds);
             }
@@ -458,11 +458,11 @@ namespace Selroto.Mse.Interop.Wpf
             AddItemToArchiveAccessString(archive, vtwTemplatesXml, "vtw_templates.xml",
                 ImportItems.VtwTemplates, itemsToImport);
             AddItemToArchiveAccessString(archive, databasesXml, "databases.xml",
-                ImportItems.LocalDatabases, itemsToImport);
-            // Global databases map to LocalDatabases as well, so supplying both database strings
-            // puts LocalDatabases in the list twice.
+                ImportItems.Databases, itemsToImport);
+            // Global databases map to Databases as well, so supplying both database strings
+            // puts Databases in the list twice.
             AddItemToArchiveAccessString(archive, globalDatabasesXml, "global_databases.xml",
-                ImportItems.LocalDatabases, itemsToImport);
+                ImportItems.Databases, itemsToImport);
             AddItemToArchiveAccessString(archive, variablesXml, "variables.xml", 
                 ImportItems.Variables, itemsToImport);
             AddItemToArchiveAccessString(archive, playlistsXml, "playlists.xml", 
@@ -507,7 +507,7 @@ namespace Selroto.Mse.Interop.Wpf
             if (importVtwTemplates)
                 list.Add(ImportItems.VtwTemplates);
             if (importDatabases)
-                list.Add(ImportItems.LocalDatabases);
+                list.Add(ImportItems.Databases);
             if (importVariables)
                 list.Add(ImportItems.Variables);
             if (importPlaylists)

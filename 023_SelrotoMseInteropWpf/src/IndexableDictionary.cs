@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Selroto.Interop.Wpf;
 
 namespace Selroto.Mse.Interop.Wpf
 {

@@ -221,13 +221,13 @@ namespace Selroto.Mse.Interop.Wpf
                 filter.Filters.Add(new FieldExpression("Page", ComparisonType.LessThan, maxVal));
 
             if (!showVideos)
-                filter.Filters.Add(new FieldExpression("TypeDescription", ComparisonType.Equal, "Video"){Negated = true});
+                filter.Filters.Add(new FieldExpression("TypeDescription", ComparisonType.Equals, "Video"){Negated = true});
 
             if (!showStills)
-                filter.Filters.Add(new FieldExpression("TypeDescription", ComparisonType.Equal, "Image"){Negated = true});
+                filter.Filters.Add(new FieldExpression("TypeDescription", ComparisonType.Equals, "Image"){Negated = true});
 
             if (!showPages)
-                filter.Filters.Add(new FieldExpression("TypeDescription", ComparisonType.Equal, "Element"){Negated = true});
+                filter.Filters.Add(new FieldExpression("TypeDescription", ComparisonType.Equals, "Element"){Negated = true});
 
             tmpFilter = new VisibilityFilter(filterName, filter);
             // The filter is applied once the filter manager is complete. Until then,

@@ -91,7 +91,7 @@ namespace Selroto.Mse.Interop.Wpf
 
         public bool IsMosPlaylist()
         {
-            return ViewModel.Playlist.PlaylistType == PlaylistType.MOS;
+            return ViewModel.Playlist.PlaylistType == PlaylistType.Mos;
         }
 
         public void RequestMos(bool request)

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using Selroto.Utilities.Wpf;
 
 namespace Selroto.Mse.Interop.Wpf
 {
@@ -50,7 +49,7 @@ namespace Selroto.Mse.Interop.Wpf
                 // Only non-group pagelist entries can be renamed. The new name is written to Page.
                 if (IsGroup)
                     throw new InvalidOperationException("Groups cannot be renamed");
-                if (playlistEntry.Playlist.PlaylistType != Playlist.PlaylistType.PAGELIST)
+                if (playlistEntry.Playlist.PlaylistType != Playlist.PlaylistType.Show)
                     throw new InvalidOperationException("Only pagelist pages can be renamed.");
                 playlistEntry.Page = value;
             }
@@ -178,7 +177,7 @@ namespace Selroto.Mse.Interop.Wpf
 
         public bool IsPage
         {
-            get { return playlistEntry.Playlist.PlaylistType == Playlist.PlaylistType.PAGELIST; }
+            get { return playlistEntry.Playlist.PlaylistType == Playlist.PlaylistType.Show; }
         }
 
 

@@ -4,11 +4,8 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
-using Selroto.Mse.Controls.Wpf.Assembler;
 using Selroto.Mse.Controls.Wpf.Playlist;
 using Selroto.Mse.Controls.Wpf.Playlist.Commands;
-using Selroto.Mse.Controls.Wpf.Playlist.Icons;
-using Selroto.Mse.Core;
 using Selroto.Mse.Playlist;
 
 namespace Selroto.Mse.Interop.Wpf
@@ -80,7 +77,7 @@ namespace Selroto.Mse.Interop.Wpf
 
 		public bool IsMosPlaylist()
 		{
-			return ViewModel.Playlist.PlaylistType == PlaylistType.MOS_PLAYLIST;
+			return ViewModel.Playlist.PlaylistType == PlaylistType.Mos;
 		}
 
 		public void CreateAndSetPageViewFilter(string filterName, string minVal, string maxVal, bool showVideos, bool showStills, bool showPages)

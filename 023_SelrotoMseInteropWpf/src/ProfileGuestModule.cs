@@ -479,16 +479,16 @@ namespace Selroto.Mse.Interop.Wpf
 				// Handler status is refreshed first, so the result reflects the current state and
 				// not a cached one.
 				c.RefreshHandlersStatus();
-				// The result is true only if every kind the channel carries reports Green. A
+				// The result is true only if every kind the channel carries reports Good. A
 				// channel that is neither Viz nor video returns true.
 				bool ok = true;
 				if (c.IsVizChannel)
 				{
-					ok &= c.VizStatus == HandlerStatus.Green;
+					ok &= c.VizStatus == HandlerStatus.Good;
 				}
 				if (c.IsVideoChannel)
 				{
-					ok &= (c.VideoStatus == HandlerStatus.Green);
+					ok &= (c.VideoStatus == HandlerStatus.Good);
 				}
 				return ok;
 			}

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Selroto.Interop.Wpf;
 using Selroto.Mse.Show;
 
 namespace Selroto.Mse.Interop.Wpf

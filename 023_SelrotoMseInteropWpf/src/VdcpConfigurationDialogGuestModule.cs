@@ -74,7 +74,7 @@ namespace Selroto.Mse.Interop.Wpf
 
         public void AddCandidateOpenedInClient(String collectionPath, Boolean isForeground)
         {
-            var endorsement = isForeground ? VdcpTargetCandidateEndorsement.Foreground : VdcpTargetCandidateEndorsement.Opened;
+            var endorsement = isForeground ? VdcpTargetCandidateEndorsement.OpenInForeground : VdcpTargetCandidateEndorsement.OpenInBackground;
             ResolveAndAddAsCandidate(collectionPath, endorsement);
         }
 
@@ -91,8 +91,8 @@ namespace Selroto.Mse.Interop.Wpf
             foreach (var targetCandidate in viewModel.TargetCandidates.Collection.ToArray())
             {
                 /* Clear the flags set by the manual candidate registration methods */
-                var manualEnumFlags = VdcpTargetCandidateEndorsement.Opened |
-                                      VdcpTargetCandidateEndorsement.Foreground |
+                var manualEnumFlags = VdcpTargetCandidateEndorsement.OpenInBackground |
+                                      VdcpTargetCandidateEndorsement.OpenInForeground |
                                       VdcpTargetCandidateEndorsement.Prime;
                 // Only the manual flags are cleared; other endorsement flags and the candidates
                 // themselves remain.

@@ -6,6 +6,7 @@ using Selroto.Vdf.Controls.Wpf.Geom;
 using Selroto.Vdf.Controls.Wpf.Image;
 using Selroto.Vdf.Controls.Wpf.List;
 using Selroto.Vdf.Controls.Wpf.Material;
+using Selroto.Vdf.Controls.Wpf.TemplateViewModels;
 
 namespace Selroto.Vdf.Controls.Wpf
 {
@@ -25,8 +26,8 @@ namespace Selroto.Vdf.Controls.Wpf
 
         /// <summary>
         /// Each registration goes to the front, so the last registered rule is tried first.
-        /// ListFieldVm is checked before EmptyFieldVm, and the order matters wherever several Check
-        /// methods accept the same field.
+        /// ListFieldVm is checked before EmptyFieldVm, and ConceptVariantFieldVm before
+        /// SingleChoiceVm; the order matters wherever several Check methods accept the same field.
         /// </summary>
         static FieldVmFactory()
         {
@@ -43,6 +44,7 @@ namespace Selroto.Vdf.Controls.Wpf
             Register<NumericExpressionFieldVm>(NumericExpressionFieldVm.Check);
             Register<RelativeDateTimeFieldVm>(RelativeDateTimeFieldVm.Check);
             Register<ListFieldVm>(ListFieldVm.Check);
+            Register<ConceptVariantFieldVm>(ConceptVariantFieldVm.Check);
         }
 
         /// <summary>

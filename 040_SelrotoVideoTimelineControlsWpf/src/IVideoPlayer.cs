@@ -17,7 +17,15 @@ namespace Selroto.VideoTimeline.Controls.Wpf
         /// <summary>
         /// The value order matters: the members map to 0 through 3 explicitly.
         /// </summary>
-        PausedPreview = 3
+        PausedPreview = 3,
+        /// <summary>
+        /// Set by the video editor guest module; like Pause, the player is left as loading left it.
+        /// </summary>
+        NextChange = 4,
+        /// <summary>
+        /// Set by the playlist integration; like Pause, the player is left as loading left it.
+        /// </summary>
+        DoNothing = 5
     }
 
     public interface IVideoPlayer : IInputElement

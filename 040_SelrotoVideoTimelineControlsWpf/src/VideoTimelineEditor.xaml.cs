@@ -1143,8 +1143,11 @@ namespace Selroto.VideoTimeline.Controls.Wpf
                     // Eventually play the video if required
                     switch(viewModel.LoadedAction)
                     {
-                        // Pause leaves the player in whatever state loading left it.
+                        // Pause, NextChange and DoNothing leave the player in whatever state
+                        // loading left it.
                         case VideoPlayerLoadedAction.Pause:
+                        case VideoPlayerLoadedAction.NextChange:
+                        case VideoPlayerLoadedAction.DoNothing:
                             break;
                         case VideoPlayerLoadedAction.Play:
                             previewing = false;

@@ -1,7 +1,8 @@
 // Stand-in for System.Data.Services.Client.DataServiceContext and DataServiceQuery<T> of the WCF
-// Data Services 5 client: entity tracking, query options and the request messages a save sends.
-// Reading from and writing to a service is not part of this stand-in yet: running a query or
-// sending a change throws NotSupportedException.
+// Data Services 5 client: entity tracking, query options, the request messages and the work of a
+// query or a save, carried out by the service of the context's root (DataService.cs). A query is
+// answered as the service does: its leading Where calls filter the view's rows, the custom options
+// dc and d make them distinct, and the rest of the LINQ query runs on what is left.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -58,6 +59,11 @@ namespace System.Data.Services.Client
         public object Entity { get; private set; }
         public string EntitySetName { get; private set; }
         public EntityStates State { get; internal set; }
+
+        /// <summary>
+        /// The order of the change that is pending on the entity.
+        /// </summary>
+        internal int ChangeOrder { get; set; }
     }
 
     public sealed class DataServiceClientFormat
@@ -125,6 +131,7 @@ namespace System.Data.Services.Client
     public class DataServiceContext
     {
         private readonly List<EntityDescriptor> entities = new List<EntityDescriptor>();
+        private int changeOrder;
 
         public DataServiceContext(Uri serviceRoot, DataServiceProtocolVersion maxProtocolVersion)
         {
@@ -160,7 +167,7 @@ namespace System.Data.Services.Client
             {
                 throw new InvalidOperationException("The context is already tracking the entity.");
             }
-            entities.Add(new EntityDescriptor(entity, entitySetName, EntityStates.Added));
+            entities.Add(new EntityDescriptor(entity, entitySetName, EntityStates.Added) { ChangeOrder = ++changeOrder });
         }
 
         public void UpdateObject(object entity)
@@ -169,24 +176,20 @@ namespace System.Data.Services.Client
             if (descriptor.State == EntityStates.Unchanged)
             {
                 descriptor.State = EntityStates.Modified;
+                descriptor.ChangeOrder = ++changeOrder;
             }
         }
 
         public void DeleteObject(object entity)
         {
-            var descriptor = Find(entity);
-            if (descriptor == null)
-            {
-                // An entity read with tracking joins the context when it is deleted.
-                entities.Add(new EntityDescriptor(entity, EntitySetOf(entity.GetType()), EntityStates.Deleted));
-                return;
-            }
+            var descriptor = Tracked(entity);
             if (descriptor.State == EntityStates.Added)
             {
                 entities.Remove(descriptor);
                 return;
             }
             descriptor.State = EntityStates.Deleted;
+            descriptor.ChangeOrder = ++changeOrder;
         }
 
         public bool Detach(object entity)
@@ -201,23 +204,47 @@ namespace System.Data.Services.Client
         }
 
         /// <summary>
-        /// Builds the request of each pending change (POST for added, PATCH or PUT for modified,
-        /// DELETE for deleted entities) and hands it to SendingRequest2. With nothing pending
-        /// nothing is sent.
+        /// Sends each pending change in the order it was made (POST for added, PATCH or PUT for
+        /// modified, DELETE for deleted entities). A failed request stops the save, or with
+        /// ContinueOnError the rest still go; either way DataServiceRequestException follows and
+        /// the failed entities keep their state.
         /// </summary>
         public DataServiceResponse SaveChanges(SaveChangesOptions options)
         {
-            var pending = entities.Where(e => e.State != EntityStates.Unchanged).ToList();
-            foreach (var descriptor in pending)
+            var service = DataService.For(BaseUri);
+            Exception failure = null;
+            foreach (var descriptor in entities.Where(e => e.State != EntityStates.Unchanged).OrderBy(e => e.ChangeOrder).ToList())
             {
-                var message = new RequestMessage
+                var method = descriptor.State == EntityStates.Added ? "POST"
+                    : descriptor.State == EntityStates.Deleted ? "DELETE"
+                    : (options & SaveChangesOptions.ReplaceOnUpdate) != 0 ? "PUT" : "PATCH";
+                var url = BaseUri.ToString().TrimEnd('/') + "/" + descriptor.EntitySetName + (method == "POST" ? "" : "(guid'" + Key(descriptor.Entity) + "')");
+                Send(new RequestMessage { Url = new Uri(url), Method = method });
+                try
                 {
-                    Url = new Uri(BaseUri.ToString().TrimEnd('/') + "/" + descriptor.EntitySetName),
-                    Method = descriptor.State == EntityStates.Added ? "POST"
-                        : descriptor.State == EntityStates.Deleted ? "DELETE"
-                        : (options & SaveChangesOptions.ReplaceOnUpdate) != 0 ? "PUT" : "PATCH"
-                };
-                Send(message);
+                    service.Write(method, descriptor.EntitySetName, descriptor.Entity);
+                }
+                catch (DataServiceClientException e)
+                {
+                    failure = e;
+                    if ((options & SaveChangesOptions.ContinueOnError) == 0)
+                    {
+                        break;
+                    }
+                    continue;
+                }
+                if (descriptor.State == EntityStates.Deleted)
+                {
+                    entities.Remove(descriptor);
+                }
+                else
+                {
+                    descriptor.State = EntityStates.Unchanged;
+                }
+            }
+            if (failure != null)
+            {
+                throw new DataServiceRequestException("An error occurred while processing this request.", failure);
             }
             return new DataServiceResponse();
         }
@@ -229,13 +256,40 @@ namespace System.Data.Services.Client
             {
                 handler(this, new SendingRequest2EventArgs(message));
             }
-            throw new NotSupportedException("The OData client stand-in does not send requests: " + message.Method + " " + message.Url);
         }
 
-        internal string EntitySetOf(Type type)
+        /// <summary>
+        /// An entity a query returned: with tracking, the entity the context already tracks under
+        /// the same key (given the new values with OverwriteChanges), or the new one, now tracked.
+        /// </summary>
+        internal object Materialized(string entitySetName, object entity)
         {
-            var attribute = (EntitySetAttribute)Attribute.GetCustomAttribute(type, typeof(EntitySetAttribute));
-            return attribute != null ? attribute.EntitySet : type.Name;
+            if (MergeOption == MergeOption.NoTracking)
+            {
+                return entity;
+            }
+            var key = Key(entity);
+            var tracked = entities.FirstOrDefault(e => e.EntitySetName == entitySetName && Equals(Key(e.Entity), key));
+            if (tracked == null)
+            {
+                entities.Add(new EntityDescriptor(entity, entitySetName, EntityStates.Unchanged));
+                return entity;
+            }
+            if (MergeOption == MergeOption.OverwriteChanges)
+            {
+                foreach (var property in entity.GetType().GetProperties().Where(p => p.CanWrite))
+                {
+                    property.SetValue(tracked.Entity, property.GetValue(entity));
+                }
+                tracked.State = EntityStates.Unchanged;
+            }
+            return tracked.Entity;
+        }
+
+        private static object Key(object entity)
+        {
+            var attribute = (DataServiceKeyAttribute)Attribute.GetCustomAttribute(entity.GetType(), typeof(DataServiceKeyAttribute));
+            return entity.GetType().GetProperty(attribute.KeyNames[0]).GetValue(entity);
         }
 
         private EntityDescriptor Find(object entity)
@@ -248,7 +302,7 @@ namespace System.Data.Services.Client
             var descriptor = Find(entity);
             if (descriptor == null)
             {
-                throw new InvalidOperationException("The context is not tracking the entity.");
+                throw new InvalidOperationException("The context is not currently tracking the entity.");
             }
             return descriptor;
         }
@@ -307,7 +361,7 @@ namespace System.Data.Services.Client
 
         public IEnumerable<TElement> Execute()
         {
-            return Run<IEnumerable<TElement>>(Expression);
+            return (IEnumerable<TElement>)Run(Expression, true);
         }
 
         public IEnumerator<TElement> GetEnumerator()
@@ -335,19 +389,128 @@ namespace System.Data.Services.Client
 
         object IQueryProvider.Execute(Expression expression)
         {
-            return Run<object>(expression);
+            return Run(expression, false);
         }
 
         T IQueryProvider.Execute<T>(Expression expression)
         {
-            return Run<T>(expression);
+            return (T)Run(expression, false);
         }
 
-        private T Run<T>(Expression expression)
+        /// <summary>
+        /// Sends the GET of the entity set and runs the query on the rows the service returns.
+        /// </summary>
+        private object Run(Expression expression, bool enumerate)
         {
-            var message = new RequestMessage { Url = RequestUri, Method = "GET" };
-            context.Send(message);
-            return default(T);
+            context.Send(new RequestMessage { Url = RequestUri, Method = "GET" });
+            var calls = new List<MethodCallExpression>();
+            var e = expression;
+            for (var call = e as MethodCallExpression; call != null; call = e as MethodCallExpression)
+            {
+                calls.Insert(0, call);
+                e = call.Arguments[0];
+            }
+            var rootType = ((IQueryable)((ConstantExpression)e).Value).ElementType;
+            var source = Rows(rootType, DataService.For(context.BaseUri).Read(entitySetName, rootType, queryOptions));
+            Expression current = Expression.Constant(source, typeof(IQueryable<>).MakeGenericType(rootType));
+            var i = 0;
+            for (; i < calls.Count && calls[i].Method.Name == "Where"; i++)
+            {
+                current = Rebuild(calls[i], current);
+            }
+            string option;
+            var columns = queryOptions.TryGetValue("dc", out option) ? new[] { option }
+                : queryOptions.TryGetValue("d", out option) && option == "true" && queryOptions.TryGetValue("cs", out option) ? option.Split(',') : null;
+            if (columns != null)
+            {
+                var seen = new HashSet<string>();
+                source = Rows(rootType, source.Provider.CreateQuery(current).Cast<object>().Where(row => seen.Add(string.Join("\u0001", columns.Select(c => Column(row, c))))));
+                current = Expression.Constant(source, typeof(IQueryable<>).MakeGenericType(rootType));
+            }
+            for (; i < calls.Count; i++)
+            {
+                current = Rebuild(calls[i], current);
+            }
+            if (enumerate)
+            {
+                return source.Provider.CreateQuery<TElement>(current).ToList().Select(item => (TElement)Track(item, rootType)).ToList();
+            }
+            return Track(source.Provider.Execute(current), rootType);
+        }
+
+        private object Track(object item, Type rootType)
+        {
+            return item != null && item.GetType() == rootType ? context.Materialized(entitySetName, item) : item;
+        }
+
+        private static IQueryable Rows(Type rowType, IEnumerable<object> rows)
+        {
+            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(rowType));
+            foreach (var row in rows)
+            {
+                list.Add(row);
+            }
+            return Queryable.AsQueryable(list);
+        }
+
+        private static Expression Rebuild(MethodCallExpression call, Expression source)
+        {
+            return Expression.Call(call.Object, call.Method, new[] { source }.Concat(call.Arguments.Skip(1).Select(a => new SqlNullSemantics().Visit(a))));
+        }
+
+        /// <summary>
+        /// The text of a "table/column" value of a row.
+        /// </summary>
+        private static string Column(object row, string path)
+        {
+            var names = path.Split('/');
+            var table = row.GetType().GetProperty(names[names.Length - 2]);
+            var columns = table == null ? null : table.GetValue(row);
+            var column = columns == null ? null : columns.GetType().GetProperty(names[names.Length - 1]);
+            return column == null ? null : Convert.ToString(column.GetValue(columns), System.Globalization.CultureInfo.InvariantCulture);
+        }
+    }
+
+    /// <summary>
+    /// Gives a query the null rules of the service's SQL: a method of a null value gives null (so
+    /// a test on it is false), and a != b is false when either side is null.
+    /// </summary>
+    internal sealed class SqlNullSemantics : ExpressionVisitor
+    {
+        protected override Expression VisitMethodCall(MethodCallExpression node)
+        {
+            var call = (MethodCallExpression)base.VisitMethodCall(node);
+            if (call.Object == null || call.Object.Type.IsValueType)
+            {
+                return call;
+            }
+            return Expression.Condition(Expression.Equal(call.Object, Expression.Constant(null, call.Object.Type)), Expression.Default(call.Type), call);
+        }
+
+        protected override Expression VisitBinary(BinaryExpression node)
+        {
+            var visited = base.VisitBinary(node);
+            var binary = visited as BinaryExpression;
+            if (binary == null || binary.NodeType != ExpressionType.NotEqual || IsNull(binary.Left) || IsNull(binary.Right)
+                || (binary.Left.Type.IsValueType && Nullable.GetUnderlyingType(binary.Left.Type) == null))
+            {
+                return visited;
+            }
+            return Expression.AndAlso(Expression.AndAlso(NotNull(binary.Left), NotNull(binary.Right)), binary);
+        }
+
+        private static bool IsNull(Expression e)
+        {
+            while (e.NodeType == ExpressionType.Convert)
+            {
+                e = ((UnaryExpression)e).Operand;
+            }
+            return e is ConstantExpression && ((ConstantExpression)e).Value == null;
+        }
+
+        private static Expression NotNull(Expression e)
+        {
+            return Expression.NotEqual(e, Expression.Constant(null, e.Type));
         }
     }
 }

@@ -30,5 +30,7 @@ namespace Selroto.Mse.Playlist
         Unassigned,
         Conflict,
         Override,
+        Cleared = 8,
+        Unavailable = 16,
     }
 }

@@ -378,7 +378,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 				timerForGetXml.Restart();
 				InitializeGUISettings(path);
 				AppLog.Info($"Loading playlist: {path}...");
-				Playlist = new Mse.Playlist.Playlist(mse, path: path, isMasterTemplate: false, externalDataProviderFactory: ExternalDataProviderFactory);
+				Playlist = new Mse.Playlist.Playlist(mse, path: path, isMasterTemplateList: false, externalDataProviderFactory: ExternalDataProviderFactory);
 			}
 			catch (Exception ex)
 			{
@@ -399,7 +399,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 				AppLog.Info($"Loading master templates: {path}...");
 				// Unlike LoadPlaylist, this neither starts a GUI settings session nor passes
 				// ExternalDataProviderFactory.
-				Playlist = new Mse.Playlist.Playlist(mse, path: path, isMasterTemplate: true);
+				Playlist = new Mse.Playlist.Playlist(mse, path: path, isMasterTemplateList: true);
 			}
 			catch (Exception ex)
 			{
@@ -420,7 +420,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 			// Only acts when exactly one entry is selected; otherwise nothing happens.
 			if (Playlist.SelectedItems.Count == 1)
 			{
-				string path = Playlist.LastSelectedItem.Path;
+				string path = ((PlaylistEntry)Playlist.LastSelectedItem).Path;
 				string host = MseConnection.HostString;
 				
 				if (webWindow == null)

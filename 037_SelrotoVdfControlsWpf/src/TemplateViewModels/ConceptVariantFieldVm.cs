@@ -20,6 +20,19 @@ namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
 
         public List<ConceptSelection> Concepts { get; private set; }
 
+        /// <summary>
+        /// The concept-variant field of a template: the bound field named
+        /// "-concept-variant-choice" whose choice lists the concepts, each with a sub-choice of
+        /// variants.
+        /// </summary>
+        public static bool Check(Field field)
+        {
+            return field.Name == "-concept-variant-choice"
+                && field.Definition != null
+                && field.Definition.TypeDef.Choice != null
+                && field.Definition.TypeDef.Choice.Alternatives != null;
+        }
+
         public ConceptSelection SelectedConcept
         {
             get { return selectedConcept; }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using Npgsql;
 using Selroto.GH.Importer.Library;
+using Selroto.GH.SQL;
 using Xunit;
 
 namespace Selroto.Tests.GHImporter
@@ -94,10 +95,14 @@ select setval('seq_concept', 5), setval('seq_plakat_data', 2), setval('seq_gen_t
     }
 
     /// <summary>
-    /// Runs SQL on the GH store itself (after the stand-in has set it up).
+    /// Runs SQL on the GH store itself, which a first GH connection sets up.
     /// </summary>
     public void GhExec(string sql)
     {
+      using (var gh = new GhsqlConnection(Gh, "test"))
+      {
+        gh.Open();
+      }
       Run(GhDirect, sql);
     }
 

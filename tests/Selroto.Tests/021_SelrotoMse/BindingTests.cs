@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Selroto.Tests.Mse
 {
+  [Collection("Mse")]
   public class BindingTests
   {
     public class Item : NotifyPropertyChangedBase
@@ -67,6 +68,7 @@ namespace Selroto.Tests.Mse
         Assert.True(disp.PumpUntil(() => !dispatcher.Exists));
         Assert.Equal("", obj.X);
         Assert.Empty(obj.Items);
+        mse.Disconnect();
       }
     }
   }

@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Selroto.Tests.Mse
 {
+  [Collection("Mse")]
   public class MseConnectionTests
   {
     const string Seed = "<entry name='/'><entry name='system'><entry name='capabilities'><entry name='timetrigger'/></entry></entry>"

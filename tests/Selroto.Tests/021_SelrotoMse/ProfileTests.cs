@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Selroto.Tests.Mse
 {
+  [Collection("Mse")]
   public class ProfileTests
   {
     const string Seed = "<entry name='/'><entry name='config'><entry name='profiles'><entry name='p1'><entry name='execution_groups'>"
@@ -56,6 +57,7 @@ namespace Selroto.Tests.Mse
         Assert.Equal(PlayoutTypes.Normal, handlers.ResolvePlayoutType("vh"));
         Assert.Equal(PlayoutTypes.Normal, handlers.ResolvePlayoutType("odd"));
         Assert.Equal(PlayoutTypes.Normal, handlers.ResolvePlayoutType("nobody"));
+        mse.Disconnect();
       }
     }
 

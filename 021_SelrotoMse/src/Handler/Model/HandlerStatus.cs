@@ -13,6 +13,8 @@ namespace Selroto.Mse.Handler.Model
         Uninitialized,
         Good,
         Error,
-        Fail
+        Fail,
+        Caching,
+        Connecting
     }
 }

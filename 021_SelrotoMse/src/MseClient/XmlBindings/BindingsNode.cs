@@ -1,6 +1,7 @@
 namespace Selroto.Mse.MseClient.XmlBindings
 {
     using System.Collections.Generic;
+    using System.Linq;
     using System.Reflection;
 
     using Selroto.Mse.MseClient.ListenerTree;
@@ -219,8 +220,9 @@ namespace Selroto.Mse.MseClient.XmlBindings
         }
 
         /// <summary>
-        /// Fills every binding of this node from the element the parser is on. The parser is put back on
-        /// that element after each binding, since children bindings read on into the element's children.
+        /// Fills every binding of this node from the element the parser is on. The children binding comes
+        /// last, since the other bindings may set up the collection it fills (a tag, for example). The parser
+        /// is put back on the element after each binding, as children bindings read on into its children.
         /// </summary>
         internal void FillBindings(VdomParser xmlParser, ElementDispatcher dispatcher)
         {
@@ -304,7 +306,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
 
         private void Fill(VdomParser xmlParser, ElementDispatcher dispatcher, bool refill)
         {
-            foreach (var binding in this.bindings)
+            foreach (var binding in this.bindings.Where(b => b != this.ChildrenBinding).Concat(this.bindings.Where(b => b == this.ChildrenBinding)))
             {
                 var target = this.GetBinding(binding, dispatcher);
                 if (target == null)

@@ -75,7 +75,13 @@ namespace Selroto.Mse.Playlist.Filters
         /// Returns true if the value is less than or equal to the given integer value i.e. value(currently) = '3'.CompareTo(2) => -1 < 0 will return true (value -1 compare 0)
         /// Note: we need to parse the comparison value to see if it is actually a valid integer. If not, we want to do a check to see if the other value is a valid integer. If this is also false, then we leave the answer as it was (by returning false).
         /// </summary>
-        LessThanOrEqual = 7
+        LessThanOrEqual = 7,
+
+        /// <summary>
+        /// Returns true if the value is one of the checked alternatives; the alternatives are kept
+        /// in a condition of their own, so this expression itself matches every value.
+        /// </summary>
+        In = 8
     }
 
 }
