@@ -81,7 +81,6 @@ namespace TCMonitor
             UnInitVm();
             if (vm == null) {
                 vm = new TimeCodeUserControlViewModel(host);
-                vm.Mse.ConnectionChanged += MseConnectionChanged;
             }
             else {
                 var profile = vm.SelectedProfile;
@@ -89,6 +88,8 @@ namespace TCMonitor
                 vm = new TimeCodeUserControlViewModel(mse);
                 vm.SelectedProfile = profile;
             }
+            // Hooked for the rebuilt view model too, since UnInitVm removed the handler.
+            vm.Mse.ConnectionChanged += MseConnectionChanged;
             vm.Outputs.CollectionChanged += OutputsCollectionChanged;
             vm.ShouldBeVisible = ShouldBeVisible;
             vm.ShowAll += ViewModelShowAll;

@@ -22,5 +22,15 @@ namespace Selroto.Media.Interop.Wpf
         }
 
         public CropToolViewModel CropToolViewModel { get; private set; }
+
+        private void OnOkClick(object sender, RoutedEventArgs e)
+        {
+            CropToolViewModel.Crop();
+        }
+
+        private void OnCancelClick(object sender, RoutedEventArgs e)
+        {
+            CropToolViewModel.Cancel();
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Media.Imaging;
+using Selroto.Media.Controls.Wpf.Imaging;
 
 namespace Selroto.Media.Interop.Wpf
 {

@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reactive.Linq;
 using System.Runtime.InteropServices;
 using Selroto.Media.Interop.Wpf.Exceptions;
 using Selroto.Vdf;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reactive.Linq;
 using System.ServiceModel.Syndication;
 using System.Text;
 using System.Threading;

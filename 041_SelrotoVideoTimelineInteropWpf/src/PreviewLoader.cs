@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using Selroto.Utilities.Image;
 using Selroto.VideoTimeline.Controls.Wpf;
 using Selroto.FenleRio.PreviewServer.Client;
@@ -30,6 +32,28 @@ namespace Selroto.VideoTimeline.Interop.Wpf
 			
 			client = new PreviewServerClient(previewServerUrl);
 			this.framesPerSecond = framesPerSecond;
+		}
+
+		/// <summary>
+		/// The id is the item's payload URI. When the duration holds at least two images at the
+		/// configured rate, image sets at evenly spread positions are requested in batches of ten;
+		/// otherwise one image stands for the whole item. Failures end the sequence with an
+		/// exception whose message says what the preview server reported.
+		/// </summary>
+		public override IObservable<PreviewImage> LoadPreviews(string id, int width, int height, TimeSpan duration, bool loadImageStream)
+		{
+			var request = new PreviewLoaderRequest(this)
+			{
+				PayloadUri = new Uri(id),
+				Width = width,
+				Height = height,
+				Duration = duration,
+				LoadImageStream = loadImageStream
+			};
+			request.CalculatePositions();
+			var previews = request.Positions.Count > 0 ? LoadMultiple(request) : LoadSingle(request);
+			return previews.Catch<PreviewImage, Exception>(
+				exception => Observable.Throw<PreviewImage>(new Exception(GetPreviewExceptionMessage(exception), exception)));
 		}
 
 		private class PreviewLoaderRequest
@@ -81,7 +105,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
 					JumpPositions = CreateJumpPositions(Positions);
 					// Positions are sent to the server in batches of at most 10 per request, and
 					// each batch is loaded separately.
-					BufferedJumpPositions = JumpPositions.BufferWithCount(10);
+					BufferedJumpPositions = JumpPositions.Buffer(10);
 				}
 			}
 		}
@@ -113,7 +137,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
 			{
 				positions[i] = new JumpPosition
 				{
-					JumpType = JumpType.ANSInSec,
+					JumpType = JumpType.AbsolutePosition,
 					AbsolutePosition = (float)timespans[i].TotalSeconds
 				};
 			}
@@ -153,13 +177,13 @@ namespace Selroto.VideoTimeline.Interop.Wpf
 			{
 				switch (previewException.ErrorCode)
 				{
-					case PreviewErrorCode.ErrorList:
-						// An ErrorList failure is reported with the server's description and its
+					case PreviewErrorCode.ErrorReturnedByServer:
+						// A server error report is reported with the server's description and its
 						// error code.
 						var firstError = previewException.ServerErrorReport;
 						return $"{firstError.ExtendedDescription} ({firstError.Code})";
 
-					case PreviewErrorCode.RequestTimedOut:
+					case PreviewErrorCode.CommunicationError:
 						return @"The Preview Server could not be reached and the request timed out.";
 
 					default:

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Concurrency;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -147,7 +148,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
                                   {
                                       try
                                       {
-                                          hostMediator.TimelineSaved(true, requestId);
+                                          hostMediator.TimelineSaved(true, requestId, null);
                                       }
                                       finally 
                                       {
@@ -166,7 +167,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
             }
             else
             {
-                hostMediator.TimelineSaved(false, requestId);
+                hostMediator.TimelineSaved(false, requestId, null);
             }
             return requestId;
         }
@@ -301,7 +302,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
 
             viewModel.VideoPlayer = timelineEditor;
             var observable = Observable.FromEvent<EventHandler, EventArgs>(
-                d => (s, e) => d(s, e), h => viewModel.LayersChangedEvent += h, h => viewModel.LayersChangedEvent -= h);
+                d => (s, e) => d(e), h => viewModel.LayersChangedEvent += h, h => viewModel.LayersChangedEvent -= h);
             // Bursts of layer changes are collapsed: the host gets one TimelineChanged after 500
             // ms without further changes.
             layersChangedDisposable = observable.Throttle(TimeSpan.FromMilliseconds(500), scheduler)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reactive;
 using System.Xml.Linq;
-using Selroto.Collections.EventGroups;
 using Selroto.Mse;
 using Selroto.Mse.Controls.Wpf;
 using Selroto.Mse.Playlist;

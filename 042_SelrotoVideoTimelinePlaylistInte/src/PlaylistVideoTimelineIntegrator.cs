@@ -321,6 +321,16 @@ namespace Selroto.VideoTimeline.PlaylistIntegration
             OnDropPlaylistDragObject(drag, startTime);
         }
 
+        /// <summary>
+        /// The id is the name of the secondary entry in the edited composite group. One preview
+        /// image stands for the whole item.
+        /// </summary>
+        public override IObservable<PreviewImage> LoadPreviews(string id, int width, int height, TimeSpan duration, bool loadImageStream)
+        {
+            return GetPreview(id, width, height, loadImageStream)
+                .Select(preview => new PreviewImage(preview.Item1, preview.Item2) { ItemDuration = duration, Duration = duration });
+        }
+
         public void Save()
         {
             using (var protector = new EventProtection(this))
@@ -652,13 +662,13 @@ namespace Selroto.VideoTimeline.PlaylistIntegration
                         // Every preview failure is rewritten into a plain exception that carries
                         // the configured server address, so the user can see which server was
                         // tried.
-                        if (exception.ErrorCode == PreviewErrorCode.ServerError)
+                        if (exception.ErrorCode == PreviewErrorCode.ErrorReturnedByServer)
                         {
                             ErrorReport report = exception.ServerErrorReport;
                             string description = string.IsNullOrEmpty(report.ExtendedDescription) ? report.Description : report.ExtendedDescription;
                             message = string.Format("{0} ({1}).", description, report.Code);
                         }
-                        else if (exception.ErrorCode == PreviewErrorCode.TimedOut)
+                        else if (exception.ErrorCode == PreviewErrorCode.CommunicationError)
                         {
                             message = "The Preview Server could not be reached and the request timed out.";
                         }

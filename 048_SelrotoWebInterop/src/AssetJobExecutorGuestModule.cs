@@ -16,6 +16,18 @@ namespace Selroto.Web.Interop
 {
     public class AssetJobExecutorGuestModule : IAssetJobExecutor
     {
+        /// <summary>
+        /// The MAM job states (mam:state, any case) as the COM-visible states report them; an
+        /// unknown or missing state fails the result like a parse error.
+        /// </summary>
+        private static readonly Dictionary<string, RequestState> MamStates = new Dictionary<string, RequestState>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "Scheduling", RequestState.Pending }, { "Pending", RequestState.Pending }, { "Waiting", RequestState.Waiting },
+            { "Preparing", RequestState.Processing }, { "Active", RequestState.Processing }, { "Completed", RequestState.Done },
+            { "Fatal", RequestState.Error }, { "Failed", RequestState.Error }, { "Cancel", RequestState.Cancelled },
+            { "Canceling", RequestState.Cancelled }, { "Canceled", RequestState.Cancelled }
+        };
+
         private readonly AssetJobExecutor executor;
         private IAssetExecutingCallback callback;
 
@@ -121,7 +133,7 @@ namespace Selroto.Web.Interop
                 {
                     Title = item.Title != null ? item.Title.Text : string.Empty,
                     SelfLink = GetLinkWithRelation(item, "self"),
-                    State = (RequestState)Enum.Parse(typeof(RequestState), GetValueOfMamElement(item, "state"), ignoreCase:true),
+                    State = MamStates[GetValueOfMamElement(item, "state")],
                     Error = GetValueOfMamElement(item, "error"),
                     Warning = GetValueOfMamElement(item, "warning")
                 };

@@ -16,14 +16,18 @@ namespace Selroto.Web.Interop
     {
         public void CheckVmeAvailability(string serviceDocumentUrl, int timeOut, IVmeAvailabilityCallback callback)
         {
+            // The callback is released once it has been called: by the continuation, or below when
+            // no continuation was scheduled.
+            var continued = false;
             try
             {
                 var urlAvailability = UrlAvailability.CheckUrlAvailability(new Uri(serviceDocumentUrl), timeOut);
                 urlAvailability.ContinueWith(task =>
                 {
                     callback.VmeAvailable(task.Exception == null && task.Result);
-
+                    ReleaseCallback(callback);
                 }, GetMainThreadScheduler());
+                continued = true;
             }
             catch (Exception exception)
             {
@@ -39,10 +43,18 @@ namespace Selroto.Web.Interop
             }
             finally
             {
-                if (Marshal.IsComObject(callback))
+                if (!continued)
                 {
-                    Marshal.ReleaseComObject(callback);
+                    ReleaseCallback(callback);
                 }
+            }
+        }
+
+        private static void ReleaseCallback(IVmeAvailabilityCallback callback)
+        {
+            if (Marshal.IsComObject(callback))
+            {
+                Marshal.ReleaseComObject(callback);
             }
         }
 

@@ -151,9 +151,12 @@ namespace System.Data.Services.Client
         public SaveChangesOptions SaveChangesDefaultOptions { get; set; }
         public DataServiceClientFormat Format { get; private set; }
 
+        /// <summary>
+        /// A snapshot of the tracked entities, so a caller may detach while walking it.
+        /// </summary>
         public ReadOnlyCollection<EntityDescriptor> Entities
         {
-            get { return entities.AsReadOnly(); }
+            get { return entities.ToList().AsReadOnly(); }
         }
 
         public DataServiceQuery<T> CreateQuery<T>(string entitySetName)

@@ -204,7 +204,7 @@ namespace Oracle.ManagedDataAccess.Client
 
         private NpgsqlCommand ToNpgsql()
         {
-            var cmd = new NpgsqlCommand(BindVariable.Replace(NextVal.Replace(CommandText, "nextval('$1')"), "@$1"), connection.Inner);
+            var cmd = new NpgsqlCommand(BindVariable.Replace(NextVal.Replace(ToPostgresDialect(CommandText), "nextval('$1')"), "@$1"), connection.Inner);
             foreach (var p in parameters.Items)
             {
                 var np = new NpgsqlParameter(p.ParameterName.TrimStart(':', '@'), p.Value ?? DBNull.Value) { Direction = p.Direction };

@@ -254,6 +254,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf.Timeline
             if (scrollViewer != null)
             {
                 scrollViewer.SizeChanged -= OnScrollViewerSizeChanged;
+                scrollViewer.ScrollChanged -= OnScrollViewerScrollChanged;
             }
 
             scrollViewer = GetTemplateChild("PART_ScrollViewer") as ScrollViewer;
@@ -273,6 +274,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf.Timeline
             if (scrollViewer != null)
             {
                 scrollViewer.SizeChanged += OnScrollViewerSizeChanged;
+                scrollViewer.ScrollChanged += OnScrollViewerScrollChanged;
             }
             if (markerPanel != null)
             {
@@ -405,6 +407,17 @@ namespace Selroto.VideoTimeline.Controls.Wpf.Timeline
         private void OnScrollViewerSizeChanged(object sender, SizeChangedEventArgs e)
         {
             UpdateScale();
+        }
+
+        /// <summary>
+        /// A vertical scroll bar coming or going changes the visible width.
+        /// </summary>
+        private void OnScrollViewerScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            if (e.ViewportWidthChange != 0)
+            {
+                UpdateScale();
+            }
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace Selroto.Tests.GHImporter
         Assert.Equal(-1, importer.StartImport());
         Assert.Contains(Status.Rollback, importer.Statuses);
         Assert.Contains(importer.Lines, l => l.StartsWith("Error while copying tables!") && l.Contains("42804"));
-        Assert.Equal(0L, stores.GhScalar("select count(*) from concepts") );
+        Assert.Equal(0L, stores.GhScalar("select count(*) from concepts"));
         Assert.Equal(0L, stores.GhScalar("select count(*) from templates"));
         Assert.Equal(3, stores.GhScalar("select status from sys_import_history"));
       }

@@ -25,6 +25,13 @@ namespace Selroto.Tests.Mse
       [BindChildren(SubPath = "items")] public ObservableDictionary<string, Item> Items { get { return items; } }
     }
 
+    public class Targets : NotifyPropertyChangedBase
+    {
+      Item byRef, inline;
+      [BindTarget(SubPath = "ref", CanBeInline = false)] public Item ByRef { get { return byRef; } set { Set(ref byRef, value); } }
+      [BindTarget(SubPath = "inline", CanBeInline = true)] public Item Inline { get { return inline; } set { Set(ref inline, value); } }
+    }
+
     const string Seed = "<entry name='/'><entry name='obj' x='1'><entry name='t'>tt</entry>"
       + "<entry name='items'><entry name='i1' v='a'/></entry></entry></entry>";
 
@@ -69,6 +76,26 @@ namespace Selroto.Tests.Mse
         Assert.Equal("", obj.X);
         Assert.Empty(obj.Items);
         mse.Disconnect();
+      }
+    }
+
+    [Fact]
+    public void TargetsFollowAReferenceOrAnInlineElement()
+    {
+      using (var server = new MseTestServer("<entry name='/'><entry name='t'><ref name='ref'>/obj/items/i1</ref><entry name='inline' v='in'/></entry>" + Seed.Substring(16)))
+      {
+        var mse = new MseConnection(new SyncPlainTalk());
+        mse.Connect(server.Host);
+        var targets = new Targets();
+        mse.Load(targets, "/t", true);
+        Assert.Equal("a", targets.ByRef.V);
+        Assert.Equal("in", targets.Inline.V);
+        mse.SetAttribute("/obj/items/i1", "v", "b");
+        mse.SetAttribute("/t/inline", "v", "in2");
+        Assert.Equal("b", targets.ByRef.V);
+        Assert.Equal("in2", targets.Inline.V);
+        targets.Inline.V = "in3";
+        Assert.Contains("v=\"in3\"", server.Get("/t/inline"));
       }
     }
   }

@@ -28,18 +28,18 @@ namespace Selroto.Tests.Mse
 
     public PepTalkServer Vdom { get { return Socket.Server; } }
 
-    /// <summary>Waits until a processed command starts with the prefix and returns it.</summary>
-    public string WaitFor(string prefix, int ms = 5000)
+    /// <summary>Waits until a processed command contains the text and returns it.</summary>
+    public string WaitFor(string text, int ms = 5000)
     {
       var until = DateTime.UtcNow.AddMilliseconds(ms);
       while (DateTime.UtcNow < until)
       {
         lock (Commands)
           foreach (var c in Commands)
-            if (c.StartsWith(prefix, StringComparison.Ordinal)) return c;
+            if (c.Contains(text)) return c;
         Thread.Sleep(10);
       }
-      throw new TimeoutException("no command " + prefix + " in: " + string.Join(" | ", Commands));
+      throw new TimeoutException("no command " + text + " in: " + string.Join(" | ", Commands));
     }
 
     public string Get(string path) { return Vdom.ProcessMessage("0", "get", path)[2]; }

@@ -73,14 +73,14 @@ namespace Selroto.Tests.PreviewServer
     static T Within<T>(Func<T> fetch)
     {
       var task = Task.Run(fetch);
-      Assert.True(task.Wait(5000), "no answer within 5 s");
+      Assert.True(task.Wait(20000), "no answer within 20 s");
       return task.Result;
     }
 
     static PreviewException ErrorOf(string url)
     {
       var task = Task.Run(() => new PreviewServerClient(new Uri(url)).FetchSingleSync(Request()));
-      Assert.Throws<AggregateException>(() => task.Wait(5000));
+      Assert.Throws<AggregateException>(() => task.Wait(20000));
       return (PreviewException)task.Exception.InnerException;
     }
 

@@ -6,6 +6,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
 
     using Selroto.Mse.MseClient.ListenerTree;
     using Selroto.Mse.MseClient.XmlParser;
+    using Selroto.Utilities.General;
 
     /// <summary>
     /// One node of the bindings tree built from the sub-paths of a type's binding attributes. The
@@ -67,7 +68,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
         internal BindingsNode CreateChild(string subPath)
         {
             var node = this;
-            foreach (var name in SplitPath(subPath))
+            foreach (var name in (subPath ?? string.Empty).GetPathElements())
             {
                 BindingsNode child;
                 if (!node.TryGetChild(name, out child))
@@ -116,7 +117,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
         internal BindingsNode GetChild(string subPath)
         {
             var node = this;
-            foreach (var name in SplitPath(subPath))
+            foreach (var name in (subPath ?? string.Empty).GetPathElements())
             {
                 if (!node.TryGetChild(name, out node))
                 {
@@ -297,11 +298,6 @@ namespace Selroto.Mse.MseClient.XmlBindings
                     ((BindChildrenInstanceData)data).ClearCollection();
                 }
             }
-        }
-
-        private static string[] SplitPath(string subPath)
-        {
-            return string.IsNullOrEmpty(subPath) ? new string[0] : subPath.Split(new[] { '/' }, System.StringSplitOptions.RemoveEmptyEntries);
         }
 
         private void Fill(VdomParser xmlParser, ElementDispatcher dispatcher, bool refill)

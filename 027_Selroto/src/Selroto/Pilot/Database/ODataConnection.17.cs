@@ -71,7 +71,7 @@ namespace Selroto.Pilot.Database
 
         private static ControlSceneInfo ToControlSceneInfo(ODataServerLib.Tables.ControlScenes cs)
         {
-            return new ControlSceneInfo { Id = cs.cid, SceneName = cs.scene_name, TemplateXml = cs.template_xml, BackgroundScene = cs.background_scene };
+            return new ControlSceneInfo { Id = cs.cid, SceneName = cs.scene_name, TemplateXml = Base64ToString(cs.template_xml), BackgroundScene = cs.background_scene };
         }
 
         private void DeleteUpdateScriptEntry(int templateId)

@@ -260,8 +260,8 @@ namespace Selroto.Pilot.Database
             {
                 var query =
                     from groupAccessRight in ReadonlyTables.TGroupAccessRights.AsEnumerable()
-                    join grp in ReadonlyTables.TAccessGroup.AsEnumerable() on groupAccessRight.Field<int>("groupid") equals grp.Key
-                    join program in ReadonlyTables.TPilotProgram.AsEnumerable() on grp.Key equals program.Field<int>("pilot_groupid")
+                    join grp in ReadonlyTables.TAccessGroup.AsEnumerable() on groupAccessRight.Field<int>("accessid") equals grp.Key
+                    join program in ReadonlyTables.TPilotProgram.AsEnumerable() on groupAccessRight.Field<int>("programid") equals program.Field<int>("programid")
                     where program.Field<string>("programname") == accessProgram
                     where grp.Value == userGroups[idx]
                     select new
