@@ -43,8 +43,23 @@ namespace Selroto.Collections
             }
         }
 
-        /// <summary>Occurs after a view model was added.</summary>
-        public event Action<TViewModel> ItemAdded;
+        /// <summary>The handlers of <see cref="ItemAdded"/>.</summary>
+        private Action<TViewModel> itemAdded;
+
+        /// <summary>Occurs after a view model was added. A handler is first called for each view model that the
+        /// constructor already added, since callers subscribe only once the wrapper exists.</summary>
+        public event Action<TViewModel> ItemAdded
+        {
+            add
+            {
+                this.itemAdded += value;
+                foreach (var viewModel in this.target.ToList())
+                {
+                    value(viewModel);
+                }
+            }
+            remove { this.itemAdded -= value; }
+        }
 
         /// <summary>Occurs before a view model is removed.</summary>
         public event Action<TViewModel> ItemAboutToBeRemoved;
@@ -102,7 +117,7 @@ namespace Selroto.Collections
                         Raise(this.ItemAboutToBeReplaced, oldViewModel, newViewModel);
                         this.target[this.target.IndexOf(oldViewModel)] = newViewModel;
                         Raise(this.ItemRemoved, oldViewModel);
-                        Raise(this.ItemAdded, newViewModel);
+                        Raise(this.itemAdded, newViewModel);
                     }
                     break;
                 case NotifyCollectionChangedAction.Move:
@@ -134,7 +149,7 @@ namespace Selroto.Collections
         {
             var viewModel = this.Create(model);
             this.target.Insert(Math.Min(index, this.target.Count), viewModel);
-            Raise(this.ItemAdded, viewModel);
+            Raise(this.itemAdded, viewModel);
         }
 
         private void Remove(TViewModel viewModel)

@@ -166,7 +166,7 @@ namespace Selroto.FieldLinker.Interop.Wpf
                     WaitWithPumping(this.ResolveModelAsync(this.modelPath)
                          .ContinueWith(t =>
                              {
-                                 var updatedXml = t.Result.AddOrReplace(newFieldDef).GetNodeXmlFromModel();
+                                 var updatedXml = MasterTemplate.GetNodeXmlFromModel(t.Result.AddOrReplace(newFieldDef));
                                  this.Mse.ReplaceWithXml(this.modelPath, updatedXml);
                                  this.AddNewFeedUri(newFieldDef);
                              },
@@ -247,7 +247,7 @@ namespace Selroto.FieldLinker.Interop.Wpf
                     TaskContinuationOptions.ExecuteSynchronously);
             // The nested frame ends when the task finishes in any state. task.Wait then rethrows a
             // fault or cancellation.
-            Dispatcher.PushFrame(nestedFrame);
+            System.Windows.Threading.Dispatcher.PushFrame(nestedFrame);
 
             task.Wait();
         }
@@ -258,7 +258,7 @@ namespace Selroto.FieldLinker.Interop.Wpf
             this.Mse.GetXmlAt(
                 path,
                 (_, xml) =>
-                    tcs.SetResult(this.GetStringFromUtf8ByteArraySafely(xml).GetModelFromNodeXml()));
+                    tcs.SetResult(MasterTemplate.GetModelFromNodeXml(this.GetStringFromUtf8ByteArraySafely(xml))));
             return tcs.Task;
         }
 
@@ -285,7 +285,7 @@ namespace Selroto.FieldLinker.Interop.Wpf
                 this.ViewModel = new FieldLinkerViewModel(fieldDef, null)
                                      {
                                          Feeds = this.FeedHistory.GetFeedUriStrings(),
-                                         FieldDefChoiceScope = ChoiceScope.CurrentContainersRenamed,
+                                         FieldDefChoiceScope = ChoiceScope.Suggest,
                                          RefreshDelay = 250
                 };
             }

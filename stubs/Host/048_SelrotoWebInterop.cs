@@ -80,13 +80,14 @@ namespace Host
     [Verb("asset-search", "<description-url>[,<description-url>...] <terms> [count]")]
     static int AssetSearch(string[] args)
     {
-      var loop = new HostLoop();
-      SynchronizationContext.SetSynchronizationContext(loop);
       var listener = new Listener();
       var search = new AssetSearchGuestModule();
       search.SetCallbackListener(listener);
       foreach (var uri in args[0].Split(','))
         search.Configure(uri, string.Empty, string.Empty);
+      // Configure blocks while it reads the description; the loop is only pumped from here on.
+      var loop = new HostLoop();
+      SynchronizationContext.SetSynchronizationContext(loop);
       search.Search(new Params { SearchText = args[1], MaxResults = args.Length > 2 ? int.Parse(args[2]) : 0 });
       if (!loop.PumpUntil(() => listener.Total >= 0))
         return 1;

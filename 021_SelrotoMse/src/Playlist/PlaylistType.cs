@@ -13,6 +13,9 @@ namespace Selroto.Mse.Playlist
         Pilot,
         Mos,
         MasterTemplate,
-        TemplateInstance
+        TemplateInstance,
+        Carousel,
+        Ncs,
+        OnAirUnscheduled
     }
 }

@@ -253,7 +253,7 @@ namespace Selroto.Tests.Collections
       var views = new ObservableCollection<ViewModel>();
       var wrapper = CollectionWrapper<ViewModel, Model>.WrapCollection(models, views);
       var log = new List<string>();
-      wrapper.ItemAdded += vm => log.Add("+" + vm.Model.Name);
+      wrapper.ItemAdded += vm => log.Add("+" + vm.Model.Name); // first the view models already there
       wrapper.ItemAboutToBeRemoved += vm => log.Add("?" + vm.Model.Name);
       wrapper.ItemRemoved += vm => log.Add("-" + vm.Model.Name);
       wrapper.ItemMoved += vm => log.Add(">" + vm.Model.Name);
@@ -263,7 +263,7 @@ namespace Selroto.Tests.Collections
       models.RemoveAt(0);
       models[0] = new Model("d");
       Assert.Equal(new[] { "d", "a" }, views.Select(v => v.Model.Name));
-      Assert.Equal(new[] { "+c", ">a", "?c", "-c", "-b", "+d" }, log);
+      Assert.Equal(new[] { "+a", "+b", "+c", ">a", "?c", "-c", "-b", "+d" }, log);
       Assert.Same(views[1], views.FindViewModelForModel(models[1]));
 
       wrapper.Dispose();

@@ -56,6 +56,8 @@ namespace Selroto.Tests.VideoTimeline
     {
       var request = (HttpWebRequest)WebRequest.Create(url);
       request.Timeout = 10000;
+      // Mono's listener can write a kept-alive relay response twice; one request per connection.
+      request.KeepAlive = false;
       try { return (HttpWebResponse)request.GetResponse(); }
       catch (WebException e) when (e.Response != null) { return (HttpWebResponse)e.Response; }
     }

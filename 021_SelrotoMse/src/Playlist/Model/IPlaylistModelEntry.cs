@@ -33,6 +33,7 @@ namespace Selroto.Mse.Playlist.Model
         /// Keyed by string with a bool flag, and settable as a whole dictionary.
         /// </summary>
         ObservableDictionary<string, bool> EnabledChannels { get; set; }
+        ObservableDictionary<string, string> CustomAttributes { get; }
         PlaylistModel Playlist { get; }
         string ChannelOverride { get; set; }
         string ChannelStatus { get; set; }
