@@ -46,8 +46,8 @@ namespace Selroto.Collections
         /// <summary>The handlers of <see cref="ItemAdded"/>.</summary>
         private Action<TViewModel> itemAdded;
 
-        /// <summary>Occurs after a view model was added. A handler is first called for each view model that the
-        /// constructor already added, since callers subscribe only once the wrapper exists.</summary>
+        /// <summary>Occurs after a view model was added. A handler is first called for each view model already in
+        /// the target, such as those the constructor added, since callers subscribe only once the wrapper exists.</summary>
         public event Action<TViewModel> ItemAdded
         {
             add

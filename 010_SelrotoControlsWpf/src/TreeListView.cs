@@ -80,9 +80,6 @@ namespace Selroto.Controls.Wpf
       LeftArrow = new LeftArrowCommand(this);
       RightArrow = new RightArrowCommand(this);
       Backspace = new BackspaceCommand(this);
-      SelectAllCommand = new SelectionCommand(this, SelectionCommand.TlvSelectionMode.All);
-      InvertSelectionCommand = new SelectionCommand(this, SelectionCommand.TlvSelectionMode.Inverse);
-      SelectNoneCommand = new SelectionCommand(this, SelectionCommand.TlvSelectionMode.None);
 
       QuickSearchInput = new ToolTip { PlacementTarget = this, Placement = PlacementMode.Top };
     }
@@ -176,9 +173,6 @@ namespace Selroto.Controls.Wpf
     public ICommand LeftArrow { get; private set; }
     public ICommand RightArrow { get; private set; }
     public ICommand Backspace { get; private set; }
-    public ICommand SelectAllCommand { get; private set; }
-    public ICommand InvertSelectionCommand { get; private set; }
-    public ICommand SelectNoneCommand { get; private set; }
 
     /// <summary>
     /// Run with the selected items on F2; null disables renaming.

@@ -41,18 +41,8 @@ namespace Selroto.Trio.Controls.Wpf
 
             TrioSettings.Load(mse, localsettings);
 
-            // TrioShow stays null until Load runs, and its master templates until OpenShow.
+            // TrioShow stays null until Load runs.
             TrioShow = new TrioShow();
-        }
-
-        /// <summary>
-        /// Makes the show playlist at <paramref name="showPath"/> the show's page list, which also
-        /// connects the master templates below it (TrioShow.MasterTemplateList) that the archive
-        /// import checks for affected scenes. Needs Load first.
-        /// </summary>
-        public void OpenShow(string showPath)
-        {
-            TrioShow.Pagelist = new PageList(new Selroto.Mse.Playlist.Playlist(Mse, showPath));
         }
     }
 }

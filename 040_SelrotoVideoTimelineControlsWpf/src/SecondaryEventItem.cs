@@ -136,7 +136,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf
             var handler = ManipulationEnded;
             if (handler != null)
             {
-                handler(this, new ManipulationEndedEventArgs(oldStartTime, oldDuration));
+                handler(this, new ManipulationEndedEventArgs(oldDuration));
             }
         }
 

@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -32,34 +31,9 @@ namespace Selroto.Interop.Wpf
             source = new HwndSource(sourceParameters) { RootVisual = visual };
         }
 
-        public IntPtr Handle
-        {
-            get { return source.Handle; }
-        }
-
         /// <summary>
         /// Set by modules that offer the host an API of their own on this UI.
         /// </summary>
         public object GuestSpecificApi { get; set; }
-
-        public void SetBounds(int x, int y, int width, int height)
-        {
-            MoveWindow(source.Handle, x, y, width, height, true);
-        }
-
-        /// <summary>
-        /// Nothing is left to do when the host already destroyed its window, which destroys this
-        /// child window with it.
-        /// </summary>
-        public void Close()
-        {
-            if (source.IsDisposed)
-                return;
-            source.RootVisual = null;
-            source.Dispose();
-        }
-
-        [DllImport("user32.dll", SetLastError = true)]
-        static extern bool MoveWindow(IntPtr hWnd, int x, int y, int width, int height, bool repaint);
     }
 }

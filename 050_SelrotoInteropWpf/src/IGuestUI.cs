@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.InteropServices;
 
 namespace Selroto.Interop.Wpf
@@ -12,23 +11,8 @@ namespace Selroto.Interop.Wpf
     public interface IGuestUI
     {
         /// <summary>
-        /// Handle of the guest's child window.
-        /// </summary>
-        IntPtr Handle { get; }
-
-        /// <summary>
         /// Module-specific API the host may call on this UI; null when the module sets none.
         /// </summary>
         object GuestSpecificApi { get; }
-
-        /// <summary>
-        /// Moves and sizes the child window within the parent's client area.
-        /// </summary>
-        void SetBounds(int x, int y, int width, int height);
-
-        /// <summary>
-        /// Destroys the child window; the guest's visual is released.
-        /// </summary>
-        void Close();
     }
 }

@@ -38,15 +38,5 @@ namespace CefSharp
   /// <summary>A line that a page script wrote to the console.</summary>
   public class ConsoleMessageEventArgs : EventArgs
   {
-    public ConsoleMessageEventArgs(string message, string source, int line)
-    {
-      Message = message;
-      Source = source;
-      Line = line;
-    }
-
-    public string Message { get; private set; }
-    public string Source { get; private set; }
-    public int Line { get; private set; }
   }
 }

@@ -6,9 +6,7 @@ namespace System.Data.Services.Common
 {
     public enum DataServiceProtocolVersion
     {
-        V1,
-        V2,
-        V3
+        V2
     }
 
     /// <summary>
@@ -19,10 +17,7 @@ namespace System.Data.Services.Common
     {
         public EntitySetAttribute(string entitySet)
         {
-            EntitySet = entitySet;
         }
-
-        public string EntitySet { get; private set; }
     }
 
     /// <summary>

@@ -8,7 +8,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data.Services.Common;
-using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using Microsoft.Data.Edm;
@@ -20,7 +19,6 @@ namespace System.Data.Services.Client
     {
         AppendOnly,
         OverwriteChanges,
-        PreserveChanges,
         NoTracking
     }
 
@@ -28,7 +26,6 @@ namespace System.Data.Services.Client
     public enum SaveChangesOptions
     {
         None = 0,
-        Batch = 1,
         ContinueOnError = 2,
         ReplaceOnUpdate = 4,
         PatchOnUpdate = 8
@@ -37,7 +34,6 @@ namespace System.Data.Services.Client
     [Flags]
     public enum EntityStates
     {
-        Detached = 1,
         Unchanged = 2,
         Added = 4,
         Deleted = 8,
@@ -81,21 +77,6 @@ namespace System.Data.Services.Client
         public IODataRequestMessage RequestMessage { get; private set; }
     }
 
-    public sealed class DataServiceResponse : IEnumerable<object>
-    {
-        private readonly List<object> operations = new List<object>();
-
-        public IEnumerator<object> GetEnumerator()
-        {
-            return operations.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-    }
-
     /// <summary>
     /// A request to the service: method, URL and headers.
     /// </summary>
@@ -111,20 +92,9 @@ namespace System.Data.Services.Client
         public Uri Url { get; set; }
         public string Method { get; set; }
 
-        public string GetHeader(string headerName)
-        {
-            string value;
-            return headers.TryGetValue(headerName, out value) ? value : null;
-        }
-
         public void SetHeader(string headerName, string headerValue)
         {
             headers[headerName] = headerValue;
-        }
-
-        public Stream GetStream()
-        {
-            return new MemoryStream();
         }
     }
 
@@ -136,7 +106,6 @@ namespace System.Data.Services.Client
         public DataServiceContext(Uri serviceRoot, DataServiceProtocolVersion maxProtocolVersion)
         {
             BaseUri = serviceRoot;
-            MaxProtocolVersion = maxProtocolVersion;
             Format = new DataServiceClientFormat();
             MergeOption = MergeOption.AppendOnly;
         }
@@ -144,7 +113,6 @@ namespace System.Data.Services.Client
         public event EventHandler<SendingRequest2EventArgs> SendingRequest2;
 
         public Uri BaseUri { get; private set; }
-        public DataServiceProtocolVersion MaxProtocolVersion { get; private set; }
         public Func<Type, string> ResolveName { get; set; }
         public MergeOption MergeOption { get; set; }
         public int Timeout { get; set; }
@@ -201,9 +169,9 @@ namespace System.Data.Services.Client
             return descriptor != null && entities.Remove(descriptor);
         }
 
-        public DataServiceResponse SaveChanges()
+        public void SaveChanges()
         {
-            return SaveChanges(SaveChangesDefaultOptions);
+            SaveChanges(SaveChangesDefaultOptions);
         }
 
         /// <summary>
@@ -212,7 +180,7 @@ namespace System.Data.Services.Client
         /// ContinueOnError the rest still go; either way DataServiceRequestException follows and
         /// the failed entities keep their state.
         /// </summary>
-        public DataServiceResponse SaveChanges(SaveChangesOptions options)
+        public void SaveChanges(SaveChangesOptions options)
         {
             var service = DataService.For(BaseUri);
             Exception failure = null;
@@ -249,7 +217,6 @@ namespace System.Data.Services.Client
             {
                 throw new DataServiceRequestException("An error occurred while processing this request.", failure);
             }
-            return new DataServiceResponse();
         }
 
         internal void Send(IODataRequestMessage message)

@@ -3,8 +3,6 @@
 // is built in.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -18,20 +16,10 @@ namespace Microsoft.Data.Edm
     }
 
     /// <summary>
-    /// The model of an EDMX document: its schema elements by qualified name.
+    /// The model of an EDMX document.
     /// </summary>
     internal sealed class EdmxModel : IEdmModel
     {
-        internal EdmxModel(XDocument edmx)
-        {
-            Elements = edmx.Descendants()
-                .Where(e => e.Name.LocalName == "Schema")
-                .SelectMany(s => s.Elements().Where(e => e.Attribute("Name") != null)
-                    .Select(e => new { Name = (string)s.Attribute("Namespace") + "." + (string)e.Attribute("Name"), Element = e }))
-                .ToDictionary(x => x.Name, x => x.Element);
-        }
-
-        internal IDictionary<string, XElement> Elements { get; private set; }
     }
 }
 
@@ -49,7 +37,7 @@ namespace Microsoft.Data.Edm.Csdl
             {
                 throw new XmlException("The document is not an EDMX document: " + (doc.Root == null ? "" : doc.Root.Name.ToString()));
             }
-            return new EdmxModel(doc);
+            return new EdmxModel();
         }
     }
 }
@@ -64,8 +52,6 @@ namespace Microsoft.Data.OData
         IEnumerable<KeyValuePair<string, string>> Headers { get; }
         Uri Url { get; set; }
         string Method { get; set; }
-        string GetHeader(string headerName);
         void SetHeader(string headerName, string headerValue);
-        Stream GetStream();
     }
 }

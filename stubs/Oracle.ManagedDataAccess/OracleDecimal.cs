@@ -35,10 +35,5 @@ namespace Oracle.ManagedDataAccess.Types
         {
             return decimal.ToInt32(Value);
         }
-
-        public override string ToString()
-        {
-            return IsNull ? "null" : value.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-        }
     }
 }

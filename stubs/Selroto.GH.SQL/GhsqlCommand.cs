@@ -253,7 +253,7 @@ namespace Selroto.GH.SQL
 
     private int SetServerState(string key, string value)
     {
-      return Execute("update gh_server set value = @p0 where key = '" + key + "'", cmd => cmd.ExecuteNonQuery(), (object)value ?? DBNull.Value);
+      return Execute("update gh_server set value = @p0 where key = @p1", cmd => cmd.ExecuteNonQuery(), (object)value ?? DBNull.Value, key);
     }
 
     /// <summary>

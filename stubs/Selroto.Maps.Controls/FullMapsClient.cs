@@ -55,22 +55,7 @@ namespace Selroto.Maps.Client
         }
 
         /// <summary>
-        /// Payload the preview is rendered with.
-        /// </summary>
-        public Uri PreviewPayload { get; private set; }
-
-        /// <summary>
-        /// Scene the preview is rendered with.
-        /// </summary>
-        public string PreviewScene { get; private set; }
-
-        /// <summary>
-        /// True when <see cref="PreviewScene"/> names a template.
-        /// </summary>
-        public bool PreviewSceneIsTemplate { get; private set; }
-
-        /// <summary>
-        /// Sets where map previews come from.
+        /// Sets where map previews come from; without a map engine the payload and scene are not used.
         /// </summary>
         public void SetPreviewServer(Uri previewServer, Uri payload, string sceneName, bool isTemplate)
         {
@@ -78,14 +63,7 @@ namespace Selroto.Maps.Client
             {
                 throw new ArgumentNullException("previewServer");
             }
-            if (payload == null)
-            {
-                throw new ArgumentNullException("payload");
-            }
             PreviewServer = previewServer;
-            PreviewPayload = payload;
-            PreviewScene = sceneName;
-            PreviewSceneIsTemplate = isTemplate;
         }
 
         /// <summary>
@@ -103,9 +81,6 @@ namespace Selroto.Maps.Client
         public void Cleanup()
         {
             PreviewServer = null;
-            PreviewPayload = null;
-            PreviewScene = null;
-            PreviewSceneIsTemplate = false;
         }
     }
 }

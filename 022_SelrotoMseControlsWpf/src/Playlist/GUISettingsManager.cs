@@ -145,35 +145,6 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 			currentSettings.Stored = true;
 		}
 
-		/// <summary>
-		/// Replaces the settings of the session with the defaults.
-		/// </summary>
-		public void UseDefault()
-		{
-			if (currentSettings != null)
-			{
-				ApplyDefaults(currentSettings);
-			}
-		}
-
-		/// <summary>
-		/// Stores the settings of the session as the defaults of this client.
-		/// </summary>
-		public void StoreAsDefault()
-		{
-			if (currentSettings == null)
-			{
-				return;
-			}
-			defaultSettings.CopySettings(currentSettings);
-			defaultSettings.Stored = true;
-			var handler = GuiSettingsStoredAsDefault;
-			if (handler != null)
-			{
-				handler(this, EventArgs.Empty);
-			}
-		}
-
 		public void Dispose()
 		{
 			DetachCurrent();

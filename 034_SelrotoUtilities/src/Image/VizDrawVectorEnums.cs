@@ -91,11 +91,7 @@ namespace Selroto.Utilities.Image
         /// <summary>
         /// An animation frame derived from frame time, as the snapshot request names it
         /// </summary>
-        AbsolutePosition = Absolute,
-        /// <summary>
-        /// An animation frame derived from a time in seconds
-        /// </summary>
-        ANSInSec = Absolute
+        AbsolutePosition = Absolute
     };
 
     /// <summary>

@@ -4,32 +4,17 @@ using System.Windows.Controls;
 namespace Selroto.Vdf.Controls.Wpf.Behaviors
 {
     /// <summary>
-    /// Attached properties for text blocks: with CalculateTrimming set, IsTextTrimmed tells
-    /// whether the text is cut off, and the full text is then shown as the tool tip.
+    /// Attached property for text blocks: with CalculateTrimming set, the full text is shown as
+    /// the tool tip whenever the text is cut off.
     /// </summary>
     public class TextBlockService
     {
         public static readonly DependencyProperty CalculateTrimmingProperty =
             DependencyProperty.RegisterAttached("CalculateTrimming", typeof(bool), typeof(TextBlockService), new PropertyMetadata(false, OnCalculateTrimmingChanged));
 
-        private static readonly DependencyPropertyKey IsTextTrimmedPropertyKey =
-            DependencyProperty.RegisterAttachedReadOnly("IsTextTrimmed", typeof(bool), typeof(TextBlockService), new PropertyMetadata(false));
-
-        public static readonly DependencyProperty IsTextTrimmedProperty = IsTextTrimmedPropertyKey.DependencyProperty;
-
         public static void SetCalculateTrimming(TextBlock element, bool value)
         {
             element.SetValue(CalculateTrimmingProperty, value);
-        }
-
-        public static bool GetCalculateTrimming(TextBlock element)
-        {
-            return (bool)element.GetValue(CalculateTrimmingProperty);
-        }
-
-        public static bool GetIsTextTrimmed(TextBlock element)
-        {
-            return (bool)element.GetValue(IsTextTrimmedProperty);
         }
 
         private static void OnCalculateTrimmingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -61,7 +46,6 @@ namespace Selroto.Vdf.Controls.Wpf.Behaviors
             untrimmed.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 
             var isTrimmed = untrimmed.DesiredSize.Width > textBlock.ActualWidth;
-            textBlock.SetValue(IsTextTrimmedPropertyKey, isTrimmed);
             textBlock.ToolTip = isTrimmed ? textBlock.Text : null;
         }
     }

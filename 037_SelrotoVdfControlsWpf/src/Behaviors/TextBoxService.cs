@@ -20,26 +20,6 @@ namespace Selroto.Vdf.Controls.Wpf.Behaviors
             DependencyProperty.RegisterAttached("UpdateSourceTrigger", typeof(UpdateSourceTrigger), typeof(TextBoxService),
                 new PropertyMetadata(UpdateSourceTrigger.Default, OnUpdateSourceTriggerChanged));
 
-        public static void SetDefaultUpdateSourceTrigger(DependencyObject element, UpdateSourceTrigger value)
-        {
-            element.SetValue(DefaultUpdateSourceTriggerProperty, value);
-        }
-
-        public static UpdateSourceTrigger GetDefaultUpdateSourceTrigger(DependencyObject element)
-        {
-            return (UpdateSourceTrigger)element.GetValue(DefaultUpdateSourceTriggerProperty);
-        }
-
-        public static void SetUpdateSourceTrigger(TextBox element, UpdateSourceTrigger value)
-        {
-            element.SetValue(UpdateSourceTriggerProperty, value);
-        }
-
-        public static UpdateSourceTrigger GetUpdateSourceTrigger(TextBox element)
-        {
-            return (UpdateSourceTrigger)element.GetValue(UpdateSourceTriggerProperty);
-        }
-
         /// <summary>
         /// Only a Text binding of type <see cref="Binding"/> is rebound; one that already has the
         /// trigger is left as it is.

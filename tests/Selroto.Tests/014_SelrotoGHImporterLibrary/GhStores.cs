@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Npgsql;
 using Selroto.GH.Importer.Library;
 using Selroto.GH.SQL;
+using Selroto.Tests.PilotDatabase;
 using Xunit;
 
 namespace Selroto.Tests.GHImporter
@@ -19,9 +19,9 @@ namespace Selroto.Tests.GHImporter
   }
 
   /// <summary>
-  /// Two databases of their own on the PostgreSQL server that SELROTO_PG names: a Pilot database
-  /// (027's schema and a few rows) that the Oracle stand-in reads, and an empty one that the GH.SQL
-  /// stand-in sets up as the GH store on first connect. Dropped on Dispose.
+  /// Two databases of their own (PilotDb): a Pilot database (027's schema and a few rows) that the
+  /// Oracle stand-in reads, and an empty one that the GH.SQL stand-in sets up as the GH store on
+  /// first connect. Dropped on Dispose.
   /// </summary>
   public sealed class GhStores : IDisposable
   {
@@ -50,44 +50,28 @@ insert into plakat_data_cmd (dnr, strdata) values (1, 'SET x');
 select setval('seq_concept', 5), setval('seq_plakat_data', 2), setval('seq_gen_template_id', 10001), setval('seq_variant', 2);
 ";
 
-    private readonly string admin;
-    private readonly string[] names;
+    private readonly PilotDb pilot = new PilotDb(false);
+    private readonly PilotDb gh = new PilotDb(false, false);
 
-    public GhStores([CallerFilePath] string source = "")
+    public GhStores()
     {
-      var server = Environment.GetEnvironmentVariable("SELROTO_PG");
-      if (string.IsNullOrEmpty(server))
-      {
-        throw new InvalidOperationException("SELROTO_PG is not set: these tests need a PostgreSQL server (source .ci/postgres).");
-      }
-      var id = Guid.NewGuid().ToString("N");
-      names = new[] { "pilot_" + id, "gh_" + id };
-      admin = server;
-      var pg = new NpgsqlConnectionStringBuilder(server);
-      foreach (var name in names)
-      {
-        Run(admin, "create database " + name);
-      }
-      Oracle = new NpgsqlConnectionStringBuilder(server) { Database = names[0], Pooling = false }.ConnectionString;
-      Gh = "Host=" + pg.Host + ";Port=" + pg.Port + ";Database=" + names[1] + ";UserName=" + pg.Username;
-      var repo = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", ".."));
-      Run(Oracle, File.ReadAllText(Path.Combine(repo, "027_Selroto", "src", "Selroto", "Pilot", "Database", "PilotSchema.pgsql")) + PilotRows);
+      pilot.Exec(PilotRows);
+      var pg = new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("SELROTO_PG"));
+      Gh = "Host=" + pg.Host + ";Port=" + pg.Port + ";Database=" + gh.Name + ";UserName=" + pg.Username;
     }
 
     /// <summary>
     /// The connect string of the Pilot database (for the Oracle stand-in).
     /// </summary>
-    public string Oracle { get; private set; }
+    public string Oracle
+    {
+      get { return pilot.ConnectString; }
+    }
 
     /// <summary>
     /// The GH connect string of the store.
     /// </summary>
     public string Gh { get; private set; }
-
-    private string GhDirect
-    {
-      get { return new NpgsqlConnectionStringBuilder(admin) { Database = names[1], Pooling = false }.ConnectionString; }
-    }
 
     public ImporterSettings Settings(ImporterSettings.ImportMode mode)
     {
@@ -99,66 +83,22 @@ select setval('seq_concept', 5), setval('seq_plakat_data', 2), setval('seq_gen_t
     /// </summary>
     public void GhExec(string sql)
     {
-      using (var gh = new GhsqlConnection(Gh, "test"))
+      using (var connection = new GhsqlConnection(Gh, "test"))
       {
-        gh.Open();
+        connection.Open();
       }
-      Run(GhDirect, sql);
+      gh.Exec(sql);
     }
 
     public object GhScalar(string sql)
     {
-      return Query(GhDirect, sql)[0][0];
-    }
-
-    public List<object[]> GhQuery(string sql)
-    {
-      return Query(GhDirect, sql);
-    }
-
-    public object PilotScalar(string sql)
-    {
-      return Query(Oracle, sql)[0][0];
+      return gh.Scalar(sql);
     }
 
     public void Dispose()
     {
-      foreach (var name in names)
-      {
-        Run(admin, "drop database if exists " + name + " with (force)");
-      }
-    }
-
-    private static void Run(string connectString, string sql)
-    {
-      using (var c = new NpgsqlConnection(connectString))
-      {
-        c.Open();
-        using (var cmd = new NpgsqlCommand(sql, c))
-        {
-          cmd.ExecuteNonQuery();
-        }
-      }
-    }
-
-    private static List<object[]> Query(string connectString, string sql)
-    {
-      var rows = new List<object[]>();
-      using (var c = new NpgsqlConnection(connectString))
-      {
-        c.Open();
-        using (var cmd = new NpgsqlCommand(sql, c))
-        using (var reader = cmd.ExecuteReader())
-        {
-          while (reader.Read())
-          {
-            var row = new object[reader.FieldCount];
-            reader.GetValues(row);
-            rows.Add(row);
-          }
-        }
-      }
-      return rows;
+      pilot.Dispose();
+      gh.Dispose();
     }
   }
 

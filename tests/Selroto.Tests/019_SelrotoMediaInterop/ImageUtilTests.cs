@@ -2,10 +2,8 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using Selroto.Media.Interop;
+using Selroto.Tests.Web;
 using Xunit;
 
 namespace Selroto.Tests.MediaInterop
@@ -47,24 +45,12 @@ namespace Selroto.Tests.MediaInterop
     }
 
     [Fact]
-    public async Task UrlImageIsSavedUnderAFreeNameUnlessOverwriting()
+    public void UrlImageIsSavedUnderAFreeNameUnlessOverwriting()
     {
-      var port = ((IPEndPoint)StartAndStop()).Port;
-      using (var listener = new HttpListener())
+      using (var http = new HttpStandIn(r => new Reply(200, "image/png", null) { Bytes = Png(30, 60, Color.Blue) }))
       {
-        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
-        var served = Task.Run(() =>
-        {
-          var context = listener.GetContext();
-          var png = Png(30, 60, Color.Blue);
-          context.Response.ContentType = "image/png";
-          context.Response.OutputStream.Write(png, 0, png.Length);
-          context.Response.Close();
-        });
         var util = new ImageUtil();
-        util.FromUrl("http://127.0.0.1:" + port + "/pic.png");
-        Assert.Same(served, await Task.WhenAny(served, Task.Delay(5000)));
+        util.FromUrl(http.At("pic.png").ToString());
 
         var target = Path.Combine(dir, "out", "pic.jpg");
         Assert.Equal(target, util.ToFile(target, ImageUtilFormat.JPEG, false));
@@ -74,15 +60,6 @@ namespace Selroto.Tests.MediaInterop
         Assert.True(File.Exists(other));
         using (var saved = Image.FromFile(other)) Assert.Equal(ImageFormat.Jpeg, saved.RawFormat);
       }
-    }
-
-    static EndPoint StartAndStop()
-    {
-      var probe = new TcpListener(IPAddress.Loopback, 0);
-      probe.Start();
-      var endPoint = probe.LocalEndpoint;
-      probe.Stop();
-      return endPoint;
     }
 
     [Fact]

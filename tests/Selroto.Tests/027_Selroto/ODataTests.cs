@@ -41,7 +41,7 @@ namespace Selroto.Tests.PilotDatabase
       actions.Add(new UpdateAction { Command = "take", Timeout = 5 });
       var template = new GeneratedTemplate
       {
-        TemplateName = "Lower third", Project = "SCENE*Shows/", SceneName = "Intro", GUID = "G-1", Controls = Blob("abc"), Thumbnail = Blob("png"),
+        TemplateName = "Lower third", Project = "SCENE*Shows/", SceneName = "Intro", GUID = "G-1", Controls = PilotDb.Blob("abc"), Thumbnail = PilotDb.Blob("png"),
         TemplateXml = "<element><entry name=\"viz\"><entry name=\"load\">scene</entry></entry></element>", CustomLogic = "<entry name=\"logic\"/>"
       };
       var id = c.SaveTemplateDesign(true, template, concept, scenes, scripts, new UpdateInfo { ScriptCode = "run()", RunMode = 2, Actions = actions }, tag);
@@ -49,7 +49,7 @@ namespace Selroto.Tests.PilotDatabase
       c.SaveNewVariant(new VariantInfo { Identity = { Identifier = red, Text = "Red" }, TemplateId = id, ConceptId = concept, Used = 1, SceneName = "Intro", ExternalId = 500, StopPoints = 2, CustomId = -9999, CategoryId = 1 });
       c.SaveElement(new DataElement
       {
-        TemplateIdentifier = { Identifier = id }, ConceptIdentifier = concept, VariantIdentifier = red, Description = "First", VizCommands = "CMD", FormData = Blob("frm"), SavedDate = new DateTime(1899, 12, 30),
+        TemplateIdentifier = { Identifier = id }, ConceptIdentifier = concept, VariantIdentifier = red, Description = "First", VizCommands = "CMD", FormData = PilotDb.Blob("frm"), SavedDate = new DateTime(1899, 12, 30),
         Content = new OptionalString { HasValue = true, Value = "<element><entry name=\"data\"><entry name=\"text\">Hello</entry></entry></element>" }
       });
       return id;
@@ -62,14 +62,14 @@ namespace Selroto.Tests.PilotDatabase
       {
         Assert.Equal("ODataConnection", c.GetType().Name);
         c.TestConnection();
-        c.InsertScript("util", Blob("x"), Blob("h"));
+        c.InsertScript("util", PilotDb.Blob("x"), PilotDb.Blob("h"));
         var id = Store(c);
         Assert.Equal(10000, id);
         Assert.Equal("News", c.GetConcepts(true, false)[0].Name);
         var templates = c.GetTemplateList(1, false);
         Assert.Equal("Lower third/3", templates[0].Identity.Text + "/" + templates[0].Thumbnail.Length);
         Assert.Equal("G-1", c.GetGeneratedTemplates(1, true)[0].GUID);
-        Assert.Equal(new[] { "Default", "Red" }, All<VariantInfo>(c.GetVariantDetailsForTemplate(id, 1)).Select(v => v.Identity.Text).OrderBy(n => n));
+        Assert.Equal(new[] { "Default", "Red" }, PilotDb.All<VariantInfo>(c.GetVariantDetailsForTemplate(id, 1)).Select(v => v.Identity.Text).OrderBy(n => n));
         Assert.Equal(500, c.GetVariantDetails(id, 1, 2).ExternalId);
         Assert.Equal("First", c.GetDataList(id, 1, null, ElementFilter.OrderByDate, 0)[0].Description);
         bool more;
@@ -117,7 +117,7 @@ namespace Selroto.Tests.PilotDatabase
       service.SaveChanges();
       using (var c = DatabaseBoundaryFactory.CreateConnection(ODataConfig(root)))
       {
-        var template = new GeneratedTemplate { TemplateName = "Crawl", GUID = "G-2", Controls = Blob("ctl"), TemplateXml = "<element/>" };
+        var template = new GeneratedTemplate { TemplateName = "Crawl", GUID = "G-2", Controls = PilotDb.Blob("ctl"), TemplateXml = "<element/>" };
         Assert.Contains("rolled back", Assert.Throws<Exception>(() => c.SaveTemplateDesign(true, template, 1, null, null, new UpdateInfo(), -1)).Message);
         Assert.Equal("Taken", c.GetGeneratedTemplate(10000).TemplateName);
         Assert.Null(c.GetTemplateNameById(10000));
@@ -155,7 +155,7 @@ namespace Selroto.Tests.PilotDatabase
       {
         var groups = ListTypes.Create<IStringList>();
         groups.Add("PILOT_ADMINISTRATOR");
-        var grants = All<StringPair>(c.GetSectionsAndSKeysForGroupsAndProgram(groups, "PilotNews")).Select(p => p.First + "/" + p.Second).ToList();
+        var grants = PilotDb.All<StringPair>(c.GetSectionsAndSKeysForGroupsAndProgram(groups, "PilotNews")).Select(p => p.First + "/" + p.Second).ToList();
         Assert.Contains("MENU/FILE1", grants);
         Assert.DoesNotContain("TOOLBAR", grants.Select(g => g.Split('/')[0]));
         Assert.Equal(0, c.GetSectionsAndSKeysForGroupsAndProgram(groups, "PilotTemplateWizard").Count);
@@ -237,19 +237,6 @@ namespace Selroto.Tests.PilotDatabase
     private static string Root()
     {
       return "http://127.0.0.1:9/pilot/" + Guid.NewGuid().ToString("N");
-    }
-
-    private static System.Collections.Generic.IEnumerable<T> All<T>(object list)
-    {
-      return ((System.Collections.IEnumerable)list).Cast<T>();
-    }
-
-    public static IBlob Blob(string text)
-    {
-      var blob = new Blob();
-      var bytes = Encoding.ASCII.GetBytes(text);
-      blob.CopyFrom(bytes, bytes.Length);
-      return blob;
     }
   }
 }

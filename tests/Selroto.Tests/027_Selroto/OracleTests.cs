@@ -28,7 +28,7 @@ namespace Selroto.Tests.PilotDatabase
         Assert.Equal(2, c.GetCategoryList().Count);
         c.UpsertConfigParameter("a", "2");
         Assert.Equal("2", c.GetConfigParameterByName("a").Value);
-        c.InsertScript("more", ODataTests.Blob("1"), ODataTests.Blob("2"));
+        c.InsertScript("more", PilotDb.Blob("1"), PilotDb.Blob("2"));
         Assert.Equal("1", System.Text.Encoding.ASCII.GetString(c.GetScripts("more")[0].Content.Bytes));
         Assert.Equal(3, c.SaveConcept("Weather", 1, -1, "-1", "Sky"));
         Assert.Equal(2, c.SaveTag("Rain"));

@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
 using Npgsql;
 using Selroto.Pilot.Database;
 using Selroto.Pilot.Database.Boundary;
+using Selroto.Pilot.Database.Entities;
 
 namespace Selroto.Tests.PilotDatabase
 {
@@ -48,7 +52,10 @@ select setval('seq_concept', 2), setval('seq_plakat_data', 2), setval('seq_contr
   setval('seq_category_id', 1), setval('seq_output_channel_id', 1), setval('seq_playlist_id', 1), setval('seq_search_providers_id', 1);
 ";
 
-    public PilotDb(bool seed = true)
+    /// <summary>
+    /// Without schema the database is left empty.
+    /// </summary>
+    public PilotDb(bool seed = true, bool schema = true)
     {
       var server = Environment.GetEnvironmentVariable("SELROTO_PG");
       if (string.IsNullOrEmpty(server))
@@ -59,7 +66,10 @@ select setval('seq_concept', 2), setval('seq_plakat_data', 2), setval('seq_contr
       Admin = new NpgsqlConnectionStringBuilder(server).ConnectionString;
       Run(Admin, "create database " + Name);
       ConnectString = new NpgsqlConnectionStringBuilder(server) { Database = Name, Pooling = false }.ConnectionString;
-      Run(ConnectString, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PilotSchema.pgsql")));
+      if (schema)
+      {
+        Run(ConnectString, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PilotSchema.pgsql")));
+      }
       if (seed)
       {
         Run(ConnectString, Seed);
@@ -98,6 +108,19 @@ select setval('seq_concept', 2), setval('seq_plakat_data', 2), setval('seq_contr
           return cmd.ExecuteScalar();
         }
       }
+    }
+
+    public static IBlob Blob(string text)
+    {
+      var blob = new Blob();
+      var bytes = Encoding.ASCII.GetBytes(text);
+      blob.CopyFrom(bytes, bytes.Length);
+      return blob;
+    }
+
+    public static IEnumerable<T> All<T>(object list)
+    {
+      return ((IEnumerable)list).Cast<T>();
     }
 
     public void Dispose()

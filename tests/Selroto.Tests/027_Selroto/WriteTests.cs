@@ -53,7 +53,7 @@ namespace Selroto.Tests.PilotDatabase
       using (var db = new PilotDb())
       using (var c = db.Connect())
       {
-        var template = new GeneratedTemplate { TemplateName = "Crawl", Project = "SCENE*Crawls", SceneName = "Crawl", GUID = "G-1", Controls = Blob("ctl"), TemplateXml = "<element/>" };
+        var template = new GeneratedTemplate { TemplateName = "Crawl", Project = "SCENE*Crawls", SceneName = "Crawl", GUID = "G-1", Controls = PilotDb.Blob("ctl"), TemplateXml = "<element/>" };
         var scenes = ListTypes.Create<IControlSceneInfoList>();
         scenes.Add(new ControlSceneInfo { SceneName = "Crawls/Crawl", TemplateXml = "<element name=\"5\"><entry name=\"viz\"><entry name=\"layer\">front</entry></entry></element>", BackgroundScene = "Bg" });
         var scripts = ListTypes.Create<IScriptUnitList>();
@@ -67,7 +67,7 @@ namespace Selroto.Tests.PilotDatabase
         Assert.Equal("Default", c.GetVariantDetails(id, 1, 1).Identity.Text);
         Assert.Equal("front", c.GetTemplateLayers(id)[0].Name);
         Assert.Equal("Crawls/Crawl", c.GetAllScenesUsedByTLTemplate(id)[0]);
-        Assert.Contains("Crawl", All<TemplateInfo>(c.GetTemplatesUsingScriptUnit("util")).Select(t => t.Identity.Text));
+        Assert.Contains("Crawl", PilotDb.All<TemplateInfo>(c.GetTemplatesUsingScriptUnit("util")).Select(t => t.Identity.Text));
         Assert.Equal("Sport", c.GetTagForTemplate(id).Text);
         Assert.Equal("run()", c.GetTemplateUpdateScriptInfo(id).ScriptCode);
         Assert.Equal("take", c.GetTemplateUpdateScriptCommands(id)[0].Command);
@@ -75,7 +75,7 @@ namespace Selroto.Tests.PilotDatabase
         // An update script with neither code nor URI deletes the entry.
         c.UpsertTemplateUpdateScript(id, new UpdateInfo());
         Assert.Equal(-1, c.GetTemplateUpdateScriptInfo(id).RunMode);
-        Assert.Throws<ArgumentException>(() => c.SaveTemplateDesign(true, new GeneratedTemplate { Controls = Blob("x") }, 1, null, null, new UpdateInfo(), -1));
+        Assert.Throws<ArgumentException>(() => c.SaveTemplateDesign(true, new GeneratedTemplate { Controls = PilotDb.Blob("x") }, 1, null, null, new UpdateInfo(), -1));
         template.Id = id;
         template.TemplateName = "Crawl 2";
         c.SaveTemplateDesign(false, template, 1, null, null, new UpdateInfo(), -1);
@@ -118,8 +118,8 @@ namespace Selroto.Tests.PilotDatabase
       using (var db = new PilotDb())
       using (var c = db.Connect())
       {
-        c.InsertScript("more", Blob("1"), Blob("2"));
-        c.UpdateScript("more", Blob("3"), Blob("4"));
+        c.InsertScript("more", PilotDb.Blob("1"), PilotDb.Blob("2"));
+        c.UpdateScript("more", PilotDb.Blob("3"), PilotDb.Blob("4"));
         Assert.Equal("3", Encoding.ASCII.GetString(c.GetScripts("more")[0].Content.Bytes));
         c.DeleteScriptUnit("util");
         Assert.Equal(0, c.GetTemplatesUsingScriptUnit("util").Count);
@@ -134,13 +134,13 @@ namespace Selroto.Tests.PilotDatabase
         var b = c.GetChannelList()[1];
         c.AddCategory("Calm", b.Id);
         c.AddCategory("Loose", -1);
-        Assert.Equal(new[] { "Breaking/1", "Calm/" + b.Id, "Loose/0" }, All<Category>(c.GetCategoryList()).Select(x => x.CategoryIdentity.Text + "/" + x.ChannelIdentifier));
+        Assert.Equal(new[] { "Breaking/1", "Calm/" + b.Id, "Loose/0" }, PilotDb.All<Category>(c.GetCategoryList()).Select(x => x.CategoryIdentity.Text + "/" + x.ChannelIdentifier));
         c.DeleteCustomChannel(b.Id);
         Assert.Equal(0, c.GetCategoryList()[1].ChannelIdentifier);
         c.UpdateCategory(1, "Urgent", -2);
-        Assert.Equal(1, All<Category>(c.GetCategoryList()).Single(x => x.CategoryIdentity.Text == "Urgent").ChannelIdentifier);
+        Assert.Equal(1, PilotDb.All<Category>(c.GetCategoryList()).Single(x => x.CategoryIdentity.Text == "Urgent").ChannelIdentifier);
         c.UpdateCategory(1, "Urgent", -1);
-        Assert.Equal(0, All<Category>(c.GetCategoryList()).Single(x => x.CategoryIdentity.Text == "Urgent").ChannelIdentifier);
+        Assert.Equal(0, PilotDb.All<Category>(c.GetCategoryList()).Single(x => x.CategoryIdentity.Text == "Urgent").ChannelIdentifier);
 
         var playlist = c.SavePlaylist("Evening", "<p/>");
         c.OverwritePlaylist(playlist, "Night", "<q/>");
@@ -167,9 +167,9 @@ namespace Selroto.Tests.PilotDatabase
 
         c.UpsertConfigParameter("a", "2");
         c.UpsertConfigParameterAndDescription("c", "3", "three", null);
-        Assert.Equal("string", All<ConfigParameter>(c.GetVcpParameters()).Single(p => p.Name == "c").XSDTYPE);
+        Assert.Equal("string", PilotDb.All<ConfigParameter>(c.GetVcpParameters()).Single(p => p.Name == "c").XSDTYPE);
         c.DeleteConfigParameter("b");
-        Assert.Equal("a=2 c=3", string.Join(" ", All<StringPair>(c.GetConfigParameters()).Select(p => p.First + "=" + p.Second)));
+        Assert.Equal("a=2 c=3", string.Join(" ", PilotDb.All<StringPair>(c.GetConfigParameters()).Select(p => p.First + "=" + p.Second)));
 
         var concept = c.SaveConcept("Weather", 1, -1, "-1", "Sky");
         Assert.True(c.ConceptExists("WEATHER"));
@@ -183,13 +183,8 @@ namespace Selroto.Tests.PilotDatabase
 
         Assert.Equal(1, c.GetAffectedByDeleteCount(100, -1, new DateTime(2024, 1, 2)));
         c.DeleteDataElements(-1, 1, new DateTime(2024, 1, 2));
-        Assert.Equal(new[] { "Second" }, All<DataElement>(c.GetDataList(-1, -1, null, 0, 0)).Select(e => e.Description));
+        Assert.Equal(new[] { "Second" }, PilotDb.All<DataElement>(c.GetDataList(-1, -1, null, 0, 0)).Select(e => e.Description));
       }
-    }
-
-    private static System.Collections.Generic.IEnumerable<T> All<T>(object list)
-    {
-      return ((System.Collections.IEnumerable)list).Cast<T>();
     }
 
     private static DataElement NewElement(string description)
@@ -202,16 +197,8 @@ namespace Selroto.Tests.PilotDatabase
         Description = description,
         Content = new OptionalString { HasValue = true, Value = Content },
         VizCommands = "CMD",
-        FormData = Blob("frm")
+        FormData = PilotDb.Blob("frm")
       };
-    }
-
-    private static IBlob Blob(string text)
-    {
-      var blob = new Blob();
-      var bytes = Encoding.ASCII.GetBytes(text);
-      blob.CopyFrom(bytes, bytes.Length);
-      return blob;
     }
   }
 }

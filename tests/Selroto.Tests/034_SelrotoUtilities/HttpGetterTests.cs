@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
+using Selroto.Tests.Web;
 using Selroto.Utilities.General;
 using Xunit;
 
@@ -13,75 +12,44 @@ namespace Selroto.Tests.Utilities
 {
   public class HttpGetterTests : IDisposable
   {
-    private readonly HttpListener listener = new HttpListener();
+    private readonly HttpStandIn http = new HttpStandIn(Answer);
     private readonly string baseUri;
-    private readonly ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
 
     public HttpGetterTests()
     {
-      var probe = new TcpListener(IPAddress.Loopback, 0);
-      probe.Start();
-      var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-      probe.Stop();
-      baseUri = "http://127.0.0.1:" + port + "/";
-      listener.Prefixes.Add(baseUri);
-      listener.Start();
-      new Thread(Serve) { IsBackground = true }.Start();
+      baseUri = http.Base.ToString();
     }
 
     public void Dispose()
     {
-      listener.Close();
+      http.Dispose();
     }
 
     /// <summary>Answers /text, /gzip (compressed), /echo (the posted body) and anything else with 404.</summary>
-    private void Serve()
+    private static Reply Answer(Request request)
     {
-      while (listener.IsListening)
+      switch (request.Path)
       {
-        HttpListenerContext context;
-        try { context = listener.GetContext(); }
-        catch (Exception) { return; }
-        var request = context.Request;
-        string body;
-        using (var reader = new StreamReader(request.InputStream))
-        {
-          body = reader.ReadToEnd();
-        }
-        seen.Enqueue(request.HttpMethod + " " + request.Url.AbsolutePath + " " + request.Headers["Accept-Encoding"] + " " + request.Headers["X-Token"] + " " + body);
-        var response = context.Response;
-        byte[] bytes;
-        switch (request.Url.AbsolutePath)
-        {
-          case "/text":
-            bytes = Encoding.UTF8.GetBytes("hello ø");
-            break;
-          case "/gzip":
-            var packed = new MemoryStream();
-            using (var zip = new GZipStream(packed, CompressionMode.Compress))
-            {
-              var raw = Encoding.UTF8.GetBytes("zipped text");
-              zip.Write(raw, 0, raw.Length);
-            }
-            bytes = packed.ToArray();
-            response.AddHeader("Content-Encoding", "gzip");
-            break;
-          case "/echo":
-            bytes = Encoding.UTF8.GetBytes("got " + body);
-            break;
-          default:
-            response.StatusCode = 404;
-            bytes = Encoding.UTF8.GetBytes("nope");
-            break;
-        }
-        response.OutputStream.Write(bytes, 0, bytes.Length);
-        response.Close();
+        case "/text":
+          return new Reply(200, null, "hello ø");
+        case "/gzip":
+          var packed = new MemoryStream();
+          using (var zip = new GZipStream(packed, CompressionMode.Compress))
+          {
+            var raw = Encoding.UTF8.GetBytes("zipped text");
+            zip.Write(raw, 0, raw.Length);
+          }
+          return new Reply(200, null, null) { Bytes = packed.ToArray() }.With("Content-Encoding", "gzip");
+        case "/echo":
+          return new Reply(200, null, "got " + request.Text);
+        default:
+          return new Reply(404, null, "nope");
       }
     }
 
     private string[] Seen()
     {
-      return seen.ToArray();
+      return http.Requests.Select(r => r.Method + " " + r.Path + " " + r.Headers["Accept-Encoding"] + " " + r.Headers["X-Token"] + " " + r.Text).ToArray();
     }
 
     [Fact]

@@ -72,25 +72,19 @@ namespace Selroto.Tests.Vdf
     }
 
     [Theory]
-    [InlineData("<fielddef name='a' localtype='nope'/>")]
-    [InlineData("<typedef name='t'/><typedef name='t'/>")]
-    [InlineData("<fielddef name='a'><choice><alternative><value>v</value></alternative></choice></fielddef>")]
-    [InlineData("<fielddef name='a'><fromatom/></fielddef>")]
-    [InlineData("<fielddef name='a'><fromatom select='title'/></fielddef>")]
-    [InlineData("<fielddef name='a'><choice scope='suggest'><collection src='http://h/f' select='link'/></choice></fielddef>")]
-    [InlineData("<fielddef name='a'><choice scope='suggest'><collection src='http://h/f' select='nosuch'/></choice></fielddef>")]
-    public void BadSchemasAreRejected(string schema)
-    {
-      Assert.ThrowsAny<ArgumentException>(() => Model.Parse("<model xmlns='" + Ns + "'><schema>" + schema + "</schema></model>"));
-    }
-
-    [Theory]
+    [InlineData("<schema><fielddef name='a' localtype='nope'/></schema>")]
+    [InlineData("<schema><typedef name='t'/><typedef name='t'/></schema>")]
+    [InlineData("<schema><fielddef name='a'><choice><alternative><value>v</value></alternative></choice></fielddef></schema>")]
+    [InlineData("<schema><fielddef name='a'><fromatom/></fielddef></schema>")]
+    [InlineData("<schema><fielddef name='a'><fromatom select='title'/></fielddef></schema>")]
+    [InlineData("<schema><fielddef name='a'><choice scope='suggest'><collection src='http://h/f' select='link'/></choice></fielddef></schema>")]
+    [InlineData("<schema><fielddef name='a'><choice scope='suggest'><collection src='http://h/f' select='nosuch'/></choice></fielddef></schema>")]
     [InlineData("<view type='t' name='n'/>")]
     [InlineData("<action><updateservice href='http://h/u'/></action>")]
     [InlineData("<action label='x'/>")]
-    public void BadViewsAndActionsAreRejected(string element)
+    public void BadSchemasViewsAndActionsAreRejected(string content)
     {
-      Assert.ThrowsAny<ArgumentException>(() => Model.Parse("<model xmlns='" + Ns + "'>" + element + "</model>"));
+      Assert.ThrowsAny<ArgumentException>(() => Model.Parse("<model xmlns='" + Ns + "'>" + content + "</model>"));
     }
 
     [Fact]

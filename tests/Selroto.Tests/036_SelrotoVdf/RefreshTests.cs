@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
-using System.Xml.Linq;
+using Selroto.Tests.Web;
 using Selroto.Vdf;
 using Selroto.Vdf.Extensions;
 using Selroto.Vdf.Modeling;
@@ -104,33 +100,18 @@ namespace Selroto.Tests.Vdf
     }
 
     [Fact]
-    public async Task RefreshReadsAnHttpOrigin()
+    public void RefreshReadsAnHttpOrigin()
     {
-      var listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
-      var url = "http://127.0.0.1:" + port + "/entry/";
-      using (var http = new HttpListener())
+      using (var http = new HttpStandIn(r => Reply.Xml(Entry(r.Url.AbsoluteUri))))
       {
-        http.Prefixes.Add(url);
-        http.Start();
-        var serve = Task.Run(() =>
-        {
-          var context = http.GetContext();
-          var body = Encoding.UTF8.GetBytes(Entry(url));
-          context.Response.ContentType = "application/atom+xml";
-          context.Response.OutputStream.Write(body, 0, body.Length);
-          context.Response.Close();
-        });
+        var url = http.At("entry/");
         var payload = Model.Parse(RefreshModelXml).CreatePayload();
-        payload["story"].Origin = new Uri(url);
+        payload["story"].Origin = url;
 
         payload["story"].UpdateWithValuesFromOrigin();
 
-        Assert.Same(serve, await Task.WhenAny(serve, Task.Delay(10000)));
         Assert.Equal("Break", payload.GetFieldValue("story"));
-        Assert.Equal(new Uri(url), payload["story"].Origin);
+        Assert.Equal(url, payload["story"].Origin);
       }
     }
   }

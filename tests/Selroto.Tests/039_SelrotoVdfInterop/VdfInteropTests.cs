@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Xml.Linq;
+using Selroto.Tests.Vdf;
 using Selroto.Vdf.Interop;
 using Xunit;
 
@@ -29,13 +30,10 @@ namespace Selroto.Tests.VdfInterop
       Directory.Delete(dir, true);
     }
 
-    /// <summary>Writes an Atom entry titled "Fresh" whose self link is its own file URI.</summary>
+    /// <summary>Writes 036's test Atom entry, titled "Breaking news", and gives its file URI.</summary>
     private string WriteEntry()
     {
-      var uri = new Uri(Path.Combine(dir, "entry.xml"));
-      File.WriteAllText(uri.LocalPath, "<entry xmlns='http://www.w3.org/2005/Atom'><id>urn:e</id><title>Fresh</title>" +
-        "<updated>2020-01-01T00:00:00Z</updated><link rel='self' type='application/atom+xml;type=entry' href='" + uri.AbsoluteUri + "'/></entry>");
-      return uri.AbsoluteUri;
+      return RefreshTests.WriteEntry(dir, "entry.xml").AbsoluteUri;
     }
 
     private static IVdfPayload NewPayload()
@@ -101,7 +99,7 @@ namespace Selroto.Tests.VdfInterop
 
       payload.RefreshLinkedData(callback);
 
-      Assert.Equal("Fresh", payload.GetField("title").GetValue());
+      Assert.Equal("Breaking news", payload.GetField("title").GetValue());
       Assert.Empty(callback.Errors);
 
       payload.GetField("title").SetOriginUri(new Uri(Path.Combine(dir, "missing.xml")).AbsoluteUri);
@@ -123,7 +121,7 @@ namespace Selroto.Tests.VdfInterop
         var done = new Callback();
         payload.RefreshLinkedDataAsync(done);
         context.RunOne();
-        Assert.Equal("Fresh", done.Finished.GetField("title").GetValue());
+        Assert.Equal("Breaking news", done.Finished.GetField("title").GetValue());
         Assert.Equal("Hi", payload.GetField("title").GetValue());
 
         var canceled = new Callback();

@@ -1,10 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
+using Selroto.Tests.Web;
 using Selroto.VideoTimeline.Controls.Wpf.MediaPlayer;
 using Xunit;
 
@@ -13,43 +12,10 @@ namespace Selroto.Tests.VideoTimeline
   /// <summary>The player's loopback media relay, against a media origin played by an HttpListener on 127.0.0.1.</summary>
   public class MediaRelayTests
   {
-    /// <summary>Serves "video-bytes" (or <see cref="Status"/>) and records the headers of each request.</summary>
-    sealed class Origin : IDisposable
+    /// <summary>The media origin: serves "video-bytes" with <paramref name="status"/> and records each request.</summary>
+    static HttpStandIn Origin(int status = 200)
     {
-      readonly HttpListener listener = new HttpListener();
-      public readonly List<WebHeaderCollection> Requests = new List<WebHeaderCollection>();
-      public int Status = 200;
-
-      public Origin()
-      {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
-        listener.Prefixes.Add(Url);
-        listener.Start();
-        Task.Run(async () =>
-        {
-          while (listener.IsListening)
-          {
-            HttpListenerContext context;
-            try { context = await listener.GetContextAsync(); } catch { return; }
-            lock (Requests) Requests.Add((WebHeaderCollection)context.Request.Headers);
-            var body = Encoding.ASCII.GetBytes("video-bytes");
-            context.Response.StatusCode = Status;
-            context.Response.ContentType = "video/mp4";
-            context.Response.ContentLength64 = body.Length;
-            context.Response.AddHeader("ETag", "\"v1\"");
-            context.Response.AddHeader("X-Origin-Only", "1");
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
-          }
-        });
-      }
-
-      public string Url { get; private set; }
-
-      public void Dispose() { listener.Close(); }
+      return new HttpStandIn(r => new Reply(status, "video/mp4", "video-bytes").With("ETag", "\"v1\"").With("X-Origin-Only", "1"));
     }
 
     static HttpWebResponse Get(Uri url)
@@ -92,10 +58,10 @@ namespace Selroto.Tests.VideoTimeline
     [Fact]
     public void RelaysRegisteredMediaAndRejectsOtherUrls()
     {
-      using (var origin = new Origin())
+      using (var origin = Origin())
       using (var proxy = new PilotVideoPlayerHttpProxy())
       {
-        var media = new Uri(origin.Url + "clips/a b.mp4?rendition=low");
+        var media = new Uri(origin.Base + "clips/a b.mp4?rendition=low");
         var proxyUrl = proxy.GetProxyUrl(media);
         Assert.Equal("localhost", proxyUrl.Host);
         Assert.Equal("/get", proxyUrl.AbsolutePath);
@@ -107,7 +73,7 @@ namespace Selroto.Tests.VideoTimeline
         Assert.Null(response.Headers["X-Origin-Only"]);
         Assert.Equal("video-bytes", Body(response));
 
-        var other = new UriBuilder(proxyUrl) { Query = Uri.EscapeDataString(origin.Url + "other.mp4") }.Uri;
+        var other = new UriBuilder(proxyUrl) { Query = Uri.EscapeDataString(origin.Base + "other.mp4") }.Uri;
         Assert.Equal(HttpStatusCode.NotFound, Get(other).StatusCode);
         Assert.Single(origin.Requests);
       }
@@ -120,26 +86,26 @@ namespace Selroto.Tests.VideoTimeline
     [InlineData("bytes=9-0", null)]
     public void PassesRangesOnUntilTheFirstMalformedPart(string sent, string expected)
     {
-      using (var origin = new Origin())
+      using (var origin = Origin())
       using (var proxy = new PilotVideoPlayerHttpProxy())
       {
-        var proxyUrl = proxy.GetProxyUrl(new Uri(origin.Url + "a.mp4"));
+        var proxyUrl = proxy.GetProxyUrl(new Uri(origin.Base + "a.mp4"));
         RawGet(proxyUrl, "Range: " + sent);
-        Assert.Equal(expected, origin.Requests[0]["Range"]);
+        Assert.Equal(expected, origin.Requests[0].Headers["Range"]);
       }
     }
 
     [Fact]
     public void PassesOnlyAllowedHeadersAndRelaysUpstreamErrors()
     {
-      using (var origin = new Origin { Status = 404 })
+      using (var origin = Origin(404))
       using (var proxy = new PilotVideoPlayerHttpProxy())
       {
-        var proxyUrl = proxy.GetProxyUrl(new Uri(origin.Url + "gone.mp4"));
+        var proxyUrl = proxy.GetProxyUrl(new Uri(origin.Base + "gone.mp4"));
         var status = RawGet(proxyUrl, "Accept-Language: nb", "X-Secret: s");
         Assert.Equal("HTTP/1.1 404 Not Found", status);
-        Assert.Equal("nb", origin.Requests[0]["Accept-Language"]);
-        Assert.Null(origin.Requests[0]["X-Secret"]);
+        Assert.Equal("nb", origin.Requests[0].Headers["Accept-Language"]);
+        Assert.Null(origin.Requests[0].Headers["X-Secret"]);
       }
     }
   }

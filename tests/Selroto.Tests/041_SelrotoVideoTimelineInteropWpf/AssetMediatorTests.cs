@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using Selroto.Tests.Web;
 using Selroto.VideoTimeline.Interop.Wpf;
 using Xunit;
 
@@ -15,7 +16,7 @@ namespace Selroto.Tests.VideoTimelineInterop
   {
     static readonly XNamespace Atom = "http://www.w3.org/2005/Atom";
 
-    static string AssetEntry(TimelineServer server)
+    static string AssetEntry(HttpStandIn server)
     {
       return "<entry xmlns='http://www.w3.org/2005/Atom' xmlns:media='http://search.yahoo.com/mrss/'><id>urn:asset:1</id><title>Goal</title>" +
         "<updated>2020-01-02T03:04:05Z</updated><link rel='self' href='" + server.At("assets/1") + "'/>" +
@@ -27,9 +28,9 @@ namespace Selroto.Tests.VideoTimelineInterop
     [Fact]
     public async Task FetchesTheAssetEntryWithItsTimelineAndPreview()
     {
-      using (var server = new TimelineServer())
+      HttpStandIn server = null;
+      using (server = new HttpStandIn(r => r.Path == "/assets/1" ? Reply.Xml(AssetEntry(server)) : null))
       {
-        server.Answer = (method, path) => path == "/assets/1" ? Tuple.Create(200, AssetEntry(server)) : Tuple.Create(404, "");
         var asset = await new AssetMediator().FetchAssetEntryAsync(server.At("assets/1"), CancellationToken.None);
 
         Assert.Equal("Goal", asset.Title);
@@ -42,9 +43,8 @@ namespace Selroto.Tests.VideoTimelineInterop
     [Fact]
     public async Task FetchFailsOnCancellationAndOnServerErrors()
     {
-      using (var server = new TimelineServer())
+      using (var server = new HttpStandIn(r => new Reply(500, "application/atom+xml", "")))
       {
-        server.Answer = (method, path) => Tuple.Create(500, "");
         await Assert.ThrowsAsync<WebException>(() => new AssetMediator().FetchAssetEntryAsync(server.At("assets/1")));
         await Assert.ThrowsAsync<OperationCanceledException>(
           () => new AssetMediator().FetchAssetEntryAsync(server.At("assets/1"), new CancellationToken(true)));
@@ -54,9 +54,8 @@ namespace Selroto.Tests.VideoTimelineInterop
     [Fact]
     public async Task SendsTimelinesAsAtomFeedsWithoutByteOrderMark()
     {
-      using (var server = new TimelineServer())
+      using (var server = new HttpStandIn(r => r.Path == "/bad" ? new Reply(409, "application/atom+xml", "") : Reply.Xml("<feed xmlns='http://www.w3.org/2005/Atom'><title>updated</title></feed>")))
       {
-        server.Answer = (method, path) => path == "/bad" ? Tuple.Create(409, "") : Tuple.Create(200, "<feed xmlns='http://www.w3.org/2005/Atom'><title>updated</title></feed>");
         var mediator = new AssetMediator();
         var timeline = new XElement(Atom + "feed", new XElement(Atom + "title", "ø"));
 
@@ -69,7 +68,7 @@ namespace Selroto.Tests.VideoTimelineInterop
         Assert.Equal(new[] { "PUT", "POST", "POST", "PUT" }, server.Requests.ConvertAll(r => r.Method));
         foreach (var request in server.Requests)
         {
-          Assert.Equal("application/atom+xml;type=feed", request.ContentType.Replace(" ", ""));
+          Assert.Equal("application/atom+xml;type=feed", request.Headers["Content-Type"].Replace(" ", ""));
           Assert.Equal((byte)'<', request.Body[0]);
           Assert.Equal("ø", (string)XElement.Parse(System.Text.Encoding.UTF8.GetString(request.Body)).Element(Atom + "title"));
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using Selroto.Tests.Web;
 using Selroto.VideoTimeline.Controls.Wpf;
 using Selroto.VideoTimeline.Interop.Wpf;
 using Xunit;
@@ -17,15 +18,14 @@ namespace Selroto.Tests.VideoTimelineInterop
     [Fact]
     public async Task SavedTimelineLoadsBackAndFlagsDataElementsThatAreGone()
     {
-      using (var server = new TimelineServer())
+      using (var server = new HttpStandIn(r => r.Path == "/p/1"
+        ? Reply.Xml("<payload xmlns='http://www.selroto.com/types'><field name='title'><value>A</value></field></payload>")
+        : new Reply(r.Path == "/p/2" ? 410 : 404, "application/atom+xml", "")))
       {
-        server.Answer = (method, path) => path == "/p/1"
-          ? Tuple.Create(200, "<payload xmlns='http://www.selroto.com/types'><field name='title'><value>A</value></field></payload>")
-          : Tuple.Create(path == "/p/2" ? 410 : 404, "");
         var processor = new PlayableRelativeTimelineProcessor(new VdfService());
         var data = new PlayableRelativeTimelineData { Name = "Match", MarkIn = TimeSpan.FromSeconds(2), PosterFramePosition = TimeSpan.FromSeconds(3.25) };
         foreach (var n in new[] { 1, 2, 3 })
-          data.Items.Add(new SecondaryEventItem { Id = server.BaseUrl + "p/" + n, Description = "item " + n, TrackName = "MIDDLE",
+          data.Items.Add(new SecondaryEventItem { Id = server.Base + "p/" + n, Description = "item " + n, TrackName = "MIDDLE",
                                                   StartTime = TimeSpan.FromSeconds(n * 1.5), Duration = TimeSpan.FromSeconds(5) });
 
         var feed = processor.SetBackgroundMediaLink(processor.ToXml(data), new Uri("http://assets/1"));
@@ -48,9 +48,8 @@ namespace Selroto.Tests.VideoTimelineInterop
     [Fact]
     public async Task DataServerFailuresCarryTheirStatus()
     {
-      using (var server = new TimelineServer())
+      using (var server = new HttpStandIn(r => new Reply(r.Path == "/model" ? 404 : r.Path == "/empty" ? 200 : 503, "application/atom+xml", "")))
       {
-        server.Answer = (method, path) => Tuple.Create(path == "/model" ? 404 : path == "/empty" ? 200 : 503, "");
         var service = new VdfService();
 
         var missing = await Assert.ThrowsAsync<VdfServiceException>(() => service.GetModelAsync(server.At("model"), CancellationToken.None));

@@ -4,16 +4,16 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using Selroto.FenleRio.PreviewServer.Client;
+using Selroto.Tests.Web;
 using Selroto.Vdf;
 using Selroto.XmlWrappers;
 using Xunit;
 
 namespace Selroto.Tests.PreviewServer
 {
-  /// <summary>Preview fetches from a preview server played by an HttpListener on 127.0.0.1.</summary>
+  /// <summary>Preview fetches from a preview server played by an HTTP stand-in on 127.0.0.1.</summary>
   public class PreviewServerClientTests
   {
     /// <summary>
@@ -22,43 +22,28 @@ namespace Selroto.Tests.PreviewServer
     /// </summary>
     sealed class Server : IDisposable
     {
-      readonly HttpListener listener = new HttpListener();
-      public readonly List<string> Queries = new List<string>();
+      readonly HttpStandIn http;
       public Tuple<int, string, string> Snapshot = Tuple.Create(200, "image/png", "PNG");
 
       public Server()
       {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
-        listener.Prefixes.Add(Url);
-        listener.Start();
-        Task.Run(async () =>
+        http = new HttpStandIn(request =>
         {
-          while (listener.IsListening)
-          {
-            var context = await listener.GetContextAsync();
-            var path = context.Request.Url.AbsolutePath;
-            var reply = path.StartsWith("/img/") ? Tuple.Create(200, "image/png", path.Substring(5)) : Snapshot;
-            if (path == "/snapshot") lock (Queries) Queries.Add(context.Request.Url.Query);
-            context.Response.StatusCode = reply.Item1;
-            context.Response.ContentType = reply.Item2;
-            var body = Encoding.UTF8.GetBytes(reply.Item3.Replace("{url}", Url));
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
-          }
+          var reply = request.Path.StartsWith("/img/") ? Tuple.Create(200, "image/png", request.Path.Substring(5)) : Snapshot;
+          return new Reply(reply.Item1, reply.Item2, reply.Item3.Replace("{url}", Url));
         });
       }
 
-      public string Url { get; private set; }
+      public string Url { get { return http.Base.ToString(); } }
+
+      public IEnumerable<string> Queries { get { return http.Requests.Where(r => r.Path == "/snapshot").Select(r => r.Url.Query); } }
 
       public static string Feed(params string[] entries)
       {
         return "<feed xmlns='http://www.w3.org/2005/Atom'>" + string.Concat(entries.Select(e => "<entry>" + e + "</entry>")) + "</feed>";
       }
 
-      public void Dispose() { listener.Close(); }
+      public void Dispose() { http.Dispose(); }
     }
 
     static readonly Payload Payload = Payload.Parse("<payload xmlns='http://www.selroto.com/types'><field name='title'><value>Hi</value></field></payload>");

@@ -11,7 +11,7 @@ using System.Web;
 namespace Selroto.Tests.Web
 {
   /// <summary>
-  /// HTTP server on 127.0.0.1 (a free port) for the web tests: records every request and answers it
+  /// HTTP server on 127.0.0.1 (a free port) for the tests: records every request and answers it
   /// through the test's handler; a handler that returns null gives 404.
   /// </summary>
   internal sealed class HttpStandIn : IDisposable
