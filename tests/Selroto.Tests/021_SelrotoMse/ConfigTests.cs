@@ -49,7 +49,7 @@ namespace Selroto.Tests.Mse
         var mse = new MseConnection(new SyncPlainTalk());
         mse.Connect(server.Host);
         var preview = new FallbackPreviewServer(mse);
-        Assert.Contains(server.Commands, c => c.EndsWith("ensure-path /config/preview_server"));
+        Assert.EndsWith("ensure-path /config/preview_server", server.WaitFor("ensure-path /config/preview_server"));
         preview.PreviewServerHost = "http://ps:54000";
         Assert.Equal("<entry name=\"preview_server\"><entry name=\"host\">http://ps:54000</entry></entry>", server.Get("/config/preview_server"));
         preview.PreviewServerHost = "http://other";

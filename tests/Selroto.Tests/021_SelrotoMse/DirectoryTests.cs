@@ -34,7 +34,7 @@ namespace Selroto.Tests.Mse
 
         var top = directory.Root.ChildCollection[1];
         directory.Move(top, group.ChildCollection[0], Where.Below);
-        Assert.Contains("move /directory/playlists/top /directory/playlists/g/top after r1", server.Commands.Select(c => c.Substring(c.IndexOf(' ') + 1)));
+        server.WaitFor(" move /directory/playlists/top /directory/playlists/g/top after r1");
         Assert.Equal(new[] { "alpha", "beta", "Top" }, group.ChildCollection.Select(i => i.Description));
       }
     }

@@ -142,8 +142,8 @@ namespace Selroto.Tests.Mse
         model.Move("/config/x", "/system", Where.FirstChild, null);
         Assert.Equal("<entry name=\"config\"><entry name=\"a\" k=\"v\">text</entry><entry name=\"c\" k=\"v\">text</entry></entry>", server.Get("/config"));
         Assert.Equal("<entry name=\"x\"><entry name=\"a\" k=\"v\">text</entry></entry>", server.Get("/system/x"));
-        Assert.Contains("1 copy /config/a /config/x/a last", server.Commands);
-        Assert.Contains("2 copy /config/a /config/c before x", server.Commands);
+        Assert.Equal("1 copy /config/a /config/x/a last", server.WaitFor("1 copy /config/a /config/x/a last"));
+        Assert.Equal("2 copy /config/a /config/c before x", server.WaitFor("2 copy /config/a /config/c before x"));
       }
     }
 

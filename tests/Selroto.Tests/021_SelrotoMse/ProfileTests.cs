@@ -69,11 +69,11 @@ namespace Selroto.Tests.Mse
         var mse = new MseConnection(new SyncPlainTalk());
         mse.Connect(server.Host);
         new ProfileMseLogic(mse).ScheduleClearForChannel("/config/profiles/p1", "A");
-        Assert.Contains(server.Commands, c => c.EndsWith("schedule /logic/clear/clear_channel  schedule 0  channel A profile /config/profiles/p1"));
+        Assert.EndsWith("schedule /logic/clear/clear_channel  schedule 0  channel A profile /config/profiles/p1", server.WaitFor("schedule /logic/clear/clear_channel "));
 
         mse.RemovePath("/logic/clear/clear_channel");
         new ProfileMseLogic(mse).ScheduleClearForChannel("/config/profiles/p1", "A");
-        Assert.Contains(server.Commands, c => c.Contains(" schedule /temp/temp") && c.EndsWith("/clear_channel  schedule 0  channel A profile /config/profiles/p1"));
+        Assert.EndsWith("/clear_channel  schedule 0  channel A profile /config/profiles/p1", server.WaitFor(" schedule /temp/temp"));
         Assert.Contains("forked_exec", server.Get("/temp").Replace("&lt;", "<"));
       }
     }

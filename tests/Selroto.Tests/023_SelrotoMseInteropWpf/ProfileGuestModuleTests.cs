@@ -85,7 +85,7 @@ namespace Selroto.Tests.MseInterop
         Assert.Throws<ArgumentNullException>(() => module.AddChannel(""));
         Assert.Throws<ArgumentException>(() => module.GetVizOutputs("nope"));
         module.CleanupChannel("E");
-        Assert.DoesNotContain(server.Commands, c => c.Contains("cleanup"));
+        lock (server.Commands) Assert.DoesNotContain(server.Commands, c => c.Contains("cleanup"));
 
         module.AddChannel("B");
         module.SetVizOutputs("B", "h1; h3");
@@ -114,7 +114,7 @@ namespace Selroto.Tests.MseInterop
         module.AddLastElementChangedListener("E", perChannel);
         module.SetVizProgramChannel("E");
         Other(server).SetChildText("/scheduler/vh/state/last/element", "/storage/e1");
-        Assert.True(disp.PumpUntil(() => perChannel.Calls.Count > 0));
+        Assert.True(disp.PumpUntil(() => perChannel.Calls.Count > 0 && program.Calls.Count > 1));
         Assert.Equal(new[] { "E ", "E /storage/e1" }, program.Calls);
         Assert.Equal(new[] { "E /storage/e1" }, perChannel.Calls);
         mse.Disconnect();

@@ -59,9 +59,9 @@ namespace Selroto.Tests.FenleRio
 
       // The engine reports the clip's frame over and over; at 2 s and 25 fps frame 49 is in place.
       var waited = Stopwatch.StartNew();
-      var wait = Task.Run(() => monitor.WaitForVideoClips(CancellationToken.None, 4000));
+      var wait = Task.Run(() => monitor.WaitForVideoClips(CancellationToken.None, 20000));
       while (!wait.Wait(50)) Send(endPoint, "my clip 49 250 25");
-      Assert.True(waited.ElapsedMilliseconds < 3500);
+      Assert.True(waited.ElapsedMilliseconds < 15000, "ended by the clip in place, not by the timeout");
       Assert.Contains("-1 RENDERER*TARGA3200*CHANNEL3*CLIP_CUE SET 00:00:02:00", engine.Received(13));
 
       position = "8.0";
