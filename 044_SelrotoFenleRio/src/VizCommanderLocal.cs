@@ -129,8 +129,9 @@ namespace Selroto.FenleRio
             {
                 ManualResetEvent processResponded = new ManualResetEvent(false);
                 Exit();
-                vizEngineProcess.WaitForExit(1000);
-                processResponded.Set();
+                // Set only when the engine has exited, so a hung engine is killed.
+                if (vizEngineProcess.WaitForExit(1000))
+                    processResponded.Set();
                 bool killNeeded = !processResponded.WaitOne(1000);
                 if (killNeeded)
                 {

@@ -182,12 +182,9 @@ namespace Selroto.FenleRio
             IsRunning = false;
         }
 
-        internal void WaitForExit(int timeout)
+        internal bool WaitForExit(int timeout)
         {
-            if (process != null)
-            {
-                process.WaitForExit(timeout);
-            }
+            return process == null || process.WaitForExit(timeout);
         }
 
         private void VizProcess_Exited(object sender, EventArgs e)

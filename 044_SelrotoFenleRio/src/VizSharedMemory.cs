@@ -47,6 +47,17 @@ namespace Selroto.FenleRio
                 MaxFrameRate = status.CurrentFrameRate,
                 IsOnAir = status.OnAir == 1,
                 IsInPostrenderMode = status.Post == 1,
+                SystemId = status.SystemId,
+                VizVersionStr = status.VizVersionStr,
+                SceneFront = status.SceneFront,
+                SceneMid = status.SceneMid,
+                SceneBack = status.SceneBack,
+                EditorFront = status.SceneEditorFront,
+                EditorMid = status.SceneEditorMid,
+                EditorBack = status.SceneEditorBack,
+                PostFront = status.ScenePostFront,
+                PostMid = status.ScenePostMid,
+                PostBack = status.ScenePostBack,
             };
         }
     }

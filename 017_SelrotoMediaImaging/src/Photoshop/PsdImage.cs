@@ -365,8 +365,9 @@ namespace Selroto.Media.Imaging.Photoshop
                 // RLE
                 case CompressionModeRle:
                 {
-                    int pixelDepthInBytes = (int)(header.Depth / 8.0);
-                    int totalPixelBits = checked(header.Width * header.Height * header.Channels * pixelDepthInBytes);
+                    // A scanline holds Width samples of Depth bits, rounded up to whole bytes.
+                    int scanlineBytes = checked((header.Width * header.Depth + 7) / 8);
+                    int totalPixelBits = checked(scanlineBytes * header.Height * header.Channels);
                     int totalCompressedSize;
                     ushort[,] scanlineSize = ReadScanlineCompressedByteCountSection(br, out totalCompressedSize);
 
@@ -379,7 +380,7 @@ namespace Selroto.Media.Imaging.Photoshop
                         for (int scanline = 0; scanline < header.Height; scanline++)
                         {
                             byte[] buffer = br.ReadBytes(scanlineSize[channel, scanline]);
-                            outPos += PackBits.UnPack(ref buffer, ref output, buffer.Length, header.Width, 0, outPos);
+                            outPos += PackBits.UnPack(ref buffer, ref output, buffer.Length, scanlineBytes, 0, outPos);
                         }
                     }
                     return new MemoryStream(output);

@@ -85,6 +85,14 @@ namespace Selroto.Tests.MediaImaging
     }
 
     [Fact]
+    public void RleScanlinesOfOneAndSixteenBitsGiveTheirPixels()
+    {
+      AssertArgb(Load(Psd(ColorMode.Bitmap, 1, true, new[] { new byte[] { 0x80 } }, null, 2)), 0xFF000000, 0xFFFFFFFF);
+      var gray16 = new[] { new byte[] { 0xFF, 0xFF, 0x00, 0x00 } };
+      AssertArgb(Load(Psd(ColorMode.Grayscale, 16, true, gray16, null, 2)), 0xFFFFFFFF, 0xFF000000);
+    }
+
+    [Fact]
     public void BadFilesThrow()
     {
       var good = Psd(ColorMode.Rgb, 8, false, new[] { new byte[] { 1 }, new byte[] { 2 }, new byte[] { 3 } });
