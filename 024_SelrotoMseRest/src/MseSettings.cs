@@ -136,7 +136,9 @@ namespace Selroto.Mse.Rest
             stream.Write(payloadXml, 0, payloadXml.Length);
             stream.Close();
             
-            return Task.Factory.FromAsync(webrequest.BeginGetResponse, webrequest.EndGetResponse, null);
+            // The response is closed once it has come back, which frees the connection.
+            return Task.Factory.FromAsync(webrequest.BeginGetResponse, webrequest.EndGetResponse, null)
+                .ContinueWith(task => task.Result.Close());
         }
 
         private static SyndicationFeed ResponseToSyndicationFeed(WebResponse webResponse)

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Windows;
 using System.Windows.Media;
 
 namespace Selroto.Interop.Wpf
@@ -10,6 +11,19 @@ namespace Selroto.Interop.Wpf
     [ComVisible(true)]
     public abstract class GuestModuleBase : IGuestModule
     {
+        /// <summary>
+        /// The host has no WPF <see cref="Application"/>, yet module code reads
+        /// <see cref="Application.Current"/> (resources, dispatcher, windows): the first module
+        /// creates one, which stays until it is shut down explicitly.
+        /// </summary>
+        protected GuestModuleBase()
+        {
+            if (Application.Current == null)
+            {
+                new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+            }
+        }
+
         public IGuestUI CreateGuestUI(IGuestUIParameters parameters)
         {
             return CreateWpfGuest(parameters, CreateVisual());

@@ -118,6 +118,11 @@ namespace Selroto.Vdf.Serializing
                 }
             }
 
+            if (fieldDef.Mandatory)
+            {
+                element.Add(new XElement(VdfConstants.MandatoryTag));
+            }
+
             // BEGIN as long as the VDF standard doesn't define this:
             if (fieldDef.UpdateService != null)
             {

@@ -27,6 +27,7 @@ namespace Selroto.Vdf.Controls.Wpf.ImageIngestionControl
         private string title;
         private string status;
         private bool isBusy;
+        private ICommand cancelCommand;
 
         public ImageIngestionViewModel()
         {
@@ -109,7 +110,11 @@ namespace Selroto.Vdf.Controls.Wpf.ImageIngestionControl
         /// <summary>
         /// Set by the host to close the panel.
         /// </summary>
-        public ICommand CancelCommand { get; set; }
+        public ICommand CancelCommand
+        {
+            get { return cancelCommand; }
+            set { Set(ref cancelCommand, value); }
+        }
 
         /// <summary>
         /// Adds a server, or replaces the one of the same name. With a user name, requests to the

@@ -105,8 +105,12 @@ namespace Selroto.Web.SyndicationService
                     // are queried one after another.
                     var result = provider.Search(searchParam, tokenSource.Token);
 
-                    // Providers return plain OpenSearchResults; their asset entries are kept.
-                    items.AddRange(result.Result.ResultSet.OfType<AssetItem>());
+                    // Providers return plain OpenSearchResults; their asset entries are kept. A
+                    // provider without the requested media type returns a result with no set.
+                    if (result.Result.ResultSet != null)
+                    {
+                        items.AddRange(result.Result.ResultSet.OfType<AssetItem>());
+                    }
                 }
 
             }

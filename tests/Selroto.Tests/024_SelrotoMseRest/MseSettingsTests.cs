@@ -68,6 +68,19 @@ namespace Selroto.Tests.MseRest
     }
 
     [Fact]
+    public void EveryChangeInARowGoesOut()
+    {
+      using (var server = new SettingsServer())
+      {
+        for (var i = 1; i <= 3; i++)
+        {
+          Assert.True(MseSettings.SetPreviewServerUrl(new Uri(server.Root + "service"), new Uri("http://ps" + i + ":54000/")).Wait(10000));
+          Assert.Equal("http://ps" + i + ":54000/", server.Stored("preview-server/host"));
+        }
+      }
+    }
+
+    [Fact]
     public void WithoutTheSettingsCollectionNothingIsPut()
     {
       using (var server = new SettingsServer { CollectionTitle = "Other" })

@@ -110,5 +110,17 @@ namespace Selroto.Tests.Vdf
       Assert.Equal(new[] { "a", "b", "c" }, replaced.FieldDefinitions.Select(f => f.Name));
       Assert.Equal("2", replaced.FieldDefinitions[0].DefaultValue);
     }
+
+    [Fact]
+    public void MandatoryStaysWhenAMergedModelIsWrittenAndReadAgain()
+    {
+      var model = Model.Parse("<model xmlns='" + Ns + "'><schema><fielddef name='headline' mediatype='text/plain'><mandatory/></fielddef></schema></model>");
+      var other = Model.Parse("<model xmlns='" + Ns + "'><schema><fielddef name='extra' mediatype='text/plain'/></schema></model>");
+
+      var again = Model.Parse(model.MergedWith(other).ToString());
+
+      Assert.True(again.FieldDefinitions[0].Mandatory);
+      Assert.False(again.CreatePayload().IsValid());
+    }
   }
 }

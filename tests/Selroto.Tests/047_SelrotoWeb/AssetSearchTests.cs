@@ -31,13 +31,19 @@ namespace Selroto.Tests.Web
     /// <summary>Entries as kind|title|media type; kind is the category term.</summary>
     internal static HttpStandIn Provider(params string[] entries)
     {
+      return Provider(null, entries);
+    }
+
+    /// <summary>A provider that supports the given media (image and video when null).</summary>
+    private static HttpStandIn Provider(string supports, string[] entries)
+    {
       HttpStandIn server = null;
       server = new HttpStandIn(request =>
       {
         switch (request.Path)
         {
           case "/osd":
-            return Reply.Xml(Description(server.Base), "application/opensearchdescription+xml");
+            return Reply.Xml(supports == null ? Description(server.Base) : Description(server.Base, supports), "application/opensearchdescription+xml");
           case "/tags":
             return Reply.Xml("<categories xmlns='http://www.w3.org/2007/app' xmlns:atom='http://www.w3.org/2005/Atom' scheme='http://www.selroto.com/tags'>" +
               "<atom:category term='pets' label='Pets'/><atom:category term='news'/><atom:category term='x' scheme='http://other'/></categories>");
@@ -209,6 +215,22 @@ namespace Selroto.Tests.Web
 
         Assert.Equal(new[] { "cat one", "cat two", "cat three" }, found.Select(i => i.Title));
         Assert.Equal(new[] { "cat two", "cat three" }, paged.Select(i => i.Title));
+      }
+    }
+
+    [Fact]
+    public void AProviderWithoutTheMediaTypeIsLeftOutOfASearchOverSeveral()
+    {
+      using (var images = Provider(Pets))
+      using (var sounds = Provider("<vizmedia:supports>audio</vizmedia:supports>", new[] { "asset|cat purr|audio" }))
+      {
+        var searcher = new MultiHostAssetSearcher();
+        searcher.AddProvider(new AssetSearchProvider(images.At("osd")));
+        searcher.AddProvider(new AssetSearchProvider(sounds.At("osd")));
+
+        var found = searcher.Search(new SearchParam("cat", new[] { "audio" }), 10).ToEnumerable().ToList();
+
+        Assert.Equal(new[] { "cat purr" }, found.Select(i => i.Title));
       }
     }
   }
