@@ -208,7 +208,7 @@ namespace Selroto.FenleRio
                     var response = (VizResponse<string>)t.Result;
                     // Any failed transport response, and any payload starting with "ERROR <",
                     // becomes an empty string. Callers cannot tell this apart from a real empty
-                    // answer. Login and Logout read an empty result as success.
+                    // answer; Login and Logout read the raw reply through StartNewQuery instead.
                     if (response.Failed || IsErrorResponse(response.PayLoad))
                     {
                         AppLog.Warning("Query failed or an error was returned:");
@@ -576,12 +576,11 @@ namespace Selroto.FenleRio
                     OnLogInChanged(true);
                     return LoginResponse.AutoLogin;
                 }
-                // The credentials form the command text and are masked only in the failure log.
+                // The credentials form the command text; the raw reply is read here and nothing is logged.
                 var cmd = string.Format("DATABASE CONNECT {0}:{1} {2} {3} {4}", user, password, hubname, host, port);
-                // The engine confirms a connect with an empty reply. Any non-empty payload means
-                // the login failed, and an error reply is already reduced to empty by
-                // StartNewTextQuery.
-                bool loggedIn = String.IsNullOrEmpty(StartNewTextQuery(cmd).Result);
+                // The engine confirms a connect with an empty reply. A failed reply or any
+                // non-empty payload, an "ERROR <" reply among them, means the login failed.
+                bool loggedIn = IsEmptyReply(StartNewQuery(cmd).Result);
                 OnLogInChanged(loggedIn);
                 if (!loggedIn)
                 {
@@ -598,8 +597,13 @@ namespace Selroto.FenleRio
         /// <returns></returns>
         public Task<bool> Logout()
         {
-            return StartNewTextQuery("DATABASE DISCONNECT")
-                .ContinueWith(t => String.IsNullOrEmpty(t.Result));
+            return StartNewQuery("DATABASE DISCONNECT")
+                .ContinueWith(t => IsEmptyReply(t.Result));
+        }
+
+        private static bool IsEmptyReply(IVizResponse response)
+        {
+            return !response.Failed && String.IsNullOrEmpty(((VizResponse<string>)response).PayLoad);
         }
         /// <summary>
         /// Gets the License Product DaysRemaining.

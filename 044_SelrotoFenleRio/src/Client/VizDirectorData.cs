@@ -68,13 +68,15 @@ namespace Selroto.FenleRio.Client
             var def = info2.First();
             var keyframeString = info2.Skip(1).First();
 
-            // Name is the fourth space-separated token, so a quoted name containing spaces keeps
-            // only its first word and a quote.
+            // The name is the text between the quotes, whatever words it holds; the id follows it.
+            var nameStart = data.IndexOf('"') + 1;
+            var nameEnd = data.IndexOf('"', nameStart);
+            var afterName = data.Substring(nameEnd + 1).Trim().Split(VizKeyframe.SingleSpaceArray);
             var director = new VizDirectorData
             {
                 Number = int.Parse(info[1]),
-                Name = info[3],
-                Id = long.Parse(info[4].TrimStart(new[] { '#' })),
+                Name = data.Substring(nameStart, nameEnd - nameStart),
+                Id = long.Parse(afterName[0].TrimStart(new[] { '#' })),
                 Duration = ParseDuration(def),
                 KeyframeIds = ParseKeyFrames(keyframeString),
             };

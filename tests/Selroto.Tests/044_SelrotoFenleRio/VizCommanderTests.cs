@@ -134,6 +134,34 @@ namespace Selroto.Tests.FenleRio
     }
 
     [Fact]
+    public void LoginAndLogoutRefusedWithAnErrorReplyFail()
+    {
+      var engine = new Engine();
+      engine.Mock.RespondRegex("AUTOLOGIN GET$", "0");
+      engine.Mock.RespondRegex("DATABASE CONNECT", c => "ERROR <login refused for bob>");
+      engine.Mock.RespondExact("DATABASE DISCONNECT", "ERROR <not connected>");
+      var commander = engine.Connect();
+
+      Assert.Equal(LoginResponse.Failed, Within(commander.Login("bob", "wrong", "hub", "h", 1)));
+      Assert.False(Within(commander.Logout()));
+    }
+
+    [Fact]
+    public void DirectorsKeepTheirWholeNamesAndIds()
+    {
+      var engine = new Engine();
+      engine.Mock.RespondExact("SCENE*news/top*STAGE*ANIMATION GET_DIRECTOR_DATA",
+        "{DIRECTOR 0 \"Default\" #101 { 0.0 5.0 4 } { #201 1.0 0 0 }} {DIRECTOR 1 \"Director 1\" #102 { 0.0 5.0 4 } { }} " +
+        "{DIRECTOR 2 \"Three word name\" #103 { 3.0 13.0 2 } { #203 1.0 0 0 #204 2.0 0 0 }}");
+      var directors = Within(engine.Connect().GetDirectorData("SCENE*news/top", false));
+
+      Assert.Equal(new[] { "Default", "Director 1", "Three word name" }, directors.Select(d => d.Name));
+      Assert.Equal(new[] { 0, 1, 2 }, directors.Select(d => d.Number));
+      Assert.Equal(new[] { 101L, 102L, 103L }, directors.Select(d => d.Id));
+      Assert.Equal(TimeSpan.FromSeconds(10), directors[2].Duration);
+    }
+
+    [Fact]
     public void LicenseDaysAreMapped()
     {
       var engine = new Engine();
