@@ -254,6 +254,7 @@ namespace Selroto
 					m_isJoin = s.m_isJoin;
 					m_hasWhere = s.m_hasWhere;
 					m_valid = s.m_valid;
+					m_tableIds.Clear();
 					foreach (System.Guid tid in s.m_tableIds)
 					{
 						m_tableIds.Add(tid);
@@ -270,8 +271,8 @@ namespace Selroto
 				[System.Runtime.CompilerServices.SpecialName]
 				public GHSqlResult op_Assign(GHSqlResult s)
 				{
-					// The flags and table ids are copied first; the later Clear empties only the
-					// column list, not m_tableIds.
+					// The flags and table ids are replaced first; the later Clear empties only the
+					// column list.
 					m_info.op_Assign(s.m_info); // handle the info struct
 					Clear();    // Clear destination of existing data
 					foreach (GHSqlRow row in s)
