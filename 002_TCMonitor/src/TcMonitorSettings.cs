@@ -81,9 +81,8 @@ namespace TCMonitor
         public List<string> HiddenOutputs { get; set; }
 
         /// <summary>
-        /// Access and I/O failures fall back to defaults. Other exceptions, such as the
-        /// InvalidOperationException the XmlSerializer throws for malformed XML, are not caught
-        /// here.
+        /// Access and I/O failures, and the InvalidOperationException the XmlSerializer throws for
+        /// malformed XML, fall back to defaults.
         /// </summary>
         public static TcMonitorSettings Load() {
             if (ConfigFile.Exists) {
@@ -97,6 +96,9 @@ namespace TCMonitor
                 }
                 catch (IOException e) {
                     Console.Error.WriteLine("Failed to read from file {0}: {1}", ConfigFile, e);
+                }
+                catch (InvalidOperationException e) {
+                    Console.Error.WriteLine("Failed to parse file {0}: {1}", ConfigFile, e);
                 }
             }
             return new TcMonitorSettings();
