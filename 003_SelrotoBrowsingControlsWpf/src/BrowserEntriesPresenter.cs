@@ -467,6 +467,10 @@ namespace Selroto.Browsing.Controls.Wpf
                 // secondary columns of 500 gives 290, while a viewport of 400 gives 30.
                 firstColumn.Width = Math.Max(30, viewportWidth - widthConsumedBySecondaryColumns - 10);
             }
+            catch (Exception)
+            {
+                // Default widths are optional; keep the columns as they are.
+            }
             finally
             {
                 // Always mark as initialized, also in case of an exception.
