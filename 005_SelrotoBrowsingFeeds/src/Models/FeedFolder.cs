@@ -245,7 +245,12 @@ namespace Selroto.Browsing.Feeds.Models
           item = DownloadSyndicationItem(uriGetter, upUriString);
           upLink = item.Links.GetDownLink();
           parentLink = upLink;
-          // An entry with no down link gives upLink null, and this call then fails.
+          // An entry with no down link gives upLink null, and the walk then stops.
+          if (upLink == null)
+          {
+            break;
+          }
+
           upUri = upLink.GetAbsoluteUri();
 
           if (upUri == null)
