@@ -67,7 +67,7 @@ namespace Selroto.Browsing.Feeds.Controls.Wpf
             new PropertyMetadata(null));
 
         public static readonly DependencyProperty FewItemsEntryListTemplateProperty =
-            DependencyProperty.Register("FewItemsFewItemsEntryListTemplate", typeof (DataTemplate), typeof (CompactFeedBrowser), new PropertyMetadata(null));
+            DependencyProperty.Register("FewItemsEntryListTemplate", typeof (DataTemplate), typeof (CompactFeedBrowser), new PropertyMetadata(null));
 
         public static readonly DependencyProperty IsDetailsVisibleProperty = DependencyProperty.Register(
             "IsDetailsVisible",
@@ -584,10 +584,10 @@ namespace Selroto.Browsing.Feeds.Controls.Wpf
         /// </summary>
         private void ListBoxItem_OnPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Handled stops the list item's own processing of the press. The same event is then
-            // raised from this control so handlers above it can open an entry menu.
-            e.Handled = true;
+            // The same event is raised from this control so handlers above it can open an entry
+            // menu. Handled then stops the list item's own processing of the press.
             RaiseEvent(e);
+            e.Handled = true;
         }
     }
 }
