@@ -43,8 +43,8 @@ namespace Selroto.Browsing.Feeds.Controls.Wpf
             if (comboBox != null && e.NewValue != null)
             {
                 // The popup and grid exist only after the template is applied, so the work waits
-                // for Loaded. Loaded can fire more than once, and each time the popup is rebuilt
-                // and another search box added.
+                // for Loaded. Loaded can fire more than once; each time the popup is rebuilt,
+                // but the search box is added only once.
                 comboBox.Loaded += ComboBoxOnLoaded;
             }
         }
@@ -78,6 +78,14 @@ namespace Selroto.Browsing.Feeds.Controls.Wpf
             // The search box goes into the first Grid found breadth-first in the combo box
             // template.
             var grid = comboBox.FindVisualChildBreadthFirstSearch<Grid>();
+
+            foreach (var child in grid.Children)
+            {
+                if (child is BrowserSearchBox)
+                {
+                    return;
+                }
+            }
 
             var searchBox = new BrowserSearchBox();
 
