@@ -1,3 +1,4 @@
+using System;
 using Selroto.Browsing.Core.Interfaces;
 using Selroto.Browsing.Feeds.Models;
 
@@ -40,9 +41,10 @@ namespace Selroto.Browsing.Feeds.GraphicHub
         {
             if (!string.IsNullOrEmpty(FilterTerm))
             {
-                // The term is appended unescaped; a trailing slash is removed first, e.g. "a/b/"
+                // The term is appended escaped, after '&' if a query already exists; a trailing slash is removed first, e.g. "a/b/"
                 // with "x" gives "a/b?term=x".
-                return $"{uri.TrimEnd('/')}?term={FilterTerm}";
+                var trimmed = uri.TrimEnd('/');
+                return $"{trimmed}{(trimmed.Contains("?") ? "&" : "?")}term={Uri.EscapeDataString(FilterTerm)}";
             }
             return uri;
         }
