@@ -127,17 +127,20 @@ namespace Selroto.Browsing.Wpf.ViewModels
             // Maps each header id to its original position; duplicate header ids make ToDictionary
             // throw.
             var headerIdDict = columnCollection.Select(GetHeaderId).ToDictionary(headerId => headerId, _ => actualGridColumnIndex++);
+            var insertPosition = 0;
             for (var position = 0; position < GridColumns.Length; position++)
             {
                 var columnSetting = GridColumns[position];
-                // A saved header with no matching column throws KeyNotFoundException.
-                var actualGridColumnIdx = headerIdDict[columnSetting.Header];
+                // A saved header with no matching column is skipped.
+                int actualGridColumnIdx;
+                if (!headerIdDict.TryGetValue(columnSetting.Header, out actualGridColumnIdx))
+                    continue;
                 var column = columns[actualGridColumnIdx];
                 // Remove then Insert at position moves each saved column into saved order, e.g.
                 // saved [B, A] puts B at 0 then A at 1; unsaved columns end up after them.
                 columnCollection.Remove(column);
                 column.Width = columnSetting.Width;
-                columnCollection.Insert(position, column);
+                columnCollection.Insert(insertPosition++, column);
             }
         }
         
