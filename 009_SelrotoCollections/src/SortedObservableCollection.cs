@@ -107,6 +107,10 @@ namespace Selroto.Collections
                     {
                         this.Items[i] = this.UnSortedCollection[i];
                     };
+                    if (!DisableSortEvents)
+                    {
+                        this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                    }
                     break;
             }
         }
@@ -237,6 +241,19 @@ namespace Selroto.Collections
             else
             {
                 base.RemoveItem(index);
+            }
+        }
+
+        /// <summary>Removes all items.</summary>
+        protected override void ClearItems()
+        {
+            if (!this.isInUnsortedChangeEvent)
+            {
+                this.UnSortedCollection.Clear();
+            }
+            else
+            {
+                base.ClearItems();
             }
         }
 
