@@ -131,7 +131,7 @@ namespace Selroto.Collections.Trees
                 base.Parent = value;
                 if (oldCollapsed != HasCollapsedAncestor)
                 {
-                    Notifier.FirePropertyChanged("HasCollapsedAncestor");
+                    FireHasCollapsedAncestorChanged(this);
                 }
                 if (oldParent != Parent)
                 {
