@@ -150,11 +150,15 @@ namespace Selroto.Collections.Trees
 
                 if (node.IsExpanded)
                 {
-                    // A node that is not a row, because it is hidden or under a collapsed parent,
-                    // adds nothing. Its children appear once the node itself is placed.
+                    // A visible node gets its children right after its row. A hidden node in an
+                    // expanded branch gets them where it would stand in tree order.
                     if (rows.Contains(node))
                     {
                         InsertSubTree(node, rows.IndexOf(node) + 1, false);
+                    }
+                    else if (!node.IsVisible)
+                    {
+                        InsertSubTree(node, FindIndexToInsertNode(node), false);
                     }
                 }
                 else
@@ -344,8 +348,8 @@ namespace Selroto.Collections.Trees
                 RemoveListenersFromSubTree(n);
             }
 
-            // A root that is not a row, because it is hidden or under a collapsed parent, has no
-            // rows to take away.
+            // A hidden root is not a row, so the rows of its descendants are taken away one by
+            // one below.
             int index = rows.IndexOf(node);
             if (index >= 0)
             {
@@ -359,6 +363,16 @@ namespace Selroto.Collections.Trees
                 while ((subNode = subNode - 1) >= index)
                 {
                     rows.RemoveAt(subNode);
+                }
+            }
+            else if (!node.IsVisible)
+            {
+                for (int i = rows.Count - 1; i >= 0; i--)
+                {
+                    if (IsAncestor(node, rows[i]))
+                    {
+                        rows.RemoveAt(i);
+                    }
                 }
             }
         }
