@@ -193,7 +193,7 @@ namespace Selroto.Controls.Wpf
         {
             base.OnTextChanged(e);
 
-            if (reformatting)
+            if (reformatting || synchronizing)
                 return;
 
             dirty = true;
@@ -201,9 +201,6 @@ namespace Selroto.Controls.Wpf
             // While the user types, parsing waits for Return or focus loss so that partial input
             // such as "-" is not rejected.
             if (IsFocused)
-                return;
-
-            if (synchronizing)
                 return;
 
             // Text set from code while unfocused is parsed at once.
