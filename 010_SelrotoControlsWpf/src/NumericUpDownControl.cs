@@ -77,7 +77,7 @@ namespace Selroto.Controls.Wpf
             EventManager.RegisterRoutedEvent(
                 "ValueChanged",
                 RoutingStrategy.Bubble,
-                typeof(RoutedPropertyChangedEventHandler<object>),
+                typeof(RoutedPropertyChangedEventHandler<T>),
                 typeof(NumericUpDownControl<T>));
 
         private UIElement textBox;
@@ -176,8 +176,11 @@ namespace Selroto.Controls.Wpf
 
         public NumericUpDownControl()
         {
-            // These static commands and class bindings are created again on every instance
-            // construction, so the properties hold the last instance's command.
+        }
+
+        static NumericUpDownControl()
+        {
+            // These static commands and class bindings are created once per closed generic type.
             IncreaseCommand = new RoutedCommand("IncreaseCommand", typeof (NumericUpDownControl<T>));
             CommandManager.RegisterClassCommandBinding(
                 typeof (NumericUpDownControl<T>),
@@ -279,7 +282,12 @@ namespace Selroto.Controls.Wpf
 
             synchingValueAndText = true;
 
-            ClampValue(newValue);
+            T clampedValue = ClampValue(newValue);
+            if (clampedValue.CompareTo(newValue) != 0)
+            {
+                Value = clampedValue;
+                newValue = clampedValue;
+            }
 
             // Text is rebuilt from the current Value in the control's culture, with the flag
             // keeping OnTextChanged from parsing it again.
@@ -287,7 +295,7 @@ namespace Selroto.Controls.Wpf
 
             synchingValueAndText = false;
 
-            var arg = new RoutedPropertyChangedEventArgs<object>(oldValue, newValue) {RoutedEvent = ValueChangedEvent};
+            var arg = new RoutedPropertyChangedEventArgs<T>(oldValue, newValue) {RoutedEvent = ValueChangedEvent};
 
             RaiseEvent(arg);
         }
@@ -386,6 +394,7 @@ namespace Selroto.Controls.Wpf
             T value;
             if (TextToValue(out value))
             {
+                synchingValueAndText = false;
                 ChangeValue(this, value);
             }
             else
