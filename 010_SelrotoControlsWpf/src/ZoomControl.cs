@@ -478,7 +478,7 @@ namespace Selroto.Controls.Wpf
 
     private void TextBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
     {
-      if (mouseZoomInProgress || currentMouseClickBroughtFocus)
+      if (cursorOverridden || currentMouseClickBroughtFocus)
       {
         textBox.SelectAll();
       }
