@@ -90,6 +90,8 @@ namespace Selroto.Data.Management
             }
          }
 
+         ts = new TextPosition(content);
+
          // Scans statements one at a time. Non-create text is skipped one token at a time, and the
          // loop ends when no text is left.
          while (true)
