@@ -26,6 +26,10 @@ namespace Selroto.Data.Management
       public override void Close()
       {
          // Disposes the command and transaction of the last table started.
+         if (insertCmd == null)
+         {
+            return;
+         }
          insertCmd.Dispose();
          databaseQuirks.DisposeTransaction(transaction);
       }
