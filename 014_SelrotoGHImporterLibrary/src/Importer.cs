@@ -91,6 +91,7 @@ namespace Selroto.GH.Importer.Library
         internal bool atRollback;
         private bool doRollbackIfCanceled;
         private bool _bLocked;
+        private bool _integrityCheckRunning;
         private Dictionary<string, List<Tuple<string, string>>> invalidUtf8CharList = new Dictionary<string, List<Tuple<string, string>>>();
         private Dictionary<string, Dictionary<string, List<Tuple<long, Guid>>>> _fetchedIds = new Dictionary<string, Dictionary<string, List<Tuple<long, Guid>>>>();
         #region public function
@@ -216,9 +217,9 @@ namespace Selroto.GH.Importer.Library
             }
             else
             {
-                // GetAttributes throws if LogPath does not exist yet. An existing directory is
-                // used as a folder; anything else is used as the file path itself.
-                var attr = File.GetAttributes(settings.LogPath);
+                // A LogPath that does not exist yet, or an existing directory, is used as a
+                // folder; an existing file is used as the file path itself.
+                var attr = File.Exists(settings.LogPath) ? File.GetAttributes(settings.LogPath) : FileAttributes.Directory;
                 if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
                 {
                     var logdir = new DirectoryInfo(settings.LogPath);
@@ -952,6 +953,7 @@ namespace Selroto.GH.Importer.Library
                 OnStatusUpdate(new ImporterEvents(ImporterEvents.StatusEvent.Error));
                 return -1;
             }
+            var lockAttempted = false;
             try
             {
                 Log("\n____________________NEW IMPORT JOB____________________", LogLevel.Info);
@@ -970,6 +972,7 @@ namespace Selroto.GH.Importer.Library
                 // The history row is written before locking, so that another instance checking
                 // sys_Import_History sees this run as Running.
                 InsertImporterEntry(importId);
+                lockAttempted = true;
                 StopNotificationAndLockPltDatabase();
                
                 return RunImport();
@@ -1005,9 +1008,12 @@ namespace Selroto.GH.Importer.Library
             }
             finally
             {
-                // Always re-runs notifications and unlocks, even when locking failed or the import
-                // threw. Errors inside are only logged.
-                RunNotificationAndUnlockPltDatabase();
+                // Re-runs notifications and unlocks once locking was attempted, even when locking
+                // failed or the import threw. Errors inside are only logged.
+                if (lockAttempted)
+                {
+                    RunNotificationAndUnlockPltDatabase();
+                }
 
                 // Cancel and _importId are reset at the end, so a Cancel call arriving after this
                 // point logs "Nothing to cancel".
@@ -1272,8 +1278,9 @@ namespace Selroto.GH.Importer.Library
             if (settings != null)
             {
 
-                // With no job id there is no running task, so the cancel is refused.
-                if(_importId == null)
+                // With no job id and no integrity check running there is no running task, so the
+                // cancel is refused.
+                if(_importId == null && !_integrityCheckRunning)
                 {
                     Log("Nothing to cancel!", LogLevel.Error);
                     return;
@@ -1357,7 +1364,7 @@ namespace Selroto.GH.Importer.Library
             }
             try
             {
-
+                _integrityCheckRunning = true;
                 Log("\n____________________NEW INTEGRITY CHECK____________________", LogLevel.Info);
                 Log("Starting integrity check", LogLevel.Info);
                 OnStatusUpdate(new ImporterEvents(ImporterEvents.StatusEvent.IntegrityCheck));
@@ -1455,6 +1462,10 @@ namespace Selroto.GH.Importer.Library
             }
             finally
             {
+                _integrityCheckRunning = false;
+                // A Cancel during the check also cancels the migration; cleared so the next
+                // copy is not cancelled at once.
+                DataMigration.CancelMigration(false);
                 _importId = null;
                 isCanceled = false;
                 _fetchedIds.Clear();
