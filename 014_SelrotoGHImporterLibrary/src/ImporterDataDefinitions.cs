@@ -613,7 +613,7 @@ namespace Selroto.GH.Importer.Library
             {
                 "template_updatescript_commands", new Tuple<string, string>(
                     "SELECT [template_updatescript_commands].[command_id] FROM [template_updatescript_commands] WHERE @WHERE",
-                    "-;COMMAND_ID:@2")
+                    "-;COMMAND_ID:@1")
             },
             {
                 "element_thumbnails", new Tuple<string, string>(
@@ -638,12 +638,12 @@ namespace Selroto.GH.Importer.Library
             {
                 "variant_control_scenes", new Tuple<string, string>(
                     "SELECT [variant_control_scenes].[control_scene_id] FROM [variant_control_scenes] WHERE @WHERE",
-                    "-;SCENE_ID:@2")
+                    "-;SCENE_ID:@1")
             },
             {
                 "template_control_scenes", new Tuple<string, string>(
                     "SELECT [template_control_scenes].[control_scene_id] FROM [template_control_scenes] WHERE @WHERE",
-                    "-:@1;SCENE_ID:@2")
+                    "-;SCENE_ID:@1")
             },
         };
     }
