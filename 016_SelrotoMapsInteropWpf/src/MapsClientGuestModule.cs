@@ -18,6 +18,10 @@ namespace Selroto.Maps.Interop.Wpf
         private IMapsClientCallback MapsClientCallback;
         private string _serverName;
         private string _xml;
+        private string _previewServerURI;
+        private string _payloadURI;
+        private string _sceneName;
+        private bool _isTemplate;
         public MapsClientGuestModule()
         {
             // Registered before any map type is touched so dependencies can load from the map
@@ -84,6 +88,13 @@ namespace Selroto.Maps.Interop.Wpf
         }
         public void SetPreviewServer(string previewServerURI, string payloadURI, string sceneName, bool isTemplate = false)
         {
+            if (!string.IsNullOrEmpty(previewServerURI) && !string.IsNullOrEmpty(payloadURI))
+            {
+                _previewServerURI = previewServerURI;
+                _payloadURI = payloadURI;
+                _sceneName = sceneName;
+                _isTemplate = isTemplate;
+            }
             if (MapsClientClass != null)
             {
                 // Empty URIs are ignored silently; malformed ones throw in the Uri constructor and
@@ -150,6 +161,10 @@ namespace Selroto.Maps.Interop.Wpf
                     MapsClientClass.WorldServer = _serverName;
                     MapsClientClass.Xml = _xml;
                     MapsClientClass.Unloaded += MapsClientClass_Unloaded;
+                    if (_previewServerURI != null)
+                    {
+                        SetPreviewServer(_previewServerURI, _payloadURI, _sceneName, _isTemplate);
+                    }
                 }
                 return MapsClientClass;
             }
