@@ -223,7 +223,7 @@ namespace Selroto.Media.Controls.Wpf.Imaging
 
                 CheckMaxHeight(rect, ref height);
                 CheckMinX(ref x, ref width);
-                CheckMaxWidth(rect, ref width);
+                CheckMaxWidth(new Rect(x, rect.Y, rect.Width, rect.Height), ref width);
             }
 
             CheckMinWidth(ref x, ref width);
@@ -511,8 +511,8 @@ namespace Selroto.Media.Controls.Wpf.Imaging
         /// <param name="width">the width</param>
         private void CheckMaxWidth(Rect rect, ref double width)
         {
-            // The right edge is limited by Bounds.Width, measured from the rect's X as it was
-            // before the drag.
+            // The right edge is limited by Bounds.Width, measured from the given rect's X (the
+            // west handles pass the moved X).
             if (rect.X + width > Bounds.Width)
             {
                 width = Bounds.Width - rect.X;
