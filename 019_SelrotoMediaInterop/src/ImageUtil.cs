@@ -33,8 +33,13 @@ namespace Selroto.Media.Interop
         public void FromUrl(string url)
         {
             using (WebResponse response = WebRequest.Create(url).GetResponse())
-            using (Stream stream = response.GetResponseStream())
-                SetImage(Image.FromStream(stream));
+            using (Stream responseStream = response.GetResponseStream())
+            {
+                MemoryStream memory = new MemoryStream();
+                responseStream.CopyTo(memory);
+                memory.Position = 0;
+                SetImage((Stream)memory);
+            }
         }
 
         public void FromBytes(byte[] bytes, int count)
@@ -105,7 +110,8 @@ namespace Selroto.Media.Interop
         public void ProportionalResize(int maxWidth, int maxHeight)
         {
             Size targetSize = GetProportionalMax(image.Width, image.Height, maxWidth, maxHeight);
-            Bitmap target = new Bitmap(targetSize.Width, targetSize.Height, image.PixelFormat);
+            PixelFormat targetFormat = (image.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : image.PixelFormat;
+            Bitmap target = new Bitmap(targetSize.Width, targetSize.Height, targetFormat);
             ResizeToTarget(image, target);
             ReplaceImage(target);
         }
