@@ -95,6 +95,10 @@ namespace Selroto.Mse.Config
             // Child paths are appended to path, e.g. "/config" gives "/config/restrictions" and
             // "/config/tracing".
             UserRestrictions = new UserRestrictions(mse, path + "/restrictions");
+            // The restrictions may complete after the model, so their IsComplete changes are
+            // passed on too; with a synchronous connection they are complete already.
+            UserRestrictions.PropertyChanged += UserRestrictionsPropertyChanged;
+            FirePropertyChanged("IsComplete");
             TraceSettings = new TraceSettings(mse, path + "/tracing");
         }
 
@@ -105,6 +109,11 @@ namespace Selroto.Mse.Config
         private void SettingsModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs propertyChangedEventArgs)
         {
             FirePropertyChanged(propertyChangedEventArgs.PropertyName);
+        }
+
+        private void UserRestrictionsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs propertyChangedEventArgs)
+        {
+            FirePropertyChanged("IsComplete");
         }
 
         #endregion
