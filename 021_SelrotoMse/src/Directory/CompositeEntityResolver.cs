@@ -291,7 +291,9 @@ namespace Selroto.Mse.Directory
                     IEnumerable<IDirectoryItemModel> removedItems =
                         this.AllJobs.Select(job => job.Representative.DirectoryItem)
                             .Where(directoryItem => directoryItem != null)
-                            .Except(ruleData.FlatDirectory);
+                            .Except(ruleData.FlatDirectory)
+                            .Except(this.resolutionRules.Values.Where(other => other != ruleData)
+                                .SelectMany(other => other.FlatDirectory));
                     OnDirectoryItemsRemoved(ruleData, removedItems);
 
                     // Check the entire new collection for unresolved jobs.
