@@ -477,9 +477,9 @@ namespace Selroto.Mse.Directory
         /// <returns>The next tree node.</returns>
         private ITreeNode InternalGetNextTreeNode(bool wrap)
         {
-            // This is a depth-first order. Every expandable node counts as having a first child,
-            // whether or not it is expanded; visibility filtering is done by the caller.
-            if (IsExpandable)
+            // This is a depth-first order. Every expandable node with children goes to its first
+            // child, whether or not it is expanded; visibility filtering is done by the caller.
+            if (IsExpandable && ChildCollection.Count > 0)
             {
                 return FirstChild;
             }
@@ -490,9 +490,9 @@ namespace Selroto.Mse.Directory
             }
 
             ITreeNode treeNode = ParentNode;
-            // This climbs until some ancestor has a next sibling. It assumes ParentNode is not
-            // null here, so the root reaches this point only through its own child branch.
-            while (treeNode.ParentNode != null)
+            // This climbs until some ancestor has a next sibling. An empty root has no parent,
+            // so the climb is skipped for it.
+            while (treeNode != null && treeNode.ParentNode != null)
             {
                 if (treeNode.NextSibling != null)
                 {
