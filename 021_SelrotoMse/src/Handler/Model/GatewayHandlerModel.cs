@@ -73,11 +73,11 @@ namespace Selroto.Mse.Handler.Model
                     if (ActiveConnections.Count == 0)
                         FirePropertyChanged(nameof(Running));
                     break;
-                // Any action other than Add or Remove, including Reset, Replace and Move, throws
-                // here. Clearing or replacing entries in ActiveConnections therefore raises an
-                // exception from this handler.
+                // A Reset, as when the dictionary is cleared, can change the count in either
+                // direction, so Running is raised for it and for Replace and Move alike.
                 default:
-                    throw new ArgumentOutOfRangeException("e.Action", "There is no case for: " + e.Action);
+                    FirePropertyChanged(nameof(Running));
+                    break;
             }
         }
 
