@@ -65,8 +65,8 @@ namespace Selroto.Mse.Handler
 			get
 			{
 				// A framerate of zero would make the timecode arithmetic meaningless, so duration
-				// is reported as null; ProgressPercent, Remaining and UpdateTimeProperties
-				// dereference this value, so callers must expect that.
+				// is reported as null. UpdateTimeProperties checks for it; ProgressPercent and
+				// Remaining dereference this value, so their callers must expect that.
 				if (Math.Abs(model.Framerate) < 1e-05)
 					return null; // STG-1796
 
@@ -257,7 +257,7 @@ namespace Selroto.Mse.Handler
 		private void UpdateTimeProperties()
 		{
 			// Without a known duration the elapsed and remaining values are left as they are.
-			if (!PlayoutDuration.HasDuration)
+			if (PlayoutDuration == null || !PlayoutDuration.HasDuration)
 				return;
 
 			// Elapsed comes from the corrected stopwatch rather than the model location, so the
@@ -389,6 +389,7 @@ namespace Selroto.Mse.Handler
 			if (PlayoutStatus == PlayoutState.Playing)
 			{
 				// A new timer is created on every transition into Playing.
+				StopTimer();
 				timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(DriftCheckPeriodInMilliseconds), IsEnabled = true };
 				timer.Tick += TimerEvent;
 
