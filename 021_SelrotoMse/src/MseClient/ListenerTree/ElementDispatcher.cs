@@ -449,6 +449,7 @@ namespace Selroto.Mse.MseClient.ListenerTree
 						}
 						currentNode = currentNode.Parent;
 					}
+					pathLevel.Reverse();
 					// Missing nodes were collected innermost first. Reversing them nests the
 					// elements outermost first, and endElement is built by prepending so the
 					// closing tags mirror that order.
