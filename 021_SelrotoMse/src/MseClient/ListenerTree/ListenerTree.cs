@@ -265,11 +265,15 @@ namespace Selroto.Mse.MseClient.ListenerTree
                     current.DispatchEvent(notification);
                     current.NotifySubTree(notification);
                     // Listeners already waiting under the new element's name receive it as an
-                    // insert, while the path stays the one from the event.
+                    // insert at the path of that name, and their descendants as for an insert.
                     if (last.children.TryGetValue(parser.NodeName, out current))
                     {
-                        current.DispatchEvent(new VDomEventArgs(VdomEventType.inserted, args.FullPath, string.Empty, args.Value, args.Name));
-                        current.XmlInsert(parser, args.FullPath, args.SourceCommand);
+                        var path = args.FullPath.RemoveLastPathLevel().AddPath(parser.NodeName);
+                        current.DispatchEvent(new VDomEventArgs(VdomEventType.inserted, path, string.Empty, args.Value, args.Name));
+                        if (parser.GetChild())
+                        {
+                            current.XmlInsert(parser, path, args.SourceCommand);
+                        }
                     }
                 }
             } 
@@ -430,12 +434,9 @@ namespace Selroto.Mse.MseClient.ListenerTree
 
             foreach (var child in orphans)
             {
-                // Only event handlers of the orphan itself are told; its dispatchers are not
-                // called here, while its whole subtree, dispatchers included, is notified below.
-                if (child.Value.VDomEventHandler != null)
-                {
-                    child.Value.VDomEventHandler.Invoke(this, new VDomEventArgs(VdomEventType.removed, path.AddPath(child.Key), string.Empty, null, string.Empty));
-                }
+                // The orphan's handlers and dispatchers are told here, while its whole subtree,
+                // dispatchers included, is notified below.
+                child.Value.DispatchEvent(new VDomEventArgs(VdomEventType.removed, path.AddPath(child.Key), string.Empty, null, string.Empty));
                 child.Value.NotifySubTree(new VDomEventArgs(VdomEventType.removed, path.AddPath(child.Key), string.Empty, null, string.Empty));
             }
         }
