@@ -86,6 +86,7 @@ namespace Selroto.Mse.MseClient.Protocol.Commands
                     Callback(string.Empty);
                     return;
                 }
+                Callback(string.Empty);
             }
             else
                 Callback(string.Empty);
