@@ -170,6 +170,11 @@ namespace Selroto.Mse.MseClient.Protocol
                 return;
             }
 
+            // A retry replaces the client of the failed or pending attempt, which is closed first.
+            if (client != null)
+            {
+                client.Close();
+            }
             // Linger is turned off so that Close does not wait for unsent data.
             client = new TcpClient(address.AddressFamily)
             {
@@ -197,9 +202,17 @@ namespace Selroto.Mse.MseClient.Protocol
                 {
                     ConnectionFailed(this, null);
                 }
-                // With AutoReconnect on, this calls Connect again synchronously, so a connect that
-                // keeps failing here recurses.
-                LostConnection(); 
+                // With AutoReconnect on, the retry timer calls Connect again a second later, as
+                // after a failed BeginConnect, so a connect that keeps failing here neither
+                // recurses nor floods the dispatcher.
+                if (AutoReconnect && !disposed)
+                {
+                    StartRetryTimer();
+                }
+                else
+                {
+                    LostConnection();
+                }
             }
             catch (Exception e)
             {
@@ -379,7 +392,7 @@ namespace Selroto.Mse.MseClient.Protocol
                 // runs after a successful EndConnect.
                 if (timer == null && client != null)
                 {
-                    timer = new Timer(source => (source as PlainTalk).Connect(host, port), this, 1000, 1000);
+                    StartRetryTimer();
                 }
                 else if (disposed)
                 {
@@ -389,6 +402,24 @@ namespace Selroto.Mse.MseClient.Protocol
             catch (Exception e)
             {
                 UnexpectedException("ConnectCallback", e);
+            }
+        }
+
+        /// <summary>
+        /// The timer ticks on a pool thread, so each retry is queued on the dispatcher. A tick
+        /// queued before StopTimer ran is dropped there, so Disconnect and Dispose stay final.
+        /// </summary>
+        private void StartRetryTimer()
+        {
+            if (timer == null)
+            {
+                timer = new Timer(source => mainThreadDispatcher.BeginInvoke((Action)(() =>
+                {
+                    if (timer != null)
+                    {
+                        Connect(host, port);
+                    }
+                })), this, 1000, 1000);
             }
         }
 
