@@ -172,7 +172,16 @@ namespace Selroto.Mse.MseClient.Protocol.SocketServer
                                     Send(message);
                                 }
                                 else if (!client.NoEvents)
-                                    client.Send(message);
+                                {
+                                    try
+                                    {
+                                        client.Send(message);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Console.WriteLine(e.ToString());
+                                    }
+                                }
                             }
                         }
                     }
