@@ -16,7 +16,7 @@ namespace Selroto.Mse.MseClient.Protocol
         const int BufferSize = 4096;
         readonly Queue<PlainTalkMessage> messages = new Queue<PlainTalkMessage>();
         readonly PlainTalkParser plainTalkParser = new PlainTalkParser();
-        readonly TcpClient client = new TcpClient();
+        TcpClient client = new TcpClient();
         bool messageCompleted;
         int port = 8594;
         string host;
@@ -114,6 +114,9 @@ namespace Selroto.Mse.MseClient.Protocol
             this.port = port;
             // A refused or unreachable host is swallowed here; callers must check Connected
             // afterwards.
+            client.Close();
+            client = new TcpClient();
+            plainTalkParser.Clear();
             try { client.Connect(host, port); }
             catch(SocketException) { return; } 
             
