@@ -227,7 +227,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
             }
             if (oldNodeRegister != null){
                 foreach (var node in oldNodeRegister)
-                        dictionary.Remove(node);
+                        dictionary.Remove(attributesBinding.Converter.ConvertFromNative(node));
             }
             internalEvent = false;
         }
