@@ -342,9 +342,9 @@ namespace Selroto.Mse.MseClient.XmlBindings
                 return true;
             }
 
-            // Without a factory a fresh itemType instance is always created when reuse fails. This
-            // relies on itemType being non-null on this path.
-            newItem = itemType.InvokeMember(string.Empty, BindingFlags.CreateInstance, null, null, null);
+            // Without a factory a fresh itemType instance is created when reuse fails, or null when
+            // itemType is null.
+            newItem = itemType != null ? itemType.InvokeMember(string.Empty, BindingFlags.CreateInstance, null, null, null) : null;
 
             return false;
         }
