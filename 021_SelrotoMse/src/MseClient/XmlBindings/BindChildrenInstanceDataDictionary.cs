@@ -326,10 +326,8 @@ namespace Selroto.Mse.MseClient.XmlBindings
 				// Issue #5373 : mseq internally represents all transitions as a collection (it seems)=> we mimic behavior when replacing the Slide in Transition.
 				// During initialization there's a risk we haven't computed all masks, so we use this approach
 				// to determine before creating the node how much in the item to serialize
-                var slideEntry = dispatcher.ToXml();
-				// The XML was captured above, before the masks are widened, so the Insert payload
-				// uses the masks computed at binding time.
 				dispatcher.NodeMasks = uint.MaxValue; // could be more subtly tailored by going through an XmlCommand class for nested elements instead of just plain "Object" serialization. 
+                var slideEntry = dispatcher.ToXml();
 			    var cmd = new CollectionCommand(this) { ItemName = dispatcher.Name };
 				cmd.Command = new Insert(ElementDispatcher.Path.AddPath(SubPath), Where.InSequence, string.Empty, slideEntry); 
 				// The parent node under SubPath must exist before the Insert is sent.
