@@ -175,8 +175,10 @@ namespace Selroto.Mse.MseClient.XmlBindings
                 // logged and ignored.
                 if (mirrormap.ContainsKey(childname))
                 {
+                    var key = ChildrenBinding.Converter.ConvertFromNative(childname);
                     InternalEvent = true;
-                    Dictionary[ChildrenBinding.Converter.ConvertFromNative(childname)] = args.ValueString;
+                    if (!string.IsNullOrEmpty(key))
+                        Dictionary[key] = args.ValueString;
                     InternalEvent = false;
                     mirrormap[childname] = args.ValueString;
                 }
@@ -198,9 +200,10 @@ namespace Selroto.Mse.MseClient.XmlBindings
                         }
                         else // update child entry
                         {
+                            var key = ChildrenBinding.Converter.ConvertFromNative(parser.NodeName);
                             InternalEvent = true;
-                            Dictionary[ChildrenBinding.Converter.ConvertFromNative(parser.NodeName)] =
-                                parser.ChildText;
+                            if (!string.IsNullOrEmpty(key))
+                                Dictionary[key] = parser.ChildText;
                             mirrormap[parser.NodeName] = parser.ChildText;
                             InternalEvent = false;
                         }
