@@ -221,8 +221,8 @@ namespace Selroto.Mse.MseClient.XmlBindings
                 if (comm != null) {
                     if (args.SourceCommand == comm.Command) {
                         RollbackQueue.Dequeue ();
-                        if (!args.Value.Equals (comm.ItemName)) {
-                            RenameChild (comm.ItemName, args.Name);
+                        if (!args.ValueString.Equals (comm.ItemName)) {
+                            RenameChild (comm.ItemName, args.ValueString);
                         }
                         return;
                     } else {
