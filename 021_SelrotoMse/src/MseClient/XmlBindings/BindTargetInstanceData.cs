@@ -210,7 +210,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
                 {
                     // Rebuild the target as inline target.
                     this.Property.SetValue(dispatcher.Receiver, null, null);
-                    this.targetDispatcher = null;
+                    this.TargetDispatcher = null;
                     if (this.targetBinding.CanBeInline)
                     {
                         this.InitInlineItem(this.targetBinding.CreateItem(xmlParser), xmlParser);
@@ -223,8 +223,9 @@ namespace Selroto.Mse.MseClient.XmlBindings
                     {
                         this.Property.SetValue(dispatcher.Receiver, null, null);
                         this.targetDispatcher.IsCompleteAndReceiverChanged -= this.TargetDispatcher_IsCompleteAndReceiverChanged;
-                        this.targetDispatcher.Disconnect();
-                        this.targetDispatcher = null;
+                        var oldTarget = this.targetDispatcher;
+                        this.TargetDispatcher = null;
+                        oldTarget.Disconnect();
                     }
 
                     this.FillData(xmlParser, dispatcher);
