@@ -129,8 +129,9 @@ namespace Selroto.Mse.MseClient.XmlParser
 				return position - bufferStartPosition;
 			}
 
-			// How much data do we want to keep from the history buffer
-			int keepHistorySize = Math.Max(Math.Min(historyBufferSize, buffer.Length) - Math.Max((offset - buffer.Length), 0), 0);
+			// How much data do we want to keep from the history buffer: only bytes right before
+			// position, so none when position lies past the end of the buffer.
+			int keepHistorySize = offset <= buffer.Length ? Math.Min(Math.Min(historyBufferSize, buffer.Length), offset) : 0;
 			// How much data there is to have in the history buffer
 			int existingHistorySize = Math.Min(buffer.Length, offset) - keepHistorySize;
 
