@@ -100,7 +100,7 @@ namespace Selroto.Mse.MseClient.XmlParser {
             return bookmark;
         }
         public sealed override bool NextElement(int stopDepth) {
-            while(this.Depth > stopDepth || this.position == 0) { // 0 == GetChild() not done yet. 
+            while(this.Depth > stopDepth || (this.position == 0 && this.input.InputLength > 0)) { // 0 == GetChild() not done yet. 
                 if(this.GetChild()) { return true; }
                 if(this.NextSibling()) { return true; }
             }
@@ -200,6 +200,7 @@ namespace Selroto.Mse.MseClient.XmlParser {
             if(this.currentElementStart != bookmark.ElementStartPosition) {
                 // Go to a completely new location
                 this.position = bookmark.ElementStartPosition;
+                this.EmptyElement = false;
                 this.GetChild(); // Setup attributes
                 Array.Copy(bookmark.PathElements, this.pathElements, bookmark.Depth);
                 this.Depth = bookmark.Depth;
