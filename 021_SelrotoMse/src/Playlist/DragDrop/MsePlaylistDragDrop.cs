@@ -93,10 +93,9 @@ namespace Selroto.Mse.Playlist.DragDrop
         public override void SerialiseSourceAttributes(System.Text.StringBuilder sb)
         {
             base.SerialiseSourceAttributes(sb);
-            // Writes playlist="path" with no XML escaping, so a path containing quotes would
-            // produce broken attribute text.
+            // Writes playlist="path" with the path XML-escaped so it stays valid attribute text.
             sb.Append(" playlist=\"");
-            sb.Append(PlaylistPath);
+            sb.Append(System.Security.SecurityElement.Escape(PlaylistPath));
             sb.Append("\" ");
         }
 
