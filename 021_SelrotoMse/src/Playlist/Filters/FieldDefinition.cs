@@ -16,6 +16,7 @@ namespace Selroto.Mse.Playlist.Filters
 		private string type;
 		private string propertyValue;
 		private string selectionMode;
+		private ObservableDictionary<string, string> dynamicAlternatives;
 
 		public FieldAlternatives()
 		{
@@ -83,7 +84,11 @@ namespace Selroto.Mse.Playlist.Filters
 		}
 		[BindChildren]
 		public ObservableDictionary<string, string> StaticAlternatives { get; set; }
-		public ObservableDictionary<string, string> DynamicAlternatives { get; set; }
+		public ObservableDictionary<string, string> DynamicAlternatives
+		{
+			get { return dynamicAlternatives; }
+			set { dynamicAlternatives = value; }
+		}
 		/// <summary>
 		/// Any type other than exactly "static" reads the dynamic dictionary. That dictionary stays
 		/// empty until a property with the matching Value name is delivered.
@@ -100,7 +105,7 @@ namespace Selroto.Mse.Playlist.Filters
 			// Only the alternatives whose Value names this property adopt it; the dictionary
 			// instance is shared, not copied.
 			if (propertyName == Value)
-				DynamicAlternatives = property;
+				Set(ref dynamicAlternatives, property, () => Alternatives);
 		}
 	}
 
