@@ -102,7 +102,7 @@ namespace Selroto.Mse.Playlist.Model
                     && string.Empty.Equals(refDescription)
                     && !string.Equals(value, Description);
                 // This fixes the problem where the value set into the directors name would be accepted and dispatched as the refs Description change.
-                if (target != null && target.Description.Equals(value))
+                if (target != null && target.Description != null && target.Description.Equals(value))
                 {
                     value = string.Empty;
                 }
