@@ -323,11 +323,17 @@ namespace Selroto.Mse.Playlist.Model
         private void Uninit()
         {
             alternatives.CollectionChanged -= Alternatives_CollectionChanged;
-            foreach (SceneSelectorAlternative alt in alternatives)
+            // HasConcept and HasVariant read the alternatives field, so they are taken out of a copy
+            // one at a time, as a Remove would, and the field is restored afterwards.
+            var current = alternatives;
+            alternatives = new ObservableCollection<SceneSelectorAlternative>(current);
+            foreach (SceneSelectorAlternative alt in current)
             {
                 alt.PropertyChanged -= Alternative_PropertyChanged;
+                alternatives.Remove(alt);
                 UpdateConceptsAndVariants(alt, false);
             }
+            alternatives = current;
 
             if (!string.IsNullOrEmpty(Layer) && masterTemplate.Layers.Contains(Layer))
             {
