@@ -1970,7 +1970,7 @@ namespace Selroto.Mse.Playlist
 
 		public void SelectNext(bool wantFocus = false)
 		{
-			if (!invisibleRootVM.HasItems || ReferenceEquals(LastSelectedItem, invisibleRootVM.GetLastTreeNode()))
+			if (LastSelectedItem == null || !invisibleRootVM.HasItems || ReferenceEquals(LastSelectedItem, invisibleRootVM.GetLastTreeNode()))
 			{
 				return;
 			}
@@ -3122,7 +3122,7 @@ namespace Selroto.Mse.Playlist
 						// The child's source path is this group's path plus its "name" attribute.
 						// For example, "/storage/shows/s/elements/g" plus a group named "h" gives
 						// "/storage/shows/s/elements/g/h".
-						PrepareXmlForDrop(child, first ? sourcePath + '/' + entry.AttrIfExists("name") : null);
+						PrepareXmlForDrop(child, first ? sourcePath + '/' + child.AttrIfExists("name") : null);
 					}
 
 					return;
