@@ -1698,7 +1698,7 @@ namespace Selroto.Mse.Playlist
             try
             {
                 // Ex: "0.45616"
-                entry.TakeDuration = Convert.ToDouble(time).ToString();
+                entry.TakeDuration = Convert.ToDouble(time, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
