@@ -537,7 +537,7 @@ namespace Selroto.Mse.Playlist
 				PlaylistGroup group;
 				// A relative group whose presentation is "composite", or that holds a video with a
 				// timecode, gets the composite view model and starts collapsed.
-				if (!IsVideoCompositeGroup(groupEntry, Playlist.Profiles.Handlers))
+				if (!IsVideoCompositeGroup(groupEntry, Playlist.Profiles != null ? Playlist.Profiles.Handlers : null))
 				{
 					group = new PlaylistGroup(Playlist, this, entry) { IsExpanded = Playlist.ExpandGroups };
 				}
@@ -613,7 +613,7 @@ namespace Selroto.Mse.Playlist
 			if (instance == "relative") {
 				return true;
 			}
-			return handlers.ResolvePlayoutType(instance) == PlayoutTypes.Relative;
+			return handlers != null && handlers.ResolvePlayoutType(instance) == PlayoutTypes.Relative;
 		}
 
 		private static bool IsVideoCompositeGroup(PlaylistGroupModel group, Handlers handlers) {
