@@ -63,13 +63,13 @@ namespace Selroto.Mse.Playlist
 				{ "user", System.Environment.UserName },
 			};
 
-			// Extra variables registered for this exact logic path are merged in. Union over
-			// key/value pairs followed by ToDictionary throws if a key such as "playlist" is
-			// supplied with a different value.
+			// Extra variables registered for this exact logic path are merged in. A key such as
+			// "playlist" supplied here overrides the default value.
 			var variables = playlist.AdditionalContextVariableForSchedule;
 			if ( variables != null && variables.ContainsKey( logic ) )
 			{
-				additionalVariables = additionalVariables.Union( variables[logic] ).ToDictionary( pair => pair.Key, pair => pair.Value );
+				foreach ( var pair in variables[logic] )
+					additionalVariables[pair.Key] = pair.Value;
 			}
 
 			playlist.MseConnection.Schedule( logic, string.Empty, additionalVariables );
