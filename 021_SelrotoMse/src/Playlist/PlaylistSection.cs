@@ -45,7 +45,7 @@ namespace Selroto.Mse.Playlist
                 {
                     // With heads hidden only the body is shown, so expanding the section also
                     // expands the body, or nothing would appear.
-                    if (Playlist.HideSectionHeads && value && !SectionElements.IsExpanded)
+                    if (Playlist.HideSectionHeads && value && SectionElements != null && !SectionElements.IsExpanded)
                     {
                         SectionElements.DirectSetIsExpanded(true);
                     }
@@ -59,7 +59,7 @@ namespace Selroto.Mse.Playlist
         {
             get
             {
-                return Playlist.HideSectionHeads ? SectionElements.HasVisibleItems : base.HasVisibleItems;
+                return Playlist.HideSectionHeads ? SectionElements != null && SectionElements.HasVisibleItems : base.HasVisibleItems;
             }
         }
 
