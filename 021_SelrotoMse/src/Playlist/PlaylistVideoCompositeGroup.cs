@@ -108,7 +108,8 @@ namespace Selroto.Mse.Playlist
                 var composite = GetCompositeVideo();
                 EntryGroup.Loop = value;
                 // Loop is set on both the group and its video so that they stay consistent.
-                composite.Loop = value;
+                if (composite != null)
+                    composite.Loop = value;
             }
         }
 
@@ -419,6 +420,11 @@ namespace Selroto.Mse.Playlist
                 // Unsubscribing a handler that was never attached has no effect, so this is
                 // harmless for non-composite videos.
                 entry.PropertyChanged -= CompositeVideo_PropertyChanged;
+                if (IsVideoComposite)
+                {
+                    GetCompositeVideo().PropertyChanged -= CompositeVideo_PropertyChanged;
+                    HookUpCompositeVideo();
+                }
                 FireCompositePropertyChangedEvents();
             }
         }
