@@ -452,10 +452,19 @@ namespace Selroto.Mse.Playlist
               (uri) => OnGotEntryUri(entry, uri, tcs, forceLoading)),
               CancellationToken.None,
               TaskCreationOptions.None,
-              ui);
+              ui).ContinueWith(task =>
+              {
+                AppLog.Exception(task.Exception);
+                tcs.TrySetResult(null);
+              }, TaskContinuationOptions.OnlyOnFaulted);
           }
           // wait for result
-          return tcs.Task.Result;
+          if (tcs.Task.Wait(20000))
+            return tcs.Task.Result;
+          var timeoutMessage = "Timeout while waiting for thumbnail from entry uri: " + entry.Path;
+          AppLog.Info(timeoutMessage);
+          entry.ThumbnailErrorHint = entry.ThumbnailErrorHint + " " + timeoutMessage;
+          return null;
         }
       }
       catch (Exception exception)
