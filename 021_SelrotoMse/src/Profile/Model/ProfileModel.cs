@@ -25,8 +25,8 @@ namespace Selroto.Mse.Profile.Model
 
 		public ProfileModel()
 		{
-			// These handlers only exist on the default constructor, so a copy made with the other
-			// constructor does not sort channels or raise CurrentHostCursor changes.
+			// The host cursor handler only exists on the default constructor, so a copy made with
+			// the other constructor does not raise CurrentHostCursor changes.
 			executionGroups.CollectionChanged += ExecutionGroups_CollectionChanged;
 			hostCursors.CollectionChanged += HostCursors_CollectionChanged;
 		}
@@ -47,6 +47,7 @@ namespace Selroto.Mse.Profile.Model
 			ExternalCursor = p.ExternalCursor;
 			ProfileModelRenamed = p.ProfileModelRenamed;
 
+			executionGroups.CollectionChanged += ExecutionGroups_CollectionChanged;
 			foreach (var executionGroup in p.ExecutionGroups)
 			{
 				ExecutionGroups.Add(executionGroup);
@@ -306,9 +307,32 @@ namespace Selroto.Mse.Profile.Model
 						executionGroup.ChannelModelRenamed -= ExecutionGroup_ExecutionGroupRenamed;
 					}
 					break;
+				case NotifyCollectionChangedAction.Replace:
+					ExecutionGroups_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems));
+					ExecutionGroups_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.NewItems));
+					break;
+				case NotifyCollectionChangedAction.Move:
+					break;
+				case NotifyCollectionChangedAction.Reset:
+					var staleGroups = new List<ChannelModel>();
+					foreach (var channel in VizChannels)
+					{
+						if (!executionGroups.Contains(channel) && !staleGroups.Contains(channel))
+						{
+							staleGroups.Add(channel);
+						}
+					}
+					foreach (var channel in VideoChannels)
+					{
+						if (!executionGroups.Contains(channel) && !staleGroups.Contains(channel))
+						{
+							staleGroups.Add(channel);
+						}
+					}
+					ExecutionGroups_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, staleGroups));
+					break;
 				default:
-					// Replace, Move and Reset are not handled, so Clear() or an index set on
-					// ExecutionGroups throws here.
+					// Any other action is unknown and throws here.
 					throw new ArgumentOutOfRangeException("e", "There is no case for: " + e.Action);
 			}
 		}
