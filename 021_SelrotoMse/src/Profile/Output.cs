@@ -235,8 +235,9 @@ namespace Selroto.Mse.Profile
             set
             {
                 // The events are swapped before the context is written. Writing the context raises
-                // ContextChanged and so calls UpdateHandler, which then finds the new and old
-                // names equal and returns without resolving again.
+                // ContextChanged and so calls UpdateHandler, which normally finds the new and old
+                // names equal and returns without resolving again; the given handler is attached
+                // again afterwards in case an intermediate write did resolve.
                 SetHandlerAndSetupHandlerEvents(value);
 
                 // Passing null clears both keys, which leaves HandlerType empty.
@@ -251,15 +252,18 @@ namespace Selroto.Mse.Profile
                 {
                     SetContext(value.Name, "viz");
                     SetContext(String.Empty,"video");
-                    return;
                 }
                 // A handler whose Type is neither "viz" nor "video" is still attached, but the
                 // context is left untouched.
-                if (value.Type == "video")
+                else if (value.Type == "video")
                 {
                     SetContext(String.Empty,"viz");
                     SetContext(value.Name, "video");
                 }
+                if (handler != value)
+                    SetHandlerAndSetupHandlerEvents(value);
+                if (!HandlerResolved)
+                    HandlerResolved = true;
             }
         }
 
@@ -513,7 +517,8 @@ namespace Selroto.Mse.Profile
                 HandlerResolved = true;
                 return;
             }
-            // The previous handler stays attached here; only the resolved flag changes.
+            // The previous handler is detached here, so a matching handler added later can attach.
+            SetHandlerAndSetupHandlerEvents(null);
             HandlerResolved = false;
         }
 
