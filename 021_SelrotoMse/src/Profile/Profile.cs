@@ -418,9 +418,9 @@ namespace Selroto.Mse.Profile
                 var channel = this.FindChannel(slot.Name);
                 if (channel == null)
                 {
-                    // Returning here ends the pass at the first slot whose name matches no
-                    // channel, so slots after it in the collection are not assigned in this pass.
-                    return;
+                    // A slot whose name matches no channel is skipped, and the pass goes on with
+                    // the slots after it in the collection.
+                    continue;
                 }
 
                 channel.PlayoutSlot = slot;
