@@ -258,10 +258,10 @@ namespace Selroto.Mse.Profile {
             if (e.Action == NotifyCollectionChangedAction.Add) {
                 foreach (ProfilePlayoutSlot p in e.NewItems) {
                     var profile = FindProfile(p.Name);
-                    // An unmatched slot returns from the whole handler, so any later slots in the
-                    // same batch are not assigned.
+                    // An unmatched slot is skipped, so later slots in the same batch are still
+                    // assigned.
                     if (profile == null)
-                        return;
+                        continue;
                     profile.PlayoutSlots = p;
                 }
             }
