@@ -108,7 +108,7 @@ namespace Selroto.Mse.Show.Archive
                     relativeOffset = Position + offset;
                     break;
                 case SeekOrigin.End:
-                    relativeOffset = Length - offset;
+                    relativeOffset = Length + offset;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("origin");
