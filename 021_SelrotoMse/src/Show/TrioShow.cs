@@ -169,6 +169,7 @@ namespace Selroto.Mse.Show
                     ((INotifyCollectionChanged)playlist.Concepts).CollectionChanged -= PlaylistConcepts_CollectionChanged;
                 }
                 playlist.PropertyChanged -= Playlist_PropertyChanged;
+                throw;
             }
         }
 
