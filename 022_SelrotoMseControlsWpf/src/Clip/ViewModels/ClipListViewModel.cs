@@ -84,12 +84,12 @@ namespace Selroto.Mse.Controls.Wpf.Clip.ViewModels
                         var clip = clipInfo as IClipInfo;
                         if (clip != null)
                         {
-                            // Clip name and path go into the XML unescaped, pinned to the
+                            // Clip name and path go into the XML escaped, pinned to the
                             // video_program channel.
                             var entry = new DragEntry(
                                 string.Format("<ref name=\"{0}\" channel=\"video_program\">{1}</ref>",
-                                                clip.ClipName,
-                                                clip.Path),
+                                                System.Security.SecurityElement.Escape(clip.ClipName),
+                                                System.Security.SecurityElement.Escape(clip.Path)),
                                 "reference",
                                 additionalAttributes);
                             dobj.XmlEntries.Add(entry);
