@@ -376,7 +376,8 @@ namespace Selroto.Mse.Controls.Wpf.ComboTemplateEditor
             string xml = CreateMasterTemplateXml(existingMasterTemplate, this.MasterTemplateName, this.MasterTemplateDescription, defaultAlternatives, leafTemplates).ToString();
             // The XML is built before this check, so the description fallback runs even when the
             // save is then abandoned.
-            if (string.IsNullOrEmpty(this.MasterTemplateName) || string.IsNullOrEmpty(xml))
+            if (string.IsNullOrEmpty(this.MasterTemplateName) || string.IsNullOrEmpty(xml)
+                || (existingMasterTemplate != null && !existingMasterTemplate.IsComboTemplate))
             {
                 AppLog.Error("Could not save the master template: " + this.MasterTemplateName);
                 return;
