@@ -12,12 +12,14 @@ namespace Selroto.Mse.Controls.Wpf.ComboTemplateEditor
     public class LayerViewModel
     {
         /// <summary>
-        /// This constructor does not hook CollectionChanged, so leaves added here never get the
+        /// This constructor hooks CollectionChanged, so leaves added here get the
         /// one-active-per-layer rule.
         /// </summary>
         public LayerViewModel()
         {
             this.LeafScenes = new ObservableCollection<LeafSceneViewModel>();
+
+            this.LeafScenes.CollectionChanged += this.LeafScenesCollectionChanged;
         }
 
         public LayerViewModel(string name)
