@@ -135,6 +135,8 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
             }
             if (hours == -1)
             {
+                timePattern = timePattern.Replace("HH", "__");
+                timePattern = timePattern.Replace("H", "__");
                 timePattern = timePattern.Replace("hh", "__");
                 timePattern = timePattern.Replace("h", "__");
                 timePattern = timePattern.Replace("tt", string.Empty);
@@ -200,7 +202,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
                 if (datePattern.Contains("M") || datePattern.Contains("d"))
                 {
                     result1 = true;
-                    result.Append(testDate.ToString(datePattern, culture));
+                    result.Append(testDate.ToString(datePattern.Length == 1 ? "%" + datePattern : datePattern, culture));
                 }
                 return result1;
             }
