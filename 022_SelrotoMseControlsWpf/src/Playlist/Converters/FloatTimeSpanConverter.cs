@@ -62,10 +62,9 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
                     //              limited float, like 123.456 --- convert to TimeSpan.
                     var timeSpan = TimeSpan.MinValue;
                     // This fallback accepts "hh:mm:ss.ff" text. For example, "00:01:05.50" becomes
-                    // 65.5, which is written as "65.5". A zero result gives an empty string,
-                    // because '#' drops the zero.
+                    // 65.5, which is written as "65.5". A zero result is written as "0".
                     if (TimeSpan.TryParse(strValue, out timeSpan))
-                        return Math.Round(timeSpan.TotalSeconds, 2).ToString("######.##",
+                        return Math.Round(timeSpan.TotalSeconds, 2).ToString("#####0.##",
                                                                              CultureInfo.InvariantCulture);
                 }
             }
