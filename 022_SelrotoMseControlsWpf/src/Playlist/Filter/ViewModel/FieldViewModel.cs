@@ -199,6 +199,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Filter.ViewModel
         {
             AvailableTypes.Clear();
             AvailableAlternatives.Clear();
+            Values.Clear();
 
             switch (definition.Type)
             {
