@@ -326,6 +326,8 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 			// The header row comes from the visual tree, so this only works once the tree view's
 			// template has been applied and its headers generated.
 			GridViewHeaderRowPresenter headerRow = VisualHelper.FindVisualChild<GridViewHeaderRowPresenter>(PlaylistTreeView.TreeView);
+			if (headerRow == null)
+				return;
 
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(headerRow); i++)
             {
@@ -475,9 +477,9 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 			switch (e.PropertyName)
 			{
 				case "TextWrapping":
-					// Requires a view model, since ViewModel is null without one and this line
-					// would throw.
-					ViewModel.TextWrapping = TextWrapping;
+					// Without a view model there is nothing to update, so only listeners are told.
+					if (ViewModel != null)
+						ViewModel.TextWrapping = TextWrapping;
 					FireNotifyPropertyChanged(e.PropertyName);
 					break;
 				case "GUISettingsManager":
