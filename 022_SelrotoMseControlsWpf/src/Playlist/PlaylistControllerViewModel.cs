@@ -631,7 +631,12 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 			}
 			// Completion is one-way: once the reporter is complete it is never reset. Each new
 			// playlist gets a fresh Completable in InitialisePlaylistState.
-			modelCompletionReporter.IsComplete = Playlist.IsComplete && FilterManager.IsComplete;
+			modelCompletionReporter.IsComplete = Playlist.IsComplete && (FilterManager == null || FilterManager.IsComplete);
+		}
+
+		private void OnPlaylistEntryContextChanged(PlaylistEntry entry)
+		{
+			PlaylistEntryContextChanged?.Invoke(entry);
 		}
 
 		private void InitialisePlaylistState()
@@ -640,7 +645,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 			playlist.CommandFactory = new CommandFactory();
 			playlist.Commands = playlist.CommandFactory.CreateCommandHandler(this);
 			playlist.PropertyChanged += PlaylistPropertyChanged;
-			playlist.EntryContextChanged += PlaylistEntryContextChanged;
+			playlist.EntryContextChanged += OnPlaylistEntryContextChanged;
 			// Local playlists get no FilterManager, so FilterManager stays null for them.
 			if (!playlist.IsLocal)
 			{
@@ -762,7 +767,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 				ThumbnailLoader.Cancel();
 			}
 			playlist.ThumbnailLoader = null;
-			playlist.EntryContextChanged -= PlaylistEntryContextChanged;
+			playlist.EntryContextChanged -= OnPlaylistEntryContextChanged;
 			playlist.PropertyChanged -= PlaylistPropertyChanged;
 			playlist.Dispose();
 			playlist.CommandFactory = null;
