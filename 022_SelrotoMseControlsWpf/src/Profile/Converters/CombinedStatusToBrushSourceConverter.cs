@@ -23,9 +23,9 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
 
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            // Only values[0] is checked for UnsetValue; values[1] is cast directly and throws if
-            // it is unset or not a HandlerStatus.
-            if (values[0] == DependencyProperty.UnsetValue) { return null; }
+            // values[0] is checked for UnsetValue and values[1] must be a HandlerStatus;
+            // otherwise no brush is returned.
+            if (values[0] == DependencyProperty.UnsetValue || !(values[1] is HandlerStatus)) { return null; }
             var runinngStatus = (bool)values[0];
             var handlerStatus = (HandlerStatus)values[1];
 
