@@ -177,9 +177,9 @@ namespace Selroto.Mse.Controls.Wpf.Profile.ViewModel
 				}
 				// Adjust the currently selected profile based on MSE Server configuration.
 				var currentProfile = profiles.ActiveProfile;
-				// Writes the field directly, bypassing the setter: no channel subscriptions are
-				// made and no ActiveProfile change is raised for this wrapper.
-				activeProfile = currentProfile == null ? null : new ProfileViewModel(currentProfile);
+				// Goes through the setter, so channel subscriptions move to the new wrapper and
+				// an ActiveProfile change is raised.
+				ActiveProfile = currentProfile == null ? null : new ProfileViewModel(currentProfile);
 			}
 			if (e.PropertyName.Equals("ActiveProfile") && profiles.IsComplete) {
 				if (profiles.ActiveProfile == null && activeProfile == null) {
@@ -205,9 +205,9 @@ namespace Selroto.Mse.Controls.Wpf.Profile.ViewModel
 		}
 
 		private void CheckIfProfileIsForkedExecution() {
-			// Any channel count above zero counts as forked execution, and the event fires even
+			// Any channel count above one counts as forked execution, and the event fires even
 			// when the value is unchanged.
-			IsForkedExecution = activeProfile.Channels.Count > 0;
+			IsForkedExecution = activeProfile.Channels.Count > 1;
 			FireForkedExecutionChanged();
 		}
 
