@@ -238,6 +238,10 @@ namespace Selroto.Mse.Controls.Wpf.Profile.ViewModel
                     FirePropertyChanged("ToolTipText");
                     FirePropertyChanged("HintText");
                     break;
+                case "ConceptContext":
+                    FirePropertyChanged("ConceptContext");
+                    FirePropertyChanged("HasConceptContextOverride");
+                    break;
                 default:
                     FirePropertyChanged(e.PropertyName);
                     break;
