@@ -200,6 +200,11 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 			}
 
 			var compositeEntity = compositeEntityPresenter.DataContext as ResolvedCompositeEntity;
+			if (compositeEntity == null)
+			{
+				return;
+			}
+
 			var tag = compositeEntityPresenter.Tag as string;
 			// The format name carries the source tag, so the drop side knows which box the entity
 			// left.
