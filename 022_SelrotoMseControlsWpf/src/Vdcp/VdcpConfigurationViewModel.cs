@@ -569,11 +569,10 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 
 		private bool CanCreateHandler(string requestedName)
 		{
-			// Evaluating this can raise AbandoningDisabledHandler, because it goes through
-			// CanNavigateAwayFromCurrentHandler.
+			// Evaluating this never raises AbandoningDisabledHandler. CreateHandler asks for
+			// navigation before creating.
 			return !String.IsNullOrEmpty(requestedName)
-				&& this.AllHandlers.IsComplete
-				&& this.CanNavigateAwayFromCurrentHandler();
+				&& this.AllHandlers.IsComplete;
 		}
 
 		/// <summary>
@@ -586,6 +585,11 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 			if (this.CanCreateHandler(requestedName) == false)
 			{
 				throw new InvalidOperationException("The preconditions for this command are not met.");
+			}
+
+			if (!this.CanNavigateAwayFromCurrentHandler())
+			{
+				return;
 			}
 
 			// If the requested name isn't unique, the returned handler will have another name.
