@@ -313,7 +313,7 @@ namespace Selroto.Mse.Interop.Wpf
             waitingForSupportedSchedulePath = path;
 
             // Wait for the element requested
-            parentGroup.Elements.CollectionChanged += SupportedScheduleParentOnCollectionChanged;
+            parentGroup.CollectionChanged += SupportedScheduleParentOnCollectionChanged;
           }
           return null;
         }
@@ -383,6 +383,7 @@ namespace Selroto.Mse.Interop.Wpf
         // If string is empty we assume a nulling.
         if (string.IsNullOrEmpty(path))
         {
+          CancelWaitingForSetLastRead();
           ElementScheduler.LastReadElement = null;
           return;
         }
@@ -407,6 +408,7 @@ namespace Selroto.Mse.Interop.Wpf
           return;
         }
 
+        CancelWaitingForSetLastRead();
         ElementScheduler.LastReadElement = playlistEntry;
       }
       catch (Exception e)
@@ -414,6 +416,19 @@ namespace Selroto.Mse.Interop.Wpf
         Trace.TraceError(Logger.ExceptionToMessage(e));
         throw;
       }
+    }
+
+    /// <summary>
+    /// Stops waiting for a pending SetLastReadElementByPath element, if any.
+    /// </summary>
+    private void CancelWaitingForSetLastRead()
+    {
+      if (waitingForSetLastReadParent != null)
+      {
+        waitingForSetLastReadParent.CollectionChanged -= LastReadParentOnCollectionChanged;
+        waitingForSetLastReadParent = null;
+      }
+      waitingForSetLastReadPath = string.Empty;
     }
 
     /// <summary>
@@ -545,6 +560,12 @@ namespace Selroto.Mse.Interop.Wpf
       // Replaces any existing wait for the same command, keeping the one-path-per-command rule of
       // the two dictionaries.
       RemoveWaitingScheduleAction(command);
+      Tuple<string, IDictionary<string, string>, PlaylistGroup> existingAction;
+      if (waitingScheduleActionPaths.TryGetValue(path, out existingAction))
+      {
+        AppLog.Debug("Canceling waiting for {0} with {1} due to new scheduling {2}", path, existingAction.Item1, command);
+        RemoveWaitingScheduleAction(existingAction.Item1, path, existingAction.Item3);
+      }
       AppLog.Debug("Waiting for {0} to become available before scheduling {1}", path, command);
 
       waitingScheduleActionPaths[path] = new Tuple<string, IDictionary<string, string>, PlaylistGroup>
