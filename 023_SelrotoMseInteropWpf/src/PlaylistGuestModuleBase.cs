@@ -1192,7 +1192,11 @@ namespace Selroto.Mse.Interop.Wpf
 
             // The playlist is disposed before the view model is dropped. UpdateDataContext then
             // runs with ViewModel null, so derived classes must accept a null view model there.
-            this.ViewModel.Playlist.Dispose();
+            if (this.ViewModel.Playlist != null)
+            {
+                this.ViewModel.Playlist.Dispose();
+            }
+
             this.ViewModel = null;
             this.UpdateDataContext();
         }
