@@ -65,8 +65,16 @@ namespace Selroto.Mse.Interop.Wpf
 			}
 			else
 			{
-				AppLog.AddReceiver(dispatcherHandler);
-				AppLog.AddReceiver(TraceHandler);
+				if (listener == null)
+				{
+					AppLog.AddReceiver(dispatcherHandler);
+					AppLog.AddReceiver(TraceHandler);
+				}
+				else
+				{
+					System.Diagnostics.Trace.Listeners.Remove(globalTraceListener);
+					StopListeningToTraceSources();
+				}
 
 				globalTraceListener = new DebugLoggingTraceListener(logger);
 				System.Diagnostics.Trace.Listeners.Add(globalTraceListener);
