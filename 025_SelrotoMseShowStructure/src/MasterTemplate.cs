@@ -106,7 +106,7 @@ namespace Selroto.Mse.ShowStructure
 
 				// A null defaults value is replaced with an empty map because the resolver reads
 				// defaults without checking for null.
-				var resolved = resolver.ResolveSceneInfo(context, defaults ?? new Dictionary<string, string>());
+				var resolved = resolver.ResolveSceneInfo(context, defaults ?? new Dictionary<string, string>(), RequiredAlternatives);
 				if (string.IsNullOrEmpty(resolver.Warning) == false)
 				{
 					resolverWarnings.Add(resolver.Warning);
