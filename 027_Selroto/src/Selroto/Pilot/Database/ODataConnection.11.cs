@@ -687,6 +687,7 @@ namespace Selroto.Pilot.Database
                     variant = 1,
                     thumbnail = ToBase64(template.Thumbnail, false)
                 },
+                transaction_id = t.transaction_id
             };
             var variant = new Variant()
             {
@@ -699,7 +700,8 @@ namespace Selroto.Pilot.Database
                     name = "Default",
                     used = 1,
                     stop_points = -1 //Default value for stop point
-                }
+                },
+                transaction_id = t.transaction_id
             };
             serviceTracking.AddToPlakatVariants(plakatVariants);
             serviceTracking.AddToVariant(variant);
