@@ -500,11 +500,12 @@ namespace Selroto.Pilot.Database
             {
                 variantCategory = (short)variantInfo.CategoryId;
             }
+			var upperName = variantInfo.Identity.Text != null ? variantInfo.Identity.Text.ToUpper() : null;
 
 			var query =	 		from q in serviceTracking.Variant.AddQueryOption("cs","variant/kid,variant/pid,variant/vid,variant/everest_scene,variant/name,variant/used,variant/externalid,variant/externalname,variant/stop_points,variant/customcommands,variant/custom_id,variant/category_id") 
 			where q.variant.pid == variantInfo.TemplateId
 			where q.variant.kid == variantInfo.ConceptId
-			where q.variant.name.ToUpper() == variantInfo.Identity.Text select q;
+			where q.variant.name.ToUpper() == upperName select q;
 
 			try
 			{
