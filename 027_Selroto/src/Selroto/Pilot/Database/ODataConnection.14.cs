@@ -379,7 +379,7 @@ namespace Selroto.Pilot.Database
             var results = new List<ConceptVariantSceneInfo>();
             foreach(var s in service.KonseptVariantVariantControlScenesControlScenes.AddQueryOption(
                                  @"cs", 
-                                 @"konsept/navn,konsept/kid,variant/name,variant/vidcontrol_scenes/cid,control_scenes/layer_name,control_scenes/layer_value,control_scenes/template_xml")
+                                 @"konsept/navn,konsept/kid,variant/name,variant/vid,control_scenes/cid,control_scenes/layer_name,control_scenes/layer_value,control_scenes/template_xml")
                                 .Where(q => q.variant.externalid == externalId))
             {
                 var result = new ConceptVariantSceneInfo();
