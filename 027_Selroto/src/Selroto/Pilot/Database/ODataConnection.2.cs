@@ -22,7 +22,7 @@ namespace Selroto.Pilot.Database {
             if (conceptId != -1) {
                 query = from q in query where q.plakat_data.konsept == conceptId select q;
             }
-            query = from q in query where q.plakat_data.saved_date < savedBefore select q;
+            query = from q in query where q.plakat_data.lib_template != 1 where q.plakat_data.saved_date < savedBefore select q;
             // Materialized once so that the same set is deleted and then announced.
             var plakatDatas = query.ToArray();
             foreach (var d in plakatDatas)
