@@ -64,12 +64,11 @@ namespace Selroto.Pilot.Database
                 // the item with that id is returned again.
                 if (lastKnownId != -1) query = query.Where(q => q.changelog.change_id >= lastKnownId);
                 if (startId != -1) query = query.Where(q => q.changelog.change_id <= startId);
-                // The query skips startId rows after already filtering on change_id <= startId, so
-                // startId serves both as an upper bound and as a row offset; when startId is -1 no
-                // upper bound applies and the offset is 0. Rows come newest first, so with startId
+                // startId serves only as an inclusive upper bound on change_id; when startId is -1
+                // no upper bound applies. Rows come newest first, so with startId
                 // -1 and pageSize 50 the fragment holds the 50 highest change ids at or above
                 // lastKnownId.
-                query = query.OrderByDescending(q => q.changelog.change_id).Skip((int)(startId == -1 ? 0 : startId)).Take(pageSize);
+                query = query.OrderByDescending(q => q.changelog.change_id).Take(pageSize);
                 var items = query.ToArray();
                 if (items.Any())
 				{
