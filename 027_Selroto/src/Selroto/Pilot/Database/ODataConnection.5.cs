@@ -126,7 +126,7 @@ namespace Selroto.Pilot.Database
             var result = new GeneratedTemplate { Id = -1 };
             var query =
                 service.GeneratedTemplates.AddQueryOption("cs",
-                                                          "generated_templates/navn,res/generated_templates/project,generated_templates/scene_name," +
+                                                          "generated_templates/navn,generated_templates/project,generated_templates/scene_name," +
                                                           "generated_templates/live_update,generated_templates/guid,generated_templates/created," +
                                                           "generated_templates/modified,generated_templates/created_by,generated_templates/modified_by," +
                                                           "generated_templates/custom_logic")
