@@ -170,9 +170,9 @@ namespace Selroto.Pilot.Database
                 scriptUnits.Add(new ScriptUnit
                 {
                     Name = tScriptUnits.t_script_units.unitname,
-                    CreatedDate = tScriptUnits.t_script_units.created_date.Value,
+                    CreatedDate = tScriptUnits.t_script_units.created_date.GetValueOrDefault(),
                     CreatedBy = tScriptUnits.t_script_units.created_by,
-                    ModifiedDate = tScriptUnits.t_script_units.modified_date.Value,
+                    ModifiedDate = tScriptUnits.t_script_units.modified_date.GetValueOrDefault(),
                     ModifiedBy = tScriptUnits.t_script_units.modified_by
                 });
             }
