@@ -463,6 +463,7 @@ namespace Selroto.Pilot.Database
 
             if (!varArray.Any())
             {
+                RollbackTransaction(transaction);
                 throw new InvalidOperationException("Source object does not exist");
             }
             var rowTab = new ODataServerLib.Views.Variant
@@ -677,6 +678,11 @@ namespace Selroto.Pilot.Database
                 }
                 serviceTracking.SaveChanges();
             }
+            catch (DataServiceRequestException)
+            {
+                DetachTracking();
+                throw;
+            }
             catch (InvalidOperationException)
             {
             }
@@ -703,8 +709,8 @@ namespace Selroto.Pilot.Database
 
  
         /// <summary>
-        /// The parent row and each of its three child rows must each match exactly one row. Single
-        /// throws InvalidOperationException on zero or several matches, and that exception is
+        /// The parent row must match exactly one row; every matching child row is deleted. Single
+        /// throws InvalidOperationException on zero or several parent matches, and that exception is
         /// swallowed, so in that case nothing is saved.
         /// </summary>
         public void DeleteDataElement(int dataNumber)
@@ -717,15 +723,24 @@ namespace Selroto.Pilot.Database
                 serviceTracking.DeleteObject(query);
 
                 // Delete all child database Records
-                var query1 = serviceTracking.PlakatDataCmd.AddQueryOption("cs", "plakat_data_cmd/dnr").Where(q => q.plakat_data_cmd.dnr == dataNumber).Single();
-                serviceTracking.DeleteObject(query1);
+                var query1 = serviceTracking.PlakatDataCmd.AddQueryOption("cs", "plakat_data_cmd/dnr").Where(q => q.plakat_data_cmd.dnr == dataNumber).ToList();
+                foreach (var item in query1)
+                {
+                    serviceTracking.DeleteObject(item);
+                }
 
-                var query2 = serviceTracking.PlakatStops.AddQueryOption("cs", "plakat_stops/dnr").Where(q => q.plakat_stops.dnr == dataNumber).Single();
-                serviceTracking.DeleteObject(query2);
+                var query2 = serviceTracking.PlakatStops.AddQueryOption("cs", "plakat_stops/dnr").Where(q => q.plakat_stops.dnr == dataNumber).ToList();
+                foreach (var item in query2)
+                {
+                    serviceTracking.DeleteObject(item);
+                }
 
-                var query3 = serviceTracking.PlakatDataStruct.AddQueryOption("cs", "plakat_data_struct/dnr").Where(q => q.plakat_data_struct.dnr == dataNumber).Single();
-                serviceTracking.DeleteObject(query3);
-                // All four deletes go out in one SaveChanges.
+                var query3 = serviceTracking.PlakatDataStruct.AddQueryOption("cs", "plakat_data_struct/dnr").Where(q => q.plakat_data_struct.dnr == dataNumber).ToList();
+                foreach (var item in query3)
+                {
+                    serviceTracking.DeleteObject(item);
+                }
+                // All the deletes go out in one SaveChanges.
                 serviceTracking.SaveChanges();
                 // The delete is logged only after the save, and with no transaction id.
                 PlakatDataChangelogTrg(query, ChangeType.Delete, Guid.Empty);
