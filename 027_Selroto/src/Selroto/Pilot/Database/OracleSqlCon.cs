@@ -20,7 +20,7 @@ namespace Selroto.Pilot.Database
         public OracleSqlCon(string connectString)
         {
             // The connection is opened in the constructor. On failure it throws a plain Exception
-            // whose message carries the connection string and the inner stack trace as text; the
+            // whose message carries the inner message and stack trace as text; the
             // inner exception itself is not attached.
             Connection = new OracleConnection(connectString);
             try
@@ -29,7 +29,7 @@ namespace Selroto.Pilot.Database
             }
             catch (Exception e)
             {
-                throw new Exception(string.Format("Could not connect to the Oracle database '{0}': {1}\n{2}", connectString,
+                throw new Exception(string.Format("Could not connect to the Oracle database: {0}\n{1}",
                     e.Message, e.StackTrace));
             }
         }
