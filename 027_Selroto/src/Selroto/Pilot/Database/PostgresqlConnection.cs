@@ -29,7 +29,7 @@ namespace Selroto.Pilot.Database
             }
             catch (Exception e)
             {
-                throw new Exception(string.Format("Could not connect to Posgresql database '{0}': {1}\n{2}", connectString,
+                throw new Exception(string.Format("Could not connect to Posgresql database '{0}': {1}\n{2}", Connection.Database,
                     e.Message, e.StackTrace));
             }
         }
