@@ -1168,8 +1168,8 @@ namespace Selroto.Pilot.Database
             {
                 var mainCopyList = ListTypes.Create<ITemplateInfoList>();
                 var otherCopyList = ListTypes.Create<ITemplateInfoList>();
-                // Per-item comparison only happens when the counts match. Otherwise both copy
-                // lists stay empty, and the later comparison of the two empty lists passes.
+                // Per-item comparison only happens when the counts match. Otherwise the sorted
+                // lists are compared directly, which reports the mismatch.
                 if (result.MainResult.Count == result.OtherResult.Count)
                 {
                     // Both lists are sorted so that index i refers to the same template in each.
@@ -1209,6 +1209,10 @@ namespace Selroto.Pilot.Database
                                 ThrowIfNotSame(result.MainResult.Sort(), result.OtherResult.Sort(), nameof(GetTemplatesWithXmlTags));
                         }
                     }
+                }
+                else
+                {
+                    ThrowIfNotSame(result.MainResult.Sort(), result.OtherResult.Sort(), nameof(GetTemplatesWithXmlTags));
                 }
 
                 // This compares the copies with TagsXml blanked. The tag XML itself was compared
@@ -1648,14 +1652,14 @@ namespace Selroto.Pilot.Database
         }
 
         /// <summary>
-        /// Only the first layers entry is sorted. If the document has none, Sort receives null and
-        /// throws ArgumentNullException.
+        /// Only the first layers entry is sorted. If the document has none, nothing is sorted.
         /// </summary>
         private void NormalizeMasterTemplate(XDocument doc)
         {
             var layers = ((IEnumerable)doc.XPathEvaluate("//entry[@name='layers']")).Cast<XElement>()
                 .FirstOrDefault();
-            Sort(layers);
+            if (layers != null)
+                Sort(layers);
         }
 
         /// <summary>
