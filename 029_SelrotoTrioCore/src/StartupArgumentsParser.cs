@@ -357,7 +357,8 @@ namespace Selroto.Trio.Core
                 {
                     "-usersetting", (a, s) =>
                     {
-                        a.UserSettingsName = s;
+                        if (!string.IsNullOrEmpty(s) && !s.StartsWith("-"))
+                            a.UserSettingsName = s;
                     }
                 },
                 {
