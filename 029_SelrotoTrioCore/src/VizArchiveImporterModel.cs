@@ -233,6 +233,7 @@ namespace Selroto.Trio.Core
             var totalObjectsToReImport = reimportCandidateTemplates.Count;
             var importingTemplateCount = 0;
             var templateName = string.Empty;
+            var anyTemplateFailed = false;
             try
             {
                 foreach (var template in reimportCandidateTemplates)
@@ -245,13 +246,17 @@ namespace Selroto.Trio.Core
                         // after import.
                         var importResult = await ExecuteImportOneCommandAsync(template.Key, token, false);
                         if(importResult.Status != ImportStatus.Success)
+                        {
+                            anyTemplateFailed = true;
                             AppLog.Error("Failed to re-import existing teample! Template ID: " + importResult.TemplateId);
+                        }
                     }
                     catch (VizException)
                     {
                         // A VizException skips only this template, and the loop goes on with the
                         // next one.
                         ImportFinished?.Invoke(this, new ImportEventArgs() { Message = "Reimported template " + templateName, Status = ImportStatus.Failure });
+                        anyTemplateFailed = true;
                         AppLog.Error("Template Import Failed for: " + Path.GetFileName(templateName));
                     }
                     // The count grows even when the import failed, so progress always reaches the
@@ -268,7 +273,7 @@ namespace Selroto.Trio.Core
             {
                 AppLog.Error("User cancelled the Viz Engine Archive Import for template: " + Path.GetFileName(templateName));
             }
-            ImportFinished?.Invoke(this, new ImportEventArgs() { Status = token.IsCancellationRequested ? ImportStatus.Warning : ImportStatus.Success});
+            ImportFinished?.Invoke(this, new ImportEventArgs() { Status = token.IsCancellationRequested ? ImportStatus.Warning : anyTemplateFailed ? ImportStatus.Failure : ImportStatus.Success});
         }
 
         public void RequestCommandExecution(TrioMacroCommandEventArgs commandArgs)
