@@ -203,8 +203,8 @@ namespace Selroto.UI.Controls
                 }
                 else
                 {
-                    // set the new height as target for the animation already running...
-                    heightAnimation.To = targetHeight;
+                    // an animation is running, so animate this item from its current value to the new height...
+                    item.BeginAnimation(HeightProperty, new DoubleAnimation(targetHeight, animationDuration));
                 }
             }
         }
