@@ -146,7 +146,7 @@ namespace Selroto.UI.Controls
         public Color SelectedSpectrumColor
         {
             get { return (Color)GetValue(SelectedSpectrumColorProperty); }
-            set { SetValue(SelectedSpectrumColorProperty, color); }
+            set { SetValue(SelectedSpectrumColorProperty, value); }
         }
 
 
@@ -182,7 +182,7 @@ namespace Selroto.UI.Controls
         public Color PreviousColor
         {
             get { return (Color)GetValue(PreviousColorProperty); }
-            set { SetValue(PreviousColorProperty, color); }
+            set { SetValue(PreviousColorProperty, value); }
         }
 
         [Bindable(true)]
