@@ -175,9 +175,11 @@ namespace Selroto.UI.Styles.Behaviors
                     {
                         // do nothing
                     };
-                    // In this branch the display range and display date facades stay unset, so the
-                    // first call to UpdateDisplayDates below would have nothing to invoke.
+                    // In this branch there is no display range and no display date to set.
                     this.getSelectedDate = () => DateTime.Now;
+                    this.getDisplayStart = () => null;
+                    this.getDisplayEnd = () => null;
+                    this.setDisplayDate = (date) => { };
                 }
             }
 
@@ -231,6 +233,11 @@ namespace Selroto.UI.Styles.Behaviors
                 this.yearButtons = null;
             }
             this.calendar.KeyDown -= this.CalendarKeyUp;
+            if (this.yearTextBox != null)
+            {
+                this.yearTextBox.KeyDown -= this.YearTextBoxKeyDown;
+                this.yearTextBox.PreviewTextInput -= this.YearTextInput;
+            }
 
             // Removes the parent picker or calendar event handler registered in OnAttach.
             if (this.unSubscribe != null) unSubscribe();
@@ -256,7 +263,7 @@ namespace Selroto.UI.Styles.Behaviors
             // update selected month index
             var selectedDateMonth = this.getSelectedDate().Month;
             // Month buttons are in calendar order, so month 1 maps to index 0.
-            this.monthButtons[selectedDateMonth - 1].IsChecked = true;
+            if (this.monthButtons != null) this.monthButtons[selectedDateMonth - 1].IsChecked = true;
 
             // update button ranges
             this.UpdateDisplayDates(calendarDateChangedEventArgs.AddedDate);
