@@ -170,7 +170,7 @@ namespace Selroto.UI.Styles.Behaviors
         {
             Draggable instance = GetInstance(d);
             if (instance != null)
-                instance.OnDragTargetChanged((UIElement)e.OldValue, (UIElement)e.NewValue);
+                instance.OnDragTargetChanged((UIElement)e.OldValue ?? instance.Owner, (UIElement)e.NewValue ?? instance.Owner);
         }
 
         private static object SnapCoerceCallback(DependencyObject d, object baseValue)
@@ -237,22 +237,23 @@ namespace Selroto.UI.Styles.Behaviors
             if (isGhost)
             {
                 isGhost = false;
+                var adorner = dragAdorner;
+                dragAdorner = null;
                 Action callback = () =>
                 {
                     // Runs as the animation's completion callback, so the copy stays visible until
                     // the slide has finished.
-                    AdornerLayer.GetAdornerLayer(canvas).Remove(dragAdorner);
-                    dragAdorner = null;
+                    AdornerLayer.GetAdornerLayer(canvas).Remove(adorner);
                 };
                 // On cancel, the faded copy slides back to the start and the element itself never
                 // moved. On drop, the element slides to where the copy was, and position takes the
                 // copy's location right away so a new drag starts from there.
-                if (aborted) SlideAnimationHelper.AnimateRenderTransformTo(dragAdorner.GetElement(), position.X, position.Y, callback);
+                if (aborted) SlideAnimationHelper.AnimateRenderTransformTo(adorner.GetElement(), position.X, position.Y, callback);
                 else
                 {
-                    SlideAnimationHelper.AnimateCanvasElementTo(dragTarget, dragAdorner.X, dragAdorner.Y, callback);
-                    position.X = dragAdorner.X;
-                    position.Y = dragAdorner.Y;
+                    SlideAnimationHelper.AnimateCanvasElementTo(dragTarget, adorner.X, adorner.Y, callback);
+                    position.X = adorner.X;
+                    position.Y = adorner.Y;
                 }
             }
             else
@@ -303,8 +304,8 @@ namespace Selroto.UI.Styles.Behaviors
             isGhost = GetDragGhost(Owner);
             if (isGhost)
             {
-                // The copy is created once and reused, and is only removed from the adorner layer
-                // when a drag ends.
+                // A new copy is created for each drag, and is only removed from the adorner layer
+                // once the slide at the end of that drag has finished.
                 if (dragAdorner == null)
                     dragAdorner = new ElementAdorner(canvas, dragTarget, position.X, position.Y) { Opacity = 0.6 };
                 AdornerLayer.GetAdornerLayer(canvas).Add(dragAdorner);
@@ -320,13 +321,11 @@ namespace Selroto.UI.Styles.Behaviors
             // locked, so auto-repeat cannot pick a new axis.
             if (IsShiftKey(key) && axisLock == AxisLock.None || IsAltKey(key))
             {
-                Drag();
-                e.Handled = true;
+                e.Handled = Drag();
             }
             else if (e.Key == Key.Escape)
             {
-                StopDragging(true);
-                e.Handled = true;
+                e.Handled = StopDragging(true);
             }
         }
 
@@ -338,13 +337,11 @@ namespace Selroto.UI.Styles.Behaviors
                 // Releasing Shift frees the axis, and the element jumps to follow the mouse on
                 // both axes.
                 axisLock = AxisLock.None;
-                Drag();
-                e.Handled = true;
+                e.Handled = Drag();
             }
             else if (IsAltKey(key))
             {
-                Drag();
-                e.Handled = true;
+                e.Handled = Drag();
             }
         }
 
