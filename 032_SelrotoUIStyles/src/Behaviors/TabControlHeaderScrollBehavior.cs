@@ -286,7 +286,7 @@ namespace Selroto.UI.Styles.Behaviors
 		{
 			// The handler ignores SelectionChanged events that bubble up from selectors inside tab
 			// content.
-			if (sender != tabControl)
+			if (e.OriginalSource != tabControl)
 				return;            // A child emitted a bubbled event
 
 			ScrollToTabItem (tabControl.SelectedIndex);
