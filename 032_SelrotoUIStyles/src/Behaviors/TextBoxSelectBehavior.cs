@@ -85,11 +85,11 @@ namespace Selroto.UI.Styles.Behaviors
                 var text = textbox.Text;
                 var start = Math.Max (textbox.SelectionStart, 0);
 
-                // Clamping to Length - 1 keeps LastIndexOf in range when the caret is at the end.
-                // For empty text, Length - 1 is -1, which LastIndexOf rejects. The line includes
-                // its trailing newline. For example, with "ab\ncd" and the caret at 4, begin is 3,
-                // end is 5 and the length is 2.
-                var begin = text.LastIndexOf ('\n', Math.Min (start, text.Length - 1)) + 1;
+                // The backward search starts before the caret, so a caret just before a line's
+                // own newline still finds the line start. A caret at 0 starts the first line. The
+                // line includes its trailing newline. For example, with "ab\ncd" and the caret at
+                // 4, begin is 3, end is 5 and the length is 2.
+                var begin = start == 0 ? 0 : text.LastIndexOf ('\n', Math.Min (start - 1, text.Length - 1)) + 1;
                 var end = text.IndexOf ('\n', start);
                 end = end < 0 ? text.Length : end + 1;
                 var len = Math.Max (end - begin, 0);
