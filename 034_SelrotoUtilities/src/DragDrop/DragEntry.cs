@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Xml;
 using System.Text;
+using System.Security;
 
 namespace Selroto.Utilities.DragDrop
 {
@@ -104,9 +105,12 @@ namespace Selroto.Utilities.DragDrop
         /// </summary>
         public override int GetHashCode()
         {
-            // Falls back to reference identity, so two entries that are Equals can still have
-            // different hash codes; they are unreliable as dictionary or set keys.
-            return base.GetHashCode();
+            // Combines the data and type hashes, matching Equals.
+            unchecked
+            {
+                int hash = Data == null ? 0 : Data.GetHashCode();
+                return hash * 31 + (Type == null ? 0 : Type.GetHashCode());
+            }
         }
 
         /// <summary>
@@ -121,16 +125,15 @@ namespace Selroto.Utilities.DragDrop
             buffer.Append(" type=\"");
             // The type is lower-cased on output, so a mixed-case Type does not compare equal after
             // a round trip through XML.
-            buffer.Append(Type.ToString().ToLower());
+            buffer.Append(SecurityElement.Escape(Type.ToString().ToLower()));
             buffer.Append("\" ");
 
             foreach (KeyValuePair<string, string> kv in AttributeMap)
             {
-                // Keys and values are written without escaping, so a quote or angle bracket in a
-                // value produces malformed XML.
+                // Values are escaped so quotes, ampersands and angle brackets stay well formed.
                 buffer.Append(kv.Key);
                 buffer.Append("=\"");
-                buffer.Append(kv.Value);
+                buffer.Append(SecurityElement.Escape(kv.Value));
                 buffer.Append("\" ");
             }
 
