@@ -249,8 +249,10 @@ namespace Selroto.Utilities.General
                 calculatorStack.Push(calc);
             }
 
-            // Leftover operands, as in "2 3", are ignored; only the top of the stack becomes the
-            // result.
+            // Leftover operands, as in "2 3", make the expression invalid.
+            if (calculatorStack.Count != 1)
+                return null; // Too many operands
+
             return Expression.Lambda<Func<double>>(calculatorStack.Pop());
         }
 
