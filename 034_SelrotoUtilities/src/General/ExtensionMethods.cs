@@ -317,7 +317,7 @@ namespace Selroto.Utilities.General
 				return s;
 			}
 			// Text with nothing to escape is returned as the same instance.
-			return SecurityElement.IsValidText(s) ? s : SecurityElement.Escape(s);
+			return SecurityElement.Escape(s);
 		}
 
 		public static string GetAssemblyFileVersion(this Assembly assembly)
