@@ -51,24 +51,24 @@ namespace Selroto.Utilities.General
                 request.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip,deflate");
             }
 
-            // A null or empty postData leaves the request method as it was, a GET by default.
-            if (!string.IsNullOrEmpty(postData))
-            {
-                request.Method = "POST";
-                // Encoding.Default is the machine's ANSI code page, so non-ASCII post data depends
-                // on the host's locale.
-                byte[] postBytes = Encoding.Default.GetBytes(postData);
-                request.ContentLength = postBytes.Length; 
-                // The body is written before GetResponse, because the request stream has to be
-                // complete before the response is read.
-                using (Stream postStream = request.GetRequestStream())
-                {
-                    postStream.Write(postBytes, 0, postBytes.Length); 
-                } 
-            }
-
             try
-            {                
+            {
+                // A null or empty postData leaves the request method as it was, a GET by default.
+                if (!string.IsNullOrEmpty(postData))
+                {
+                    request.Method = "POST";
+                    // Encoding.Default is the machine's ANSI code page, so non-ASCII post data depends
+                    // on the host's locale.
+                    byte[] postBytes = Encoding.Default.GetBytes(postData);
+                    request.ContentLength = postBytes.Length; 
+                    // The body is written before GetResponse, because the request stream has to be
+                    // complete before the response is read.
+                    using (Stream postStream = request.GetRequestStream())
+                    {
+                        postStream.Write(postBytes, 0, postBytes.Length); 
+                    } 
+                }
+
                 using (WebResponse response = request.GetResponse())
                 {                    
                     return GetDataFromResponse(response, streamProcessor, out status);
@@ -88,6 +88,11 @@ namespace Selroto.Utilities.General
                 if (returnErrorContent && response != null)
                 {
                     return GetDataFromResponse(response, streamProcessor, out status);
+                }
+
+                if (response != null)
+                {
+                    response.Close();
                 }
             }
             catch (SocketException s)
