@@ -71,6 +71,19 @@ namespace Selroto.Utilities.General
         {
             // Each key is read again one at a time, so every value is subject to the same
             // 255-character limit.
+            if (section == null)
+            {
+                // With a null section the Win32 call lists section names, so walk every section.
+                var values = new Dictionary<string, string>();
+                foreach (var name in GetKeys())
+                {
+                    foreach (var key in GetKeys(name))
+                    {
+                        values[key] = ReadIniValue(name, key);
+                    }
+                }
+                return values;
+            }
             return GetKeys(section).ToDictionary(key => key, key => ReadIniValue(section, key));
         }
 
