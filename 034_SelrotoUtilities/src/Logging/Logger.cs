@@ -217,7 +217,7 @@ namespace Selroto.Utilities.Logging
         {
             if (disposed)
             {
-                throw new ObjectDisposedException(string.Empty);
+                return;
             }
 
             if (e.Type < loglevel)
@@ -243,7 +243,7 @@ namespace Selroto.Utilities.Logging
         public void Dispose()
         {
             // Disposing twice is allowed and does nothing; after the first call every other member
-            // throws ObjectDisposedException.
+            // except Handle, which drops the entry, throws ObjectDisposedException.
             lock (handlers)
             {
                 if (disposed)
