@@ -99,7 +99,11 @@ namespace Selroto.Utilities.Logging
                     queueSize.WaitOne();
                 }
                 catch (ThreadInterruptedException) { continue; }
-                head.Handler.Handle(head.Entry);
+                try
+                {
+                    head.Handler.Handle(head.Entry);
+                }
+                catch (Exception) { }
                 head = head.Next;
             }
             // After shutdown, items still counted are handled without blocking until a
@@ -114,7 +118,11 @@ namespace Selroto.Utilities.Logging
                 catch (ThreadInterruptedException) { continue; }
                 if (!empty)
                     break;
-                head.Handler.Handle(head.Entry);
+                try
+                {
+                    head.Handler.Handle(head.Entry);
+                }
+                catch (Exception) { }
                 head = head.Next;
             }
         }
