@@ -167,6 +167,10 @@ namespace Selroto.Utilities.MetaClasses
                         return null;
                     }
                 }
+                else if (HasDynamicProperty(key) == false)
+                {
+                    return normalProperties[key].GetValue(this);
+                }
                 else
                 {
                     return internalDictionary[key].PropertyValue;
@@ -185,6 +189,11 @@ namespace Selroto.Utilities.MetaClasses
                     {
                         return;
                     }
+                }
+                if (HasDynamicProperty(key) == false)
+                {
+                    normalProperties[key].SetValue(this, value);
+                    return;
                 }
                 var entry = internalDictionary[key];
                 if (entry.LegalAssignment(value) == false)
@@ -779,6 +788,10 @@ namespace Selroto.Utilities.MetaClasses
             {
                 result = true;	// ToString allowed on anything.
             }
+            else if (newValue == null)
+            {
+                result = true;  // null is legal for reference types
+            }
             else
             {
                 bool isString = (newValue is string);
@@ -802,13 +815,18 @@ namespace Selroto.Utilities.MetaClasses
 
         /// <remarks>
         /// Converts the assigned value to the property type, using the object's
-        /// String representation for string properties and Convert.ChangeType otherwise.
+        /// String representation for string properties and Convert.ChangeType when the
+        /// value is not already an instance of the property type.
         /// </remarks>
         internal bool AssignValue(object newValue)
         {
             if (PropertyType == typeof(String))
             {
-                PropertyValue = newValue.ToString();
+                PropertyValue = newValue == null ? null : newValue.ToString();
+            }
+            else if (newValue == null || PropertyType.IsInstanceOfType(newValue))
+            {
+                PropertyValue = newValue;
             }
             else
             {
