@@ -139,7 +139,7 @@ namespace Selroto.Utilities
 
             public void SetSubject(SubjectHolder<TParent> value)
             {
-                if (subjectHolder == value) return;
+                if (subjectHolder.IsValid == value.IsValid && ReferenceEquals(subjectHolder.Subject, value.Subject)) return;
 
                 // Must unsubscribe from the old subject before replacing it; otherwise the old
                 // object would keep sending changes to this step.
