@@ -109,6 +109,9 @@ namespace Selroto.Utilities.Wpf.DragDrop
             if (selection == null)
                 selection = ReflectionHelper<object>.GetPropertyValue(ManagedControl, "SelectedItem");
 
+            if (selection != null)
+                selection = copySource.FilterSelection(selection, DragDropOperation.Copy);
+
             if (selection == null ||
                 (selection is System.Collections.IList && (selection as System.Collections.IList).Count == 0))
                 return;
