@@ -18,14 +18,15 @@ namespace Selroto.Utilities.Wpf.DragDrop
         public static void CopyDragObjectToClipboard(DragObject dragObj)
         {
             // When the drag object is not ready, a retry of this method is scheduled through
-            // TimerUtilities with the value 10 until it becomes ready. The line below still runs
-            // at once either way.
+            // TimerUtilities with the value 10 until it becomes ready. The line below runs only
+            // once the object is ready.
             if (!dragObj.IsReady)
             {
                 Action wrappedMethod = () => CopyDragObjectToClipboard(dragObj);
                 Func<bool> condition = () => dragObj.IsReady;
 
                 TimerUtilities.DispatchTimerEventUntil(wrappedMethod, condition, 10);            
+                return;
             }
 
             SetDataObject(DragObjectHelper.ToDataObject(dragObj, true), true);
