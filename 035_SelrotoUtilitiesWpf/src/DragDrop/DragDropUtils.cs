@@ -210,11 +210,10 @@ namespace Selroto.Utilities.Wpf.DragDrop
 
 		public static T GetDragOverDataContext<T>(object sender) where T : NotifyPropertyChangedBase
 		{
-			// Throws when the sender is not inside a ListBoxItem, because lbi is dereferenced
-			// without a null check.
+			// Returns null when the sender is not inside a ListBoxItem.
 			ListBoxItem lbi = VisualHelper.FindVisualAncestor<ListBoxItem>(sender as DependencyObject);
 
-			if (lbi.DataContext is T)
+			if (lbi != null && lbi.DataContext is T)
 				return (T)lbi.DataContext as T;
 
 			return null;
