@@ -116,12 +116,32 @@ namespace Selroto.Utilities.Wpf.Extensions
             obj.SetValue(MinSizeProperty, value);
         }
 
+        public static int GetGlobalMinSize(DependencyObject obj)
+        {
+            return (int)obj.GetValue(MinSizeProperty);
+        }
+
+        public static void SetGlobalMinSize(DependencyObject obj, int value)
+        {
+            obj.SetValue(MinSizeProperty, value);
+        }
+
         public static int GetMaxSize(DependencyObject obj)
         {
             return (int)obj.GetValue(MaxSizeProperty);
         }
 
         public static void SetMaxSize(DependencyObject obj, int value)
+        {
+            obj.SetValue(MaxSizeProperty, value);
+        }
+
+        public static int GetGlobalMaxSize(DependencyObject obj)
+        {
+            return (int)obj.GetValue(MaxSizeProperty);
+        }
+
+        public static void SetGlobalMaxSize(DependencyObject obj, int value)
         {
             obj.SetValue(MaxSizeProperty, value);
         }
