@@ -43,9 +43,9 @@ namespace Selroto.Utilities.Wpf
 		/// </summary>
 		private static bool CanApplyBasedOnStyle(Style mergeStyle)
 		{
-			// A null BasedOn can always be set. Otherwise it is replaced only when the existing
-			// base is not sealed.
-			return mergeStyle.BasedOn == null || !mergeStyle.BasedOn.IsSealed; 
+			// A sealed style cannot take a new BasedOn. Otherwise a null BasedOn can be set, and an
+			// existing one is replaced only when the existing base is not sealed.
+			return !mergeStyle.IsSealed && (mergeStyle.BasedOn == null || !mergeStyle.BasedOn.IsSealed); 
 		}
 	}
 }
