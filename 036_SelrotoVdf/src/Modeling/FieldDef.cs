@@ -179,6 +179,7 @@ namespace Selroto.Vdf.Modeling
 			{
 				throw new ArgumentException("The default value cannot be a scalar if the field being created is a list.", "defaultValue");
 			}
+			readOnlySubFieldDefaultValueMapWrapper = ReadOnlyDictionary<string, string>.Empty;
 			Name = src.Name;
 			TypeDef = src.TypeDef;
 			SubFieldDefs = subFieldDefs == null ? EmptySubFieldList : new List<FieldDef>(subFieldDefs).AsReadOnly();
