@@ -230,14 +230,18 @@ namespace Selroto.Vdf.Modeling
 		public Model Redefine(
 			IEnumerable<FieldDef> newFieldDefs, IDictionary<string, View> newViews = null)
         {
-            // Update actions, extensions and base URI are shared with this model. Field
-            // definitions go through validation again.
+            // Update actions, extensions, base URI and scene info are shared with this model. Field
+            // definitions go through validation again. The cached source element is not kept, so
+            // writing the new model writes its new fields.
             return new Model(
                 newFieldDefs,
                 updateActions,
                 extensions,
 				newViews != null ? newViews : this.views,
-                baseUri);
+                baseUri)
+            {
+                SceneInfo = this.SceneInfo
+            };
         }
 
         /// <summary>
