@@ -40,7 +40,7 @@ namespace Selroto.Vdf.Networking {
                     return xmlContent.Value;
                 }
 
-                return xmlContent.Elements().Single().ToString();
+                return string.Concat(xmlContent.Elements().Select(e => e.ToString()));
             }
 
             return null;
