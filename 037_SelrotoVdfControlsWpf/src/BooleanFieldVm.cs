@@ -31,7 +31,7 @@ namespace Selroto.Vdf.Controls.Wpf
             {
                 // Invalid fields read as null, valid fields with no value read as false, and
                 // otherwise the text is parsed with XML rules, so "1" and "true" both give true.
-                return this.IsValid ? this.Value != null ? XmlConvert.ToBoolean(this.Value) : false : (bool?)null;
+                return this.IsValid ? !string.IsNullOrEmpty(this.Value) ? XmlConvert.ToBoolean(this.Value) : false : (bool?)null;
             }
 
             set
