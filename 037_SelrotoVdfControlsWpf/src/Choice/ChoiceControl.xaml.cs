@@ -54,6 +54,7 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
 
             var fieldVm = e.NewValue as FieldVm;
 
+            MainGrid.Children.Clear();
             MainGrid.Children.Add(CreateLabelWithBinding(new Binding("Label")));
 
             const string choice = "Choice.";
@@ -75,7 +76,7 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
                 box.IsSynchronizedWithCurrentItem = true;
                 MainGrid.Children.Add(CreateLabelWithBinding(new Binding(choices + "/SubChoiceLabel")));
                 box = CreateComboBoxWithBinding(new Binding(choices + "/SubChoices"));
-                MainGrid.Children.Add(box);
+                panel.Children.Add(box);
                 alt = ((SubChoiceAlternativeVm) alt).SubChoices.FirstOrDefault();
                 choices += "/SubChoices";
             }
