@@ -238,13 +238,15 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
 
             // The selection runs on the GUI scheduler because it changes bound properties and the
             // browser's entries.
-            LoadingTask = FeedBrowserVm.Refresh().ContinueWith( SelectEntry, FeedBrowserVm.TaskSchedulerForGui );
+            var refreshTask = FeedBrowserVm.Refresh();
+            refreshTask.ContinueWith( HandleError, TaskContinuationOptions.OnlyOnFaulted );
+            LoadingTask = refreshTask.ContinueWith( SelectEntry, FeedBrowserVm.TaskSchedulerForGui );
             LoadingTask.ContinueWith( HandleError, TaskContinuationOptions.OnlyOnFaulted );
         }
 
         private void SelectEntry( Task loadingTask )
         {
-            if( !loadingTask.IsCompleted )
+            if( !loadingTask.IsCompleted || loadingTask.IsFaulted )
                 return;
 
             SelectEntry();
