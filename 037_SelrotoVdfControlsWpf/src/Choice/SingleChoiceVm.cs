@@ -78,10 +78,10 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
 
                     // Whichever alternative is current is notified; if the selection was cleared,
                     // the old one is notified so it can drop its selected state. Without an
-                    // earlier selection oldVal is null here.
+                    // earlier selection there is none to notify.
                     if (newVal != null)
                         newVal.PropagateChanges();
-                    else
+                    else if (oldVal != null)
                         oldVal.PropagateChanges();
 
                     Choice.PropagateChanges();
