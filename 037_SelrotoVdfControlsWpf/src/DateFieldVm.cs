@@ -75,7 +75,7 @@ namespace Selroto.Vdf.Controls.Wpf
                 // Only the date is kept in invariant yyyy-MM-dd form; clearing stores an empty
                 // string.
                 Value = value != null ?
-                    value.Value.Date.ToString(XmlDateFormat) : string.Empty;
+                    value.Value.Date.ToString(XmlDateFormat, CultureInfo.InvariantCulture) : string.Empty;
                 FirePropertyChanged("Date");
             }
         }
