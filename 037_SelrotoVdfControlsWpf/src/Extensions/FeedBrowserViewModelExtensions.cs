@@ -220,9 +220,15 @@ namespace Selroto.Vdf.Controls.Wpf.Extensions
             string value,
             FeedBrowserViewModel feedBrowserViewModel)
         {
-            // The cast throws for models that are not FeedEntry, unlike the other matchers, which
-            // skip them.
-            var entryContent = ((FeedEntry)entryVm.Model).Item.Content.ContentToString();
+            // Models that are not FeedEntry, and items without content, are skipped, like in the
+            // other matchers.
+            var entryModel = entryVm.Model as FeedEntry;
+            if (entryModel == null || entryModel.Item == null || entryModel.Item.Content == null)
+            {
+                return false;
+            }
+
+            var entryContent = entryModel.Item.Content.ContentToString();
 
             if (entryContent == null)
             {
