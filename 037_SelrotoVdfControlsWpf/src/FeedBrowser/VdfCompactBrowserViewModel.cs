@@ -28,7 +28,6 @@ namespace Selroto.Vdf.Controls.Wpf.FeedBrowser
             FeedBrowserVm = feedBrowserVmArg;
 
             warningsSource = warningsSrcArg;
-            warningsSource.CollectionChanged += OnWarningsCollectionChanged;
 
             maxVisibleWarningsCount = maxVisibleWarningsCountArg;
 
@@ -36,6 +35,8 @@ namespace Selroto.Vdf.Controls.Wpf.FeedBrowser
             // every binding that uses that default view.
             WarningsView = CollectionViewSource.GetDefaultView(warningsSrcArg);
             WarningsView.Filter = LimitToMaxVisibleWarnings;
+
+            warningsSource.CollectionChanged += OnWarningsCollectionChanged;
         }
         
         public FeedBrowserViewModel FeedBrowserVm { get; private set; }
@@ -68,12 +69,13 @@ namespace Selroto.Vdf.Controls.Wpf.FeedBrowser
             {
                 ClearRemaningWarnings();
             }
+
+            WarningsView.Refresh();
         }
 
         /// <summary>
-        /// The filter tests the count, not the item's position. Once the list exceeds the limit,
-        /// every item is hidden and the summary is shown instead. With a limit of 2, two warnings
-        /// are both shown, and three hide all three.
+        /// Once the list exceeds the limit, only items beyond the limit are hidden and the summary
+        /// covers them. With a limit of 2, two warnings are both shown, and three hide the third.
         /// </summary>
         private bool LimitToMaxVisibleWarnings(object o)
         {
@@ -87,9 +89,9 @@ namespace Selroto.Vdf.Controls.Wpf.FeedBrowser
             if (CanShowRemainingWarningOrTip)
             {
                 // Runs once per item during filtering. With exactly one extra warning, the last
-                // item the view evaluates ends up in both properties.
-                UpdateRemainingWarningsAndTip(current);
-                return false;
+                // warning in the list ends up in both properties.
+                UpdateRemainingWarningsAndTip(warningsSource.Last());
+                return warningsSource.IndexOf(current) < maxVisibleWarningsCount;
             }
 
             ClearRemaningWarnings();
