@@ -64,7 +64,7 @@ namespace Selroto.Vdf.Controls.Wpf
                 .Select(FieldVmFactory.CreateFieldVm).ToList();
             // Children follow the order of the definition's sub field definitions, not the order
             // in the source field.
-            if (fieldsVm.Count > 0)
+            if (fieldsVm.Count > 0 && FieldDef != null)
                 fieldsVm.Sort(new FieldDefOrderFieldVmComparer(FieldDef.SubFieldDefs));
             subFields = fieldsVm;
             
@@ -108,7 +108,8 @@ namespace Selroto.Vdf.Controls.Wpf
                 foreach (var sf in subFields)
                 {
                     _fieldMapping.Add(sf.Name, sf.Value);
-                    _fieldMapping.Concat(sf.FieldMap);
+                    foreach (var kvp in sf.FieldMap)
+                        _fieldMapping.Add(sf.Name + "/" + kvp.Key, kvp.Value);
                 }
                 return _fieldMapping;
             }
