@@ -118,8 +118,7 @@ namespace Selroto.Vdf.Controls.Wpf.List
 				binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
 				if (columnDef.TypeDef.Choice != null)
 				{
-					// A choice with neither alternatives nor a feed yields null here, and
-					// PopulateColumns dereferences the result.
+					// A choice with neither alternatives nor a feed falls back to a text column.
 					DataGridColumn returnValue = null;
 					if (columnDef.TypeDef.Choice.Alternatives != null)
 					{
@@ -154,7 +153,7 @@ namespace Selroto.Vdf.Controls.Wpf.List
 							ClipboardContentBinding = new Binding(selectedEntryTitleBinding)
 						};
 					}
-					return returnValue;
+					return returnValue ?? GetDataGridTextColumn(columnIndex, columnDef, contentWrapping);
 				}
 				if (columnDef.TypeDef.XsdType != null)
 				{
