@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using Selroto.Vdf.Modeling;
 
 namespace Selroto.Vdf.Controls.Wpf
@@ -111,8 +112,8 @@ namespace Selroto.Vdf.Controls.Wpf
             string value = string.Empty;
             numOperators.TryGetValue(numOperator, out value);
             // Stored as "symbol;value1;value2", for example "~;10;20" for Between 10 and 20,
-            // formatted in the current culture.
-            return string.Format("{0};{1};{2}", value, value1, value2);
+            // formatted in the invariant culture.
+            return string.Format(CultureInfo.InvariantCulture, "{0};{1};{2}", value, value1, value2);
         }
 
         private bool DecodeExpression()
@@ -129,10 +130,22 @@ namespace Selroto.Vdf.Controls.Wpf
             KeyValuePair<string, string> kvp = numOperators.FirstOrDefault(item => item.Value == s);
             // An unknown symbol yields the default pair, so the operator becomes null.
             numOperator = kvp.Key;
-            value1 = decimal.Parse(lst[1]);
+            value1 = ParseStoredNumber(lst[1]);
             if (lst.Count() > 2)
-                value2 = decimal.Parse(lst[2]);
+                value2 = ParseStoredNumber(lst[2]);
             return true;
+        }
+
+        /// <summary>
+        /// Reads the invariant form first; values stored before in the current culture's form,
+        /// such as "10,5", are still read with the current culture.
+        /// </summary>
+        private static decimal ParseStoredNumber(string text)
+        {
+            decimal result;
+            if (decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+                return result;
+            return decimal.Parse(text);
         }
     }
 }
