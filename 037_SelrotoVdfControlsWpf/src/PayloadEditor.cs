@@ -148,6 +148,9 @@ namespace Selroto.Vdf.Controls.Wpf {
 			// A null address clears the editor and returns a single unit so callers can treat it
 			// like a finished load.
 			if (payloadUri == null) {
+				if (loadingDisposable != null) {
+					loadingDisposable.Dispose();
+				}
 				SetViewModel(null);
 				return Observable.Return(new Unit());
 			}
@@ -171,6 +174,9 @@ namespace Selroto.Vdf.Controls.Wpf {
 		/// </returns>
 		public IObservable<Unit> ReadContent(Payload content) {
 			if (content == null) {
+				if (loadingDisposable != null) {
+					loadingDisposable.Dispose();
+				}
 				SetViewModel(null);
 				return Observable.Return(new Unit());
 			}
