@@ -150,12 +150,14 @@ namespace Selroto.Vdf.Controls.Wpf
                 return this.fields.Take(newIndex + 1).Select(vm => vm.Name).ToList();
             }
 
-            if (this.pinnedFields.Contains(addedFieldName))
             {
                 var pinIndex = this.pinnedFields.IndexOf(addedFieldName);
-                // A field already pinned is taken out and then reinserted before the first pinned
-                // field that now sits below it.
-                this.pinnedFields.RemoveAt(pinIndex);
+                // A field already pinned is taken out, then the moved field is inserted before the
+                // first pinned field that now sits below it.
+                if (pinIndex >= 0)
+                {
+                    this.pinnedFields.RemoveAt(pinIndex);
+                }
 
                 // The code bellow is to create a new pinned collection.
                 // We need consider pinned and unpinned fieldways. Check if we moved both ways
