@@ -157,7 +157,9 @@ namespace Selroto.Vdf.Controls.Wpf
             set
             {
                 // Parses with current culture rules; text that is not a time throws.
-                this.DayTime = TimeSpan.Parse(value);
+                // A bare number is taken as hours rather than days.
+                TimeSpan time = TimeSpan.Parse(value);
+                this.DayTime = value.IndexOf(':') < 0 ? TimeSpan.FromHours(time.Days) : time;
             }
         }
 
