@@ -54,6 +54,10 @@ namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
 
             conceptField.Value = value == null ? string.Empty : value.Value;
 
+            var variantField = ((FieldComposite) SourceField)["variant"] as ScalarField;
+            if (variantField != null)
+                variantField.Value = value == null || value.SelectedVariant == null ? string.Empty : value.SelectedVariant.Value;
+
             // Propagate new concept value to ensure UI can validate correctly
             FirePropertyChanged("Value");
             FirePropertyChanged("IsValid");
