@@ -72,9 +72,11 @@ namespace Selroto.Vdf.Converters.Vdom
                 return;
             }
 
-            // ToDictionary throws if two leaf entries share a name, even at different depths.
+            // List rows, held under an "xml" entry, are left out. ToDictionary throws if two other
+            // leaf entries share a name, even at different depths.
             Dictionary<string, XElement> leafEntries = dataNode.Descendants("entry")
                 .Where(entry => !entry.Elements("entry").Any())
+                .Where(entry => !entry.Ancestors("xml").Any(xml => xml.Ancestors().Contains(dataNode)))
                 .Where(item => item.Attribute("name") != null)
                 .ToDictionary(item => item.Attribute("name").Value);
 
