@@ -98,6 +98,13 @@ namespace Selroto.Vdf.Interop
             {
                 Callback.OnCanceled();
             }
+            catch (AggregateException e)
+            {
+                // A failed refresh produced no payload: its error is reported, and the refresh
+                // ends as cancelled.
+                Callback.OnError(e.GetBaseException().Message);
+                Callback.OnCanceled();
+            }
 
             // Setting it to null releases the COM callback.
             Callback = null;
