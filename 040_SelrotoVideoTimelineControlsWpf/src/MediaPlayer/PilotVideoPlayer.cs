@@ -1450,6 +1450,11 @@ namespace Selroto.VideoTimeline.Controls.Wpf.MediaPlayer
 
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
+			if (htmlMediaPlayer != null)
+			{
+				return;
+			}
+
 			HtmlMediaPlayer player = CreateHtmlMediaPlayer(browser);
 			ConfigureAndSaveHtmlMediaPlayer(player);
 		}
