@@ -313,7 +313,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf.MediaPlayer
                 if (keyInLowercase.Contains("dlna.org"))
                     return true;
 
-                if (keyInLowercase == "content-disposition")
+                if (keyInLowercase == "content-disposition" || keyInLowercase == "content-encoding")
                     return true;
 
                 if (keyInLowercase == "accept-ranges" || keyInLowercase == "content-range")
