@@ -594,7 +594,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf.Timeline
             // start.
             var position = new TimeSpan((long)((left + newWidth) * Editor.TicksPerPixel));
             TimeSpan snapToPoint;
-            if (ShouldSnapEast(position, out snapToPoint))
+            if (ShouldSnapEast(position, out snapToPoint) && snapToPoint > draggingItem.StartTime)
             {
                 position = snapToPoint;
             }
