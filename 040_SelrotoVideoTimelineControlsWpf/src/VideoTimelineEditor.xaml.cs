@@ -361,6 +361,8 @@ namespace Selroto.VideoTimeline.Controls.Wpf
             {
                 if(disposing)
                 {
+                    DependencyPropertyDescriptor.FromProperty(PilotVideoPlayerWithOverlays.TimelinePositionProperty, typeof(PilotVideoPlayerWithOverlays)).RemoveValueChanged(media, OnVideoPlayerTimelinePositionChanged);
+                    DependencyPropertyDescriptor.FromProperty(PilotVideoPlayer.SourceProperty, typeof(PilotVideoPlayer)).RemoveValueChanged(media, OnVideoPlayerSourceChanged);
                     media.Dispose();
                     videoLoadingFinishedEvent.Dispose();
                 }
