@@ -112,7 +112,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
 		{
 			// UTF-8 without a byte order mark, so the body does not start with extra bytes ahead
 			// of the XML declaration.
-			var writerSettings = new XmlWriterSettings { Encoding = new UTF8Encoding(false) };
+			var writerSettings = new XmlWriterSettings { Encoding = new UTF8Encoding(false), CloseOutput = true };
 			using (var writer = XmlWriter.Create(stream, writerSettings))
 			{
 				playableRelativeTimeline.Save(writer);
