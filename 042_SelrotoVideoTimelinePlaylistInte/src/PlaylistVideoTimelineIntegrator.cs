@@ -523,7 +523,7 @@ namespace Selroto.VideoTimeline.PlaylistIntegration
             // Never update the server once set, several items might own the same config,
             // and even if only one item will operate on a playlist for now, all playlist entries has the same
             // server config.
-            if (previewServerConfig == null && EntryToOperateOn.Playlist != null)
+            if (previewServerConfig == null && EntryToOperateOn != null && EntryToOperateOn.Playlist != null)
             {
                 previewServerConfig = EntryToOperateOn.Playlist.PreviewServerConfig;
                 previewServerConfig.PropertyChanged += PreviewServerConfigPropertyChanged;
@@ -992,13 +992,19 @@ namespace Selroto.VideoTimeline.PlaylistIntegration
 
             entryToOperateOn.Parent.CollectionChanged -= ParentCollectionChanged;
 
+            var video = GetVideo(entryToOperateOn);
+            if (video != null)
+            {
+                video.PropertyChanged -= VideoPropertyChanged;
+            }
+
             var group = entryToOperateOn as PlaylistVideoCompositeGroup;
             if (group == null)
             {
                 return;
             }
 
-            group.CollectionChanged -= ElementsCollectionChanged;
+            group.Elements.CollectionChanged -= ElementsCollectionChanged;
             foreach (var element in group.Elements)
             {
                 element.PropertyChanged -= EntryPropertyChanged;
@@ -1377,8 +1383,8 @@ namespace Selroto.VideoTimeline.PlaylistIntegration
         {
             // This dereferences the video without a null check, so callers must only reach it
             // while the entry resolves to a video or the low-res video is already loaded. Only an
-            // exactly empty LowresPath counts as having no low-res video; null does not.
-            return timelineEditorViewModel.IsVideoLoaded || GetVideo(EntryToOperateOn).LowresPath == string.Empty;
+            // empty or null LowresPath counts as having no low-res video.
+            return timelineEditorViewModel.IsVideoLoaded || string.IsNullOrEmpty(GetVideo(EntryToOperateOn).LowresPath);
         }
 
         /// <summary>
@@ -1407,7 +1413,10 @@ namespace Selroto.VideoTimeline.PlaylistIntegration
             finally
             {
                 // The preview server host changed, make sure it is updated in everywhere.
-                previewOverlayManager.RefreshAll();
+                if (previewOverlayManager != null)
+                {
+                    previewOverlayManager.RefreshAll();
+                }
             }
         }
 
