@@ -69,17 +69,23 @@ namespace Selroto.FenleRio.Client {
 				var setPositionTasks = expectedClipNames.Keys.ToDictionary(key => key, str => new TaskCompletionSource<bool>());
 				// Messages that arrived before this call are replayed below, so a clip already in
 				// position is not missed.
-				clipStatusListener.StatusChanged += msg => CheckMessage(expectedClipNames, msg, setPositionTasks, positionTime);
-				foreach (var msg in lastReceivedMessages.Values) {
-					logger.Debug("Checking already received clip status message.");
-					CheckMessage(expectedClipNames, msg, setPositionTasks, positionTime);
-				}
-				logger.Debug(string.Format("Waiting max {0}ms for the video clips to load...", timeout));
-				var tasks = setPositionTasks.Values.Select(tcs => tcs.Task).ToArray();
-				if (!Task.WaitAll(tasks, timeout, token)) {
-					logger.Warning("Waiting for video clips timed out...");
-				} else {
-					logger.Debug("Done waiting for the video clips.");
+				var listener = clipStatusListener;
+				void OnStatusChanged(ClipStatusMessage msg) => CheckMessage(expectedClipNames, msg, setPositionTasks, positionTime);
+				listener.StatusChanged += OnStatusChanged;
+				try {
+					foreach (var msg in lastReceivedMessages.Values) {
+						logger.Debug("Checking already received clip status message.");
+						CheckMessage(expectedClipNames, msg, setPositionTasks, positionTime);
+					}
+					logger.Debug(string.Format("Waiting max {0}ms for the video clips to load...", timeout));
+					var tasks = setPositionTasks.Values.Select(tcs => tcs.Task).ToArray();
+					if (!Task.WaitAll(tasks, timeout, token)) {
+						logger.Warning("Waiting for video clips timed out...");
+					} else {
+						logger.Debug("Done waiting for the video clips.");
+					}
+				} finally {
+					listener.StatusChanged -= OnStatusChanged;
 				}
 			} catch (OperationCanceledException) {
 			} catch (Exception ex) {
