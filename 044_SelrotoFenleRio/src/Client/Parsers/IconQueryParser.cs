@@ -57,6 +57,7 @@ namespace Selroto.FenleRio.Client.Parsers
                                ErrorMessage = errorMessage
                            };
                 }
+                return null;
             }
 
             // Width and height are 16-bit big-endian values, each up to 65535.
