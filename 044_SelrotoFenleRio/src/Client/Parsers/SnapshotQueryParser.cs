@@ -78,6 +78,7 @@ namespace Selroto.FenleRio.Client.Parsers
                                ErrorMessage = errorMessage
                            };
                 }
+                return null;
             }
 
             // The binary header is a 4-byte status, 6-byte pixel format and 4-byte buffer length,
@@ -116,9 +117,9 @@ namespace Selroto.FenleRio.Client.Parsers
 
             // in VE < 3.7.0 the data was buggy...
             var ffdFix = false;
-            // Only PNG captures from engines with a properly formatted major version 3 get the
+            // Only PNG captures from engines with a properly formatted version 3 below 3.7 get the
             // correction flag.
-            if (captureFormat == CaptureFormat.Png && (version != null && (version.ProperVersionFormat && version.Version.Major == 3)))
+            if (captureFormat == CaptureFormat.Png && (version != null && (version.ProperVersionFormat && version.Version.Major == 3 && version.Version.Minor < 7)))
             {
                 ffdFix = true;
             }
