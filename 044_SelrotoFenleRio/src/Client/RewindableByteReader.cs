@@ -75,7 +75,7 @@ namespace Selroto.FenleRio.Client
 			{
 				throw new ArgumentOutOfRangeException("byteCount", "Cannot rewind beyond last read.");
 			}
-			putBackSegment = new ArraySegment<byte>(buffer.Array, buffer.Offset + buffer.Count - byteCount, byteCount);
+			putBackSegment = new ArraySegment<byte>(buffer.Array, buffer.Offset + buffer.Count - byteCount, byteCount + (putBackSegment.HasValue ? putBackSegment.Value.Count : 0));
 			// Clearing lastReadTask stops a second Rewind from pushing back the same bytes twice.
 			lastReadTask = null;
 		}
