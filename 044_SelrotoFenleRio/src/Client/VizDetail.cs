@@ -60,7 +60,14 @@ namespace Selroto.FenleRio.Client
             // stays a folder.
             if (0 < text.Length && text[0] != '{')
             {
-                var tokens = text.Split(new[] { ' ', '{', '}' });
+                // The child groups are cut out first, so the flag or timestamp is read from this
+                // entry's own text, whether it stands before or after them.
+                var own = text;
+                foreach (var item in BracketParser.GetTokens(text, '{', '}', false))
+                {
+                    own = own.Replace("{" + item + "}", string.Empty);
+                }
+                var tokens = own.TrimEnd().Split(new[] { ' ', '{', '}' });
                 path = tokens[0];
                 // A single-character last token is a folder's subfolder flag ("1" or "0");
                 // anything longer is a file's timestamp, and a non-number there throws.
