@@ -9,7 +9,8 @@ namespace Selroto.FenleRio.Commands {
 			if (string.IsNullOrEmpty(vizArchiveFilePath)) {
 				throw new ArgumentException("File path null or empty", "vizArchiveFilePath");
 			}
-			return "MAIN IS_IMPORTABLE " + vizArchiveFilePath;
+			// A path with spaces is quoted, as in the import command, so the engine reads it as one argument.
+			return "MAIN IS_IMPORTABLE " + (vizArchiveFilePath.Contains(" ") ? "\"" + vizArchiveFilePath + "\"" : vizArchiveFilePath);
 		}
 
 		public static string GetImportCommand(string vizArchiveFilePath, IEnumerable<string> objects) {
