@@ -200,8 +200,9 @@ namespace Selroto.FenleRio.Image {
 			// Create a memory stream from offset instead of copying the input data
 			MemoryStream memStream;
 			Bitmap bmp;
-			using (memStream = new MemoryStream(input, offset, input.Length - offset))
-				bmp = new Bitmap(memStream);
+			// The stream must stay open for the bitmap's lifetime; it holds only managed memory.
+			memStream = new MemoryStream(input, offset, input.Length - offset);
+			bmp = new Bitmap(memStream);
 
 			// Rotate180 plus FlipX amounts to a vertical flip, which turns an upside-down PNG
 			// right way up.
