@@ -38,6 +38,10 @@ namespace Selroto.FenleRio.Internal
             // Colon-separated fields: key, location, type, minimum, maximum, max characters,
             // description. DefaultValue is never set here.
             string[] parsedElements = input.Split(':');
+            if (parsedElements.Length < 7)
+            {
+                return null;
+            }
             parsedTabfield.Key = parsedElements[0];
             parsedTabfield.Location = parsedElements[1];
             parsedTabfield.Type = parsedElements[2];
