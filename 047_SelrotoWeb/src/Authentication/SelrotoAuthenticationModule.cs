@@ -30,6 +30,10 @@ namespace Selroto.Web.Authentication
 
             WebRequest loginRequest = WebRequest.Create(loginRequestUri);
             NetworkCredential networkCredentials = GetSelrotoLoginCredentials(credentials, loginRequestUri);
+            if (networkCredentials == null)
+            {
+                return null;
+            }
             loginRequest = AddCredentialsToUri(loginRequest, networkCredentials);
 
             loginRequest.Method = "POST";
@@ -85,6 +89,10 @@ namespace Selroto.Web.Authentication
         {
             Uri uri = request.RequestUri;
             NetworkCredential networkCredentials = GetSelrotoLoginCredentials(credentials, uri);
+            if (networkCredentials == null)
+            {
+                return null;
+            }
             return GetAuthorization(uri, networkCredentials.UserName);
         }
 
@@ -174,29 +182,35 @@ namespace Selroto.Web.Authentication
 
         private void AddAuthorizationToCache(Uri uri, string userName, Authorization authorization)
         {
-            Dictionary<string, Authorization> sessionCache = GetAuthorizationSiteCache(uri);
-            if (sessionCache == null)
+            lock (authorizationCache)
             {
-                sessionCache = new Dictionary<string, Authorization>();
-                authorizationCache.Add(uri.GetLeftPart(UriPartial.Authority), sessionCache);
-            }
+                Dictionary<string, Authorization> sessionCache = GetAuthorizationSiteCache(uri);
+                if (sessionCache == null)
+                {
+                    sessionCache = new Dictionary<string, Authorization>();
+                    authorizationCache.Add(uri.GetLeftPart(UriPartial.Authority), sessionCache);
+                }
 
-            sessionCache[userName] = authorization;
+                sessionCache[userName] = authorization;
+            }
         }
 
         private Authorization GetAuthorization(Uri uri, string userName)
         {
-            Dictionary<string, Authorization> sessionCache = GetAuthorizationSiteCache(uri);
-            if (sessionCache == null)
+            lock (authorizationCache)
             {
+                Dictionary<string, Authorization> sessionCache = GetAuthorizationSiteCache(uri);
+                if (sessionCache == null)
+                {
+                    return null;
+                }
+                Authorization authorization;
+                if (sessionCache.TryGetValue(userName, out authorization))
+                {
+                    return authorization;
+                }
                 return null;
             }
-            Authorization authorization;
-            if (sessionCache.TryGetValue(userName, out authorization))
-            {
-                return authorization;
-            }
-            return null;
         }
 
         private Dictionary<string, Authorization> GetAuthorizationSiteCache(Uri uri)
