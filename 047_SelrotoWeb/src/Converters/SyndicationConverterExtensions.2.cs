@@ -377,8 +377,10 @@ namespace Selroto.Web.Converters
         /// <returns></returns>
         public static Template ToTemplate(this SyndicationItem item)
         {
-            // First throws InvalidOperationException if any of the updatescript, alternate, self
-            // or saveDataElement links is missing. All four are required on a template entry.
+            // First throws InvalidOperationException if any of the alternate, self or
+            // saveDataElement links is missing. All three are required on a template entry; the
+            // updatescript link is optional.
+            SyndicationLink updateScriptLink = item.Links.FirstOrDefault(link => link.RelationshipType.Equals("updatescript"));
             var template = new Template
             {
                 TemplateId = GetDbIdFromElementExtension(item),
@@ -386,13 +388,12 @@ namespace Selroto.Web.Converters
                 SavedDate = item.LastUpdatedTime.DateTime,
 
                 ThumbnailUri = GetThumbnailUri(item),
-                UpdateScriptUri = (item.Links.First(link => link.RelationshipType.Equals("updatescript"))).Uri,
+                UpdateScriptUri = updateScriptLink != null ? updateScriptLink.Uri : null,
                 ModelUri = (item.Links.First(link => link.RelationshipType.Equals("alternate"))).Uri,
                 TemplateUri = (item.Links.First(link => link.RelationshipType.Equals("self"))).Uri,
                 SaveElementUri = (item.Links.First(link => link.RelationshipType.Equals("saveDataElement"))).Uri
             };
-            // This is true whenever an updatescript link exists, because First would already have
-            // thrown without one.
+            // This is true only when an updatescript link exists.
             template.HasUpdateScript = template.UpdateScriptUri != null;
 
             if (item.Content is XmlSyndicationContent && item.Content.Type.Equals("application/vnd.selroto.model+xml"))
