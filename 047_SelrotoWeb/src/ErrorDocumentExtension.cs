@@ -78,9 +78,10 @@ namespace Selroto.Web
                 extensionElement = XElement.Load(element);
             }
 
-            // Skips that end tag and any following text, whitespace or end tags until the next
-            // element start or the end of input.
-            while (!reader.EOF && reader.NodeType != XmlNodeType.Element)
+            // Skips that end tag and any following text or whitespace until the next element
+            // start, the parent's end tag or the end of input.
+            reader.Read();
+            while (!reader.EOF && reader.NodeType != XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement)
             {
                 reader.Read();
             }
