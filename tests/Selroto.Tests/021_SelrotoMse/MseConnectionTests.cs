@@ -69,6 +69,22 @@ namespace Selroto.Tests.Mse
     }
 
     [Fact]
+    public void SyncConnectionConnectsAgainAfterADisconnect()
+    {
+      using (var server = new MseTestServer(Seed))
+      {
+        var mse = new MseConnection(new SyncPlainTalk());
+        mse.Connect(server.Host);
+        mse.Disconnect();
+        mse.Connect(server.Host);
+        Assert.Equal(ConnectionState.Connected, mse.ConnectionState);
+        string got = null;
+        mse.GetXmlAt("/config/a", (p, x) => got = Xml(x));
+        Assert.Equal("<entry name=\"a\" k=\"v\">text</entry>", got);
+      }
+    }
+
+    [Fact]
     public void AsyncConnectionSendsQueuedCommandsAfterTheHandshakeAndRefreshesAfterAReconnect()
     {
       var server = new MseTestServer(Seed);
