@@ -38,5 +38,26 @@ namespace Selroto.Tests.Mse
         Assert.Equal(new[] { "alpha", "beta", "Top" }, group.ChildCollection.Select(i => i.Description));
       }
     }
+
+    [Fact]
+    public void NextNodeLeavesAnEmptyGroupAndAnEmptyRootEndsTheWalk()
+    {
+      using (var server = new MseTestServer("<entry name='/'><entry name='directory'><entry name='playlists'>"
+        + "<group name='e' description='Empty'/><ref name='top' description='Top'>/storage/playlists/t</ref></entry></entry></entry>"))
+      {
+        var mse = new MseConnection(new SyncPlainTalk());
+        mse.Connect(server.Host);
+        var directory = new PlaylistDirectory(mse);
+        var empty = directory.Root.ChildCollection[0];
+        Assert.Equal("e", empty.Name);
+        Assert.Same(directory.Root.ChildCollection[1], empty.GetNextTreeNode(false));
+
+        server.Vdom.ProcessMessage("1", "delete", "/directory/playlists/e");
+        server.Vdom.ProcessMessage("2", "delete", "/directory/playlists/top");
+        var emptyDirectory = new PlaylistDirectory(mse);
+        Assert.Empty(emptyDirectory.Root.ChildCollection);
+        Assert.Null(emptyDirectory.Root.GetNextTreeNode(false));
+      }
+    }
   }
 }
