@@ -1,8 +1,10 @@
+using System.Threading.Tasks;
 using Selroto.Collections;
 using Selroto.Mse.MseClient;
 using Selroto.Mse.MseClient.ListenerTree;
 using Selroto.Mse.MseClient.Protocol;
 using Selroto.Mse.MseClient.XmlBindings;
+using Selroto.Mse.MseClient.XmlParser;
 using Xunit;
 
 namespace Selroto.Tests.Mse
@@ -30,6 +32,12 @@ namespace Selroto.Tests.Mse
       Item byRef, inline;
       [BindTarget(SubPath = "ref", CanBeInline = false)] public Item ByRef { get { return byRef; } set { Set(ref byRef, value); } }
       [BindTarget(SubPath = "inline", CanBeInline = true)] public Item Inline { get { return inline; } set { Set(ref inline, value); } }
+    }
+
+    public class Deep : NotifyPropertyChangedBase
+    {
+      string r;
+      [BindText(SubPath = "p/q/r")] public string R { get { return r; } set { Set(ref r, value); } }
     }
 
     const string Seed = "<entry name='/'><entry name='obj' x='1'><entry name='t'>tt</entry>"
@@ -77,6 +85,28 @@ namespace Selroto.Tests.Mse
         Assert.Empty(obj.Items);
         mse.Disconnect();
       }
+    }
+
+    [Fact]
+    public void SettingAPropertyCreatesItsMissingElementBelowADeepAncestor()
+    {
+      using (var server = new MseTestServer("<entry name='/'><entry name='deep'><entry name='p'><entry name='q'/></entry></entry></entry>"))
+      {
+        var mse = new MseConnection(new SyncPlainTalk());
+        mse.Connect(server.Host);
+        var deep = new Deep();
+        mse.Load(deep, "/deep", true);
+        deep.R = "x";
+        Assert.Equal("<entry name=\"q\"><entry name=\"r\">x</entry></entry>", server.Get("/deep/p/q"));
+      }
+    }
+
+    [Fact]
+    public void VdomParserEndsOnEmptyInput()
+    {
+      var next = Task.Run(() => VdomParser.Create(string.Empty).NextElement(0));
+      Assert.True(next.Wait(5000), "NextElement did not return");
+      Assert.False(next.Result);
     }
 
     [Fact]
