@@ -25,15 +25,13 @@ namespace Selroto.Mse.MseClient.Protocol.Commands
         }
 
         /// <summary>
-        /// On "ok" the callback gets the third field; on "error", or on a reply shorter than three
-        /// fields, it gets an empty string.
+        /// On "ok" the callback gets the third field; on "error", on any other status, or on a reply
+        /// shorter than three fields, it gets an empty string.
         /// </summary>
         public override void HandleResponse(PlainTalkMessage msg)
         {
             if (Callback != null)
             {
-                // A reply of three or more fields whose status is neither "ok" nor "error" never
-                // calls the callback.
                 if (msg.Count > 2)
                 {
                     if (msg[1] == "ok")
@@ -56,8 +54,7 @@ namespace Selroto.Mse.MseClient.Protocol.Commands
                         return;
                     }
                 }
-                else
-                    Callback(string.Empty);
+                Callback(string.Empty);
             }
         }
     }
