@@ -3,6 +3,7 @@ using Selroto.Mse.Handler;
 using Selroto.Mse.MseClient;
 using Selroto.Mse.MseClient.Protocol;
 using Selroto.Mse.Profile;
+using Selroto.Mse.Profile.Model;
 using Xunit;
 
 namespace Selroto.Tests.Mse
@@ -38,6 +39,43 @@ namespace Selroto.Tests.Mse
         mse.SetAttribute("/config/profiles/p1", "name", "p2");
         Assert.Equal("p2", profile.Name);
         Assert.Same(profile, profiles.Find(" P2 ", true));
+      }
+    }
+
+    [Fact]
+    public void ACopiedProfileListsItsChannelsAndSurvivesAClear()
+    {
+      using (var server = new MseTestServer(Seed))
+      {
+        var mse = new MseConnection(new SyncPlainTalk());
+        mse.Connect(server.Host);
+        var profile = Assert.Single(Profiles.Create(mse).ProfilesList);
+        var copy = new ProfileModel(profile.Model, "p3");
+        Assert.Same(Assert.Single(profile.Channels).Model, Assert.Single(copy.VizChannels));
+        copy.ExecutionGroups.Clear();
+        Assert.Empty(copy.VizChannels);
+      }
+    }
+
+    [Fact]
+    public void SlotsAndHandlersReachTheirChannelsAndOutputs()
+    {
+      var seed = Seed.Replace("<entry name='logic'>", "<entry name='state'><entry name='playout_slots_notifications'>"
+        + "<entry name='nobody'/><entry name='p1'><entry name='B'/><entry name='A'><entry name='armed'><ref>/storage/e</ref></entry></entry></entry>"
+        + "</entry></entry><entry name='logic'>");
+      using (var server = new MseTestServer(seed))
+      {
+        var mse = new MseConnection(new SyncPlainTalk());
+        mse.Connect(server.Host);
+        var channel = Assert.Single(Assert.Single(Profiles.Create(mse).ProfilesList).Channels);
+        Assert.Equal("/storage/e", channel.PlayoutSlot.ElementPath);
+
+        // A context naming a handler that only comes later attaches it when it is added.
+        var output = Assert.Single(channel.Outputs);
+        mse.SetChildText("/config/profiles/p1/execution_groups/A/o1/viz", "vh2");
+        Assert.Null(output.Handler);
+        mse.AddChild("/scheduler", "<handler name='vh2' type='viz'/>");
+        Assert.Equal("vh2", output.Handler.Name);
       }
     }
 
