@@ -1,4 +1,6 @@
+using Selroto.Mse.Playlist.DragDrop;
 using Selroto.Mse.Playlist.Model;
+using Selroto.Utilities.DragDrop;
 using Xunit;
 
 namespace Selroto.Tests.Mse
@@ -35,6 +37,14 @@ namespace Selroto.Tests.Mse
       var reference = new PlaylistRefModel { Target = new VideoModel { Description = null } };
       reference.Description = "mine";
       Assert.Equal("mine", reference.Description);
+    }
+
+    [Fact]
+    public void APlaylistPathWithAnAmpersandSurvivesTheDragData()
+    {
+      var xml = new PlaylistDragObject("h", "/storage/playlists/News & Sport", DragDropOperation.Move).ToXml();
+      var source = (PlaylistDragSource)DragObject.DragObjectFromXml(xml).Source;
+      Assert.Equal("/storage/playlists/News & Sport", source.PlaylistPath);
     }
   }
 }
