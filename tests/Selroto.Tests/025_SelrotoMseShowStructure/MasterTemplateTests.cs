@@ -76,6 +76,15 @@ namespace Selroto.Tests.MseShowStructure
     }
 
     [Fact]
+    public void AContextWithoutARequiredAlternativeResolvesNoLayer()
+    {
+      var template = Load();
+      Assert.Empty(template.ResolveSceneInfos(Map("front", "a", "back", "b"), null));
+      var scenes = template.ResolveSceneInfos(Map("front", "a", "back", "b"), Map("concept", "news"));
+      Assert.Equal(new[] { "/s/news_a", "/s/news_b" }, scenes.Select(s => ((SceneInfo)s).ScenePath));
+    }
+
+    [Fact]
     public void DefaultsBreakTiesInTheOrderConceptLayerVariant()
     {
       var resolver = new SceneSelectorResolver("layer");
