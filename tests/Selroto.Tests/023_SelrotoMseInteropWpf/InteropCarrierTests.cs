@@ -86,5 +86,20 @@ namespace Selroto.Tests.MseInterop
       Assert.Throws<FormatException>(() => listener.TraceEvent(null, "Src", TraceEventType.Error, 0, "{1}", 1));
       Assert.Throws<ArgumentNullException>(() => new DebugLoggingTraceListener(null));
     }
+
+    [Fact]
+    public void ASecondHostLogReplacesTheFirst()
+    {
+      var module = new PluginLoggerGuestModule();
+      var first = new RecordingLog();
+      var second = new RecordingLog();
+      var mark = "swap " + Guid.NewGuid();
+      module.RegisterLogger(first);
+      module.RegisterLogger(second);
+      try { Trace.TraceError(mark); }
+      finally { module.RegisterLogger(null); }
+      Assert.DoesNotContain(first.Lines, line => line.Contains(mark));
+      Assert.Single(second.Lines, line => line.Contains(mark));
+    }
   }
 }
