@@ -301,8 +301,8 @@ namespace Selroto.Pilot.Database
         }
 
         /// <summary>
-        /// Deletes elements saved before savedBefore; -1 for templateId or conceptId drops that
-        /// filter.
+        /// Deletes elements saved before savedBefore, leaving library elements out; -1 for
+        /// templateId or conceptId drops that filter.
         /// </summary>
         public void DeleteDataElements(int templateId, int conceptId, DateTime savedBefore)
         {
