@@ -527,7 +527,7 @@ namespace Selroto.Pilot.Database
 
         /// <summary>
         /// Newest first, at most pageSize items with change ids from lastKnownId up to startId (-1
-        /// drops a bound); startId also skips that many rows, as in ODataConnection. FirstId is the
+        /// drops a bound), as in ODataConnection. FirstId is the
         /// highest id in the page and NextId the lowest, both -1 for an empty page. A pageSize of zero
         /// or less gives an empty fragment without items.
         /// </summary>
@@ -546,7 +546,6 @@ namespace Selroto.Pilot.Database
                 var p = cmd.Parameters;
                 p.AddWithValue("@startId", startId);
                 p.AddWithValue("@lastKnownId", lastKnownId);
-                p.AddWithValue("@skip", startId == -1 ? 0L : startId);
                 p.AddWithValue("@pageSize", pageSize);
                 using (var reader = ExecuteReader(cmd))
                 {

@@ -3,5 +3,4 @@ select change_id as CHANGE_ID, resource_id as RESOURCE_ID, resource_type as RESO
 from changelog
 where (@lastKnownId = -1 or change_id >= @lastKnownId) and (@startId = -1 or change_id <= @startId)
 order by change_id desc
-offset @skip
 limit @pageSize
