@@ -128,9 +128,9 @@ namespace Selroto.Pilot.Database
 					while (reader.Read()) {
 						var script = new ScriptUnit();
 						script.Name = CastToString(reader["UNITNAME"]);
-						script.CreatedDate = (DateTime)reader["CREATED_DATE"];
+						script.CreatedDate = reader["CREATED_DATE"] as DateTime? ?? default(DateTime);
 						script.CreatedBy = (string)reader["CREATED_BY"];
-						script.ModifiedDate = (DateTime)reader["MODIFIED_DATE"];
+						script.ModifiedDate = reader["MODIFIED_DATE"] as DateTime? ?? default(DateTime);
 						script.ModifiedBy = (string)reader["MODIFIED_BY"];
 						result.Add(script);
 					}
@@ -158,9 +158,9 @@ namespace Selroto.Pilot.Database
 	                    Content = ToBlob(reader[1]),
                         FileHash = ToBlob(reader[2]),
 	                    CreatedBy = (string)reader[3],
-	                    CreatedDate = (DateTime)reader[4],
+	                    CreatedDate = reader[4] as DateTime? ?? default(DateTime),
 	                    ModifiedBy = (string)reader[5],
-	                    ModifiedDate = (DateTime)reader[6]
+	                    ModifiedDate = reader[6] as DateTime? ?? default(DateTime)
 	                };
                     scripts.Add(script);
 	            }
