@@ -135,7 +135,7 @@ namespace Selroto.Tests.TrioCore
         Assert.Equal(new[] { "show:import_one \"SCENE*/s/a b\" false", "show:import_one SCENE*/s/c false", "show:import_one SCENE*/s/d false" }, macros);
         Assert.Equal(new[]
         {
-          "Reimporting template a b", "1/3", "Reimporting template c", "2/3", "Reimporting template d", "Failure Reimported template d", "3/3", "Success "
+          "Reimporting template a b", "1/3", "Reimporting template c", "2/3", "Reimporting template d", "Failure Reimported template d", "3/3", "Failure "
         }, run.Events);
 
         OnContext(null, () =>
