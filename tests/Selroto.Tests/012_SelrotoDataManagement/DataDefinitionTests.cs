@@ -69,5 +69,18 @@ namespace Selroto.Tests.DataManagement
       Assert.Equal("konsept", constraint.ReferenceTable);
       Assert.Empty(definition.Tables);
     }
+
+    [Fact]
+    public void CreateStatementsBeforeAQuotedAlterTableAreKept()
+    {
+      var definition = new DataDefinition();
+      definition.LoadDefinitions(
+        "CREATE TABLE konsept (kid NUMBER(10));\n" +
+        "CREATE SEQUENCE seq_concept START WITH 1 INCREMENT BY 1\n/\n" +
+        "EXECUTE IMMEDIATE 'ALTER TABLE variant ADD CONSTRAINT fk_variant FOREIGN KEY (kid) REFERENCES konsept (kid)';\n");
+      Assert.Equal(new[] { "konsept" }, definition.TableNames);
+      Assert.Single(definition.Sequences);
+      Assert.Equal("variant", Assert.Single(definition.Constraints).TableName);
+    }
   }
 }
