@@ -84,5 +84,25 @@ namespace Selroto.Tests.DataManagement
         Assert.Equal(0L, target.Scalar("select count(*) from konsept"));
       }
     }
+
+    [Fact]
+    public void WriterClose_AfterACopyThatStartedNoTable()
+    {
+      using (var source = new PilotDb())
+      using (var target = new PilotDb(false))
+      using (var from = new NpgsqlConnection(source.ConnectString))
+      using (var to = new NpgsqlConnection(target.ConnectString))
+      {
+        from.Open();
+        to.Open();
+        var quirks = new DatabaseQuirks();
+        var writer = TabularDataWriter.CreateDatabaseWriter(quirks, to);
+        DataMigration.CancelMigration(false);
+        DataMigration.CopyAllDataTables(TabularDataReader.CreateDatabaseReader(from, new[] { "konsept" }, quirks), writer, new Steps(), quirks,
+          new StringCollection { "no_such_table" });
+        writer.Close();
+        Assert.Equal(0L, target.Scalar("select count(*) from konsept"));
+      }
+    }
   }
 }
