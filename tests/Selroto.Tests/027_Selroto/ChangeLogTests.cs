@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using Selroto.Pilot.Database;
 using Selroto.Pilot.Database.Entities;
@@ -54,6 +55,26 @@ namespace Selroto.Tests.PilotDatabase
         Assert.Throws<ArgumentException>(() => c.GetChangeLogFragment(-1, -1, 10));
         c.DeleteChangeLog();
         Assert.Equal(0, c.GetChangeLogFragment(-1, -1, 10).Items.Count);
+      }
+    }
+
+    [Fact]
+    public void GetChangeLogFragment_NextPageStartsAtTheNextIdOfThePageBefore()
+    {
+      using (var db = new PilotDb(false))
+      using (var pg = db.Connect())
+      using (var odata = DatabaseBoundaryFactory.CreateConnection(ODataTests.ODataConfig("http://127.0.0.1:9/pilot/" + Guid.NewGuid().ToString("N"))))
+      {
+        foreach (var c in new[] { pg, odata })
+        {
+          for (var i = 0; i < 5; i++)
+          {
+            c.AddChangeLogItem(new ChangeLogItem { ResourceId = 10 + i, ResourceType = ResourceType.Template, ChangeType = ChangeType.Update, Timestamp = new DateTime(2024, 5, 1) });
+          }
+          var first = c.GetChangeLogFragment(-1, -1, 2);
+          var next = c.GetChangeLogFragment(first.NextId, -1, 3);
+          Assert.Equal(new[] { first.NextId, first.NextId - 1, first.NextId - 2 }, PilotDb.All<ChangeLogItem>(next.Items).Select(item => item.ChangeId));
+        }
       }
     }
   }
