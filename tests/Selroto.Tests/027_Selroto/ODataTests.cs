@@ -127,6 +127,22 @@ namespace Selroto.Tests.PilotDatabase
     }
 
     [Fact]
+    public void DeleteDataElement_DeletesAnElementThatHasNoStopRow()
+    {
+      var root = Root();
+      using (var c = DatabaseBoundaryFactory.CreateConnection(ODataConfig(root)))
+      {
+        c.InsertScript("util", PilotDb.Blob("x"), PilotDb.Blob("h"));
+        Store(c);
+        var service = new ODataServerLib.Views.Container(new Uri(root));
+        service.DeleteObject(service.PlakatStops.Where(q => q.plakat_stops.dnr == 1).Single());
+        service.SaveChanges();
+        c.DeleteDataElement(1);
+        Assert.Equal(-1, c.LoadDataElement(1).DataNumber);
+      }
+    }
+
+    [Fact]
     public void Notifications_FollowTheBrokersChangelogMessagesAndItsDrop()
     {
       using (var broker = new StompBroker("Admin", "<password>"))
