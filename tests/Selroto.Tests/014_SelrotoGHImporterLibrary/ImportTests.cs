@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Selroto.GH.Importer.Library;
 using Xunit;
@@ -142,6 +144,42 @@ namespace Selroto.Tests.GHImporter
         Assert.Equal(Importer.EImportTestError.CanBeOverruled, new LoggingImporter().Init(stores.Settings(Mode.CleanSchema), false));
         Assert.Equal(Importer.EImportTestError.NoError, new LoggingImporter().Init(stores.Settings(Mode.CleanSchema), true));
         Assert.Equal(4, stores.GhScalar("select status from sys_import_history"));
+      }
+    }
+
+    [Fact]
+    public void StartImport_WhileAnotherImportRuns_LeavesItsLockInPlace()
+    {
+      using (var stores = new GhStores())
+      {
+        var importer = new LoggingImporter();
+        Assert.Equal(Importer.EImportTestError.NoError, importer.Init(stores.Settings(Mode.CleanSchema), false));
+        stores.GhExec("insert into sys_import_history (status, updated) values (0, localtimestamp); update gh_server set value = 'other' where key = 'plt_lock'");
+        Assert.Equal(-1, importer.StartImport());
+        Assert.Equal("other", stores.GhScalar("select value from gh_server where key = 'plt_lock'"));
+      }
+    }
+
+    [Fact]
+    public void Init_CreatesALogFolderThatDoesNotExistYet()
+    {
+      using (var stores = new GhStores())
+      {
+        var folder = Path.Combine(Path.GetTempPath(), "importer-log-" + Guid.NewGuid().ToString("N"));
+        var settings = stores.Settings(Mode.CleanSchema);
+        settings.LogPath = folder + "/";
+        try
+        {
+          Assert.Equal(Importer.EImportTestError.NoError, new LoggingImporter().Init(settings, false));
+          Assert.True(Directory.Exists(folder));
+        }
+        finally
+        {
+          if (Directory.Exists(folder))
+          {
+            Directory.Delete(folder, true);
+          }
+        }
       }
     }
   }
