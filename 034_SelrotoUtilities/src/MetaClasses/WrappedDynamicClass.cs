@@ -67,14 +67,23 @@ namespace Selroto.Utilities.MetaClasses
         /// </summary>
 		public object this[string key]
 		{
-			get { return this.DynamicProperties[key, true]; }
-			set { this.DynamicProperties[key, true] = value; }
+			get { return this[key, true]; }
+			set { this[key, true] = value; }
 		}
 
 		public object this[string key, bool allowThrow]
 		{
-			get { return this.DynamicProperties[key, allowThrow]; }
-			set { this.DynamicProperties[key, allowThrow] = value; }
+			get { var p = WrappedProperty(key); return p != null ? p.GetValue(wrappedObject) : this.DynamicProperties[key, allowThrow]; }
+			set { var p = WrappedProperty(key); if (p != null) p.SetValue(wrappedObject, value); else this.DynamicProperties[key, allowThrow] = value; }
+		}
+
+		/// <summary>
+		/// The normal properties are those of the wrapped type, so they are read and written on the
+		/// wrapped object. Null for a dynamic or unknown name.
+		/// </summary>
+		PropertyDescriptor WrappedProperty(string key)
+		{
+			return dynamicProperties.HasDynamicProperty(key) ? null : dynamicProperties.NormalProperties[key];
 		}
 		#endregion Extended Indexer
 
