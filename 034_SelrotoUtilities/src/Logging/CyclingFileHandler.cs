@@ -41,7 +41,7 @@ namespace Selroto.Utilities.Logging
 
         void ILogHandler.Handle(ILogEntry e)
         {
-            if (disposed) { throw new ObjectDisposedException(string.Empty); }
+            if (disposed) { return; }
 
             PossiblyRollover();
             sw.WriteLine(e.ToString());
