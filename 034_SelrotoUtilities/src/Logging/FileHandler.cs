@@ -68,7 +68,7 @@ namespace Selroto.Utilities.Logging
         {
             if (disposed)
             {
-                throw new ObjectDisposedException(string.Empty);
+                return;
             }
             lock (fileStreamLock)
             {
