@@ -78,6 +78,25 @@ namespace Selroto.Tests.Collections
     }
 
     [Fact]
+    public void ClearingTheSortedViewClearsItsSourceAndGoingUnsortedIsAnnounced()
+    {
+      var source = new ObservableCollection<Item> { new Item("b", 2), new Item("a", 1) };
+      var plain = new SortedObservableCollection<Item>(ByRank(SortOrder.NoSort), source);
+      plain.Clear();
+      Assert.Empty(source);
+      source.Add(new Item("c", 3));
+      Assert.Equal("c", Names(plain));
+
+      source.Insert(0, new Item("d", 4));
+      var sorted = new SortedObservableCollection<Item>(ByRank(SortOrder.Ascending), source);
+      var actions = new List<NotifyCollectionChangedAction>();
+      sorted.CollectionChanged += (s, e) => actions.Add(e.Action);
+      sorted.Sorting = ByRank(SortOrder.NoSort);
+      Assert.Equal("d,c", Names(sorted));
+      Assert.Contains(NotifyCollectionChangedAction.Reset, actions);
+    }
+
+    [Fact]
     public void TrackerStartsOncePerDistinctItemAndStopsOnItsLastCopy()
     {
       var log = new List<string>();
