@@ -92,6 +92,25 @@ namespace Selroto.Tests.Collections
     }
 
     [Fact]
+    public void AHiddenGroupShowsAndTakesAwayItsChildrenWhenExpandedCollapsedOrRemoved()
+    {
+      Node a, b, c;
+      var root = Tree(out a, out b, out c);
+      a.IsVisible = false;
+      a.IsExpanded = true;
+      var list = new TreeList(root);
+      Assert.Equal("a1,a2,b,c", Rows(list));
+
+      a.IsExpanded = false;
+      Assert.Equal("b,c", Rows(list));
+      a.IsExpanded = true;
+      Assert.Equal("a1,a2,b,c", Rows(list));
+
+      root.RemoveChild(a);
+      Assert.Equal("b,c", Rows(list));
+    }
+
+    [Fact]
     public void SiblingLinksAndRowPlacementStayRightAfterAChildIsRemoved()
     {
       var root = new DefaultTreeNode { IsExpanded = true };
