@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using Selroto.Tests.Web;
 using Selroto.Utilities.General;
@@ -63,6 +64,19 @@ namespace Selroto.Tests.Utilities
       Assert.Equal("GET /gzip gzip,deflate  ", requests[0]);
       Assert.Equal("POST /echo   a=1&b=2", requests[1]);
       Assert.Equal(4, requests.Length);
+    }
+
+    [Fact]
+    public void HttpToolsReturnsNullWhenAPostCannotConnect()
+    {
+      var closed = new TcpListener(IPAddress.Loopback, 0);
+      closed.Start();
+      var port = ((IPEndPoint)closed.LocalEndpoint).Port;
+      closed.Stop();
+
+      HttpStatusCode status;
+      Assert.Null(HttpTools.FetchUrlAndProcess("http://127.0.0.1:" + port + "/echo", "a=1", false, s => new StreamReader(s).ReadToEnd(), false, out status));
+      Assert.Equal(HttpStatusCode.InternalServerError, status);
     }
 
     [Fact]
