@@ -56,6 +56,19 @@ namespace Selroto.Tests.Utilities
     }
 
     [Fact]
+    public void AThrowingHandlerDoesNotStopTheLoggingWorker()
+    {
+      var received = new BlockingCollection<string>();
+      var broken = new Logger().AddHandler(new DelegateHandler(m => { throw new InvalidOperationException(m); }));
+      var working = new Logger().AddHandler(new DelegateHandler(received.Add));
+      broken.Error("first");
+      working.Error("second");
+      Assert.Single(Take(received, 1));
+      broken.Dispose();
+      working.Dispose();
+    }
+
+    [Fact]
     public void FileHandlerWritesEachEntryToItsLogFile()
     {
       var done = new BlockingCollection<string>();
@@ -133,6 +146,14 @@ namespace Selroto.Tests.Utilities
     }
 
     [Fact]
+    public void CalculatorRejectsNumbersWithNoOperatorBetweenThem()
+    {
+      double result;
+      Assert.False(Calculator.TryCalculate("2 3", out result));
+      Assert.True(double.IsNaN(result));
+    }
+
+    [Fact]
     public void NaturalOrderComparesDigitRunsAsNumbers()
     {
       var names = new[] { "a10", "b", "a2", "news 4", null, "news18" }.OrderBy(s => s, NaturalStringComparer.Default).ToList();
@@ -161,6 +182,18 @@ namespace Selroto.Tests.Utilities
       var link = new DragObject(new DragObjectSource(), DragDropOperation.Link | DragDropOperation.Insert);
       Assert.Equal(link.AllowedOperation, DragObject.DragObjectFromXml(link.ToXml()).AllowedOperation);
       Assert.Null(DragObject.DragObjectFromXml("<dragobject operation=\"copy\"/>"));
+    }
+
+    [Fact]
+    public void DragEntryAttributesKeepQuotesAndAmpersandsAndEqualEntriesMatchAsKeys()
+    {
+      var drag = new DragObject(new DragObjectSource(), DragDropOperation.Copy);
+      drag.XmlEntries.Add(new DragEntry("<element/>", "element", new Dictionary<string, string> { { "playlistpath", "/news \"late\" & <sport>" } }));
+      var back = DragObject.DragObjectFromXml(drag.ToXml());
+      Assert.Equal("/news \"late\" & <sport>", back.XmlEntries.Single().AttributeMap["playlistpath"]);
+
+      var keys = new HashSet<DragEntry> { new DragEntry("/a", "group", null) };
+      Assert.Contains(new DragEntry("/a", "group", null), keys);
     }
 
     [Fact]
