@@ -112,6 +112,20 @@ namespace Selroto.Tests.Vdf
     }
 
     [Fact]
+    public void DerivedModelsKeepSceneInfoAndWriteTheirOwnFields()
+    {
+      var model = Model.Parse(ModelXml);
+
+      var replaced = model.AddOrReplace(new FieldDef("extra", TypeDef.Plaintext));
+      Assert.Equal("GFX/Lower", replaced.SceneInfo.ScenePath);
+      Assert.Equal("extra", Model.Parse(replaced.ToString()).FieldDefinitions.Last().Name);
+
+      var merged = model.MergedWith(Model.Parse(ModelXml)).FieldDefinitions[0];
+      Assert.Empty(merged.SubFieldDefaultValueMap);
+      Assert.Equal("title", merged.Clone().Name);
+    }
+
+    [Fact]
     public void MandatoryStaysWhenAMergedModelIsWrittenAndReadAgain()
     {
       var model = Model.Parse("<model xmlns='" + Ns + "'><schema><fielddef name='headline' mediatype='text/plain'><mandatory/></fielddef></schema></model>");
