@@ -114,5 +114,22 @@ namespace Selroto.Tests.Vdf
         Assert.Equal(url, payload["story"].Origin);
       }
     }
+
+    [Fact]
+    public void RefreshReadsXmlContentOfSeveralElements()
+    {
+      var content = "<content type='application/xml'><p xmlns='urn:x'>a</p><p xmlns='urn:x'>b</p></content>";
+      using (var http = new HttpStandIn(r => Reply.Xml(Entry(r.Url.AbsoluteUri, content))))
+      {
+        var payload = Model.Parse(RefreshModelXml).CreatePayload();
+        payload["body"].Origin = http.At("entry/");
+        var failures = new Dictionary<string, string>();
+
+        payload["body"].UpdateWithValuesFromOrigin(failures);
+
+        Assert.Empty(failures);
+        Assert.Equal("<p xmlns=\"urn:x\">a</p><p xmlns=\"urn:x\">b</p>", payload.GetFieldValue("body"));
+      }
+    }
   }
 }
