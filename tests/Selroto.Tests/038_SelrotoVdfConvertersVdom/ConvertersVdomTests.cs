@@ -139,6 +139,11 @@ namespace Selroto.Tests.VdfConvertersVdom
       PayloadConverter.ApplyPayloadToTrioPage(payload, page);
       Assert.Equal(new[] { "new", "keep" }, page.Element("entry").Elements().Select(e => e.Value));
       Assert.Equal("X=alt1", page.Elements("entry").Last().Value);
+
+      // A page whose list holds two rows is updated too.
+      page = XElement.Parse(PageXml);
+      PayloadConverter.ApplyPayloadToTrioPage(payload, page);
+      Assert.Equal("new", page.Element("entry").Element("entry").Value);
     }
   }
 }
