@@ -111,6 +111,9 @@ namespace Selroto.Tests.Web
       Assert.Equal(new Uri(site, "templates/7"), back.TemplateUri);
       Assert.Equal("5", item.ToDataElement().InstanceId);
       Assert.Throws<InvalidOperationException>(() => template.ToTemplate());
+      var withoutScript = new Template { TemplateId = "7", Description = "t", IsObjectBased = true }.ToSyndicationItem(site).ToTemplate();
+      Assert.False(withoutScript.HasUpdateScript);
+      Assert.Equal(new Uri(site, "templates/7"), withoutScript.TemplateUri);
       Assert.Equal(new Uri(site, "tags/news"), new Tag { Id = "news", Name = "News" }.ToSyndicationItem(site).GetSelfLink());
       Assert.Equal("urn:external:dbid:7-A-B", new ExternalId { TemplateId = "7", ConceptName = "A", VariantName = "B" }.ToSyndicationItem(site).Id);
     }
