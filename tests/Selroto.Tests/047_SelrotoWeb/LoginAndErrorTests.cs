@@ -84,6 +84,22 @@ namespace Selroto.Tests.Web
     }
 
     [Fact]
+    public void ChallengeWithoutSelrotoLoginCredentialsIsNotAnswered()
+    {
+      AuthenticationManager.Register(new SelrotoAuthenticationModule());
+      using (var server = LoginServer())
+      {
+        var credentials = new CredentialCache();
+        credentials.Add(server.Base, "Basic", new NetworkCredential("me", "pw"));
+
+        var error = Assert.Throws<WebException>(() => Read(server.At("secure"), credentials));
+
+        Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)error.Response).StatusCode);
+        Assert.DoesNotContain(server.Requests, r => r.Path == "/login");
+      }
+    }
+
+    [Fact]
     public void CredentialsAndCookiesArePerUrlPrefix()
     {
       HttpStandIn server = null;
