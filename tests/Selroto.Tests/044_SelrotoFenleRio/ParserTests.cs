@@ -87,6 +87,29 @@ namespace Selroto.Tests.FenleRio
     }
 
     [Fact]
+    public void ReaderKeepsUnreadPutBackBytesWhenRewoundAgain()
+    {
+      var reader = new RewindableByteReader(new System.IO.MemoryStream(Encoding.ASCII.GetBytes("abcdefgh")));
+      reader.Read(100).Wait();
+      reader.Rewind(5);
+      reader.Read(2).Wait();
+      reader.Rewind(1);
+      var part = reader.Read(100).Result;
+      Assert.Equal("efgh", Encoding.ASCII.GetString(part.Array, part.Offset, part.Count));
+    }
+
+    [Theory]
+    [InlineData("news 1 {news/top 1700000000}")]
+    [InlineData("news {news/top 1700000000} 1")]
+    public void FolderFlagIsReadBeforeOrAfterTheChildren(string reply)
+    {
+      var detail = VizDetail.ParseText(reply);
+      Assert.Equal(new object[] { "news", true, true }, new object[] { detail.Path, detail.IsFolder, detail.HasSubFolders });
+      Assert.Equal("news/top", detail.Items.Single().Path);
+      Assert.False(detail.Items.Single().IsFolder);
+    }
+
+    [Fact]
     public void DirectorRepliesInTheirDocumentedForm()
     {
       var directors = VizDirectorData.ParseDirectors(
@@ -126,6 +149,7 @@ namespace Selroto.Tests.FenleRio
 
       Assert.Equal(new[] { "SceneA", "SceneC", "ProjectB" }, objects);
       Assert.Equal("ARCHIVE IMPORT_FORCE \"C:/a b.via\" SceneA SceneC ProjectB", VizArchiveCommands.GetImportCommand("C:/a b.via", objects));
+      Assert.Equal("MAIN IS_IMPORTABLE \"C:/a b.via\"", VizArchiveCommands.GetIsImportableCommand("C:/a b.via"));
       Assert.Throws<ArgumentException>(() => VizArchiveCommands.GetIsImportableCommand(""));
     }
 
