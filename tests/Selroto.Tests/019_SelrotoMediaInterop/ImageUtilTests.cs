@@ -45,6 +45,23 @@ namespace Selroto.Tests.MediaInterop
     }
 
     [Fact]
+    public void PaletteImagesAreResized()
+    {
+      byte[] gif;
+      using (var bitmap = new Bitmap(new MemoryStream(Png(40, 20, Color.Red))))
+      using (var stream = new MemoryStream())
+      {
+        bitmap.Save(stream, ImageFormat.Gif);
+        gif = stream.ToArray();
+      }
+      var util = new ImageUtil();
+      util.FromBytes(gif, gif.Length);
+      util.ProportionalResize(20, 20);
+      Assert.Equal(new[] { 20, 10 }, new[] { util.GetWidth(), util.GetHeight() });
+      util.Dispose();
+    }
+
+    [Fact]
     public void UrlImageIsSavedUnderAFreeNameUnlessOverwriting()
     {
       using (var http = new HttpStandIn(r => new Reply(200, "image/png", null) { Bytes = Png(30, 60, Color.Blue) }))
