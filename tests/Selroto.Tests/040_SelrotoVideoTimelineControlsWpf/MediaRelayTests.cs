@@ -79,6 +79,22 @@ namespace Selroto.Tests.VideoTimeline
       }
     }
 
+    [Fact]
+    public void RelaysCompressedMediaWithItsContentEncoding()
+    {
+      var gzip = new MemoryStream();
+      using (var zip = new System.IO.Compression.GZipStream(gzip, System.IO.Compression.CompressionMode.Compress, true))
+        zip.Write(Encoding.ASCII.GetBytes("video-bytes"), 0, 11);
+      using (var origin = new HttpStandIn(r => new Reply(200, "video/mp4", null) { Bytes = gzip.ToArray() }.With("Content-Encoding", "gzip")))
+      using (var proxy = new PilotVideoPlayerHttpProxy())
+      {
+        var request = (HttpWebRequest)WebRequest.Create(proxy.GetProxyUrl(new Uri(origin.Base + "a.mp4")));
+        request.KeepAlive = false;
+        request.AutomaticDecompression = DecompressionMethods.GZip;
+        Assert.Equal("video-bytes", Body((HttpWebResponse)request.GetResponse()));
+      }
+    }
+
     [Theory]
     [InlineData("bytes=0-99", "bytes=0-99")]
     [InlineData("bytes=0-9,x-5", "bytes=0-9")]
