@@ -70,5 +70,27 @@ namespace Selroto.Tests.FenleRio
       Assert.True(waited.ElapsedMilliseconds >= 300);
       monitor.Stop();
     }
+
+    [Fact]
+    public void AWaitThatEndedCuesNoLaterClip()
+    {
+      var engine = new VizCommanderTests.Engine();
+      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*TARGET GET", "TEXTURE");
+      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*CLIP_IN GET", "00:00:00:00");
+      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*CLIP_NAME GET", "my clip");
+      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL4*TARGET GET", "NONE");
+      engine.Mock.RespondRegex("RENDERER\\*STAGE GET_POSITION$", "2.0");
+      var commander = engine.Connect();
+      var monitor = new ClipStatusMonitor(commander, new Logger());
+      monitor.Start();
+      var endPoint = engine.Received(4)[3].Split(new[] { ' ' }, 4)[3];
+
+      monitor.WaitForVideoClips(CancellationToken.None, 100);
+      Send(endPoint, "my clip 10 250 25");
+      Thread.Sleep(1000);
+
+      Assert.DoesNotContain(engine.Received(), c => c.Contains("CLIP_CUE"));
+      monitor.Stop();
+    }
   }
 }
