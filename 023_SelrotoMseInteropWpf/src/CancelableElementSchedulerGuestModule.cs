@@ -394,11 +394,8 @@ namespace Selroto.Mse.Interop.Wpf
         {
           if (parentGroup != null && wait)
           {
-            if (waitingForSetLastReadParent != null)
-            {
-              // Do not listen for another schedule command any more (removing any older request, if existing)
-              waitingForSetLastReadParent.CollectionChanged -= LastReadParentOnCollectionChanged;
-            }
+            // Do not listen for another schedule command any more (removing any older request, if existing)
+            CancelWaitingForSetLastRead();
             waitingForSetLastReadParent = parentGroup;
             waitingForSetLastReadPath = path;
 

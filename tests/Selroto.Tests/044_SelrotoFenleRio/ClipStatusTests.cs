@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -23,6 +24,20 @@ namespace Selroto.Tests.FenleRio
       }
     }
 
+    /// <summary>A started monitor whose engine has a clip on channel 3 and none on channel 4.</summary>
+    static ClipStatusMonitor StartMonitor(VizCommanderTests.Engine engine, Func<string, string> position, out string endPoint)
+    {
+      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*TARGET GET", "TEXTURE");
+      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*CLIP_IN GET", "00:00:00:00");
+      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*CLIP_NAME GET", "my clip");
+      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL4*TARGET GET", "NONE");
+      engine.Mock.RespondRegex("RENDERER\\*STAGE GET_POSITION$", position);
+      var monitor = new ClipStatusMonitor(engine.Connect(), new Logger());
+      monitor.Start();
+      endPoint = engine.Received(4)[3].Split(new[] { ' ' }, 4)[3];
+      return monitor;
+    }
+
     [Fact]
     public void DatagramBecomesAStatusMessage()
     {
@@ -46,16 +61,9 @@ namespace Selroto.Tests.FenleRio
     public void WaitingForClipsCuesThemAndEndsWhenInPlaceOrTimedOut()
     {
       var engine = new VizCommanderTests.Engine();
-      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*TARGET GET", "TEXTURE");
-      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*CLIP_IN GET", "00:00:00:00");
-      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*CLIP_NAME GET", "my clip");
-      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL4*TARGET GET", "NONE");
       var position = "2.0";
-      engine.Mock.RespondRegex("RENDERER\\*STAGE GET_POSITION$", c => position);
-      var commander = engine.Connect();
-      var monitor = new ClipStatusMonitor(commander, new Logger());
-      monitor.Start();
-      var endPoint = engine.Received(4)[3].Split(new[] { ' ' }, 4)[3];
+      string endPoint;
+      var monitor = StartMonitor(engine, c => position, out endPoint);
 
       // The engine reports the clip's frame over and over; at 2 s and 25 fps frame 49 is in place.
       var waited = Stopwatch.StartNew();
@@ -75,15 +83,8 @@ namespace Selroto.Tests.FenleRio
     public void AWaitThatEndedCuesNoLaterClip()
     {
       var engine = new VizCommanderTests.Engine();
-      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*TARGET GET", "TEXTURE");
-      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*CLIP_IN GET", "00:00:00:00");
-      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL3*CLIP_NAME GET", "my clip");
-      engine.Mock.RespondExact("RENDERER*TARGA3200*CHANNEL4*TARGET GET", "NONE");
-      engine.Mock.RespondRegex("RENDERER\\*STAGE GET_POSITION$", "2.0");
-      var commander = engine.Connect();
-      var monitor = new ClipStatusMonitor(commander, new Logger());
-      monitor.Start();
-      var endPoint = engine.Received(4)[3].Split(new[] { ' ' }, 4)[3];
+      string endPoint;
+      var monitor = StartMonitor(engine, c => "2.0", out endPoint);
 
       monitor.WaitForVideoClips(CancellationToken.None, 100);
       Send(endPoint, "my clip 10 250 25");

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using Selroto.Collections;
 using Selroto.Mse.MseClient.Common;
 using Selroto.Mse.MseClient.XmlBindings;
@@ -314,21 +315,8 @@ namespace Selroto.Mse.Profile.Model
 				case NotifyCollectionChangedAction.Move:
 					break;
 				case NotifyCollectionChangedAction.Reset:
-					var staleGroups = new List<ChannelModel>();
-					foreach (var channel in VizChannels)
-					{
-						if (!executionGroups.Contains(channel) && !staleGroups.Contains(channel))
-						{
-							staleGroups.Add(channel);
-						}
-					}
-					foreach (var channel in VideoChannels)
-					{
-						if (!executionGroups.Contains(channel) && !staleGroups.Contains(channel))
-						{
-							staleGroups.Add(channel);
-						}
-					}
+					// Channels left in the derived lists but no longer in ExecutionGroups were cleared.
+					var staleGroups = VizChannels.Concat(VideoChannels).Where(channel => !executionGroups.Contains(channel)).Distinct().ToList();
 					ExecutionGroups_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, staleGroups));
 					break;
 				default:

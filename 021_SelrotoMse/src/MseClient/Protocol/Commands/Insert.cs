@@ -86,10 +86,8 @@ namespace Selroto.Mse.MseClient.Protocol.Commands
                     Callback(string.Empty);
                     return;
                 }
-                Callback(string.Empty);
             }
-            else
-                Callback(string.Empty);
+            Callback(string.Empty);
         }
     }
 }
