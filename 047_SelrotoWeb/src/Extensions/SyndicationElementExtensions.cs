@@ -62,8 +62,8 @@ namespace Selroto.Web.Extensions
 
         private static bool IsAssetSearchCategory(ResourceCollectionInfo col)
         {
-            // The cast throws when a collection holds referenced rather than inline categories.
-            return col.Categories.Cast<InlineCategoriesDocument>().Any(cat => cat.Categories.Any(syncat => syncat.Name == "asset")
+            // Only inline categories are inspected; referenced category documents are skipped.
+            return col.Categories.OfType<InlineCategoriesDocument>().Any(cat => cat.Categories.Any(syncat => syncat.Name == "asset")
                 && cat.Categories.Any(syncat => syncat.Name == "search"));
         }
     }
