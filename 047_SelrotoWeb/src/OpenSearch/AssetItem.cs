@@ -364,19 +364,19 @@ namespace Selroto.Web.OpenSearch
 
         private void SetInvokerLinks(SyndicationItem assetItem)
         {
-            // Throws if any link has no rel value, and the media-type filters below throw on
-            // invoker links that lack a type.
-            IEnumerable<SyndicationLink> invokerLinks = assetItem.Links.Where(l => l.RelationshipType.Equals("invoker"));
+            // Links without a rel value are skipped, and invoker links that lack a type match no
+            // media-type filter below.
+            IEnumerable<SyndicationLink> invokerLinks = assetItem.Links.Where(l => l.RelationshipType == "invoker");
             this.EasycutInvokerUri =
-                invokerLinks.Where(l => l.MediaType.Contains("application/vnd.selroto.easycut"))
+                invokerLinks.Where(l => l.MediaType != null && l.MediaType.Contains("application/vnd.selroto.easycut"))
                     .Select(l => l.Uri)
                     .FirstOrDefault();
             this.PrecutInvokerUri =
-                invokerLinks.Where(l => l.MediaType.Contains("application/vnd.selroto.precut"))
+                invokerLinks.Where(l => l.MediaType != null && l.MediaType.Contains("application/vnd.selroto.precut"))
                     .Select(l => l.Uri)
                     .FirstOrDefault();
             this.MediaStudioInvokerUri =
-                invokerLinks.Where(l => l.MediaType.Contains("application/vnd.selroto.mediastudio+html"))
+                invokerLinks.Where(l => l.MediaType != null && l.MediaType.Contains("application/vnd.selroto.mediastudio+html"))
                     .Select(l => l.Uri)
                     .FirstOrDefault();
         }
