@@ -20,7 +20,7 @@ namespace Selroto.Web.OpenSearch
         {
             // Entries are converted in parallel; without AsOrdered the list order may differ from
             // the feed order.
-            ResultSet = feed.Items.AsParallel().Select(item => new AssetItem(item)).ToList();
+            ResultSet = feed.Items.AsParallel().AsOrdered().Select(item => new AssetItem(item)).ToList();
         }
     }
 }
