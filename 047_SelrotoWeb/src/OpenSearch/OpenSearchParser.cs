@@ -109,9 +109,9 @@ namespace Selroto.Web.OpenSearch
 			if (collectionLink is null) {
 				var osDocUri = serviceDocument.Workspaces.SelectMany (w => w.Collections).SelectMany (c => c.ElementExtensions.GetOpenSearchLinks()).FirstOrDefault ();
 				if (osDocUri is object) {
-					// Unlike the matched-collection path, this address is not resolved against
-					// documentUri, so a relative link here throws from the Uri constructor.
-					returnedUrls.Add (new Uri (osDocUri));
+					// As in the matched-collection path, a relative address is resolved against
+					// documentUri.
+					returnedUrls.Add (Uri.TryCreate (documentUri, osDocUri, out var resolvedUri) ? resolvedUri : new Uri (osDocUri));
 					return returnedUrls;
 				} else {
 					throw new Exception ("No categories in the service document have the asset category term and no opensearch link was found.");
