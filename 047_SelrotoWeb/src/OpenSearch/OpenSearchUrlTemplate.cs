@@ -196,7 +196,7 @@ namespace Selroto.Web.OpenSearch
                 case "startPage":
                     return pageOffset.ToString(CultureInfo.InvariantCulture);
                 case "language":
-                    return "UTF-8";
+                    return "*";
                 case "inputEncoding":
                     return "UTF-8";
                 case "outputEncoding":
