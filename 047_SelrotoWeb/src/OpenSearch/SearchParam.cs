@@ -106,8 +106,7 @@ namespace Selroto.Web.OpenSearch
         }
 
         /// <summary>
-        /// Hashes use list and dictionary references, so equal objects with separate lists may hash
-        /// differently.
+        /// Hashes use list and dictionary contents in order, so equal objects hash the same.
         /// </summary>
         public override int GetHashCode()
         {
@@ -116,11 +115,11 @@ namespace Selroto.Web.OpenSearch
                 const int prime = 37;
                 int result = 851 + (SearchText != null ? SearchText.GetHashCode() : 0);
 
-                result = result * prime + (AnyTags != null ? AnyTags.GetHashCode() : 0);
-                result = result * prime + (AllTags != null ? AllTags.GetHashCode() : 0);
-                result = result * prime + (DenyTags != null ? DenyTags.GetHashCode() : 0);
-                result = result * prime + (MediaTypes != null ? MediaTypes.GetHashCode() : 0);
-                result = result * prime + (UrlExtensionParams != null ? UrlExtensionParams.GetHashCode() : 0);
+                result = result * prime + AnyTags.Aggregate(17, (h, s) => h * prime + (s != null ? s.GetHashCode() : 0));
+                result = result * prime + AllTags.Aggregate(17, (h, s) => h * prime + (s != null ? s.GetHashCode() : 0));
+                result = result * prime + DenyTags.Aggregate(17, (h, s) => h * prime + (s != null ? s.GetHashCode() : 0));
+                result = result * prime + MediaTypes.Aggregate(17, (h, s) => h * prime + (s != null ? s.GetHashCode() : 0));
+                result = result * prime + (UrlExtensionParams != null ? UrlExtensionParams.Aggregate(17, (h, p) => (h * prime + (p.Key != null ? p.Key.GetHashCode() : 0)) * prime + (p.Value != null ? p.Value.GetHashCode() : 0)) : 0);
                 return result;
             }
         }
