@@ -101,8 +101,10 @@ namespace Selroto.Web.SyndicationService
       if (!this.IsMediaTypesSupported(searchParam.MediaTypes))
         return GetTaskEmptyResult();
 
-      // Setup assigns searchUrlTemplate only when an Atom template exists; without one this line
-      // throws NullReferenceException.
+      // Setup assigns searchUrlTemplate only when an Atom template exists; without one the
+      // result is empty.
+      if (this.searchUrlTemplate == null)
+        return GetTaskEmptyResult();
       var uri = this.searchUrlTemplate.GetSearchUri(searchParam);
       return this.Search(uri, cancellationToken);
     }
@@ -254,7 +256,8 @@ namespace Selroto.Web.SyndicationService
 
       // Stores the start index of this page in the template, culture-invariant so digits stay
       // ASCII, so later searches build URIs from it.
-      this.searchUrlTemplate.SetUriParamExtensionValue(AssetSearchConstants.StartIndexString, "http://a9.com/-/spec/opensearch/1.1/", result.StartIndex.ToString(System.Globalization.CultureInfo.InvariantCulture));
+      if (this.searchUrlTemplate != null)
+        this.searchUrlTemplate.SetUriParamExtensionValue(AssetSearchConstants.StartIndexString, "http://a9.com/-/spec/opensearch/1.1/", result.StartIndex.ToString(System.Globalization.CultureInfo.InvariantCulture));
       this.First = result.First;
       this.Previous = result.Previous;
       this.Next = result.Next;
