@@ -80,7 +80,12 @@ namespace Selroto.Web.SyndicationService
 
         private static Payload ParsePayload(HttpWebResponse response)
         {
-            return VdfSerializer.ReadPayload(XmlReader.Create(response.GetResponseStream()));
+            using (response)
+            using (var stream = response.GetResponseStream())
+            using (var reader = XmlReader.Create(stream))
+            {
+                return VdfSerializer.ReadPayload(reader);
+            }
         }
 
         private static void WritePayloadToStream(Stream stream, Payload payload)
@@ -98,8 +103,11 @@ namespace Selroto.Web.SyndicationService
         {
             input.CopyTo(output);
             // The input is rewound after copying so the caller can read the same image stream
-            // again. This throws if the stream cannot seek.
-            input.Position = 0;
+            // again. A stream that cannot seek is left where it is.
+            if (input.CanSeek)
+            {
+                input.Position = 0;
+            }
             // Closing the request stream ends the upload body.
             output.Close();
         }
