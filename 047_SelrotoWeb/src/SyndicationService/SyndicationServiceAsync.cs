@@ -168,7 +168,9 @@ namespace Selroto.Web.SyndicationService
 
         private static ServiceDocument ParseServiceDoc(HttpWebResponse response)
         {
-            using (XmlReader reader = XmlReader.Create(response.GetResponseStream()))
+            using (response)
+            using (var stream = response.GetResponseStream())
+            using (XmlReader reader = XmlReader.Create(stream))
             {
                 return ServiceDocument.Load(reader);
             }
