@@ -11,11 +11,17 @@ namespace Selroto.Web
             var request = WebRequest.Create(url);
 
             request.Timeout = timeOut;
+            Task.Delay(timeOut).ContinueWith(_ => request.Abort());
 
             // Only HTTP 200 yields true. A failed request completes as false instead of faulting
             // the task.
             return Task.Factory.FromAsync(request.BeginGetResponse, request.EndGetResponse, null)
-                .ContinueWith(task => task.Exception == null && ((HttpWebResponse)task.Result).StatusCode == HttpStatusCode.OK);
+                .ContinueWith(task =>
+                {
+                    if (task.Exception != null) return false;
+                    using (var response = task.Result)
+                        return ((HttpWebResponse)response).StatusCode == HttpStatusCode.OK;
+                });
         }
     }
 }
