@@ -78,6 +78,7 @@ namespace Selroto.Web
         public UrlQueryBuilder(string scheme, string host, int port, string path, string extra)
         {
             this.Builder = new UriBuilder(scheme, host, port, path, extra);
+            PopulateQueryString();
         }
  
         /// <summary>
