@@ -44,7 +44,11 @@ namespace Selroto.Web.Utilities
 
       // Decodes with the StreamReader default of UTF-8 with byte-order-mark detection, whatever
       // charset the server declares.
-      return new StreamReader(responseStream).ReadToEnd();
+      using (response)
+      using (var reader = new StreamReader(responseStream))
+      {
+        return reader.ReadToEnd();
+      }
     }
 
     /// <summary>
@@ -132,8 +136,9 @@ namespace Selroto.Web.Utilities
       }
 
       XDocument doc = null;
-      // The continuation runs only on success; a faulted or cancelled fetch leaves doc null and
-      // Wait raises AggregateException or OperationCanceledException.
+      // A faulted fetch rethrows from t.Result inside the continuation, so Wait raises an
+      // AggregateException carrying the original error; a cancelled wait raises
+      // OperationCanceledException.
       Task<WebResponse>.Factory
           .FromAsync(new Func<AsyncCallback, object, IAsyncResult>(request.BeginGetResponse), request.EndGetResponse, request)
           .ContinueWith(t =>
@@ -145,7 +150,7 @@ namespace Selroto.Web.Utilities
                 doc = XDocument.Load(stream);
               }
             }
-          }, TaskContinuationOptions.OnlyOnRanToCompletion)
+          })
           .Wait(cancel);
 
       // Wait returns only once the continuation has finished, so doc is either loaded or the
