@@ -30,14 +30,16 @@ namespace Selroto.Web.Wcf.Exceptions
         }
 
         /// <summary>
-        /// The full exception text goes into debug information, so the stack trace is sent to the
-        /// client in the error document.
+        /// Only in debug builds does the full exception text go into debug information, so release
+        /// builds do not send the stack trace to the client in the error document.
         /// </summary>
         public HttpErrorDocumentException(string message, Exception exception)
             : this(message)
         {
             this.errorDocument.AddErrorDetail(exception.Message);
+#if DEBUG
             this.errorDocument.AddDebugInformation(exception.ToString());
+#endif
         }
 
         /// <summary>
