@@ -47,10 +47,10 @@ namespace Selroto.Web.WebContexts
 
         public static bool IsClientsVersionTheSame(this IWebOperationContext context, string eTag)
         {
-            var ifMatchHeader = context.IncomingRequest.Headers[HttpRequestHeader.IfMatch];
-            // The raw If-Match header must equal eTag exactly, quotes included, so a list of
+            var ifMatchHeader = context.IncomingRequest.Headers[HttpRequestHeader.IfNoneMatch];
+            // The raw If-None-Match header must equal eTag, bare or in quotes, so a list of
             // several tags never matches. On a match, only the status is set to 304.
-            if (ifMatchHeader != null && ifMatchHeader == eTag)
+            if (ifMatchHeader != null && (ifMatchHeader == eTag || ifMatchHeader == "\"" + eTag + "\""))
             {
                 context.OutgoingResponse.StatusCode = HttpStatusCode.NotModified;
                 return true;
