@@ -21,7 +21,7 @@ namespace Selroto.Web.Interop
             {
                 using (var sr = new StringReader(assetXml))
                 {
-                    using (var reader = new XmlTextReader(sr))
+                    using (var reader = new XmlTextReader(sr) { XmlResolver = null })
                     {
                         return AssetSearchGuestModule.GetAssetSearchItem(new AssetItem(SyndicationItem.Load(reader)) { AssetXml = assetXml });
                     }
