@@ -9,7 +9,7 @@ namespace Selroto.Web.Interop
     {
         private readonly WebRequest webRequest;
         private readonly IAsyncDownloadCallbackListener callbackListener;
-        private readonly IAsyncResult asyncResult;
+        private IAsyncResult asyncResult;
         private readonly SynchronizationContext synchronizationContext;
         private readonly object resultLock;
 
@@ -98,6 +98,7 @@ namespace Selroto.Web.Interop
         {
             lock (resultLock)
             {
+                this.asyncResult = asyncResult;
                 if (!downloadFinished)
                 {
                     GetAndProcessResponse();
