@@ -537,12 +537,13 @@ namespace Selroto.XmlWrappers
             JumpPosition pos)
         {
             var clone = Clone() as SnapshotRequest;
-            // A missing item or an image set is replaced by an empty single position, and an
-            // existing single position is reused and overwritten. Only the clone is changed, never
-            // this request.
+            // A missing item, an image set or a joined image is replaced by an empty single
+            // position, and an existing single position is reused and overwritten. Only the clone
+            // is changed, never this request.
             if (
                 clone.Model.Item == null ||
-                clone.Model.Item is positionset)
+                clone.Model.Item is positionset ||
+                clone.Model.Item is snapshotrequestJoinedimage)
                 clone.Model.Item = new snapshotrequestPosition();
 
             var position = clone.Model.Item as snapshotrequestPosition;
