@@ -79,7 +79,7 @@ namespace Selroto.Web.OpenSearch
 			// include both one of the given search terms and "search". With no search terms none
 			// qualifies, and lookup falls through to the category-extension path.
 			var allGalleryServices = serviceDocument.Workspaces.SelectMany (workspace => workspace.Collections, (workspace, collection) => new { workspace, collection })
-				.SelectMany (a => a.collection.Categories.Cast<InlineCategoriesDocument> (), (a, categoriesDocument) => new { a, categoriesDocument })
+				.SelectMany (a => a.collection.Categories.OfType<InlineCategoriesDocument> (), (a, categoriesDocument) => new { a, categoriesDocument })
 				.Select (a => new { a, cats = a.categoriesDocument.Categories })
 				.Where (a => a.cats.Any (cat => searchTerms.Contains (cat.Name) && cat.Scheme == "http://www.selroto.com/types"))
 				.Where (a => a.cats.Any (cat => cat.Name == "search" && cat.Scheme == "http://www.selroto.com/types"))
@@ -142,7 +142,7 @@ namespace Selroto.Web.OpenSearch
 			// none qualifies.
 			return serviceDocument.Workspaces
 				.SelectMany (workspace => workspace.Collections, (workspace, collection) => new { workspace, collection })
-				.SelectMany (a => a.collection.Categories.Cast<InlineCategoriesDocument> (), (a, categoriesDocument) => new { a, categoriesDocument })
+				.SelectMany (a => a.collection.Categories.OfType<InlineCategoriesDocument> (), (a, categoriesDocument) => new { a, categoriesDocument })
 				.Select (a => new { a, cats = a.categoriesDocument.Categories })
 				.Select (a => new { a, accept = a.a.a.collection.Accepts })
 				.Where (a => a.a.cats.Any (cat => cat.Name == "asset" && cat.Scheme == "http://www.selroto.com/types"))
@@ -160,7 +160,7 @@ namespace Selroto.Web.OpenSearch
 			// and taking only the first match.
 			var assetCollection = serviceDocument.Workspaces
 				.SelectMany (workspace => workspace.Collections, (workspace, collection) => new { workspace, collection })
-				.SelectMany (a => a.collection.Categories.Cast<InlineCategoriesDocument> (), (a, categoriesDocument) => new { a, categoriesDocument })
+				.SelectMany (a => a.collection.Categories.OfType<InlineCategoriesDocument> (), (a, categoriesDocument) => new { a, categoriesDocument })
 				.Select (a => new { a, cats = a.categoriesDocument.Categories })
 				.Where (a => a.cats.Any (cat => cat.Name == "asset" && cat.Scheme == "http://www.selroto.com/types"))
 				.Where (a => a.cats.Any (cat => cat.Name == "search" && cat.Scheme == "http://www.selroto.com/types"))
