@@ -240,7 +240,7 @@ namespace Selroto.Web.Converters
 
             // The template link is the "alternate" relation. The template id is filled in only
             // when that link exists. Otherwise TemplateId stays unset.
-            var templateLink = item.Links.FirstOrDefault(link => link.RelationshipType.Equals("alternate"));
+            var templateLink = item.Links.FirstOrDefault(link => link.RelationshipType == "alternate");
             templateConcept.TemplateUri = templateLink != null ? templateLink.Uri : null;
 
             if (templateConcept.TemplateUri != null)
@@ -265,9 +265,9 @@ namespace Selroto.Web.Converters
                 SavedDate = item.LastUpdatedTime.DateTime,
             };
             // Missing links leave the matching URIs null instead of throwing.
-            SyndicationLink selfLink = item.Links.FirstOrDefault(link => link.RelationshipType.Equals("self"));
-            SyndicationLink templateLink = item.Links.FirstOrDefault(link => link.RelationshipType.Equals("template"));
-            SyndicationLink thumbnailFeedLink = item.Links.FirstOrDefault(link => link.RelationshipType.Equals("thumbnailfeed"));
+            SyndicationLink selfLink = item.Links.FirstOrDefault(link => link.RelationshipType == "self");
+            SyndicationLink templateLink = item.Links.FirstOrDefault(link => link.RelationshipType == "template");
+            SyndicationLink thumbnailFeedLink = item.Links.FirstOrDefault(link => link.RelationshipType == "thumbnailfeed");
 
             element.ThumbnailUri = GetThumbnailUri(item);
             element.EditUri = selfLink != null ? selfLink.Uri : null;
@@ -301,8 +301,8 @@ namespace Selroto.Web.Converters
         /// <returns></returns>
         public static DataElementInfo ToDataElementInfo(this SyndicationItem item)
         {
-            SyndicationLink selfLink = item.Links.FirstOrDefault(link => link.RelationshipType.Equals("self"));
-            SyndicationLink thumbnailFeedLink = item.Links.FirstOrDefault(link => link.RelationshipType.Equals("thumbnailfeed"));
+            SyndicationLink selfLink = item.Links.FirstOrDefault(link => link.RelationshipType == "self");
+            SyndicationLink thumbnailFeedLink = item.Links.FirstOrDefault(link => link.RelationshipType == "thumbnailfeed");
 
             return new DataElementInfo
             {
@@ -348,7 +348,7 @@ namespace Selroto.Web.Converters
             {
                 Id = GetDbIdFromElementExtension(item),
                 Name = item.Title.Text,
-                TemplatesUri = (item.Links.First(link => link.RelationshipType.Equals("template"))).Uri
+                TemplatesUri = (item.Links.First(link => link.RelationshipType == "template")).Uri
             };
         }
 
@@ -366,7 +366,7 @@ namespace Selroto.Web.Converters
                 SavedDate = item.LastUpdatedTime.DateTime,
 
                 ThumbnailUri = GetThumbnailUri(item),
-                TemplateUri = (item.Links.First(link => link.RelationshipType.Equals("self"))).Uri
+                TemplateUri = (item.Links.First(link => link.RelationshipType == "self")).Uri
             };
         }
 
@@ -380,7 +380,7 @@ namespace Selroto.Web.Converters
             // First throws InvalidOperationException if any of the alternate, self or
             // saveDataElement links is missing. All three are required on a template entry; the
             // updatescript link is optional.
-            SyndicationLink updateScriptLink = item.Links.FirstOrDefault(link => link.RelationshipType.Equals("updatescript"));
+            SyndicationLink updateScriptLink = item.Links.FirstOrDefault(link => link.RelationshipType == "updatescript");
             var template = new Template
             {
                 TemplateId = GetDbIdFromElementExtension(item),
@@ -389,9 +389,9 @@ namespace Selroto.Web.Converters
 
                 ThumbnailUri = GetThumbnailUri(item),
                 UpdateScriptUri = updateScriptLink != null ? updateScriptLink.Uri : null,
-                ModelUri = (item.Links.First(link => link.RelationshipType.Equals("alternate"))).Uri,
-                TemplateUri = (item.Links.First(link => link.RelationshipType.Equals("self"))).Uri,
-                SaveElementUri = (item.Links.First(link => link.RelationshipType.Equals("saveDataElement"))).Uri
+                ModelUri = (item.Links.First(link => link.RelationshipType == "alternate")).Uri,
+                TemplateUri = (item.Links.First(link => link.RelationshipType == "self")).Uri,
+                SaveElementUri = (item.Links.First(link => link.RelationshipType == "saveDataElement")).Uri
             };
             // This is true only when an updatescript link exists.
             template.HasUpdateScript = template.UpdateScriptUri != null;
