@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Reactive.Linq;
+using System.ServiceModel.Syndication;
 using System.Threading;
 using System.Web;
 using System.Xml.Linq;
+using Selroto.Web.Extensions;
 using Selroto.Web.OpenSearch;
 using Selroto.Web.SyndicationService;
 using Xunit;
@@ -113,6 +116,7 @@ namespace Selroto.Tests.Web
         Assert.Equal("application/opensearchdescription+xml", server.Requests.Single().Headers["Accept"]);
         Assert.Equal(server.At("tags"), document.TagUri);
         Assert.Equal("?q=cat&num=200&start=1&media=image&any=a%20b", uri.Query);
+        Assert.IsType<WebException>(Record.Exception(() => OpenSearchParser.DownloadAndParse(server.At("missing"))).GetBaseException());
       }
     }
 
@@ -123,6 +127,7 @@ namespace Selroto.Tests.Web
       {
         var service = XDocument.Parse(
           "<service xmlns='http://www.w3.org/2007/app' xmlns:atom='http://www.w3.org/2005/Atom'><workspace><atom:title>w</atom:title>" +
+          "<collection href='" + server.At("news") + "'><atom:title>news</atom:title><categories href='" + server.At("cats") + "'/></collection>" +
           "<collection href='" + server.At("images") + "'><atom:title>images</atom:title><categories fixed='yes'>" +
           "<atom:category scheme='http://www.selroto.com/types' term='asset'/><atom:category scheme='http://www.selroto.com/types' term='search'/></categories>" +
           "<atom:link rel='search' type='application/opensearchdescription+xml' href='" + server.At("osd") + "'/></collection></workspace></service>");
@@ -131,6 +136,10 @@ namespace Selroto.Tests.Web
 
         Assert.IsType<AssetSearchDocument>(document);
         Assert.Equal("/osd", server.Requests.Single().Path);
+        Assert.Equal(server.At("osd").ToString(), ServiceDocument.Load(service.CreateReader()).GetAssetSearchLinks().Single());
+        var uncategorized = XDocument.Parse("<service xmlns='http://www.w3.org/2007/app' xmlns:atom='http://www.w3.org/2005/Atom'><workspace><atom:title>w</atom:title>" +
+          "<collection href='images'><atom:title>images</atom:title><atom:link rel='search' type='application/opensearchdescription+xml' href='osd'/></collection></workspace></service>");
+        Assert.Equal(server.At("osd"), OpenSearchParser.GetManyOpenSearchDocumentUriFromServiceDocument(server.Base, uncategorized, "asset").Single());
       }
     }
 
@@ -148,10 +157,10 @@ namespace Selroto.Tests.Web
     public void BlankSearchTermsAndMissingRequiredParameters()
     {
       var document = OpenSearchParser.Parse("<OpenSearchDescription " + Namespaces + "><ShortName>s</ShortName><Description>d</Description>" +
-        "<Url type='application/atom+xml' template='http://h/?q={searchTerms}&amp;p={startPage}'/>" +
+        "<Url type='application/atom+xml' template='http://h/?q={searchTerms}&amp;p={startPage}&amp;l={language}'/>" +
         "<Url type='application/rss+xml' template='http://h/?q={searchTerms?}&amp;t={viztag:allTags}'/></OpenSearchDescription>");
 
-      Assert.Equal("http://h/?q=" + Uri.EscapeDataString("*") + "&p=1", document.Urls[0].GetSearchUri(" "));
+      Assert.Equal("http://h/?q=" + Uri.EscapeDataString("*") + "&p=1&l=" + Uri.EscapeDataString("*"), document.Urls[0].GetSearchUri(" "));
       Assert.Throws<ParameterValueMissingException>(() => document.Urls[1].GetSearchUri(string.Empty));
     }
 
@@ -194,6 +203,9 @@ namespace Selroto.Tests.Web
 
         Assert.Null(unsupported.ResultSet);
         Assert.Null(noLink.ResultSet);
+        var rssOnly = (AssetSearchDocument)OpenSearchParser.Parse("<OpenSearchDescription " + Namespaces + "><ShortName>s</ShortName><Description>d</Description>" +
+          "<Url type='application/rss+xml' template='" + server.At("search") + "?q={searchTerms}'/><vizmedia:media><vizmedia:supports>image</vizmedia:supports></vizmedia:media></OpenSearchDescription>");
+        Assert.Null(new AssetSearchProvider(rssOnly).Search(new SearchParam("cat"), CancellationToken.None).Result.ResultSet);
         Assert.DoesNotContain(server.Requests, r => r.Path == "/search");
         var cancelled = provider.Search(new SearchParam("cat"), new CancellationToken(true));
         Assert.IsAssignableFrom<OperationCanceledException>(Record.Exception(() => cancelled.Wait()).InnerException);

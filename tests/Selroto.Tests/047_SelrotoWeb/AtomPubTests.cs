@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reactive.Linq;
 using System.ServiceModel.Syndication;
@@ -113,6 +114,10 @@ namespace Selroto.Tests.Web
         Assert.Null(server.Requests[1].Headers["Slug"]);
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, server.Requests[1].Body);
         Assert.Equal("fetched", unnamed.Title);
+        // A stored deflate block: the image comes from a stream that cannot seek.
+        var unseekable = new DeflateStream(new MemoryStream(new byte[] { 1, 4, 0, 0xFB, 0xFF, 1, 2, 3, 4 }), CompressionMode.Decompress);
+        Assert.Equal("streamed.png", assets.PostImage(unseekable, server.At("images"), "streamed.png").Wait().Title);
+        Assert.Equal(new byte[] { 1, 2, 3, 4 }, server.Requests.Last().Body);
       }
     }
 

@@ -101,6 +101,7 @@ namespace Selroto.Tests.Web
       var back = item.ToDataElement();
       item.ElementExtensions.Remove(item.ElementExtensions.Single(e => e.OuterName == "pilotdbid"));
       var template = new SyndicationItem { Id = "urn:template:dbid:7", Title = new TextSyndicationContent("t") };
+      template.Links.Add(new SyndicationLink(new Uri(site, "help")));
       template.Links.Add(new SyndicationLink(new Uri(site, "templates/7")) { RelationshipType = "self" });
 
       Assert.Equal("urn:dataelement:dbid:5", item.Id);

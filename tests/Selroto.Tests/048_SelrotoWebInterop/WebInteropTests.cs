@@ -202,6 +202,7 @@ namespace Selroto.Tests.WebInterop
     {
       var xml = "<entry xmlns='" + Atom + "' xmlns:media='http://search.yahoo.com/mrss/'><id>urn:a1</id><title>Sunset</title><summary>red sky</summary>" +
         "<updated>2020-01-02T00:00:00Z</updated><category term='asset'/><category term='sky' scheme='http://www.selroto.com/tags' label='Sky'/>" +
+        "<link href='http://assets/page'/><link rel='invoker' href='http://assets/any'/><link rel='invoker' type='application/vnd.selroto.easycut' href='http://assets/cut'/>" +
         "<link rel='self' href='http://assets/a1'/><link rel='crop_ingest' href='http://assets/crop'/>" +
         "<media:thumbnail url='http://assets/t1'/><media:content url='http://assets/m1' width='640' height='360'/>" +
         "<content type='image/png' src='http://assets/m1.png'/></entry>";
@@ -211,6 +212,7 @@ namespace Selroto.Tests.WebInterop
       Assert.Equal(new[] { "urn:a1", "Sunset", "red sky", "http://assets/m1.png", "image", "http://assets/a1", "http://assets/crop", "00:00:00" },
         new[] { item.ID, item.Title, item.Description, item.MediaUri, item.MediaType, item.AssetUri, item.CropIngestUri, item.Duration });
       Assert.Equal("640 x 360", item.MediaInfo.Dimensions);
+      Assert.Equal("http://assets/cut", item.EasycutInvokerUri);
       Assert.Equal("http://assets/t1", item.MediaInfo.Uri);
       Assert.Equal("Sky", item.Keywords.ElementAt(0).Label);
       Assert.Equal(xml, item.AssetXml);

@@ -85,6 +85,7 @@ namespace Selroto.Tests.XmlWrappers
       var single = set.GetRequestWithSingleJump(Frame(25));
       Assert.Equal("F25", Text(new SnapshotRequest(single.ToXml()).GetJumpPositions()));
       Assert.True(set.WantsImageSet);
+      Assert.Equal("$In", Text(new SnapshotRequest(joined.GetRequestWithSingleJump(Named("In")).ToXml()).GetJumpPositions()));
 
       Assert.Throws<ArgumentException>(() => request.SetImageSetRequest(new JumpPosition[] { null }));
       Assert.True(request.WantsJoinedImage);
