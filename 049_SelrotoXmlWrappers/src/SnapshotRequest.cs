@@ -537,13 +537,10 @@ namespace Selroto.XmlWrappers
             JumpPosition pos)
         {
             var clone = Clone() as SnapshotRequest;
-            // A missing item, an image set or a joined image is replaced by an empty single
-            // position, and an existing single position is reused and overwritten. Only the clone
-            // is changed, never this request.
-            if (
-                clone.Model.Item == null ||
-                clone.Model.Item is positionset ||
-                clone.Model.Item is snapshotrequestJoinedimage)
+            // Anything but a single position (a missing item, an image set or a joined image) is
+            // replaced by an empty single position, and an existing single position is reused and
+            // overwritten. Only the clone is changed, never this request.
+            if (!(clone.Model.Item is snapshotrequestPosition))
                 clone.Model.Item = new snapshotrequestPosition();
 
             var position = clone.Model.Item as snapshotrequestPosition;
