@@ -115,10 +115,11 @@ namespace Selroto.Web.OpenSearch
                 const int prime = 37;
                 int result = 851 + (SearchText != null ? SearchText.GetHashCode() : 0);
 
-                result = result * prime + AnyTags.Aggregate(17, (h, s) => h * prime + (s != null ? s.GetHashCode() : 0));
-                result = result * prime + AllTags.Aggregate(17, (h, s) => h * prime + (s != null ? s.GetHashCode() : 0));
-                result = result * prime + DenyTags.Aggregate(17, (h, s) => h * prime + (s != null ? s.GetHashCode() : 0));
-                result = result * prime + MediaTypes.Aggregate(17, (h, s) => h * prime + (s != null ? s.GetHashCode() : 0));
+                Func<IEnumerable<string>, int> hashOfList = list => list.Aggregate(17, (h, s) => h * prime + (s != null ? s.GetHashCode() : 0));
+                result = result * prime + hashOfList(AnyTags);
+                result = result * prime + hashOfList(AllTags);
+                result = result * prime + hashOfList(DenyTags);
+                result = result * prime + hashOfList(MediaTypes);
                 result = result * prime + (UrlExtensionParams != null ? UrlExtensionParams.Aggregate(17, (h, p) => (h * prime + (p.Key != null ? p.Key.GetHashCode() : 0)) * prime + (p.Value != null ? p.Value.GetHashCode() : 0)) : 0);
                 return result;
             }
