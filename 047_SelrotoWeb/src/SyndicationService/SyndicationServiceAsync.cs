@@ -168,12 +168,7 @@ namespace Selroto.Web.SyndicationService
 
         private static ServiceDocument ParseServiceDoc(HttpWebResponse response)
         {
-            using (response)
-            using (var stream = response.GetResponseStream())
-            using (XmlReader reader = XmlReader.Create(stream))
-            {
-                return ServiceDocument.Load(reader);
-            }
+            return ParseXmlResponse(ServiceDocument.Load, response, CancellationToken.None);
         }
 
         private static SyndicationFeed ParseFeedResponse(WebResponse response)
