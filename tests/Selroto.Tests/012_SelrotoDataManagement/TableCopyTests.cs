@@ -21,18 +21,27 @@ namespace Selroto.Tests.DataManagement
       }
     }
 
-    [Fact]
-    public void CopyAllDataTables_CopiesTheCommonColumnsTableByTableBetweenPostgresqlDatabases()
+    /// <summary>Runs a copy test between a seeded source database and an empty target, both open.</summary>
+    private static void WithDatabases(Action<PilotDb, PilotDb, NpgsqlConnection, NpgsqlConnection> test)
     {
       using (var source = new PilotDb())
       using (var target = new PilotDb(false))
       using (var from = new NpgsqlConnection(source.ConnectString))
       using (var to = new NpgsqlConnection(target.ConnectString))
       {
-        source.Exec("alter table konsept add column source_only integer");
-        target.Exec("alter table konsept add column target_only varchar(10)");
         from.Open();
         to.Open();
+        test(source, target, from, to);
+      }
+    }
+
+    [Fact]
+    public void CopyAllDataTables_CopiesTheCommonColumnsTableByTableBetweenPostgresqlDatabases()
+    {
+      WithDatabases((source, target, from, to) =>
+      {
+        source.Exec("alter table konsept add column source_only integer");
+        target.Exec("alter table konsept add column target_only varchar(10)");
         var quirks = new DatabaseQuirks();
         var steps = new Steps();
         DataMigration.CancelMigration(false);
@@ -47,19 +56,14 @@ namespace Selroto.Tests.DataManagement
         Assert.Contains("konsept:Reading", steps.Seen);
         Assert.Contains("konsept:Writing", steps.Seen);
         Assert.Equal("output_channel:Commit", steps.Seen[steps.Seen.Count - 1]);
-      }
+      });
     }
 
     [Fact]
     public void CancelMigration_StopsBeforeTheNextTableAndKeepsWhatWasCommitted()
     {
-      using (var source = new PilotDb())
-      using (var target = new PilotDb(false))
-      using (var from = new NpgsqlConnection(source.ConnectString))
-      using (var to = new NpgsqlConnection(target.ConnectString))
+      WithDatabases((source, target, from, to) =>
       {
-        from.Open();
-        to.Open();
         var quirks = new DatabaseQuirks();
         var steps = new Steps();
         steps.OnReport = () =>
@@ -82,19 +86,14 @@ namespace Selroto.Tests.DataManagement
         }
         Assert.Equal(1L, target.Scalar("select count(*) from output_channel"));
         Assert.Equal(0L, target.Scalar("select count(*) from konsept"));
-      }
+      });
     }
 
     [Fact]
     public void WriterClose_AfterACopyThatStartedNoTable()
     {
-      using (var source = new PilotDb())
-      using (var target = new PilotDb(false))
-      using (var from = new NpgsqlConnection(source.ConnectString))
-      using (var to = new NpgsqlConnection(target.ConnectString))
+      WithDatabases((source, target, from, to) =>
       {
-        from.Open();
-        to.Open();
         var quirks = new DatabaseQuirks();
         var writer = TabularDataWriter.CreateDatabaseWriter(quirks, to);
         DataMigration.CancelMigration(false);
@@ -102,7 +101,7 @@ namespace Selroto.Tests.DataManagement
           new StringCollection { "no_such_table" });
         writer.Close();
         Assert.Equal(0L, target.Scalar("select count(*) from konsept"));
-      }
+      });
     }
   }
 }
