@@ -1,4 +1,4 @@
-// Stand-in for the parts of Oracle.ManagedDataAccess.Client that the GH importer (014) reads with:
+// Stand-in for the parts of Oracle.ManagedDataAccess.Client that the GH importer (Selroto.GH.Importer.Library) reads with:
 // OracleDataReader, OracleException, OracleConnectionStringBuilder, OracleCommand.ExecuteReader and
 // InitialLOBFetchSize, and the Oracle objects it queries (DUAL, USER_TAB_COLUMNS,
 // NLS_DATABASE_PARAMETERS), made as temporary views over PostgreSQL's catalogue when a connection

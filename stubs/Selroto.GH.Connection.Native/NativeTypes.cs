@@ -1,4 +1,4 @@
-// Stand-in for the native classes and functions of the GH client library that 001 (the C++/CLI
+// Stand-in for the native classes and functions of the GH client library that Selroto.GH.Connection (the C++/CLI
 // wrapper) uses: a result field, its row and column descriptions, a UUID and the session, laid out
 // as plain blocks of unmanaged memory, and the native functions behind Module1. The GH session
 // itself cannot be had here, so nothing makes a CVizDbI; fields and column descriptions are made by

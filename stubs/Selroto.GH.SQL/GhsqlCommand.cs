@@ -3,7 +3,7 @@
 // HQL_DATALEN) is translated for PostgreSQL and run on the store; the HQL commands (row ids of a
 // table, GET/SET of a field of a row, DEL, REP, HQL_BULK, notifications) and the PLT lock commands
 // act on the store's rows, its catalogue and its server state. Results are read in full and handed
-// over as GH rows (001's GHSqlRow of GHSqlField, made from native fields) or as text. A PostgreSQL
+// over as GH rows (Selroto.GH.Connection's GHSqlRow of GHSqlField, made from native fields) or as text. A PostgreSQL
 // error becomes a GhsqlException holding the text that was sent.
 using System;
 using System.Collections.Generic;

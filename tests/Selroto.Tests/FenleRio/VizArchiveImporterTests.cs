@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Selroto.Tests.FenleRio
 {
-  /// <summary>Archive import over 046's VizClient, against VizMock on 127.0.0.1.</summary>
+  /// <summary>Archive import over Selroto.VizProtocol's VizClient, against VizMock on 127.0.0.1.</summary>
   public class VizArchiveImporterTests
   {
     sealed class Progress : IProgress<VizArchiveImporter.ImportProgressArgs>

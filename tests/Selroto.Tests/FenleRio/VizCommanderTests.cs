@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Selroto.Tests.FenleRio
 {
-  /// <summary>The engine jobs of VizCommander against 044's own VizMock on 127.0.0.1.</summary>
+  /// <summary>The engine jobs of VizCommander against Selroto.FenleRio's own VizMock on 127.0.0.1.</summary>
   public class VizCommanderTests
   {
     /// <summary>A VizMock on 127.0.0.1 that answers the connect vitals and records every command.</summary>

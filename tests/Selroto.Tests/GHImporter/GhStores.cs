@@ -19,7 +19,7 @@ namespace Selroto.Tests.GHImporter
   }
 
   /// <summary>
-  /// Two databases of their own (PilotDb): a Pilot database (027's schema and a few rows) that the
+  /// Two databases of their own (PilotDb): a Pilot database (Selroto's schema and a few rows) that the
   /// Oracle stand-in reads, and an empty one that the GH.SQL stand-in sets up as the GH store on
   /// first connect. Dropped on Dispose.
   /// </summary>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Selroto.Tests.TrioCore
 {
-  /// <summary>The archive import model against 044's VizMock engine on 127.0.0.1.</summary>
+  /// <summary>The archive import model against Selroto.FenleRio's VizMock engine on 127.0.0.1.</summary>
   public class VizArchiveImporterModelTests
   {
     /// <summary>Runs posted work at once, so progress and re-import commands come in a fixed order.</summary>

@@ -30,7 +30,7 @@ namespace Selroto.Tests.VdfInterop
       Directory.Delete(dir, true);
     }
 
-    /// <summary>Writes 036's test Atom entry, titled "Breaking news", and gives its file URI.</summary>
+    /// <summary>Writes Selroto.Vdf's test Atom entry, titled "Breaking news", and gives its file URI.</summary>
     private string WriteEntry()
     {
       return RefreshTests.WriteEntry(dir, "entry.xml").AbsoluteUri;

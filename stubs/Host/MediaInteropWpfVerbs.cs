@@ -1,4 +1,4 @@
-// Verbs of 020 Selroto.Media.Interop.Wpf: the COM media processor the host asks whether a media item
+// Verbs of Selroto.Media.Interop.Wpf: the COM media processor the host asks whether a media item
 // passes a field's keyword and aspect restrictions.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Verbs of 005 Selroto.Browsing.Feeds: an Atom/RSS feed browsed as a folder.
+// Verbs of Selroto.Browsing.Feeds: an Atom/RSS feed browsed as a folder.
 using System;
 using Selroto.Browsing.Core.Interfaces;
 using Selroto.Browsing.Core.Models;

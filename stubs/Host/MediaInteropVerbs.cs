@@ -1,4 +1,4 @@
-// Verbs of 019 Selroto.Media.Interop: the COM ImageUtil that the host creates to resize images.
+// Verbs of Selroto.Media.Interop: the COM ImageUtil that the host creates to resize images.
 using System;
 using System.IO;
 using Selroto.Media.Interop;

@@ -1,4 +1,4 @@
-// Verbs of 023 Selroto.Mse.Interop.Wpf: the guest module the host gets for one Mse profile
+// Verbs of Selroto.Mse.Interop.Wpf: the guest module the host gets for one Mse profile
 // (ProfileGuestModule), driven over the host's own Mse connection as the host does; the
 // connection's events run on the host loop that the verb pumps.
 using System;

@@ -1,4 +1,4 @@
-// Verbs of 039 Selroto.Vdf.Interop: the VDF model, payload and field guest modules as the host uses them.
+// Verbs of Selroto.Vdf.Interop: the VDF model, payload and field guest modules as the host uses them.
 using System;
 using System.IO;
 using Selroto.Vdf.Interop;

@@ -1,4 +1,4 @@
-// Verbs of 029 Selroto.Trio.Core: Trio's start-up arguments, and the Viz archive import as the
+// Verbs of Selroto.Trio.Core: Trio's start-up arguments, and the Viz archive import as the
 // archive-import view does it (list, conflict check, import with progress).
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Verbs of 048 Selroto.Web.Interop: the web guest modules the host creates for downloads, the VME
+// Verbs of Selroto.Web.Interop: the web guest modules the host creates for downloads, the VME
 // check and the asset search; callbacks arrive through the host's synchronization context.
 using System;
 using System.Collections.Concurrent;

@@ -1,4 +1,4 @@
-// Verbs of 045 Selroto.FenleRio.PreviewServer.Client: fetch rendered previews of a Vdf payload.
+// Verbs of Selroto.FenleRio.PreviewServer.Client: fetch rendered previews of a Vdf payload.
 using System;
 using System.IO;
 using Selroto.FenleRio.PreviewServer.Client;

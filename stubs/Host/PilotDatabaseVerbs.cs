@@ -1,4 +1,4 @@
-// Verbs of 027 Selroto: the Pilot database boundary the host creates through DatabaseBoundaryFactory.
+// Verbs of Selroto: the Pilot database boundary the host creates through DatabaseBoundaryFactory.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Verbs of 014 Selroto.GH.Importer.Library: one importer job (copy from the Pilot database into the
+// Verbs of Selroto.GH.Importer.Library: one importer job (copy from the Pilot database into the
 // GH store, clean, sync sequences) as the host's import tool runs it.
 using System;
 using System.Collections.Specialized;

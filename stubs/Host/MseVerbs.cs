@@ -1,4 +1,4 @@
-// Verbs of 021 Selroto.Mse: the project's own Mse stand-in, and one PepTalk command sent through an
+// Verbs of Selroto.Mse: the project's own Mse stand-in, and one PepTalk command sent through an
 // Mse connection as the host's modules do, printing the reply or the objects bound from the tree.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Verbs of 046 Selroto.VizProtocol: a query to a Viz engine through VizClient.
+// Verbs of Selroto.VizProtocol: a query to a Viz engine through VizClient.
 using System;
 using Selroto.VizProtocol;
 

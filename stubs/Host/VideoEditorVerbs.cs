@@ -1,4 +1,4 @@
-// Verbs of 041 Selroto.VideoTimeline.Interop.Wpf: the id mapping and the preview requests of the
+// Verbs of Selroto.VideoTimeline.Interop.Wpf: the id mapping and the preview requests of the
 // video editor guest module (the module itself shows WPF and does not run here).
 using System;
 using System.Reactive.Linq;

@@ -1,4 +1,4 @@
-// Verbs of 007 Selroto.Browsing.Feeds.GraphicHub: the Graphic Hub REST feeds browsed as folders.
+// Verbs of Selroto.Browsing.Feeds.GraphicHub: the Graphic Hub REST feeds browsed as folders.
 using System;
 using Selroto.Browsing.Core.Models;
 using Selroto.Browsing.Feeds.GraphicHub;

@@ -1,4 +1,4 @@
-// Verbs of 018 Selroto.Media.Controls.Wpf.Imaging: the crop overlay's handle arithmetic.
+// Verbs of Selroto.Media.Controls.Wpf.Imaging: the crop overlay's handle arithmetic.
 using System;
 using System.Globalization;
 using System.Windows;

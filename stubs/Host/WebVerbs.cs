@@ -1,4 +1,4 @@
-// Verbs of 047 Selroto.Web: asset search over OpenSearch, AtomPub feeds and transfer jobs.
+// Verbs of Selroto.Web: asset search over OpenSearch, AtomPub feeds and transfer jobs.
 using System;
 using System.Linq;
 using System.Reactive.Linq;

@@ -1,4 +1,4 @@
-// Verbs of 044 Selroto.FenleRio: archive import over 046's VizClient, and a snapshot through VizCommander.
+// Verbs of Selroto.FenleRio: archive import over Selroto.VizProtocol's VizClient, and a snapshot through VizCommander.
 using System;
 using System.Drawing.Imaging;
 using System.Threading;
@@ -37,7 +37,7 @@ namespace Host
 
     /// <summary>
     /// Puts a scene on the renderer and saves a RAW BGRA capture of it as PNG. No code of the project
-    /// builds a capture command; this one is the stand-in's choice, laid out as 044's snapshot parser
+    /// builds a capture command; this one is the stand-in's choice, laid out as Selroto.FenleRio's snapshot parser
     /// reads it (pixel format at token 4, capture format at token 7).
     /// </summary>
     [Verb("viz-snapshot", "<host:port> <scene> <out.png>")]
