@@ -9,7 +9,7 @@ using Selroto.Pilot.Database.Entities;
 namespace Selroto.Pilot.Database
 {
     /// <summary>
-    /// The OData versions of the helpers the SQL back ends have in ConnectionBase.5/.6.
+    /// The OData versions of the helpers the SQL back ends have in ConnectionBase.Helpers and ConnectionBase.ArchiveImport.
     /// </summary>
     internal partial class ODataConnection : IDatabaseConnection, IDisposable, IDatabaseNotifications, IDatabaseArchive
     {
