@@ -113,12 +113,12 @@ namespace Selroto.Pilot.Database
             }
         }
         private void InsertControlSceneBindings(
-            IEnumerable<ControlSceneBinding> templateControlSceneBindingses,
+            IEnumerable<ControlSceneBinding> controlSceneBindings,
             int templateId, int oldTemplateId)
         {
             // Each binding's control scenes are inserted first, because both binding kinds look up
             // their new ids in controlSceneIdMap.
-            foreach (var b in templateControlSceneBindingses)
+            foreach (var b in controlSceneBindings)
             {
                 // Controlscene
                 InsertControlScenes(b.ControlScenes);
@@ -211,13 +211,13 @@ namespace Selroto.Pilot.Database
             {
                 // The concept is saved first because the concept row and its variants need the new
                 // concept id. Variants are keyed by the archive's old concept id.
-                var id = InsertConsept(templateConcept.Concept);
-                InsertConceptVaraint(templateConcept, templateId, id);
-                InsertVaraint(templateConcept.Variants, templateId, id, oldTemplateId, templateConcept.Concept.Id);
+                var id = InsertConcept(templateConcept.Concept);
+                InsertConceptVariant(templateConcept, templateId, id);
+                InsertVariant(templateConcept.Variants, templateId, id, oldTemplateId, templateConcept.Concept.Id);
             }
         }
 
-        private void InsertConceptVaraint(TemplateConcept templateConcept, int templateId, int conceptId)
+        private void InsertConceptVariant(TemplateConcept templateConcept, int templateId, int conceptId)
         {
             using (var cmd = CreateNamedCommand("UpsertPlakatVariant"))
             {
@@ -233,7 +233,7 @@ namespace Selroto.Pilot.Database
             }
         }
 
-        private void InsertVaraint(IEnumerable<Variant> variants,
+        private void InsertVariant(IEnumerable<Variant> variants,
             int templateId,
             int conceptId,
             int oldTemplateId,
@@ -312,7 +312,7 @@ namespace Selroto.Pilot.Database
             }
         }
 
-        private int InsertConsept(Archive.Concept concept)
+        private int InsertConcept(Archive.Concept concept)
         {
             // Check if already saved
             if (conceptIdMap.ContainsKey(concept.Id))
@@ -329,13 +329,13 @@ namespace Selroto.Pilot.Database
 
         private Entities.Concept GetConceptByName(string name)
         {
-            var concetps = GetConcepts(false, false);
-            for (int i = 0; i < concetps.Count; i++)
+            var concepts = GetConcepts(false, false);
+            for (int i = 0; i < concepts.Count; i++)
             {
                 // The match is case-sensitive and ordinal, and the first concept with that name is
                 // used.
-                if (concetps[i].Name.Equals(name))
-                    return concetps[i];
+                if (concepts[i].Name.Equals(name))
+                    return concepts[i];
             }
 
             return default(Entities.Concept);

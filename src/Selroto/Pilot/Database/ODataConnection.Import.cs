@@ -28,8 +28,8 @@ namespace Selroto.Pilot.Database
                 // A null transaction means this call owns the transaction: it starts, commits and
                 // rolls back its own. With a caller's transaction, commit and rollback are left to
                 // the caller.
-                bool useDefaultTransation = transaction == null;
-                var acitveTransaction = transaction ?? StartTransaction();
+                bool useDefaultTransaction = transaction == null;
+                var activeTransaction = transaction ?? StartTransaction();
 
                 // Only the first matching row is updated; any further rows for the same template
                 // are left as they are.
@@ -43,7 +43,7 @@ namespace Selroto.Pilot.Database
                     updateScript.template_updatescript.modified_date = DateTime.Now;
                     // Every tracked change is stamped with the active transaction id so the
                     // service can commit or roll it back as one unit.
-                    updateScript.transaction_id = acitveTransaction.transaction_id;
+                    updateScript.transaction_id = activeTransaction.transaction_id;
                     serviceTracking.UpdateObject(updateScript);
                 }
                 else
@@ -58,7 +58,7 @@ namespace Selroto.Pilot.Database
                                 runmode = (short)updateScriptInfo.RunMode,
                                 modified_date = DateTime.Now
                             },
-                            transaction_id = acitveTransaction.transaction_id
+                            transaction_id = activeTransaction.transaction_id
                         };
 
                     serviceTracking.AddToTemplateUpdateScript(templateUpdateScript);
@@ -79,7 +79,7 @@ namespace Selroto.Pilot.Database
                         for (var i = 0; i < updateScriptInfo.Actions.Count; i++)
                         {
                             InsertTemplateUpdateScriptCommandInternal(templateId, updateScriptInfo.Actions[i].Command,
-                                                              updateScriptInfo.Actions[i].Timeout, acitveTransaction.transaction_id);
+                                                              updateScriptInfo.Actions[i].Timeout, activeTransaction.transaction_id);
                         }
                     }
                 }
@@ -87,9 +87,9 @@ namespace Selroto.Pilot.Database
                 {
                     // Rollback happens only for a transaction started here; a caller's transaction
                     // is rolled back by the caller, which still receives the exception.
-                    if (useDefaultTransation)
+                    if (useDefaultTransaction)
                     {
-                        RollbackTransaction(acitveTransaction);
+                        RollbackTransaction(activeTransaction);
                     }
 
                     throw new Exception("Could not Upsert Template Update Script ... succesfully rolled back");
@@ -101,11 +101,11 @@ namespace Selroto.Pilot.Database
                     DetachTracking();
                 }
 
-                if (useDefaultTransation)
+                if (useDefaultTransaction)
                 {
                     // The commit runs only after the try block finishes cleanly, so a rolled-back
                     // transaction is never committed.
-                    CommitTransaction(acitveTransaction);
+                    CommitTransaction(activeTransaction);
                 }
             }
             else
@@ -116,8 +116,8 @@ namespace Selroto.Pilot.Database
 
         private void UpsertUsedTemplateScriptsInternal(int templateId, IScriptUnitList usedScripts, ODataServerLib.Views.Transaction transaction)
         {
-            bool useDefaultTransation = transaction == null;
-            var acitveTransaction = transaction ?? StartTransaction();
+            bool useDefaultTransaction = transaction == null;
+            var activeTransaction = transaction ?? StartTransaction();
 
 			try
 			{
@@ -153,14 +153,14 @@ namespace Selroto.Pilot.Database
             {
 				for (var i = 0; i < usedScripts.Count; i++)
 				{
-					InsertTemplateUsingUnit(templateId, usedScripts[i], acitveTransaction.transaction_id);
+					InsertTemplateUsingUnit(templateId, usedScripts[i], activeTransaction.transaction_id);
 				}
             }
             catch (Exception)
             {
-                if (useDefaultTransation)
+                if (useDefaultTransaction)
                 {
-                    RollbackTransaction(acitveTransaction);
+                    RollbackTransaction(activeTransaction);
                 }
 
                 throw new Exception("Could not Upsert Used Template Scripts ... succesfully rolled back");
@@ -170,9 +170,9 @@ namespace Selroto.Pilot.Database
                 DetachTracking();
             }
 
-            if (useDefaultTransation)
+            if (useDefaultTransaction)
             {
-                CommitTransaction(acitveTransaction);
+                CommitTransaction(activeTransaction);
             }
         }
 
@@ -399,7 +399,7 @@ namespace Selroto.Pilot.Database
 			return SaveElement(newElement);
 		}
 
-        private void InsertConceptVaraint(Archive.TemplateConcept templateConcept, int templateId, int conceptId, Guid transactionId)
+        private void InsertConceptVariant(Archive.TemplateConcept templateConcept, int templateId, int conceptId, Guid transactionId)
 		{
             // This updates every existing row for the template and concept, or inserts one if none
             // exists.
@@ -582,7 +582,7 @@ namespace Selroto.Pilot.Database
             }
 
             // When nothing matches, an empty Concept is returned whose Id is below 1, which
-            // InsertConsept treats as new.
+            // InsertConcept treats as new.
             return new Concept();
         }
 
@@ -626,7 +626,7 @@ namespace Selroto.Pilot.Database
             {
                 // The dictionary is keyed by the new concept id, so two archive concepts that
                 // resolve to the same id make Add throw.
-                result.Add(InsertConsept(item.Concept), item);
+                result.Add(InsertConcept(item.Concept), item);
             }
 
             return result;
@@ -636,14 +636,14 @@ namespace Selroto.Pilot.Database
         {
             foreach (var concept in concepts)
             {
-                InsertConceptVaraint(concept.Value, templateId, concept.Key, transactionId);
+                InsertConceptVariant(concept.Value, templateId, concept.Key, transactionId);
                 InsertVariant(concept.Value.Variants, templateId, concept.Key, oldTemplateId, concept.Value.Concept.Id, transactionId);
             }
         }
 
-        private void InsertControlSceneBindings(IEnumerable<Archive.ControlSceneBinding> templateControlSceneBindingses, int templateId, int oldTemplateId, Guid transactionId)
+        private void InsertControlSceneBindings(IEnumerable<Archive.ControlSceneBinding> controlSceneBindings, int templateId, int oldTemplateId, Guid transactionId)
         {
-            foreach (var item in templateControlSceneBindingses)
+            foreach (var item in controlSceneBindings)
             {
                 InsertControlScenes(item.ControlScenes, transactionId);
 
@@ -775,7 +775,7 @@ namespace Selroto.Pilot.Database
 
         #endregion
 
-        private int InsertConsept(Archive.Concept concept)
+        private int InsertConcept(Archive.Concept concept)
         {
             // Archive concept ids are mapped once per session. A concept already present by name
             // reuses that id; otherwise -1 tells SaveConcept to insert.

@@ -572,11 +572,11 @@ namespace Selroto.Pilot.Database
             UpdateTemplateThumbnailForConceptInternal(template, conceptId, Guid.Empty);
         }
 
-        public void UpsertConfigParameter(string parmeterName, string parameterValue)
+        public void UpsertConfigParameter(string parameterName, string parameterValue)
         {
             var parameters = (serviceTracking.VCPParameters
                 .AddQueryOption("cs", "vcp_parameters/name,vcp_parameters/value,vcp_parameters/description,vcp_parameters/xsdtype")
-                .Where(q => q.vcp_parameters.name == parmeterName) as IQueryable<VCPParameters>)
+                .Where(q => q.vcp_parameters.name == parameterName) as IQueryable<VCPParameters>)
                 .ToArray();
             // The config parameter is upserted by name. A new row gets only a name and a value,
             // and its description and xsdtype stay unset.
@@ -591,7 +591,7 @@ namespace Selroto.Pilot.Database
             {
                 var newParameter = new VCPParameters
                 {
-                    vcp_parameters = new ODataServerLib.Tables.VCPParameters {name = parmeterName, value = parameterValue}
+                    vcp_parameters = new ODataServerLib.Tables.VCPParameters {name = parameterName, value = parameterValue}
                 };
                 serviceTracking.AddToVCPParameters(newParameter);
                 serviceTracking.SaveChanges();

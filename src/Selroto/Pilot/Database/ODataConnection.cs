@@ -164,24 +164,24 @@ namespace Selroto.Pilot.Database
         }
 
         /// <summary>
-        /// bNullabe picks what a missing value becomes: null when true, an empty string when false.
+        /// bNullable picks what a missing value becomes: null when true, an empty string when false.
         /// </summary>
-        public static string ToBase64(byte[] bytes, bool bNullabe)
+        public static string ToBase64(byte[] bytes, bool bNullable)
         {
             if (bytes == null)
             {
-                if (bNullabe)
+                if (bNullable)
                     return null;
                 return string.Empty;
             }
             return Convert.ToBase64String(bytes);
         }
 
-        public static string ToBase64(IBlob blob, bool bNullabe)
+        public static string ToBase64(IBlob blob, bool bNullable)
         {
             if (blob == null || blob.Bytes == null)
             {
-                if (bNullabe)
+                if (bNullable)
                     return null;
                 return string.Empty;
             }
@@ -191,11 +191,11 @@ namespace Selroto.Pilot.Database
         /// <summary>
         /// An empty string counts as missing, the same as null.
         /// </summary>
-        public static string ToBase64(string stringdata, bool bNullabe)
+        public static string ToBase64(string stringdata, bool bNullable)
         {
             if (string.IsNullOrEmpty(stringdata))
             {
-                if (bNullabe)
+                if (bNullable)
                     return null;
                 return string.Empty;
             }

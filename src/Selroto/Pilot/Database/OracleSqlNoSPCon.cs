@@ -141,8 +141,8 @@ namespace Selroto.Pilot.Database
                 var templateLoadMethod = GetTemplateControlLoadMethod(templateId);
                 if (templateLoadMethod == "object")
                 {
-                    var controlScenessCount = GetVariantControlScenesCountNoConcept(templateId);
-                    if (controlScenessCount == 0)
+                    var controlScenesCount = GetVariantControlScenesCountNoConcept(templateId);
+                    if (controlScenesCount == 0)
                     {
                         throw new Exception("Transition logic template with no records in the VARIANT_CONTROL_SCENES table!");                      
                     }                   
