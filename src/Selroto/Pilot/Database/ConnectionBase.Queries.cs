@@ -347,9 +347,9 @@ namespace Selroto.Pilot.Database
 			// a miss from a hit.
 			var result = new TemplateConceptInfo { TemplateId = -1, ConceptId = -1 };
 			using (var query = CreateNamedCommand("GetTemplate")) {
-				var q2 = query.Parameters;
-				q2.AddWithValue("@templateId", templateId);
-				q2.AddWithValue("@conceptId", conceptId);
+				var parameters = query.Parameters;
+				parameters.AddWithValue("@templateId", templateId);
+				parameters.AddWithValue("@conceptId", conceptId);
 				using (var reader = ExecuteReader(query)) {
 					if (reader.Read()) {
 						result.TemplateId = ToInt32(reader["PID"]);
@@ -380,9 +380,9 @@ namespace Selroto.Pilot.Database
 		public IControlSceneInfoList GetTemplateControlScenes(int templateId, int conceptId) {
 			var result = ListTypes.Create<IControlSceneInfoList>();
 			using (DbCommand query = CreateNamedCommand("GetTemplateControlScenes")) {
-				DbParameterCollection q2 = query.Parameters;
-				q2.AddWithValue("@templateId", templateId);
-				q2.AddWithValue("@conceptId", conceptId);
+				DbParameterCollection parameters = query.Parameters;
+				parameters.AddWithValue("@templateId", templateId);
+				parameters.AddWithValue("@conceptId", conceptId);
 				using (DbDataReader reader = ExecuteReader(query)) {
 					while (reader.Read()) {
 						var conceptVarScene = new ControlSceneInfo();
@@ -514,9 +514,9 @@ namespace Selroto.Pilot.Database
 				return GetTemplateThumb(templateId);
 
 			using (var query = CreateNamedCommand("GetTemplateThumbConcept")) {
-				var q2 = query.Parameters;
-				q2.AddWithValue("@templateId", templateId);
-				q2.AddWithValue("@conceptId", conceptId);
+				var parameters = query.Parameters;
+				parameters.AddWithValue("@templateId", templateId);
+				parameters.AddWithValue("@conceptId", conceptId);
 				using (var reader = ExecuteReader(query)) {
 					if (reader.Read())
 						return ToBlob(reader["THUMBNAIL"]);
@@ -647,9 +647,9 @@ namespace Selroto.Pilot.Database
     	/// </summary>
     	public ITemplateInfoEnumerator GetTemplatesAndTagsForConcept(int conceptId, bool generatedOnly) {
 			var query = CreateNamedCommand("GetTemplatesAndTagsForConcept");
-			var q2 = query.Parameters;
-			q2.AddWithValue("@conceptId", conceptId);
-			q2.AddWithValue("@generatedOnly", BoolToInt(generatedOnly));
+			var parameters = query.Parameters;
+			parameters.AddWithValue("@conceptId", conceptId);
+			parameters.AddWithValue("@generatedOnly", BoolToInt(generatedOnly));
 			var reader = ExecuteReader(query);
 			return new TemplateInfoEnumerator(query, reader);
     	}

@@ -556,19 +556,19 @@ namespace Selroto.Pilot.Database
 
         private Entities.Category GetCategoryByName(string categoryName)
 		{
-            var retVar = new Entities.Category();
+            var result = new Entities.Category();
 			// The name is compared against the upper-cased stored name, so the caller must pass it
 			// upper-case. With no single match, an empty category is returned.
 			var query = from q in serviceTracking.Category.AddQueryOption("cs","category/category_id,category/category_name,category/channel_id") where q.category.category_name.ToUpper() == categoryName select q;
 			try
 			{
-                var retVal = query.Single();
-				retVar.CategoryIdentity = new IdentifiedText {Identifier = retVal.category.category_id, Text = retVal.category.category_name};
-				retVar.ChannelIdentifier = retVal.category.channel_id.GetValueOrDefault();
+                var row = query.Single();
+				result.CategoryIdentity = new IdentifiedText {Identifier = row.category.category_id, Text = row.category.category_name};
+				result.ChannelIdentifier = row.category.channel_id.GetValueOrDefault();
 			}
 			catch(InvalidOperationException){}
 			
-			return retVar;
+			return result;
 		}
 
         private Concept GetConceptByName(string name)

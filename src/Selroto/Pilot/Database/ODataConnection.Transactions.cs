@@ -612,52 +612,52 @@ namespace Selroto.Pilot.Database
             else
             {
                 //  We are going to update the existing design... so first set some variables.
-                var q1 = (from t in serviceTracking.GeneratedTemplates.AddQueryOption("cs", "generated_templates/gid,generated_templates/guid,generated_templates/thumbnail,generated_templates/thumbnail")
+                var generatedTemplateRows = (from t in serviceTracking.GeneratedTemplates.AddQueryOption("cs", "generated_templates/gid,generated_templates/guid,generated_templates/thumbnail,generated_templates/thumbnail")
                           where t.generated_templates.gid == template.Id
                           select t).ToArray();
                 // Returns before any UpdateObject call. Fields already changed on loaded entities
                 // are discarded by the DetachTracking of the next call that reaches it.
-                if (!q1.Any())
+                if (!generatedTemplateRows.Any())
                     return -1;
 
-                q1[0].generated_templates.navn = template.TemplateName;
-                q1[0].generated_templates.project = template.Project;
-                q1[0].generated_templates.scene_name = template.SceneName;
-                q1[0].generated_templates.live_update = (short)template.LiveUpdate;
-                q1[0].generated_templates.custom_logic = ToBase64(template.CustomLogic, true);
-                q1[0].generated_templates.created = DateTime.Now;
-                q1[0].generated_templates.created_by = currentUser;
-                q1[0].generated_templates.modified = DateTime.Now;
-                q1[0].generated_templates.modified_by = currentUser;
-                q1[0].transaction_id = transactionId;
+                generatedTemplateRows[0].generated_templates.navn = template.TemplateName;
+                generatedTemplateRows[0].generated_templates.project = template.Project;
+                generatedTemplateRows[0].generated_templates.scene_name = template.SceneName;
+                generatedTemplateRows[0].generated_templates.live_update = (short)template.LiveUpdate;
+                generatedTemplateRows[0].generated_templates.custom_logic = ToBase64(template.CustomLogic, true);
+                generatedTemplateRows[0].generated_templates.created = DateTime.Now;
+                generatedTemplateRows[0].generated_templates.created_by = currentUser;
+                generatedTemplateRows[0].generated_templates.modified = DateTime.Now;
+                generatedTemplateRows[0].generated_templates.modified_by = currentUser;
+                generatedTemplateRows[0].transaction_id = transactionId;
 
 
-                var q2 = (from t in serviceTracking.TemplateControls.AddQueryOption("cs", "template_controls/gid")
+                var templateControlRows = (from t in serviceTracking.TemplateControls.AddQueryOption("cs", "template_controls/gid")
                           where t.template_controls.gid == template.Id
                           select t).ToArray();
-                if (!q2.Any())
+                if (!templateControlRows.Any())
                     return -1;
 
-                q2[0].template_controls.controls = ToBase64(template.Controls, true);
-                q2[0].template_controls.template_xml = ToBase64(template.TemplateXml, true);
-                q2[0].transaction_id = transactionId;
+                templateControlRows[0].template_controls.controls = ToBase64(template.Controls, true);
+                templateControlRows[0].template_controls.template_xml = ToBase64(template.TemplateXml, true);
+                templateControlRows[0].transaction_id = transactionId;
 
-                var q3 = (from t in serviceTracking.PlakatInfo.AddQueryOption("cs", "plakat_info/pid")
+                var plakatInfoRows = (from t in serviceTracking.PlakatInfo.AddQueryOption("cs", "plakat_info/pid")
                           where t.plakat_info.pid == template.Id
                           select t).ToArray();
-                if (!q3.Any())
+                if (!plakatInfoRows.Any())
                     return -1;
 
-                q3[0].plakat_info.navn = template.TemplateName;
-                q3[0].plakat_info.info = String.Empty;
-                q3[0].plakat_info.icon_no = 1;
-                q3[0].plakat_info.used = 1;
-                q3[0].plakat_info.has_template = 1;
-                q3[0].transaction_id = transactionId;
+                plakatInfoRows[0].plakat_info.navn = template.TemplateName;
+                plakatInfoRows[0].plakat_info.info = String.Empty;
+                plakatInfoRows[0].plakat_info.icon_no = 1;
+                plakatInfoRows[0].plakat_info.used = 1;
+                plakatInfoRows[0].plakat_info.has_template = 1;
+                plakatInfoRows[0].transaction_id = transactionId;
 
-                serviceTracking.UpdateObject(q1[0]);
-                serviceTracking.UpdateObject(q2[0]);
-                serviceTracking.UpdateObject(q3[0]);
+                serviceTracking.UpdateObject(generatedTemplateRows[0]);
+                serviceTracking.UpdateObject(templateControlRows[0]);
+                serviceTracking.UpdateObject(plakatInfoRows[0]);
                 serviceTracking.SaveChanges();
             }
             DetachTracking();
