@@ -114,7 +114,7 @@ namespace Selroto.Pilot.Database
 
         public IConceptVariantSceneInfoList GetSceneInfosForTemplate(int templateId)
         {
-            return GetSceneInfosForTemplate(templateId, (string)null);
+            return GetSceneInfosForTemplate(templateId, null);
         }
 
         public StringPair GetSceneLoadedSceneName(int templateId, int conceptId, int variantId)

@@ -103,9 +103,9 @@ namespace Selroto.Pilot.Database
             // The template/concept pair is used as the key. The existing row is updated if one is
             // found, otherwise a new one is inserted.
             var plakatVariants =
-                (serviceTracking.PlakatVariants
+                serviceTracking.PlakatVariants
                     .AddQueryOption("cs", "plakat_variants/pid,plakat_variants/kid,plakat_variants/scene_path,plakat_variants/default_background,plakat_variants/used,plakat_variants/variant,plakat_variants/thumbnail")
-                    .Where(q => q.plakat_variants.pid == templateId) as IQueryable<PlakatVariants>)
+                    .Where(q => q.plakat_variants.pid == templateId)
                     .Where(q => q.plakat_variants.kid == conceptId)
                     .ToArray();
             if (plakatVariants.Any())
@@ -315,9 +315,9 @@ namespace Selroto.Pilot.Database
 
         public void UpdateCategory(int categoryId, string categoryName, int channelId)
         {
-            var categories = (serviceTracking.Category
+            var categories = serviceTracking.Category
                 .AddQueryOption("cs", "category/category_id,category/category_name,category/channel_id,category/created,category/created_by,category/modified,category/modified_by")
-                .Where(q => q.category.category_id == categoryId) as IQueryable<ODataServerLib.Views.Category>)
+                .Where(q => q.category.category_id == categoryId)
                 .ToArray();
             // If the category does not exist, nothing is saved and no error is raised. The other
             // Update methods below behave the same way.
@@ -344,9 +344,9 @@ namespace Selroto.Pilot.Database
             // Unlike UpdateCategory, this method has no "don't change" value: -1 clears the
             // channel and every other value is set.
             if (channelId != -1) channel = (short)channelId;
-            var categories = (serviceTracking.Category
+            var categories = serviceTracking.Category
                 .AddQueryOption("cs", "category/category_id,category/category_name,category/channel_id,category/created,category/created_by,category/modified,category/modified_by")
-                .Where(q => q.category.category_id == categoryId) as IQueryable<ODataServerLib.Views.Category>)
+                .Where(q => q.category.category_id == categoryId)
                 .ToArray();
             if (categories.Any())
             {
@@ -362,9 +362,9 @@ namespace Selroto.Pilot.Database
         public void UpdateCheckedConcept(int conceptId, bool isActive)
         {
             var concepts =
-                (serviceTracking.Konsept
+                serviceTracking.Konsept
                     .AddQueryOption("cs", "konsept/kid,konsept/navn,konsept/used,konsept/active,konsept/default_material,konsept/default_scene,konsept/audit_date")
-                    .Where(q => q.konsept.kid == conceptId) as IQueryable<Konsept>)
+                    .Where(q => q.konsept.kid == conceptId)
                     .ToArray();
             if (concepts.Any())
             {
@@ -380,9 +380,9 @@ namespace Selroto.Pilot.Database
         public void UpdateCheckedTemplate(int templateId, int conceptId, bool isActive)
         {
             var plakatVariants =
-                (serviceTracking.PlakatVariants
+                serviceTracking.PlakatVariants
                 .AddQueryOption("cs", "plakat_variants/pid,plakat_variants/kid,plakat_variants/scene_path,plakat_variants/default_background,plakat_variants/used,plakat_variants/variant,plakat_variants/thumbnail")
-                .Where(q => q.plakat_variants.kid == conceptId) as IQueryable<PlakatVariants>)
+                .Where(q => q.plakat_variants.kid == conceptId)
                 .Where(q => q.plakat_variants.pid == templateId)
                 .ToArray();
             if (plakatVariants.Any())
@@ -398,9 +398,9 @@ namespace Selroto.Pilot.Database
         public void UpdateCheckedVariant(int templateId, int conceptId, int variantId, bool isActive)
         {
             var variants = 
-                (serviceTracking.Variant
+                serviceTracking.Variant
                     .AddQueryOption("cs", "variant/pid,variant/kid,variant/vid,variant/everest_scene,variant/name,variant/used,variant/material,variant/externalid,variant/externalname,variant/stop_points,variant/customcommands,variant/custom_id,variant/category_id")
-                    .Where(q => q.variant.kid == conceptId) as IQueryable<Variant>)
+                    .Where(q => q.variant.kid == conceptId)
                     .Where(q => q.variant.pid == templateId)
                     .Where(q => q.variant.vid == variantId)
                     .ToArray();
@@ -416,9 +416,9 @@ namespace Selroto.Pilot.Database
 
         public void UpdateCustomChannel(int channelId, string channelName)
         {
-            var channels = (serviceTracking.OutputChannel
+            var channels = serviceTracking.OutputChannel
                 .AddQueryOption("cs", "output_channel/channel_id,output_channel/channel_name")
-                .Where(q => q.output_channel.channel_id == channelId) as IQueryable<ODataServerLib.Views.OutputChannel>)
+                .Where(q => q.output_channel.channel_id == channelId)
                 .ToArray();
             if (channels.Any())
             {
@@ -434,9 +434,9 @@ namespace Selroto.Pilot.Database
         public void UpdateHostAuthentication(int id, string uriPrefix, string username, string password)
         {
             var hosts = 
-                (serviceTracking.PreAuthenticatedHosts
+                serviceTracking.PreAuthenticatedHosts
                     .AddQueryOption("cs", "pre_authenticated_hosts/id,pre_authenticated_hosts/password,pre_authenticated_hosts/uri,pre_authenticated_hosts/username")
-                    .Where(q => q.pre_authenticated_hosts.id == id) as IQueryable<PreAuthenticatedHosts>)
+                    .Where(q => q.pre_authenticated_hosts.id == id)
                     .ToArray();
             if (hosts.Any())
             {
@@ -454,9 +454,9 @@ namespace Selroto.Pilot.Database
         public void UpdateScript(string unitName, IBlob content, IBlob hash)
         {
             var scripts = 
-                (serviceTracking.TScriptUnits
+                serviceTracking.TScriptUnits
                     .AddQueryOption("cs", "t_script_units/unitname,t_script_units/content,t_script_units/file_hash,t_script_units/created_by,t_script_units/created_date,t_script_units/modified_by,t_script_units/modified_date")
-                    .Where(q => q.t_script_units.unitname == unitName) as IQueryable<TScriptUnits>)
+                    .Where(q => q.t_script_units.unitname == unitName)
                     .ToArray();
             if (scripts.Any())
             {
@@ -474,9 +474,9 @@ namespace Selroto.Pilot.Database
         public void UpdateSearchProvider(int id, string uri, string name, string source, bool active)
         {
             var searchProviders = 
-                (serviceTracking.SearchProviders
+                serviceTracking.SearchProviders
                     .AddQueryOption("cs", "search_providers/id,search_providers/name,search_providers/uri,search_providers/source,search_providers/active")
-                    .Where(q => q.search_providers.id == id) as IQueryable<SearchProviders>)
+                    .Where(q => q.search_providers.id == id)
                     .ToArray();
             if (searchProviders.Any())
             {
@@ -495,9 +495,9 @@ namespace Selroto.Pilot.Database
         public void UpdateSearchProviderFromSource(string source, string uri)
         {
             var providers = 
-                (serviceTracking.SearchProviders
+                serviceTracking.SearchProviders
                     .AddQueryOption("cs", "search_providers/id,search_providers/name,search_providers/uri,search_providers/source,search_providers/active")
-                    .Where(q => q.search_providers.source == source) as IQueryable<SearchProviders>)
+                    .Where(q => q.search_providers.source == source)
                     .ToArray();
             if (providers.Any())
             {
@@ -522,8 +522,8 @@ namespace Selroto.Pilot.Database
             // delete never stops the insert that follows.
             try //Unfortunately, we have to delete always. There may be more id pairs if an older version of the columnX template has been imported
             {
-                var tagTemplates = (serviceTracking.TagTemplate.AddQueryOption("cs", "tag_template/tag_id,tag_template/template_id")
-                    .Where(q => q.tag_template.template_id == templateId) as IQueryable<TagTemplate>).ToList();
+                var tagTemplates = serviceTracking.TagTemplate.AddQueryOption("cs", "tag_template/tag_id,tag_template/template_id")
+                    .Where(q => q.tag_template.template_id == templateId).ToList();
                 foreach (TagTemplate tagTemplate in tagTemplates)
                 {
                     serviceTracking.DeleteObject(tagTemplate);
@@ -574,9 +574,9 @@ namespace Selroto.Pilot.Database
 
         public void UpsertConfigParameter(string parameterName, string parameterValue)
         {
-            var parameters = (serviceTracking.VCPParameters
+            var parameters = serviceTracking.VCPParameters
                 .AddQueryOption("cs", "vcp_parameters/name,vcp_parameters/value,vcp_parameters/description,vcp_parameters/xsdtype")
-                .Where(q => q.vcp_parameters.name == parameterName) as IQueryable<VCPParameters>)
+                .Where(q => q.vcp_parameters.name == parameterName)
                 .ToArray();
             // The config parameter is upserted by name. A new row gets only a name and a value,
             // and its description and xsdtype stay unset.
