@@ -114,8 +114,7 @@ namespace Selroto.Pilot.Database
         {
           // A row whose VALUE is null still counts as present: HasValue is true even if Value
           // comes back null from CastToString.
-          var value = new OptionalString {Value = CastToString(reader["VALUE"]), HasValue = true};
-          return value;
+          return new OptionalString {Value = CastToString(reader["VALUE"]), HasValue = true};
         }
 
         // HasValue is false only when no row exists for the name.

@@ -107,8 +107,7 @@ namespace Selroto.Pilot.Database
         /// </summary>
         public static IDatabaseConnection CreateOracleConnection(string connectString)
         {
-            OracleSqlCon sqlCon = new OracleSqlCon(connectString);
-            return sqlCon;
+            return new OracleSqlCon(connectString);
         }
 
         /// <summary>
@@ -117,8 +116,7 @@ namespace Selroto.Pilot.Database
         /// </summary>
         public static IDatabaseConnection CreatePostgreConnection(string connectString)
         {
-            PostgresqlConnection sqlCon = new PostgresqlConnection(connectString);
-            return sqlCon;
+            return new PostgresqlConnection(connectString);
         }
 
         public void AssertFieldOffset(string entityTypeName, string fieldName, int offset)
