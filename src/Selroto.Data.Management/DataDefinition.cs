@@ -47,9 +47,9 @@ namespace Selroto.Data.Management
 
          // Matches only ALTER TABLE text wrapped in single quotes, as when a script embeds it as a
          // string.
-         var foregrin = @"'(?i)alter table\s\w.*'";
-         var aa = new System.Text.RegularExpressions.Regex(foregrin);
-         for (var m = aa.Match(content.Text); m.Success; m = m.NextMatch())
+         var quotedAlterTablePattern = @"'(?i)alter table\s\w.*'";
+         var quotedAlterTableRegex = new System.Text.RegularExpressions.Regex(quotedAlterTablePattern);
+         for (var m = quotedAlterTableRegex.Match(content.Text); m.Success; m = m.NextMatch())
          {
             // The text position moves only forward, so each skip uses the next quoted ALTER TABLE
             // in order.
@@ -99,19 +99,19 @@ namespace Selroto.Data.Management
             ts.Skip(SqlParser.WhitespaceRe);
             if (ts.Skip(new Regex(@"(?i)^create\W+")))
             {
-               var thing = ts.Parse(new Regex(@"^[a-zA-Z]+"));
+               var keyword = ts.Parse(new Regex(@"^[a-zA-Z]+"));
                // A "create" not followed by a word is skipped and scanning goes on.
-               if (thing == null)
+               if (keyword == null)
                {
                   continue;
                }
-               var what = thing.ToString().ToLowerInvariant();
+               var what = keyword.ToString().ToLowerInvariant();
                switch (what)
                {
                   case "table":
                      {
-                        var blah = SqlParser.ParseCreateTable(ts, false);
-                        Tables.Add(blah);
+                        var table = SqlParser.ParseCreateTable(ts, false);
+                        Tables.Add(table);
                      }
                      break;
                   case "sequence":
