@@ -21,10 +21,10 @@ namespace Selroto.GH.Importer.Library
     {
       // The progress counts sequences rather than rows; TableRowCount is the number of sequences
       // to reset.
-      var tableprogess = new DataMigration.TableRowProgress()
+      var tableprogress = new DataMigration.TableRowProgress()
       { CurrentRowNumber=0, TableRowCount = ImporterDataDefinitions.SequenceDefaultValueMap.Count, TableName = "" };
       importerRef.Log("Resetting sequences to default values in Viz Graphic Hub", Importer.LogLevel.Info);
-      progress.Report(tableprogess);
+      progress.Report(tableprogress);
       foreach (string tableresetname in ImporterDataDefinitions.SequenceDefaultValueMap.Keys)
       {
         // A cancel leaves the later sequences unchanged, but the final log still reports the full
@@ -32,9 +32,9 @@ namespace Selroto.GH.Importer.Library
         if (importerRef.isCanceled)
           break;
 
-        tableprogess.CurrentRowNumber++;
-        tableprogess.TableName = tableresetname;
-        progress.Report(tableprogess);
+        tableprogress.CurrentRowNumber++;
+        tableprogress.TableName = tableresetname;
+        progress.Report(tableprogress);
 
         using (GhsqlCommand cmd = connection.CreateCommand())
         {

@@ -2265,8 +2265,8 @@ namespace Selroto.GH.Importer.Library
             var alreadyExisting = GetVariantControlScenesIdsList(search);
             // Except relies on VariantControlScenesIds equality, so only combinations not yet
             // stored for the template are inserted.
-            var byDefferenceInserted = ids.Except(alreadyExisting);
-            foreach (var idToInsert in byDefferenceInserted)
+            var idsToInsert = ids.Except(alreadyExisting);
+            foreach (var idToInsert in idsToInsert)
             {
                 var cmd = mGhsqlConn.CreateCommand();
                 cmd.CommandText = "INSERT INTO [variant_control_scenes] VALUES (" +
