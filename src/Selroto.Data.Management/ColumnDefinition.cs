@@ -12,13 +12,13 @@ namespace Selroto.Data.Management
          Type = type;
          // Marked as default-origin so callers can tell a parsed not-null flag from an assumed
          // false.
-         NotNullContraint = DefaultValueOrigin.CreateDefaultValue(false);
+         NotNullConstraint = DefaultValueOrigin.CreateDefaultValue(false);
          DefaultExpression = DefaultValueOrigin.CreateDefaultValue<string>(null);
       }
 
       public ResolvedValue<string> DefaultExpression { get; set; }
       public ResolvedValue<string> Name { get; private set; }
-      public ResolvedValue<bool> NotNullContraint { get; set; }
+      public ResolvedValue<bool> NotNullConstraint { get; set; }
       public ResolvedValue<string> Type { get; set; }
    }
 }

@@ -184,7 +184,7 @@ namespace Selroto.Data.Management
             if (notNullRe != null)
             {
                 itr.Skip(WhitespaceRe);
-                definition.NotNullContraint = new ResolvedValue<bool>(true, notNullRe);
+                definition.NotNullConstraint = new ResolvedValue<bool>(true, notNullRe);
             }
             pos.MoveTo(itr);
             return definition;
@@ -296,7 +296,7 @@ namespace Selroto.Data.Management
             return SkipNonquoteCharacter(itr);
         }
 
-        private static bool SkipCheckConstraintDefiniton(TextPosition pos, ref TableConstraintDefinition definition)
+        private static bool SkipCheckConstraintDefinition(TextPosition pos, ref TableConstraintDefinition definition)
         {
             var copy = pos.Copy();
             // The \b keeps a column named, for example, "checked" from being taken for a check
@@ -382,7 +382,7 @@ namespace Selroto.Data.Management
             return true;
         }
 
-        private static bool SkipReferentialConstraintDefiniton(TextPosition pos, ref TableConstraintDefinition definition)
+        private static bool SkipReferentialConstraintDefinition(TextPosition pos, ref TableConstraintDefinition definition)
         {
             var copy = pos.Copy();
 
@@ -431,10 +431,10 @@ namespace Selroto.Data.Management
         {
             // The order does not matter, since each alternative needs its own distinct leading
             // keyword.
-            return SkipUniqueConstraintDefiniton(itr, ref definition) || SkipReferentialConstraintDefiniton(itr, ref definition) || SkipCheckConstraintDefiniton(itr, ref definition);
+            return SkipUniqueConstraintDefinition(itr, ref definition) || SkipReferentialConstraintDefinition(itr, ref definition) || SkipCheckConstraintDefinition(itr, ref definition);
         }
 
-        private static bool SkipUniqueConstraintDefiniton(TextPosition pos, ref TableConstraintDefinition definition)
+        private static bool SkipUniqueConstraintDefinition(TextPosition pos, ref TableConstraintDefinition definition)
         {
             var copy = pos.Copy();
             var keyTypeSpan = copy.Parse(new Regex(@"(?i)^\s*(unique|primary\s+key)\b"));

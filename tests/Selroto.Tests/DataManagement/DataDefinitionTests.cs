@@ -27,9 +27,9 @@ namespace Selroto.Tests.DataManagement
       Assert.Equal(new[] { "kid", "navn", "parent" }, columns.Select(c => c.Name.Value));
       Assert.Equal(new[] { "NUMBER(10)", "VARCHAR2(200)", "NUMBER(10)" }, columns.Select(c => c.Type.Value));
       Assert.Equal(new[] { "0", "'none'", null }, columns.Select(c => c.DefaultExpression.Value));
-      Assert.Equal(new[] { true, false, false }, columns.Select(c => c.NotNullContraint.Value));
-      Assert.IsType<TextSpan>(columns[0].NotNullContraint.Origin);
-      Assert.IsNotType<TextSpan>(columns[1].NotNullContraint.Origin);
+      Assert.Equal(new[] { true, false, false }, columns.Select(c => c.NotNullConstraint.Value));
+      Assert.IsType<TextSpan>(columns[0].NotNullConstraint.Origin);
+      Assert.IsNotType<TextSpan>(columns[1].NotNullConstraint.Origin);
 
       var keys = table.Constraints.ToList();
       Assert.Equal("pk_konsept", keys[0].KeyName);
