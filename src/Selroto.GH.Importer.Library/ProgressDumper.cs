@@ -19,9 +19,9 @@ namespace Selroto.GH.Importer.Library
         /// unless the status is IntegrityCheck.
         /// </summary>
         DateTime _timePassed = new DateTime(1900, 1, 1);
-        public ProgressDumper(Importer referecnce)
+        public ProgressDumper(Importer reference)
         {
-            importerRef = referecnce;
+            importerRef = reference;
             importerRef.UpdateStatusInfo += new StatusUpdateHandler(SetStatus);
         }
 
