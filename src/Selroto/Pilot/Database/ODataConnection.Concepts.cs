@@ -167,7 +167,7 @@ namespace Selroto.Pilot.Database
                 // Single throws InvalidOperationException when no row or more than one row matches
                 // the data number; either case returns a result with HasValue false.
                 var one = service.PlakatData.AddQueryOption("cs", "plakat_data/konsept").Where(q => q.plakat_data.dnr == dataNumber).Single();
-                conceptId = (int)one.plakat_data.konsept;
+                conceptId = one.plakat_data.konsept;
             }
 			catch (InvalidOperationException) { return result; }
 			try
