@@ -105,8 +105,8 @@ namespace Selroto.Pilot.Database
             ghPassword = "<password>";
             // This follows HTTP Basic authentication: "Basic " plus base64 of "user:password" in
             // UTF-8.
-            var upass = ToBase64(ghUser + ":" + ghPassword, false);
-            var up = "Basic " + upass;
+            var encodedCredentials = ToBase64(ghUser + ":" + ghPassword, false);
+            var ghAuth = "Basic " + encodedCredentials;
 
             // This container reads without tracking, so query results are never attached and never
             // sent back by a later SaveChanges.
@@ -134,9 +134,9 @@ namespace Selroto.Pilot.Database
                 MergeOption = MergeOption.OverwriteChanges,
                 Timeout = int.MaxValue
             };            
-            InitContainer(service, up, true);
-            InitContainer(serviceTracking, up, true);
-            InitContainer(serviceChangelog, up, true);
+            InitContainer(service, ghAuth, true);
+            InitContainer(serviceTracking, ghAuth, true);
+            InitContainer(serviceChangelog, ghAuth, true);
             // The STOMP notifier reuses the service credentials and the host and port of the OData
             // URI.
             changelogNotifier = new StompClient(ghUser, ghPassword, odatauri.Host, odatauri.Port);
