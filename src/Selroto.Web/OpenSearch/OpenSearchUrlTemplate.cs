@@ -114,16 +114,16 @@ namespace Selroto.Web.OpenSearch
             {
                 var splittedParam = param.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
-                var ns2 = resolver.Resolve(splittedParam[0]);
+                var resolvedNamespace = resolver.Resolve(splittedParam[0]);
                 // An unknown prefix stops parsing of the whole template.
-                if (ns2 == null)
+                if (resolvedNamespace == null)
                 {
                     throw new UnableToResolveNamespaceException("Unable to resolve the namespace for the prefix: " + splittedParam[0], splittedParam[0]);
                 }
 
                 nsPrefix = splittedParam[0];
                 param = splittedParam[1];
-                ns = ns2.NamespaceName;
+                ns = resolvedNamespace.NamespaceName;
             }
 
             var optional = false;
@@ -146,12 +146,12 @@ namespace Selroto.Web.OpenSearch
             var isUrlParam = false;
             var param = string.Empty;
 
-            for (var lp = 0; lp < template.Length; lp++)
+            for (var position = 0; position < template.Length; position++)
             {
-                switch (template[lp])
+                switch (template[position])
                 {
                     case '{':
-                        if (template[lp] == '{')
+                        if (template[position] == '{')
                         {
                             isUrlParam = true;
                             continue;
@@ -168,7 +168,7 @@ namespace Selroto.Web.OpenSearch
                     default:
                         if (isUrlParam)
                         {
-                            param = param + template[lp];
+                            param = param + template[position];
                         }
                         break;
                 }
