@@ -189,13 +189,13 @@ namespace Selroto.Web.OpenSearch
       if (mediaInfo.Uri == null) 
         return null;
 
-      var contnt = GetMediaRssDefaultContentElement(item);
-      if (contnt != null)
+      var content = GetMediaRssDefaultContentElement(item);
+      if (content != null)
       {
         // Missing width or height stays 0, which HasDimensions treats as unknown; a non-numeric
         // value throws FormatException.
-        mediaInfo.Width = contnt.Attribute("width") != null ? Convert.ToInt32(contnt.Attribute("width").Value) : 0;
-        mediaInfo.Height = contnt.Attribute("height") != null ? Convert.ToInt32(contnt.Attribute("height").Value) : 0;
+        mediaInfo.Width = content.Attribute("width") != null ? Convert.ToInt32(content.Attribute("width").Value) : 0;
+        mediaInfo.Height = content.Attribute("height") != null ? Convert.ToInt32(content.Attribute("height").Value) : 0;
       }
       return mediaInfo;
     }
