@@ -61,11 +61,11 @@ namespace Selroto.Web.Interop
 
         public void SetCallbackListener(ISimpleCallback callback)
         {
-            var comReas = iSimpleCallback;
+            var previousCallback = iSimpleCallback;
             iSimpleCallback = callback;
-            if (comReas != null && Marshal.IsComObject(comReas))
+            if (previousCallback != null && Marshal.IsComObject(previousCallback))
             {
-                Marshal.ReleaseComObject(comReas);
+                Marshal.ReleaseComObject(previousCallback);
             }
         }
 
