@@ -131,7 +131,7 @@ namespace Selroto.Web.SyndicationService
             return searchResultObservable.Skip(start).Take(count);
         }
 
-        private void ProviderDownloaded(WebResponse response, string username, string passowrd)
+        private void ProviderDownloaded(WebResponse response, string username, string password)
         {
             var httpResponse = response as HttpWebResponse;
             // Only a 200 response adds a provider; any other status is dropped without a sign.
@@ -144,7 +144,7 @@ namespace Selroto.Web.SyndicationService
                 {
                     MediaTypes.Add(tag);
                 }
-                var provider = new AssetSearchProvider(searchDoc, username, passowrd);
+                var provider = new AssetSearchProvider(searchDoc, username, password);
                 AssetSearchProviders.Add(provider);
                 foreach (var tag in provider.Tags.Except(Tags))
                 {
