@@ -654,7 +654,7 @@ namespace Selroto.XmlWrappers
             var joinedImages = new snapshotrequestJoinedimage();
             joinedImages.positionset = new positionset[positions.Count];
             {
-                int posetIndex = 0;
+                int positionSetIndex = 0;
                 // One positionset per inner collection, filled as in SetImageSetRequest. A null
                 // set or position throws before Model.Item is assigned.
                 foreach (var positionSet in positions)
@@ -664,7 +664,7 @@ namespace Selroto.XmlWrappers
                     var imageSet = new positionset();
                     imageSet.Items = new Object[positionSet.Count];
                     imageSet.ItemsElementName = new ItemsChoiceType[positionSet.Count];
-                    joinedImages.positionset[posetIndex] = imageSet;
+                    joinedImages.positionset[positionSetIndex] = imageSet;
 
                     int posIndex = 0;
                     foreach (var jpos in positionSet)
@@ -678,7 +678,7 @@ namespace Selroto.XmlWrappers
                             out imageSet.ItemsElementName[posIndex]);
                         posIndex++;
                     }
-                    posetIndex++;
+                    positionSetIndex++;
                 }
             }
             Model.Item = joinedImages;
