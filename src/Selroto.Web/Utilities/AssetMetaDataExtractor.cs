@@ -125,46 +125,46 @@ namespace Selroto.Web.Utilities
         private static void CopyFieldsFromPayload(ICollection<Field> fields, ICollection<FieldDef> fieldDefs,
             Payload payload)
         {
-            IEnumerable<Field> f;
+            IEnumerable<Field> sourceFields;
             if (payload.Model != null)
             {
                 // With a model, only fields that have a matching definition name are copied;
                 // fields without one are dropped.
-                f =
+                sourceFields =
                     from def in payload.Model.FieldDefinitions
                     join field in payload.Fields on def.Name equals field.Name
                     select field;
             }
             else
             {
-                f = payload.Fields;
+                sourceFields = payload.Fields;
             }
-            foreach (var field in f)
+            foreach (var field in sourceFields)
             {
                 // Empty fields are skipped, so they produce neither a field nor a definition.
                 if (field.IsEmpty())
                 {
                     continue;
                 }
-                var field2 = field.Clone();
+                var fieldCopy = field.Clone();
                 if (field.Definition != null)
                 {
                     // Field.Clone does not make a copy of the FieldDef - so we need
                     // to create a clone of the the FieldDef instead to prevent
                     // programming errors, and the such. Since the "Document-Model"
                     // might have ben specified as readonly...
-                    var d = CopyFieldDef(field.Definition);
+                    var definitionCopy = CopyFieldDef(field.Definition);
                     if (field is ListField)
                     {
-                        d = CopyListFieldDef(d);
+                        definitionCopy = CopyListFieldDef(definitionCopy);
                     }
                     // The clone is detached from the shared definition and bound to the copy, so
                     // the source model is left unchanged.
-                    field2.RemoveDefinition();
-                    field2.Bind(d);
-                    fieldDefs.Add(d);
+                    fieldCopy.RemoveDefinition();
+                    fieldCopy.Bind(definitionCopy);
+                    fieldDefs.Add(definitionCopy);
                 }
-                fields.Add(field2);
+                fields.Add(fieldCopy);
             }
         }
 
