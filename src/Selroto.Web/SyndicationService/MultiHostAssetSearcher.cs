@@ -140,9 +140,9 @@ namespace Selroto.Web.SyndicationService
                 var searchDoc = new AssetSearchDocument(System.Xml.Linq.XDocument.Load(response.GetResponseStream()));
                 // Except keeps newly advertised media types and tags that are not already
                 // collected, so the collections hold no duplicates.
-                foreach (var tag in searchDoc.Media.Except(MediaTypes))
+                foreach (var mediaType in searchDoc.Media.Except(MediaTypes))
                 {
-                    MediaTypes.Add(tag);
+                    MediaTypes.Add(mediaType);
                 }
                 var provider = new AssetSearchProvider(searchDoc, username, password);
                 AssetSearchProviders.Add(provider);
