@@ -15,7 +15,7 @@ namespace Selroto.Web.Converters
 {
     public static class SyndicationConverterExtensions
     {
-        private static readonly XNamespace VcpNamespace = (XNamespace)"http://www.selroto.com/vcp";
+        private static readonly XNamespace VcpNamespace = "http://www.selroto.com/vcp";
         private static readonly XNamespace VaExt = XNamespace.Get("http://www.selroto.com/atom-ext");
 
         /// <summary>
