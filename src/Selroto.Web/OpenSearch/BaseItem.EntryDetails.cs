@@ -108,8 +108,7 @@ namespace Selroto.Web.OpenSearch
                 return string.Empty;
             }
 
-            var summary = content.Text;
-            return summary;
+            return content.Text;
         }
 
         /// <summary>

@@ -126,8 +126,7 @@ namespace Selroto.Web.OpenSearch
       var name = XName.Get(mediaRssElementName, AssetSearchConstants.YahooMediaRssNs);
 
       // Note that the thumbnail element is declared to a sibling of the Atom entry.
-      var xElement = GetExtensionElements(item, name);
-      return xElement;
+      return GetExtensionElements(item, name);
     }
 
     /// <summary>
