@@ -123,8 +123,7 @@ namespace Selroto.Vdf.Controls.Wpf.FeedBrowser
 
         private string GenerateRemainingWarnings()
         {
-            string remainingWarnings = string.Concat(warningsSource.Skip(maxVisibleWarningsCount).Select(AppendNewLineExceptLast));
-            return remainingWarnings;
+            return string.Concat(warningsSource.Skip(maxVisibleWarningsCount).Select(AppendNewLineExceptLast));
         }
 
         private string AppendNewLineExceptLast(string value, int index)

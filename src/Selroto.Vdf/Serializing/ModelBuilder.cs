@@ -406,8 +406,7 @@ namespace Selroto.Vdf.Serializing
 
         private XElement BuildApplySubfieldsElement()
         {
-            var element = new XElement(VdfConstants.ApplySubfieldsTag);
-            return element;
+            return new XElement(VdfConstants.ApplySubfieldsTag);
         }
     }
 }

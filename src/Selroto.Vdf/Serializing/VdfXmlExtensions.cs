@@ -67,8 +67,7 @@ namespace Selroto.Vdf.Serializing
             // element is serialized.
             if (child != null && child.Elements().Count() == 1)
             {
-                var xml = child.Elements().Single().ToString();
-                return xml;
+                return child.Elements().Single().ToString();
             }
             return null;
         }
