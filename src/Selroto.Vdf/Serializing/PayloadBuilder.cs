@@ -62,7 +62,7 @@ namespace Selroto.Vdf.Serializing
             {
                 var annotationElem = new XElement(VdfConstants.AnnotationTag);
                 if (annotation.TipSpecified) annotationElem.SetAttributeValue(VdfConstants.TipAttr, annotation.Tip);
-                if (annotation.VisibilitySpecified) annotationElem.SetAttributeValue(VdfConstants.VisibilityAttr, VdfConvert.VisiblityValues[(int)annotation.Visibility]);
+                if (annotation.VisibilitySpecified) annotationElem.SetAttributeValue(VdfConstants.VisibilityAttr, VdfConvert.VisibilityValues[(int)annotation.Visibility]);
                 if (annotation.EditableSpecified) annotationElem.SetAttributeValue(VdfConstants.EditableAttr, annotation.Editable ? "true" : "false");
                 element.Add(annotationElem);
             }

@@ -10,7 +10,7 @@ namespace Selroto.Vdf.Serializing
         /// The position of each string is the numeric value of the matching FieldVisibility, so
         /// order here must match the enum declaration order.
         /// </summary>
-        public static readonly ReadOnlyCollection<string> VisiblityValues = new List<string>
+        public static readonly ReadOnlyCollection<string> VisibilityValues = new List<string>
         {
             "visible", 
             "visible-if-changed",
@@ -41,10 +41,10 @@ namespace Selroto.Vdf.Serializing
         /// </summary>
         public static FieldVisibility ToVisibility(string visiblityStr)
         {
-            var i = VisiblityValues.IndexOf(visiblityStr);
+            var i = VisibilityValues.IndexOf(visiblityStr);
             if (i < 0)
             {
-                var valueList = DotNet35Backport.StringJoin(", ", VisiblityValues);
+                var valueList = DotNet35Backport.StringJoin(", ", VisibilityValues);
                 throw new ArgumentOutOfRangeException("visiblityStr", "Invalid field visibility specification " + visiblityStr + ", must be one of " + valueList + ".");
             }
 
@@ -58,7 +58,7 @@ namespace Selroto.Vdf.Serializing
             if (visibility == FieldVisibility.Visible)
                 return null;      // This is the default value
 
-            return VisiblityValues[(int)visibility];
+            return VisibilityValues[(int)visibility];
         }
     }
 
