@@ -67,7 +67,7 @@ namespace Selroto.Vdf.Controls.Wpf.FeedBrowser
             // keeps its last text, but CanShowRemainingWarningOrTip is then false.
             if (!CanShowRemainingWarningOrTip)
             {
-                ClearRemaningWarnings();
+                ClearRemainingWarnings();
             }
 
             WarningsView.Refresh();
@@ -94,7 +94,7 @@ namespace Selroto.Vdf.Controls.Wpf.FeedBrowser
                 return warningsSource.IndexOf(current) < maxVisibleWarningsCount;
             }
 
-            ClearRemaningWarnings();
+            ClearRemainingWarnings();
             return true;
         }
 
@@ -138,7 +138,7 @@ namespace Selroto.Vdf.Controls.Wpf.FeedBrowser
             return value.AppendNewLine();
         }
 
-        private void ClearRemaningWarnings()
+        private void ClearRemainingWarnings()
         {
             RemainingWarnings = null;
         }
