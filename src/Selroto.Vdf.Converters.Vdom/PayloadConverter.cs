@@ -53,7 +53,7 @@ namespace Selroto.Vdf.Converters.Vdom
         public static XElement PayloadToTrioPageData(Payload payload)
         {
             XElement dataNode = CreateTrioPageEntry("data");
-            AddRawFieldsRecursivly(payload.Fields, dataNode);
+            AddRawFieldsRecursively(payload.Fields, dataNode);
             XElement activeLayers = CreateActiveLayersXml(payload);
             // A null activeLayers child is ignored by XElement, so the result is just element/data
             // in that case.
@@ -154,14 +154,14 @@ namespace Selroto.Vdf.Converters.Vdom
         /// Parents are written before their children, and all of them go into the same flat data
         /// node.
         /// </summary>
-        private static void AddRawFieldsRecursivly(IEnumerable<Field> fields, XElement dataNode)
+        private static void AddRawFieldsRecursively(IEnumerable<Field> fields, XElement dataNode)
         {
             foreach (Field field in fields)
             {
                 AddRawFieldValue(field, dataNode);
                 if (field.Fields.Count > 0)
                 {
-                    AddRawFieldsRecursivly(field.Fields, dataNode);
+                    AddRawFieldsRecursively(field.Fields, dataNode);
                 }
             }
         }
