@@ -152,7 +152,7 @@ namespace Selroto.Vdf.Converters.Vdom
             var retlist = new List<FieldDef>();
             // Groups fields by the next dotted segment below the parent, so "a.b" and "a.c" nest
             // under "a". Recursion ends when a group holds only its parent.
-            foreach (var grouping in uniqueFieldsList.GroupBy(x => GetGroupByIdentifyer(x, parentName)))
+            foreach (var grouping in uniqueFieldsList.GroupBy(x => GetGroupByIdentifier(x, parentName)))
             {
                 string currentKey = string.IsNullOrEmpty(parentName)
                     ? grouping.Key
@@ -180,18 +180,18 @@ namespace Selroto.Vdf.Converters.Vdom
             return retlist;
         }
 
-        private static string GetGroupByIdentifyer(XElement element, string parentFieldName)
+        private static string GetGroupByIdentifier(XElement element, string parentFieldName)
         {
-            string identifyerName = element.NameAttribute();
+            string identifierName = element.NameAttribute();
 
             // The parent's own element keeps its full name as key so it groups with its children.
-            if (identifyerName.Equals(parentFieldName))
+            if (identifierName.Equals(parentFieldName))
             {
-                return identifyerName;
+                return identifierName;
             }
             int index = !string.IsNullOrEmpty(parentFieldName) ? parentFieldName.Length + 1 : 0;
 
-            var subnames = identifyerName.Substring(index).Split('.');
+            var subnames = identifierName.Substring(index).Split('.');
 
             var ret = subnames.First();
 
