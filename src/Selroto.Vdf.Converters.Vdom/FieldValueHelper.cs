@@ -47,11 +47,11 @@ namespace Selroto.Vdf.Converters.Vdom
                 noWhitespace = noWhitespace.Substring(0, pipeIndex);
             }
 
-            XElement contenctEl;
+            XElement contentEl;
 
             try
             {
-                contenctEl = XElement.Parse(noWhitespace);
+                contentEl = XElement.Parse(noWhitespace);
             }
             catch (Exception)
             {
@@ -60,7 +60,7 @@ namespace Selroto.Vdf.Converters.Vdom
                 return false;
             }
 
-            if (contenctEl.Name != AtomEntryName)
+            if (contentEl.Name != AtomEntryName)
             {
                 return false;
             }

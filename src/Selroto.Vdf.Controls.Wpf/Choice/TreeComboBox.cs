@@ -123,10 +123,10 @@ namespace Selroto.Vdf.Controls.Wpf.Choice
         {
             // Anything other than a selected single-check alternative, including a null value,
             // clears the display.
-            var newAltenativeVm = e.NewValue as AlternativeSingleCheckVm;
-            if (newAltenativeVm != null && newAltenativeVm.IsSelected)
+            var newAlternativeVm = e.NewValue as AlternativeSingleCheckVm;
+            if (newAlternativeVm != null && newAlternativeVm.IsSelected)
             {
-                SelectedItem(newAltenativeVm);
+                SelectedItem(newAlternativeVm);
             }
             else
             {

@@ -252,13 +252,13 @@ namespace Selroto.Vdf.Controls.Wpf.List
 			// TextBlock; the other text columns keep default width and no wrapping.
 			if (contentWrapping && !columnDef.Editable)
 			{
-				var elementSytle = new Style { TargetType = typeof (TextBlock) };
-				elementSytle.Setters.Add(new Setter(TextBlock.TextWrappingProperty, TextWrapping.Wrap));
+				var elementStyle = new Style { TargetType = typeof (TextBlock) };
+				elementStyle.Setters.Add(new Setter(TextBlock.TextWrappingProperty, TextWrapping.Wrap));
 				return new DataGridTextColumn
 				{
 					Binding = binding,
 					EditingElementStyle = editingStyle,
-					ElementStyle = elementSytle,
+					ElementStyle = elementStyle,
 					Width = new DataGridLength(1, DataGridLengthUnitType.Star),
 					MinWidth = 60
 				};

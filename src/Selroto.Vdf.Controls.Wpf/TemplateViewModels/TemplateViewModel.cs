@@ -53,18 +53,18 @@ namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
 				fields.Add(field.Name, fieldVm);
 			}
 
-			IObservable<EventPattern<PropertyChangedEventArgs>> theObervableForMe =
+			IObservable<EventPattern<PropertyChangedEventArgs>> theObservableForMe =
 				fields.Values.Select(fieldVm => Observable.FromEventPattern<PropertyChangedEventArgs>(fieldVm, "PropertyChanged"))
 					  .Merge();
 			if (ConceptVariant != null)
 			{
 				var observable = Observable.FromEventPattern<PropertyChangedEventArgs>(ConceptVariant, "PropertyChanged");
-				theObervableForMe = theObervableForMe.Merge(observable); 
+				theObservableForMe = theObservableForMe.Merge(observable); 
 			}
 
 			// Only "Value" changes pass, so changes such as IsValid don't count as field value
 			// changes.
-			FieldValueChangeSignal = theObervableForMe.Where(e => (e.EventArgs.PropertyName == "Value")).Select(e => e.EventArgs.PropertyName);
+			FieldValueChangeSignal = theObservableForMe.Where(e => (e.EventArgs.PropertyName == "Value")).Select(e => e.EventArgs.PropertyName);
 
 		}
 	}
