@@ -26,14 +26,14 @@ namespace Selroto.Vdf.Serializing
 
         internal Model ParseModel(XElement modelElem)
         {
-            var c = ParseSchema(modelElem, null, new FieldDefOptions());
+            var schemaFieldDefs = ParseSchema(modelElem, null, new FieldDefOptions());
             // A model without a schema element gets an empty field list, so views that reference
             // any field will fail in GetFieldReference.
-            var d = c != null ? c.ToList() : new List<FieldDef>();
-            var views = ParseViews(modelElem, d);
+            var fieldDefs = schemaFieldDefs != null ? schemaFieldDefs.ToList() : new List<FieldDef>();
+            var views = ParseViews(modelElem, fieldDefs);
 
             return new Model(
-                d,
+                fieldDefs,
                 modelElem, ParseUpdateActions(modelElem), PayloadParser.ParseExtensionElements(modelElem), views, baseUri);
         }
 
@@ -130,11 +130,11 @@ namespace Selroto.Vdf.Serializing
 
             // ToDictionary throws on a repeated key, so a view that references the same field
             // twice fails to parse.
-            var x = viewElem.Elements(VdfConstants.FieldRefTag)
+            var fieldRefs = viewElem.Elements(VdfConstants.FieldRefTag)
                 .Select(fieldRef => GetFieldReference(fieldRef, fieldDefs))
                 .ToDictionary(p => p.Name);
 
-            return new View(x, t, n, l);
+            return new View(fieldRefs, t, n, l);
         }
 
 
