@@ -386,20 +386,20 @@ namespace Selroto.Vdf.Converters.Vdom
         /// </summary>
         private static Dictionary<string, XElement> GetFieldUnion(IEnumerable<SceneInfo> list)
         {
-            var el = new Dictionary<string, XElement>();
+            var fieldsByName = new Dictionary<string, XElement>();
 
             foreach (var si in list)
             {
-                foreach (var scene in si.GetSchemaFields())
+                foreach (var field in si.GetSchemaFields())
                 {
-                    var nameAttr = scene.NameAttribute();
-                    if (!string.IsNullOrEmpty(nameAttr) && !el.ContainsKey(nameAttr))
+                    var nameAttr = field.NameAttribute();
+                    if (!string.IsNullOrEmpty(nameAttr) && !fieldsByName.ContainsKey(nameAttr))
                     {
-                        el.Add(nameAttr, scene);
+                        fieldsByName.Add(nameAttr, field);
                     }
                 }
             }
-            return el;
+            return fieldsByName;
         }
 
         private static Choice CreateLayerChoice(Layer layer)
