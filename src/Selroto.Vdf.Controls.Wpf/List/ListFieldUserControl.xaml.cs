@@ -260,7 +260,7 @@ namespace Selroto.Vdf.Controls.Wpf.List
 					EditingElementStyle = editingStyle,
 					ElementStyle = elementStyle,
 					Width = new DataGridLength(1, DataGridLengthUnitType.Star),
-					MinWidth = 60
+					MinWidth = VdfEditorConstants.FieldControlMinWidth
 				};
 			}
 			return new DataGridTextColumn {Binding = binding, EditingElementStyle = editingStyle};
