@@ -30,7 +30,7 @@ namespace Selroto.Vdf.Controls.Wpf.Image
             PropertyChanged += OnPropertyChanged;
             // This needs the browser view model, which exists only once the manager is
             // initialized.
-            CompactBrowserVm = new VdfCompactBrowserViewModel(FeedBrowserVm, Warnings, 2);
+            CompactBrowserVm = new VdfCompactBrowserViewModel(FeedBrowserVm, Warnings, CompactBrowserOption.Default);
         }
 
         public VizGhBrowserViewModel FeedBrowserVm { get { return vizGhFeedBrowserManager.VizGhBrowserVm; } }
