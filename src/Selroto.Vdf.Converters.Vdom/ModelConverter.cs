@@ -317,7 +317,7 @@ namespace Selroto.Vdf.Converters.Vdom
         {
             // A missing or unparsable charlimit gives -1.
             if (!Int32.TryParse(field.AttrIfExists("charlimit", "-1"), out int value)) {
-                return -1;
+                return TypeDef.NoConstraintValueMaxLength;
             }
 
             return value;
