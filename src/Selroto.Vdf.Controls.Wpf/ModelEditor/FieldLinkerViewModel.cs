@@ -563,7 +563,7 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
             SyndicationContent content = feed.Items.Select(item => item.Content).First(c => c != null && c.Type == VdfConstants.VdfPayloadMediaType);
             var xmlSyndicationContent = content as XmlSyndicationContent;
             XmlReader contentReader = xmlSyndicationContent != null ? xmlSyndicationContent.ReadContent<XElement>().CreateReader() : XmlReader.Create(((UrlSyndicationContent) content).Url.ToString());
-            var fieldmap = (FieldComposite) VdfSerializer.ReadPayload(contentReader);
+            var fieldmap = VdfSerializer.ReadPayload(contentReader);
             foreach (var kvpFieldMapEntry in fieldmap.CreateFieldMap(true))
             {
                 // Payload paths use '/' while row names use '.', as built by

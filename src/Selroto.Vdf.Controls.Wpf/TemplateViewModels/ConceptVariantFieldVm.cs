@@ -46,7 +46,7 @@ namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
 
         private void SetConceptFieldValue(ConceptSelection value)
         {
-            var conceptFieldComposite = ((FieldComposite) SourceField)["concept"];
+            var conceptFieldComposite = SourceField["concept"];
             var conceptField = conceptFieldComposite as ScalarField;
 
             if (conceptField == null)
@@ -54,7 +54,7 @@ namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
 
             conceptField.Value = value == null ? string.Empty : value.Value;
 
-            var variantField = ((FieldComposite) SourceField)["variant"] as ScalarField;
+            var variantField = SourceField["variant"] as ScalarField;
             if (variantField != null)
                 variantField.Value = value == null || value.SelectedVariant == null ? string.Empty : value.SelectedVariant.Value;
 
@@ -92,7 +92,7 @@ namespace Selroto.Vdf.Controls.Wpf.TemplateViewModels
             if (sender != SelectedConcept || SelectedConcept.SelectedVariant == null)
                 return;
 
-            var variantFieldComposite = ((FieldComposite) SourceField)["variant"];
+            var variantFieldComposite = SourceField["variant"];
             var variantField = variantFieldComposite as ScalarField;
 
             if (variantField != null)
