@@ -83,7 +83,7 @@ namespace Selroto.Vdf.Controls.Wpf.Image
         /// Returns <code>false</code> if image is Uri type.
         /// Inspects the atom:entry content if image is from GraphicHub.
         /// </summary>
-        internal static bool IsVizGhImageType(string value, FieldDef fiedDef)
+        internal static bool IsVizGhImageType(string value, FieldDef fieldDef)
         {
             // Checked before GetImageType, which throws on null.
             if (string.IsNullOrEmpty(value))
@@ -91,7 +91,7 @@ namespace Selroto.Vdf.Controls.Wpf.Image
                 return false;
             }
 
-            ImageType imageType = GetImageType(value, fiedDef);
+            ImageType imageType = GetImageType(value, fieldDef);
 
             // For atom entry XML, the image value inside the atom content is classified, not the
             // whole XML.
@@ -104,7 +104,7 @@ namespace Selroto.Vdf.Controls.Wpf.Image
                 return false;
             }
 
-            ImageType imageAssetType = GetImageType(imageAssetValueType, fiedDef);
+            ImageType imageAssetType = GetImageType(imageAssetValueType, fieldDef);
             // Absolute URIs do not count as graphics hub images; Unknown is the type of an unset
             // value.
             return (imageAssetType == ImageType.ControlImage || imageAssetType == ImageType.Unknown ||
