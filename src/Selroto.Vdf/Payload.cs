@@ -525,17 +525,17 @@ namespace Selroto.Vdf
                 var scalarField = field as ScalarField;
                 if (scalarField != null && scalarField.Definition != null)
                 {
-                    foreach (var publishingVariable in fieldMarkerType == FieldMarkerType.PublishingVariable ? field.Definition.PublishingVariables : field.Definition.IndexingVariables)
+                    foreach (var fieldMarker in fieldMarkerType == FieldMarkerType.PublishingVariable ? field.Definition.PublishingVariables : field.Definition.IndexingVariables)
                     {
                         try
                         {
                             // Markers are unique across the whole payload; a second field using
                             // the same marker name makes the call throw.
-                            dict.Add(publishingVariable, scalarField.Value);
+                            dict.Add(fieldMarker, scalarField.Value);
                         }
                         catch (ArgumentException)
                         {
-                            throw new InvalidOperationException("The field marker '" + publishingVariable + "' is defined multiple times by the model.");
+                            throw new InvalidOperationException("The field marker '" + fieldMarker + "' is defined multiple times by the model.");
                         }
                     }
                 }
