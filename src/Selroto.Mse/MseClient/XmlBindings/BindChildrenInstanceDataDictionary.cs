@@ -323,7 +323,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
 				string key = (string) pair.Key;
 				var dispatcher = BindNewItem(key, null, item);
 
-				// Issue #5373 : mseq internally represents all transitions as a collection (it seems)=> we mimic behavior when replacing the Slide in Transition.
+				// mseq internally represents all transitions as a collection (it seems)=> we mimic behavior when replacing the Slide in Transition.
 				// During initialization there's a risk we haven't computed all masks, so we use this approach
 				// to determine before creating the node how much in the item to serialize
 				dispatcher.NodeMasks = uint.MaxValue; // could be more subtly tailored by going through an XmlCommand class for nested elements instead of just plain "Object" serialization. 
