@@ -216,24 +216,23 @@ namespace Selroto.Mse.MseClient.XmlBindings
 			}
 		}
 
-		protected override void ReplaceChild(string oldItemName, ElementDispatcher newItem2)
+		protected override void ReplaceChild(string oldItemName, ElementDispatcher newItem)
 		{
-			var item2Dispatch = newItem2;
 			InternalEvent = true;
 			// The dictionary is updated before the old dispatcher is disconnected, and the new
 			// dispatcher is stored under its own name, which may differ from oldItemName.
 			Dictionary.Remove(oldItemName);
-			Dictionary.Add(item2Dispatch.Name, item2Dispatch.Receiver);
+			Dictionary.Add(newItem.Name, newItem.Receiver);
 			InternalEvent = false;
-			ElementDispatcher item1;
+			ElementDispatcher oldDispatcher;
 			// remove old dispatcher
-			if (DispatcherMap.TryGetValue(oldItemName, out item1))
+			if (DispatcherMap.TryGetValue(oldItemName, out oldDispatcher))
 			{
 				DispatcherMap.Remove(oldItemName);
-				item1.Disconnect();
+				oldDispatcher.Disconnect();
 			}
 			// set new one
-			DispatcherMap.Add(item2Dispatch.Name, item2Dispatch);
+			DispatcherMap.Add(newItem.Name, newItem);
 		}
 
 		protected virtual void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -343,13 +343,12 @@ namespace Selroto.Mse.MseClient.XmlBindings
         /// Replaces a child.
         /// </summary>
         /// <param name="oldItemName">Name of child to replace.</param>
-        /// <param name="newItem2">ElementDispatcher for the new item to replace with.</param>
-        protected override void ReplaceChild(string oldItemName, ElementDispatcher newItem2)
+        /// <param name="newItem">ElementDispatcher for the new item to replace with.</param>
+        protected override void ReplaceChild(string oldItemName, ElementDispatcher newItem)
         {
             ElementDispatcher olditem;
             if (this.DispatcherMap.TryGetValue(oldItemName, out olditem))
             {
-                var newItem = newItem2;
                 // The index is read before the old dispatcher is removed. The list slot is
                 // overwritten in place below.
                 var index = this.list.IndexOf(olditem.Receiver);
