@@ -324,7 +324,7 @@ namespace Selroto.Mse.MseClient.ListenerTree
 			Path = vdomPath;
 			mseConnection.GetXml(vdomPath, OnXml, logInexistent);
 		}
-		internal void AddUncompleteChild(ElementDispatcher child)
+		internal void AddIncompleteChild(ElementDispatcher child)
 		{
 			IncompleteChildren++;
 			child.CompleteEvent += ChildCompleted;

@@ -283,7 +283,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
                     // dispatcher, so it can track their completion.
                     if (!childDispatcher.IsComplete)
                     {
-                        this.ElementDispatcher.AddUncompleteChild(childDispatcher);
+                        this.ElementDispatcher.AddIncompleteChild(childDispatcher);
                     }
 
                     // The initial fill keeps document order by always appending.

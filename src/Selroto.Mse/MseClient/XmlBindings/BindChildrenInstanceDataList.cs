@@ -143,7 +143,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
                         // A dispatcher that is not yet complete is registered with the parent
                         // dispatcher.
                         if (!itemDispatcher.IsComplete)
-                            this.ElementDispatcher.AddUncompleteChild(itemDispatcher);
+                            this.ElementDispatcher.AddIncompleteChild(itemDispatcher);
                         this.DispatcherMap.Add(itemname, itemDispatcher);
                         newMap.AddLast(existingItem, itemDispatcher);
                         this.list.Insert(index, existingItem);
@@ -158,7 +158,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
                         var itemname = xmlParser.NodeName;
                         itemDispatcher = InitItem(newReceiver, dispatcher.Path.AddPath(this.SubPath).AddPath(itemname), xmlParser, dispatcher.MseConnection);
                         if (!itemDispatcher.IsComplete)
-                            this.ElementDispatcher.AddUncompleteChild(itemDispatcher);
+                            this.ElementDispatcher.AddIncompleteChild(itemDispatcher);
                         this.DispatcherMap.Add(itemname, itemDispatcher);
                         newMap.AddLast(newReceiver, itemDispatcher);
                         this.list.Insert(index, newReceiver);
