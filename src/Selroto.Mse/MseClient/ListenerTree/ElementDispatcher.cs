@@ -424,7 +424,7 @@ namespace Selroto.Mse.MseClient.ListenerTree
 
 			if (node != null) {
 				// Saved so the masks can be restored when no existing ancestor is found.
-				var existanceMask = NodeMasks;
+				var existenceMask = NodeMasks;
 				if ((NodeMasks & node.NodeMask) == 0) {
 					var addNodes = new List<BindingsNode>();
 					var currentNode = node;
@@ -436,7 +436,7 @@ namespace Selroto.Mse.MseClient.ListenerTree
 						NodeMasks |= currentNode.NodeMask;
 						currentNode = currentNode.Parent;
 						if (currentNode == null) {
-							NodeMasks = existanceMask;
+							NodeMasks = existenceMask;
 							return false;
 						}
 					}

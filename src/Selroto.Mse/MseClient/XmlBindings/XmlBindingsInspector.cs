@@ -41,8 +41,8 @@ namespace Selroto.Mse.MseClient.XmlBindings
         ///   Initializes a new instance of the <see cref="XmlBindingsInspector" /> class.
         /// </summary>
         /// <param name="receiver">The receiver.</param>
-        /// <param name="supressAsserts">if set to <c>true</c> [supress asserts].</param>
-        internal XmlBindingsInspector(object receiver, bool supressAsserts)
+        /// <param name="suppressAsserts">if set to <c>true</c> [suppress asserts].</param>
+        internal XmlBindingsInspector(object receiver, bool suppressAsserts)
         {
             foreach (var property in receiver.GetType().GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy))
             {
