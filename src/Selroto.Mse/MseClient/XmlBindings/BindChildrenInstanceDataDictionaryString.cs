@@ -56,7 +56,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
             {
                 if (!ChildrenBinding.SatisfiesPredicate(xmlParser))
                     continue;
-                var entryValue = (string) xmlParser.ChildText;
+                var entryValue = xmlParser.ChildText;
                 // during initial filling, new entries should be appended, but never added in front using Where.AnywhereButFirst
                 // otherwise, an orderby mse element would be completly broken because we aren't able ( due to lack of a child data model )
                 // to reproduce the mse internal ordering during initial refill
@@ -158,7 +158,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
                     {
                         // An insert echo counts as ours only when both the name and the text match
                         // the queued command.
-                        if (cmd.ItemName == parser.NodeName && (string) cmd.Item == (string)parser.ChildText)
+                        if (cmd.ItemName == parser.NodeName && (string) cmd.Item == parser.ChildText)
                         {
                             RollbackQueue.Dequeue();
                             return;
@@ -325,8 +325,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
         {
             if (e.NewItems == null) return;
 
-            var newitems = (IEnumerable) e.NewItems;
-            foreach (dynamic pair in newitems)
+            foreach (dynamic pair in e.NewItems)
             {
                 string key = ChildrenBinding.Converter.ConvertToNative(pair.Key);
                 // This check always holds, because the method is only called for Replace actions.
@@ -345,8 +344,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
         {
             if (e.OldItems == null) return;
 
-            var olditems = (IEnumerable) e.OldItems;
-            foreach (dynamic pair in olditems)
+            foreach (dynamic pair in e.OldItems)
             {
                 string key = ChildrenBinding.Converter.ConvertToNative(pair.Key);
                 // Delete one at a time since we need to keep track about which elements should be removed.
@@ -365,8 +363,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
         {
             if (e.NewItems == null) return;
 
-            var newitems = (IEnumerable) e.NewItems;
-            foreach (dynamic pair in newitems)
+            foreach (dynamic pair in e.NewItems)
             {
                 string key = pair.Key;
                 // A key whose native form is already in the mirror makes this Add throw, before
