@@ -352,15 +352,15 @@ namespace Selroto.Mse.MseClient.Protocol
             try
             {
                 // Retrieve the socket from the state object.
-                var client1 = (TcpClient)ar.AsyncState;
+                var connectingClient = (TcpClient)ar.AsyncState;
 
-                if (client1 == null || client1.Client == null)
+                if (connectingClient == null || connectingClient.Client == null)
                 {
                     return;
                 }
 
                 // Complete the connection.
-                client1.EndConnect(ar);
+                connectingClient.EndConnect(ar);
                 StopTimer();
 
                 // We are connected (Channel.Connected is false until handshake is complete)
