@@ -114,8 +114,7 @@ namespace Selroto.Mse.MseClient.XmlParser
 				ReadData(buffer, 0, buffer.Length);
 
 				bufferStartPosition = fillIndex;
-				int bufferPosition = position - bufferStartPosition;
-				return bufferPosition;
+				return position - bufferStartPosition;
 			}
 
 			// Buffer refill from or after the buffer
