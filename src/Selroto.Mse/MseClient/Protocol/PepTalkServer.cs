@@ -177,10 +177,10 @@ namespace Selroto.Mse.MseClient.Protocol
                 // fragment.
                 if (subpath == null)
                 {
-                    var tmp = node.GetChild(nodeName);
-                    if (tmp != null)
+                    var child = node.GetChild(nodeName);
+                    if (child != null)
                     {
-                        node = tmp;
+                        node = child;
                     }
                     else
                     {
@@ -232,8 +232,8 @@ namespace Selroto.Mse.MseClient.Protocol
                 var copied = toNode.InsertChild(copyNode, null, where, out result);
                 // The notification path is built from the name the inserted node actually got,
                 // which may differ from the requested name.
-                var tmpPath = msg[3].RemoveLastPathLevel().AddPath(copied.Name);
-                messages.Enqueue(new PlainTalkMessage("*", "insert", tmpPath, msg[4], (new XmlBuilder(copied, int.MaxValue)).Xml));
+                var insertedPath = msg[3].RemoveLastPathLevel().AddPath(copied.Name);
+                messages.Enqueue(new PlainTalkMessage("*", "insert", insertedPath, msg[4], (new XmlBuilder(copied, int.MaxValue)).Xml));
             }
             else if (msg[4] == "after" || msg[4] == "before")
             {
@@ -242,8 +242,8 @@ namespace Selroto.Mse.MseClient.Protocol
                 var copyNode = new DomNode(new XmlBuilder(fromNode, int.MaxValue).Xml);
                 copyNode.Name = msg[3].GetLastPathLevel();
                 var copied = toNode.InsertChild(copyNode, msg[5], where, out result);
-                var tmpPath = msg[3].RemoveLastPathLevel().AddPath(copied.Name);
-                messages.Enqueue(new PlainTalkMessage("*", "insert", tmpPath, msg[4], msg[5], new XmlBuilder(copied, int.MaxValue).Xml));
+                var insertedPath = msg[3].RemoveLastPathLevel().AddPath(copied.Name);
+                messages.Enqueue(new PlainTalkMessage("*", "insert", insertedPath, msg[4], msg[5], new XmlBuilder(copied, int.MaxValue).Xml));
             }
             else
             {
@@ -282,8 +282,8 @@ namespace Selroto.Mse.MseClient.Protocol
                 // name that follow describe the new child.
                 parent = parent.InsertChild(msg[4], null, where, out result);
                 var xml = new XmlBuilder(parent, int.MaxValue).Xml;
-                var tmpPath = msg[2].RemoveLastPathLevel().AddPath(parent.Name);
-                messages.Enqueue(new PlainTalkMessage("*", "insert", tmpPath, msg[3], xml));
+                var insertedPath = msg[2].RemoveLastPathLevel().AddPath(parent.Name);
+                messages.Enqueue(new PlainTalkMessage("*", "insert", insertedPath, msg[3], xml));
             }
             else if (msg[3] == "after" || msg[3] == "before")
             {
@@ -291,8 +291,8 @@ namespace Selroto.Mse.MseClient.Protocol
                 var where = msg[3] == "after" ? Selroto.Collections.Trees.Where.After : Selroto.Collections.Trees.Where.Before;
                 parent = parent.InsertChild(msg[5], msg[4], where, out result);
                 var xml = new XmlBuilder(parent, int.MaxValue).Xml;
-                var tmpPath = msg[2].RemoveLastPathLevel().AddPath(parent.Name);
-                messages.Enqueue(new PlainTalkMessage("*", "insert", tmpPath, msg[3], msg[4], xml));
+                var insertedPath = msg[2].RemoveLastPathLevel().AddPath(parent.Name);
+                messages.Enqueue(new PlainTalkMessage("*", "insert", insertedPath, msg[3], msg[4], xml));
             }
             else
             {
