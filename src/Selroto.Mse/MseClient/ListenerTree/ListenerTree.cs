@@ -101,7 +101,6 @@ namespace Selroto.Mse.MseClient.ListenerTree
             
             foreach (var elem in path.GetPathElements())
             {
-                var last = current;
                 ListenerTree child;
 
                 // Nodes are created eagerly along the whole path when create is true, so a lookup
@@ -114,7 +113,7 @@ namespace Selroto.Mse.MseClient.ListenerTree
                         return null;    // not found
                     }
                     child = new ListenerTree(elem);
-                    last.children.Add(elem, child);
+                    current.children.Add(elem, child);
                 }
                 current = child;
             }
