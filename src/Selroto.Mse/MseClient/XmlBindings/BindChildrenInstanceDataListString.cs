@@ -154,7 +154,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
             // The head of the queue is the oldest command sent but not yet confirmed. An engine
             // event that matches it is the echo of our own edit and is only dequeued.
             if (RollbackQueue.Count > 0) {
-                comm = (CollectionCommand)RollbackQueue.Peek ();
+                comm = RollbackQueue.Peek ();
             }
             if (args.EventType == VdomEventType.moved) {
                 if (comm != null) {
