@@ -488,10 +488,10 @@ namespace Selroto.Mse.MseClient.Model
 				var nextCommandId = commandsWaitingForResponse.Peek().CommandId;
 				if (!nextCommandId.Equals(id))
 				{
-					int tmp;
-					if (int.TryParse(id, out tmp))
+					int replyId;
+					if (int.TryParse(id, out replyId))
 					{
-						if (tmp < Convert.ToInt32(nextCommandId))
+						if (replyId < Convert.ToInt32(nextCommandId))
 							return null;
 					}
 					else
