@@ -291,8 +291,7 @@ namespace Selroto.Mse.MseClient.XmlBindings
         private string GetKey(object item, Type type)
         {
             string attributeName = (string)type.GetProperty("Key").GetValue(item, null);
-            attributeName = attributesBinding.Converter.ConvertToNative(attributeName);
-            return attributeName;
+            return attributesBinding.Converter.ConvertToNative(attributeName);
         }
 
         private object GetValue(object item, Type type)
