@@ -268,7 +268,7 @@ namespace Selroto.Mse.Handler
             // The list is always rebuilt from every handler, not only the one that changed, so a
             // path stays listed while any handler still targets it.
             var allPathsSnapshot =
-                handlers.VdcpHandlers.SelectMany((hander) => GetTargetPaths(hander)).ToArray();
+                handlers.VdcpHandlers.SelectMany((handler) => GetTargetPaths(handler)).ToArray();
 
             // Except is set-based, so a path that several handlers share, or that is both a
             // primary and a fallback, is added only once. The new paths are taken before anything

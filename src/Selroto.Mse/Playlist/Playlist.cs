@@ -2616,7 +2616,7 @@ namespace Selroto.Mse.Playlist
 				// does not tie to its children, or, on removal, at a group that still has another
 				// visible child.
 				group.FirePropertyChanged("HasVisibleItems");
-				if (group.WantsToBeVisible == childAdded || !VisibilityFilter.ExistanceOfVisibleChildrenAffectsParentVisibility(group))
+				if (group.WantsToBeVisible == childAdded || !VisibilityFilter.ExistenceOfVisibleChildrenAffectsParentVisibility(group))
 				{
 					break;
 				}

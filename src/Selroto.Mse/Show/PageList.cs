@@ -217,7 +217,7 @@ namespace Selroto.Mse.Show
 
         public void MoveWithOffset(int offset, IEnumerable<PlaylistEntry> entries)
         {
-            IEnumerable<PlaylistEntry> entriesWhicheMayCauseOverflow = RelevantForNameOperations(entries);
+            IEnumerable<PlaylistEntry> entriesWhichMayCauseOverflow = RelevantForNameOperations(entries);
 
             var pageNameComparer = new NameComparer();
             // For a positive offset the highest names are renamed first, so a page never moves
@@ -225,11 +225,11 @@ namespace Selroto.Mse.Show
             // rename 11->12 first and then 10->11. A negative offset works upward for the same
             // reason.
             if (offset > 0)
-                entriesWhicheMayCauseOverflow = entriesWhicheMayCauseOverflow.OrderByDescending(e => e.Name, pageNameComparer);
+                entriesWhichMayCauseOverflow = entriesWhichMayCauseOverflow.OrderByDescending(e => e.Name, pageNameComparer);
             else
-                entriesWhicheMayCauseOverflow = entriesWhicheMayCauseOverflow.OrderBy(e => e.Name, pageNameComparer);
+                entriesWhichMayCauseOverflow = entriesWhichMayCauseOverflow.OrderBy(e => e.Name, pageNameComparer);
 
-            foreach (PlaylistEntry entry in entriesWhicheMayCauseOverflow)
+            foreach (PlaylistEntry entry in entriesWhichMayCauseOverflow)
             {
                 var oldName = new PageName(entry.Name);
 
@@ -304,12 +304,12 @@ namespace Selroto.Mse.Show
             CreateCopies(newNamesForEntries);
         }
 
-        public List<PlaylistEntry> GetPagesUsingTemplates(IList<string> templateNames, out PlaylistEntry firstFinisedPage)
+        public List<PlaylistEntry> GetPagesUsingTemplates(IList<string> templateNames, out PlaylistEntry firstFinishedPage)
         {
-            // An empty template list returns an empty result and leaves firstFinisedPage null.
+            // An empty template list returns an empty result and leaves firstFinishedPage null.
             var templateSet = new HashSet<string>(templateNames);
             var result = new List<PlaylistEntry>();
-            firstFinisedPage = null;
+            firstFinishedPage = null;
             if (templateSet.Count == 0)
             {
                 return result;
@@ -322,9 +322,9 @@ namespace Selroto.Mse.Show
                     continue;
                 }
 
-                if (firstFinisedPage == null && page.PageStatus == "Finished")
+                if (firstFinishedPage == null && page.PageStatus == "Finished")
                 {
-                    firstFinisedPage = page;
+                    firstFinishedPage = page;
                 }
                 result.Add(page);
             }

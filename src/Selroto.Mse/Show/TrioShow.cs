@@ -153,18 +153,18 @@ namespace Selroto.Mse.Show
 
             // Records whether the collection handler was attached, so a failure removes only what
             // was actually added.
-            bool concepsCollectionChangeListenerAttached = false;
+            bool conceptsCollectionChangeListenerAttached = false;
             try
             {
                 ((INotifyCollectionChanged)playlist.Concepts).CollectionChanged += PlaylistConcepts_CollectionChanged;
-                concepsCollectionChangeListenerAttached = true;
+                conceptsCollectionChangeListenerAttached = true;
 
                 PlaylistPool.GetInstance().AddPlaylist(playlist);
             }
             catch
             {
                 // Failed to connect the playlist, so undo any possible actions
-                if (concepsCollectionChangeListenerAttached)
+                if (conceptsCollectionChangeListenerAttached)
                 {
                     ((INotifyCollectionChanged)playlist.Concepts).CollectionChanged -= PlaylistConcepts_CollectionChanged;
                 }

@@ -62,7 +62,7 @@ namespace Selroto.Mse.Playlist.Filters
             return toRet;
         }
 
-        internal bool ExistanceOfVisibleChildrenAffectsParentVisibility(PlaylistGroup group)
+        internal bool ExistenceOfVisibleChildrenAffectsParentVisibility(PlaylistGroup group)
         {
             // there can only be one video (compoite) in a group, and it need to be visible
             // not affected by children's visibility. The "group itself" would be hidden

@@ -29,7 +29,7 @@ namespace Selroto.Mse.Playlist.Model
         private string vizprogram;
         private string programchannel;
         private bool pilotNode;
-        private string instaceId;
+        private string instanceId;
         private string timeToLive;
         private MasterTemplateModel masterTemplate;
         private ObservableDictionary<string, int> runsPerChannel;
@@ -235,8 +235,8 @@ namespace Selroto.Mse.Playlist.Model
         [Bind("InstanceID")]
         public override string InstanceId
         {
-            get { return instaceId; }
-            set { Set(ref instaceId, value); }
+            get { return instanceId; }
+            set { Set(ref instanceId, value); }
         }
 
         [BindTarget(SubPath = "master_template")]
