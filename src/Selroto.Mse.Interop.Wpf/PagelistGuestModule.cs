@@ -54,7 +54,7 @@ namespace Selroto.Mse.Interop.Wpf
 
             pageList = new PageList(ViewModel.Playlist);
             pageList.ConflictingPageRenameEvent += ConfirmOverwriteOnRename;
-            pageList.CoersePageRenamedEvent += CoerceOnPageRenamed;
+            pageList.CoercePageRenamedEvent += CoerceOnPageRenamed;
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Selroto.Mse.Interop.Wpf
         /// </summary>
         public override void UnInit()
         {
-            pageList.CoersePageRenamedEvent -= CoerceOnPageRenamed;
+            pageList.CoercePageRenamedEvent -= CoerceOnPageRenamed;
             pageList.ConflictingPageRenameEvent -= ConfirmOverwriteOnRename;
             // Clears the Show reference on pageList before the base teardown or disconnect.
             pageList.Show = null;

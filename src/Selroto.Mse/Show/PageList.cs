@@ -49,7 +49,7 @@ namespace Selroto.Mse.Show
 
         public event PropertyChangedEventHandler PagePropertyChanged;
         public event EventHandler<ConflictingPageRenameEventArgs> ConflictingPageRenameEvent;
-        public event NotifyPropertyChangedBase.CoercePropertyChangedEventHandler CoersePageRenamedEvent;
+        public event NotifyPropertyChangedBase.CoercePropertyChangedEventHandler CoercePageRenamedEvent;
         public event EventHandler<CancellableInsertEventArgs> AboutToInsertEntry;
         public event EventHandler<InsertEventArgs> AfterInsertEntry;
 
@@ -789,7 +789,7 @@ namespace Selroto.Mse.Show
         }
 
         /// <summary>
-        /// Vetoes a change to Page by returning false. It first asks CoersePageRenamedEvent, then
+        /// Vetoes a change to Page by returning false. It first asks CoercePageRenamedEvent, then
         /// refuses a rename onto an existing page unless a ConflictingPageRenameEvent handler
         /// allows overwriting and deleting that page removes at least one item.
         /// </summary>
@@ -800,7 +800,7 @@ namespace Selroto.Mse.Show
                 return true;
             }
 
-            if (CoersePageRenamedEvent != null && !CoersePageRenamedEvent(sender, args))
+            if (CoercePageRenamedEvent != null && !CoercePageRenamedEvent(sender, args))
             {
                 return false;
             }
