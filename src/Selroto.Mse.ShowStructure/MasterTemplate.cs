@@ -203,9 +203,9 @@ namespace Selroto.Mse.ShowStructure
 				// body leaves sceneInfo null, so the next read fetches again.
 				if (sceneInfo == null && UriGetter != null && string.IsNullOrEmpty(SceneInfoPath) == false)
 				{
-					var getted = UriGetter.GetUri(SceneInfoPath);
-					var result = getted.Content;
-					var status = getted.Status;
+					var getterResult = UriGetter.GetUri(SceneInfoPath);
+					var result = getterResult.Content;
+					var status = getterResult.Status;
 
 					if (status != System.Net.HttpStatusCode.OK)
 					{

@@ -2029,14 +2029,14 @@ namespace Selroto.Mse.Playlist
             }
             Concept = resolvedConcept;
 
-            bool warn, def;
+            bool conceptWarning, conceptIsDefault;
             CheckContextValidity(
                 "concept",
                 resolvedConcept,
                 refContext,
-                playlistContext, out warn, out def);
-            ConceptWarning = warn;
-            IsConceptDefault = def;
+                playlistContext, out conceptWarning, out conceptIsDefault);
+            ConceptWarning = conceptWarning;
+            IsConceptDefault = conceptIsDefault;
 
             // Variants depend on the concept just assigned, so this must follow the Concept
             // assignment.
@@ -2061,25 +2061,25 @@ namespace Selroto.Mse.Playlist
             }
             Variant = resolvedVariant;
 
-            bool warn2, def2;
+            bool variantWarning, variantIsDefault;
             CheckContextValidity(
                 "variant",
                 resolvedVariant,
                 refContext,
-                refContext ?? elementModel.DefaultVariables, out warn2, out def2);
-            VariantWarning = warn2;
+                refContext ?? elementModel.DefaultVariables, out variantWarning, out variantIsDefault);
+            VariantWarning = variantWarning;
 
-            var isPilotDataElement = this as PlaylistElement;
+            var playlistElement = this as PlaylistElement;
 
             // MEOS-8999 - For non-PilotData elements it is needed to set the isVariantDefault to false, otherwise when the
             //             Variants list gets repopulates via a refresh from MAM, the isVariantDefault = true triggers the
             //             WriteBackContext to correct the variant value in the playlist to the new default on the server.
             //             This leads to a MAM Refresh loose the edited content as the new default will be sent in playlist
             //             and instances of this playlist is refreshed.
-            if (isPilotDataElement != null && isPilotDataElement.IsPilotDataElement == false)
+            if (playlistElement != null && playlistElement.IsPilotDataElement == false)
                 IsVariantDefault = false;
             else
-                IsVariantDefault = def2;
+                IsVariantDefault = variantIsDefault;
 
             HasResolvedPlayoutContext = true;
 

@@ -764,11 +764,11 @@ namespace Selroto.Mse.Playlist
 					// That is not a problem, since it will be reset during "moved" events.
 					if (Playlist.MseConnection.MseConnectionModel.CurrentEvent == VdomEventType.removed) {
 						Playlist.SelectedPathThatWasDeleted = Playlist.CurrentSelectedEntry.Path;
-						PlaylistEntry beneighbored = Playlist.FindWhatToSelectAfterDeletion(entry);
-						Playlist.SelectedEntryThatWasSelectedOnDelete = beneighbored ?? Playlist.CurrentSelectedEntry;
+						PlaylistEntry selectAfterwards = Playlist.FindWhatToSelectAfterDeletion(entry);
+						Playlist.SelectedEntryThatWasSelectedOnDelete = selectAfterwards ?? Playlist.CurrentSelectedEntry;
 
 						// Store selected entry and skip updating selection. The new view model is yet to be created.
-						Playlist.DoSelectAndFocusOnEntry(beneighbored);
+						Playlist.DoSelectAndFocusOnEntry(selectAfterwards);
 					}
 				}
 			}

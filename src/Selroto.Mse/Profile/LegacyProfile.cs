@@ -95,7 +95,7 @@ namespace Selroto.Mse.Profile
         /// <summary>
         /// Role keys that are never used as channel names when looking up an alias.
         /// </summary>
-        private static readonly string[] res = new[] { "video_program", "video_preview", "viz_program", "viz_preview" };
+        private static readonly string[] reservedKeys = new[] { "video_program", "video_preview", "viz_program", "viz_preview" };
 
         private static void CopyAndUpgrade(Profiles profiles, Profile profile)
         {
@@ -127,7 +127,7 @@ namespace Selroto.Mse.Profile
             {
                 // Resolves a role to the first non-reserved key that uses the same handler, which
                 // is the channel made for it; empty when there is none.
-                if (aliasAndMapping.Value.HandlerName == handlerName && !res.Contains(aliasAndMapping.Key))
+                if (aliasAndMapping.Value.HandlerName == handlerName && !reservedKeys.Contains(aliasAndMapping.Key))
                 {
                     return aliasAndMapping.Key;
                 }
