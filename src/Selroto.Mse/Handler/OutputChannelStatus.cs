@@ -169,8 +169,8 @@ namespace Selroto.Mse.Handler
 		/// Used when no settings are assigned: a 69 ms check period and 5 frames of tolerated
 		/// drift.
 		/// </summary>
-		private int DriftCheckPeriodInMilliseconds { get { return Settings != null ? Settings.DriftCheckPeriodInMilliseconds : 69; } }
-		private int ToleratedDriftInFrames { get { return Settings != null ? Settings.ToleratedDriftInFrames : 5; } }
+		private int DriftCheckPeriodInMilliseconds { get { return Settings != null ? Settings.DriftCheckPeriodInMilliseconds : OutputChannelStatusSettings.DefaultDriftCheckPeriodInMilliseconds; } }
+		private int ToleratedDriftInFrames { get { return Settings != null ? Settings.ToleratedDriftInFrames : OutputChannelStatusSettings.DefaultToleratedDriftInFrames; } }
 
 		public override string ToString()
 		{
