@@ -144,8 +144,7 @@ namespace Selroto.Mse.Handler
 					return 0;
 				var current = PlayoutLocation.GetFrames();
 				var total = PlayoutDuration.GetFrames();
-				var result = (1.0 * current / total) * 100.0;
-				return result;
+				return (1.0 * current / total) * 100.0;
 			}
 		}
 

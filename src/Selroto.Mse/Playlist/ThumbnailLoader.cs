@@ -155,8 +155,7 @@ namespace Selroto.Mse.Playlist
     
     public ImageSource TryGetThumbnailFromEntry(PlaylistEntry entry)
     {
-      var image = LoadThumbnailFromImageNode(entry);
-      return image;
+      return LoadThumbnailFromImageNode(entry);
     }
 
 
@@ -213,8 +212,7 @@ namespace Selroto.Mse.Playlist
             // Renames an existing sc parameter so that it no longer takes part in the request.
             var uriBuilder = new UriBuilder(uri) 
             { Query = query.Replace("&sc=", "&sc_not_in_use=") };
-            var encodedThumbnailUri = Uri.EscapeUriString(uriBuilder.Uri.ToString());
-            return encodedThumbnailUri;
+            return Uri.EscapeUriString(uriBuilder.Uri.ToString());
           }
         }
       }

@@ -79,8 +79,7 @@ namespace Selroto.Mse.Show.Archive
             get
             {
                 // The first entry with exactly this name, or null if there is none.
-                var file = List.Find(f => f.Name == fileNameInArchive);
-                return file;
+                return List.Find(f => f.Name == fileNameInArchive);
             }
         }
     }
