@@ -68,7 +68,7 @@ namespace Selroto.Mse.Handler
 				// is reported as null. UpdateTimeProperties checks for it; ProgressPercent and
 				// Remaining dereference this value, so their callers must expect that.
 				if (Math.Abs(model.Framerate) < 1e-05)
-					return null; // STG-1796
+					return null;
 
 				TimeCode endTimeCode;
 				var defaultTcDurationUnknown = new TimeCode(0, model.Framerate);
@@ -372,7 +372,7 @@ namespace Selroto.Mse.Handler
 					break;
 			}
 
-			FirePropertyChanged("PlayoutStatus"); // Needed by playlist. STG-1149
+			FirePropertyChanged("PlayoutStatus"); // Needed by playlist.
 
 			TraceStatus("Playout status changed from {0} to {1}", previousState, PlayoutStatus);
 

@@ -1033,7 +1033,7 @@ namespace Selroto.Mse.Playlist
 			}
 		}
 
-		// Populated by the stylelib inside the viz engine. See MSED-2325.
+		// Populated by the stylelib inside the viz engine.
 		public ObservableCollection<string> SceneTransitions
 		{
 			get

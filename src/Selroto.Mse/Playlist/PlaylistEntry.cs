@@ -2071,11 +2071,11 @@ namespace Selroto.Mse.Playlist
 
             var playlistElement = this as PlaylistElement;
 
-            // MEOS-8999 - For non-PilotData elements it is needed to set the isVariantDefault to false, otherwise when the
-            //             Variants list gets repopulates via a refresh from MAM, the isVariantDefault = true triggers the
-            //             WriteBackContext to correct the variant value in the playlist to the new default on the server.
-            //             This leads to a MAM Refresh loose the edited content as the new default will be sent in playlist
-            //             and instances of this playlist is refreshed.
+            // For non-PilotData elements it is needed to set the isVariantDefault to false, otherwise when the
+            // Variants list gets repopulates via a refresh from MAM, the isVariantDefault = true triggers the
+            // WriteBackContext to correct the variant value in the playlist to the new default on the server.
+            // This leads to a MAM Refresh loose the edited content as the new default will be sent in playlist
+            // and instances of this playlist is refreshed.
             if (playlistElement != null && playlistElement.IsPilotDataElement == false)
                 IsVariantDefault = false;
             else
