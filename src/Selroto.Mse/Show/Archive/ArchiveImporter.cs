@@ -405,7 +405,7 @@ namespace Selroto.Mse.Show.Archive
                     continue;
                 }
 
-                var destinationPath2 = destinationPath + nodeName;
+                var nodeDestinationPath = destinationPath + nodeName;
 
                 // get XML text
                 var updatedBytes = parser.GetOuterXmlAsBytes();
@@ -419,7 +419,7 @@ namespace Selroto.Mse.Show.Archive
 
                 // Replaces the whole node at its destination, with the archive's show path
                 // rewritten.
-                ReplaceInVdom(destinationPath2, Replace(updatedBytes, archiveShowPath, showPath));
+                ReplaceInVdom(nodeDestinationPath, Replace(updatedBytes, archiveShowPath, showPath));
             }
             return refNames;
         }
