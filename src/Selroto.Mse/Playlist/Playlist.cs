@@ -1978,7 +1978,7 @@ namespace Selroto.Mse.Playlist
 			// For a group: if it is expanded and has children, go to its first child, otherwise to
 			// its next sibling. For any other node, take the next tree node without wrapping.
 			// Nothing happens at the last node.
-			ITreeNode node = LastSelectedItem is PlaylistGroup ? LastSelectedItem.IsExpanded && LastSelectedItem.HasItems ? (ITreeNode)LastSelectedItem.FirstChild : LastSelectedItem.NextSibling : LastSelectedItem.GetNextTreeNode(false);
+			ITreeNode node = LastSelectedItem is PlaylistGroup ? LastSelectedItem.IsExpanded && LastSelectedItem.HasItems ? LastSelectedItem.FirstChild : LastSelectedItem.NextSibling : LastSelectedItem.GetNextTreeNode(false);
 			DoSelectEntry(node, wantFocus);
 		}
 

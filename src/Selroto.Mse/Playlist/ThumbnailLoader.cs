@@ -356,7 +356,7 @@ namespace Selroto.Mse.Playlist
     {
       try
       {
-        if (!((Array)(entry.Model.ThumbnailData)).IsNullOrZeroLength())
+        if (!entry.Model.ThumbnailData.IsNullOrZeroLength())
         {
           return CreateImage(new MemoryStream(entry.Model.ThumbnailData));
         }

@@ -396,8 +396,8 @@ namespace Selroto.Mse.Profile
         {
             foreach (var output in Outputs)
             {
-                // Compared as object, so the match rests on the model's own Equals.
-                if (((object)output.Model).Equals(model))
+                // The match rests on the model's own Equals.
+                if (output.Model.Equals(model))
                 {
                     return output;
                 }

@@ -93,7 +93,7 @@ namespace Selroto.Mse.Playlist.Model
                 foreach (var alternative in sceneSelectorModel.Alternatives)
                     selector.Add(alternative);
                 var sceneInfo = selector.ResolveSceneInfo(context, DefaultAlternatives, RequiredAlternatives);
-                scenePath = sceneInfo == null ? string.Empty : ((ISceneInfoBase)sceneInfo.SceneInfo).ScenePath;
+                scenePath = sceneInfo == null ? string.Empty : sceneInfo.SceneInfo.ScenePath;
             }
             return scenePath;
         }
