@@ -431,8 +431,8 @@ namespace Selroto.Mse.Playlist
             {
                 // Maps each available channel after slot 0 to its index, used both to detect order
                 // and to drop channels no longer available.
-                var isAvailChannel = new Dictionary<string, int>(availableChannels.Count - 1);
-                for (int i = 1; i != availableChannels.Count; ++i) isAvailChannel[availableChannels[i]] = i;
+                var availableChannelIndex = new Dictionary<string, int>(availableChannels.Count - 1);
+                for (int i = 1; i != availableChannels.Count; ++i) availableChannelIndex[availableChannels[i]] = i;
 
                 int selectedChannelMaxIndex = 0;
                 for (int i = 1; i != channels.Count; ++i)
@@ -440,7 +440,7 @@ namespace Selroto.Mse.Playlist
                     int index;
                     // Channels already present must occur in increasing available order, e.g.
                     // available [d, A, B] with current [x, B, A] fails because A comes after B.
-                    if (isAvailChannel.TryGetValue(channels[i], out index))
+                    if (availableChannelIndex.TryGetValue(channels[i], out index))
                     {
                         if (index > selectedChannelMaxIndex)
                         {
@@ -464,7 +464,7 @@ namespace Selroto.Mse.Playlist
                     while (selectedIndex != channels.Count)
                     {
                         var channel = channels[selectedIndex];
-                        if (!isAvailChannel.ContainsKey(channel))
+                        if (!availableChannelIndex.ContainsKey(channel))
                         {
                             // Delete missing channels...
                             channels.RemoveAt(selectedIndex);

@@ -99,24 +99,24 @@ namespace Selroto.Mse.Profile
 
         private static void CopyAndUpgrade(Profiles profiles, Profile profile)
         {
-            ProfileModel clonedProfile = profile.Model;
+            ProfileModel legacyProfile = profile.Model;
 
             // Skips profiles whose upgraded copy still exists, so running the upgrade again does
             // not add duplicates.
-            if (!string.IsNullOrEmpty(clonedProfile.ConvertedProfile))
+            if (!string.IsNullOrEmpty(legacyProfile.ConvertedProfile))
             {
-                if (profiles.Find(clonedProfile.ConvertedProfile, false) != null)
+                if (profiles.Find(legacyProfile.ConvertedProfile, false) != null)
                 {
                     return;
                 }
             }
 
-            string newProfileName = clonedProfile.Name + " (Upgraded)";
+            string newProfileName = legacyProfile.Name + " (Upgraded)";
             // The upgraded profile is a new copy named "<name> (Upgraded)" and the legacy profile
             // stays in the list, marked with that name.
-            Profile newProfile = new Profile(new ProfileModel(clonedProfile, newProfileName), profile.Handlers);
+            Profile newProfile = new Profile(new ProfileModel(legacyProfile, newProfileName), profile.Handlers);
             profiles.Add(newProfile);
-            clonedProfile.ConvertedProfile = newProfileName;
+            legacyProfile.ConvertedProfile = newProfileName;
             Upgrade(newProfile);
         }
 
