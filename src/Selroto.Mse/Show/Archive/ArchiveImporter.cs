@@ -179,12 +179,12 @@ namespace Selroto.Mse.Show.Archive
             {
                 if ("group".Equals(parser.NodeTag))
                 {
-                    var temp = new XElement("group",
+                    var groupElement = new XElement("group",
                         new XAttribute("name", parser.NodeName),
                         new XAttribute("description", parser.GetAttributeValue("description"))
                     );
-                    topEntry.Add(temp);
-                    AddElements(parser, temp);
+                    topEntry.Add(groupElement);
+                    AddElements(parser, groupElement);
                 }
                 else
                 {
