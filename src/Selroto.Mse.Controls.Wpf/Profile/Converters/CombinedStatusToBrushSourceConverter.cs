@@ -26,11 +26,11 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
             // values[0] is checked for UnsetValue and values[1] must be a HandlerStatus;
             // otherwise no brush is returned.
             if (values[0] == DependencyProperty.UnsetValue || !(values[1] is HandlerStatus)) { return null; }
-            var runinngStatus = (bool)values[0];
+            var runningStatus = (bool)values[0];
             var handlerStatus = (HandlerStatus)values[1];
 
             Brush brushResult = null;
-            if (runinngStatus)
+            if (runningStatus)
             {
                 // While running, a status not listed here leaves the result null, so nothing is
                 // painted. This differs from the image converters, which use red.

@@ -19,13 +19,13 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
         /// </summary>
         public virtual object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            var runinngStatus = values[0] is bool && (bool)values[0];
+            var runningStatus = values[0] is bool && (bool)values[0];
             var handlerStatus = values[1] is HandlerStatus ? (HandlerStatus)values[1] : HandlerStatus.Uninitialized;
 
             string imageResource;
             // While running, Caching and Connecting both show the yellow image and any status not
             // listed here shows red.
-            if (runinngStatus)
+            if (runningStatus)
             {
                 switch (handlerStatus)
                 {
