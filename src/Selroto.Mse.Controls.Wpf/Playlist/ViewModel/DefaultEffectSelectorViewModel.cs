@@ -26,7 +26,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.ViewModel
                 DefaultSceneEffect = playlist.DefaultSceneEffect.GetLastPathLevel();
             // The video effect is shown by the description of the transition with the same path,
             // or null if none matches or there are no transitions.
-            var transition = FindTransitionbyPath(playlist.DefaultVideoEffect);
+            var transition = FindTransitionByPath(playlist.DefaultVideoEffect);
             DefaultVideoEffect = transition == null ? null : transition.Description;
 
             VideoEffects.Add(string.Empty);
@@ -100,7 +100,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.ViewModel
             playlist.DefaultVideoEffect = transition == null ? string.Empty : transition.Path;
         }
 
-        Transition FindTransitionbyPath(string path)
+        Transition FindTransitionByPath(string path)
         {
             if (playlist.Transitions == null)
                 return null;
