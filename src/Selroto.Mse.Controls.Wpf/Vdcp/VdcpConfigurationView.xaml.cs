@@ -17,7 +17,7 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 		const string CandidateTag = "candidate";
 
 		/// <summary>
-		/// These must equal DragFromatNameFromTag for the same tag, spelling included, or drops
+		/// These must equal DragFormatNameFromTag for the same tag, spelling included, or drops
 		/// misread where the entity came from.
 		/// </summary>
 		const string PrimaryTargetDragFormat = "vdcp-confguration-" + PrimaryTag + "-composite-entity";
@@ -208,7 +208,7 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 			var tag = compositeEntityPresenter.Tag as string;
 			// The format name carries the source tag, so the drop side knows which box the entity
 			// left.
-			var data = new DataObject(DragFromatNameFromTag(tag), compositeEntity);
+			var data = new DataObject(DragFormatNameFromTag(tag), compositeEntity);
 			DragDrop.DoDragDrop(compositeEntityPresenter, data, DragDropEffects.Move);
 		}
 
@@ -292,7 +292,7 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 			}
 
 			// If we are not allowed to drop something where we are.
-			if (dataObject.GetDataPresent(DragFromatNameFromTag(dropTargetTag)))
+			if (dataObject.GetDataPresent(DragFormatNameFromTag(dropTargetTag)))
 			{
 				return false;
 			}
@@ -311,7 +311,7 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 			) as ResolvedCompositeEntity;
 		}
 
-		string DragFromatNameFromTag(string tag)
+		string DragFormatNameFromTag(string tag)
 		{
 			return "vdcp-confguration-" + tag + "-composite-entity";
 		}
