@@ -29,7 +29,7 @@ namespace Selroto.Mse.Interop.Wpf
     public class PilotPlaylistGuestModule : PlaylistGuestModuleBase, IInteropPilotPlaylistControl, IInterOpPlaylistControl
     {
         private bool showOneOrTwoScaryButtons = true;
-        private PilotPlaylistController pilotPlaylistcontroller;
+        private PilotPlaylistController pilotPlaylistController;
         private PilotSettingsManager pilotSettingsManager;
         private GUISettingsManager guiSettingsManager;
         private CancellationTokenSource getXmlCancellationTokenSource;
@@ -161,8 +161,8 @@ namespace Selroto.Mse.Interop.Wpf
         public void SetShowOneOrTwoScaryButtons(bool showThatScaryStuff)
         {
             showOneOrTwoScaryButtons = showThatScaryStuff;
-            if (pilotPlaylistcontroller != null)
-                pilotPlaylistcontroller.IsCleanUpButtonVisible = showOneOrTwoScaryButtons;
+            if (pilotPlaylistController != null)
+                pilotPlaylistController.IsCleanUpButtonVisible = showOneOrTwoScaryButtons;
         }
 
         public override void SetShowPath(string showPath)
@@ -206,18 +206,18 @@ namespace Selroto.Mse.Interop.Wpf
             try
             {
                 // The controller is built once and returned on every later call.
-                if (pilotPlaylistcontroller == null)
+                if (pilotPlaylistController == null)
                 {
-                    pilotPlaylistcontroller = new PilotPlaylistController
+                    pilotPlaylistController = new PilotPlaylistController
                                                    {
                                                        Background = Brushes.White,
                                                        IsCleanUpButtonVisible = showOneOrTwoScaryButtons
                                                    };
-                    pilotPlaylistcontroller.PlaylistControl.PlaylistEntryAction += PlaylistControllerPlaylistEntryAction;
+                    pilotPlaylistController.PlaylistControl.PlaylistEntryAction += PlaylistControllerPlaylistEntryAction;
                     UpdateDataContext();
                 }
 
-                return pilotPlaylistcontroller;
+                return pilotPlaylistController;
             }
             catch (Exception ex)
             {
@@ -228,16 +228,16 @@ namespace Selroto.Mse.Interop.Wpf
 
         protected override void UpdateDataContext()
         {
-            if (pilotPlaylistcontroller == null)
+            if (pilotPlaylistController == null)
                 return;
-            var currentViewModel = pilotPlaylistcontroller.DataContext as PlaylistControllerViewModel;
+            var currentViewModel = pilotPlaylistController.DataContext as PlaylistControllerViewModel;
             // The same view model needs no rewiring.
             if (currentViewModel == ViewModel)
                 return;
             if (currentViewModel != null && ViewModel != null)
                 currentViewModel.PropertyChanged -= OnViewModelPropertyChanged;
 
-            pilotPlaylistcontroller.DataContext = ViewModel;
+            pilotPlaylistController.DataContext = ViewModel;
             SetIconProvider();
             // Moves the default-settings handlers to the new view model's GUI settings manager.
             OnGUISettingsManagerChanged();
