@@ -80,8 +80,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                var result = pageList.GetPath(pageName);
-                return result;
+                return pageList.GetPath(pageName);
             }
             catch (Exception ex)
             {
@@ -123,8 +122,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             try
             {
-                var result = pageList.GetGroupPath(name, nameIsUiName);
-                return result;
+                return pageList.GetGroupPath(name, nameIsUiName);
             }
             catch (Exception ex)
             {

@@ -1021,8 +1021,7 @@ namespace Selroto.Mse.Interop.Wpf
             {
                 // Without filtering, the index goes straight into Elements, so an out-of-range
                 // index throws.
-                var entry = new PlaylistEntryInterop(this.ViewModel.Playlist.Elements[index]);
-                return entry;
+                return new PlaylistEntryInterop(this.ViewModel.Playlist.Elements[index]);
             }
 
             return PlaylistEntryInterop.GetVisibleChild(this.ViewModel.Playlist.InvisibleRoot, index);
