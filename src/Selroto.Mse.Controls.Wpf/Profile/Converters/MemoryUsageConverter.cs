@@ -64,7 +64,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
             // Example: 40 gives a transition at 0.4, so the brush is red to the left of x=0.4 and
             // green to the right. The stops sit only 0.002 apart, so the edge is almost hard.
             double transitionPoint = (double)intValue / 100d;
-            LinearGradientBrush brush = new LinearGradientBrush
+            return new LinearGradientBrush
             {
                 StartPoint = new Point(transitionPoint - (0.001), 0.5),
                 EndPoint = new Point(transitionPoint + (0.001), 0.5),
@@ -72,8 +72,6 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
                 GradientStops = { new GradientStop(Color.FromRgb(180, 20, 20), 0d),
                     new GradientStop(Color.FromRgb(20, 180, 20), 1d) }
             };
-
-            return brush;
         }
 
         private static Visibility PercentToVisibility(int intValue)
