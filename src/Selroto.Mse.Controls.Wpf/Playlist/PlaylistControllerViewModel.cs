@@ -463,7 +463,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 			}
 			if (!handled)
 			{
-				FilterManager.EditFilter.Execute((object)null);
+				FilterManager.EditFilter.Execute(null);
 			}
 		}
 

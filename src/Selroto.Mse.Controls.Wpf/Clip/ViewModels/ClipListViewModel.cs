@@ -67,7 +67,7 @@ namespace Selroto.Mse.Controls.Wpf.Clip.ViewModels
             /// </summary>
             public DragObject CreateDragObject(object input, DragDropOperation defaultOperation)
             {
-                MseDragSource mseDragSource = new PlaylistDragSource(parent.MseHost, (string)null);
+                MseDragSource mseDragSource = new PlaylistDragSource(parent.MseHost, null);
                 // The playlist path is empty because the clips do not come from a playlist.
                 MseDragObject dobj = new PlaylistDragObject(parent.MseHost, string.Empty, AllowedDragDropOperationsForSource());
                 dobj.Source = mseDragSource;

@@ -63,7 +63,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Converters
             }
             // Example: 40 gives a transition at 0.4, so the brush is red to the left of x=0.4 and
             // green to the right. The stops sit only 0.002 apart, so the edge is almost hard.
-            double transitionPoint = (double)intValue / 100d;
+            double transitionPoint = intValue / 100d;
             return new LinearGradientBrush
             {
                 StartPoint = new Point(transitionPoint - (0.001), 0.5),
