@@ -277,13 +277,13 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Filter.ViewModel
         private void LoadValues()
         {
             Values.Clear();
-            string vfpn = Property.Name;
-            if (string.IsNullOrEmpty(vfpn)) {
+            string propertyName = Property.Name;
+            if (string.IsNullOrEmpty(propertyName)) {
                 return;
             }
             // Every FieldExpression value in the stored condition for this field counts as
             // checked.
-            var existing = Filter.FindCondition(vfpn, Filter.PlaylistFilter);
+            var existing = Filter.FindCondition(propertyName, Filter.PlaylistFilter);
             if (null != existing) {
                 foreach (var fe in existing.Filters) {
                     if (fe is FieldExpression) {
