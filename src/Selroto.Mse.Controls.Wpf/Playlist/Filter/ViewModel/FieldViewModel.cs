@@ -287,8 +287,8 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Filter.ViewModel
             if (null != existing) {
                 foreach (var fe in existing.Filters) {
                     if (fe is FieldExpression) {
-                        var vfe = fe as FieldExpression;
-                        Values[vfe.Value] = true;
+                        var fieldExpression = fe as FieldExpression;
+                        Values[fieldExpression.Value] = true;
                     }
                 }
             }
