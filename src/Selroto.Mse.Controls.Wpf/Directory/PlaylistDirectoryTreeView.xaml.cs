@@ -120,8 +120,8 @@ namespace Selroto.Mse.Controls.Wpf.Directory
                 }
                 // A single item is wrapped in a one-element list so it takes the same collection
                 // path and host lookup.
-                var input2 = new ArrayList { input };
-                return CreateDragObject(input2, defaultOperation);
+                var inputList = new ArrayList { input };
+                return CreateDragObject(inputList, defaultOperation);
             }
             return null;
         }
