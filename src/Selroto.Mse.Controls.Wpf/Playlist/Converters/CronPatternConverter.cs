@@ -188,23 +188,23 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Converters
             // Both values were reset to 1 above, so this branch always runs.
             if (dayOfMonth != -1 || month != -1)
             {
-                bool result1 = false;
+                bool wroteDate = false;
                 // 2012 is a leap year, so 29 February can be built.
                 var testDate = new DateTime(2012, month, dayOfMonth, 0, 0, 0, culture.Calendar);
                 if (isYearlyTrigger && !isMonthlyTrigger)
                 {
                     // A specific day with any month runs once every month.
-                    result1 = true;
+                    wroteDate = true;
                     result.Append("Monthly ");
                 }
                 datePattern = datePattern.Trim();
                 // Nothing is printed when both fields are wildcards and no 'M' or 'd' is left.
                 if (datePattern.Contains("M") || datePattern.Contains("d"))
                 {
-                    result1 = true;
+                    wroteDate = true;
                     result.Append(testDate.ToString(datePattern.Length == 1 ? "%" + datePattern : datePattern, culture));
                 }
-                return result1;
+                return wroteDate;
             }
             return false;
         }
