@@ -440,16 +440,16 @@ namespace Selroto.Mse.Interop.Wpf
       }
 
       // Verify that the element that has been added is the one requested
-      foreach (var io in e.NewItems.OfType<PlaylistEntry>())
+      foreach (var entry in e.NewItems.OfType<PlaylistEntry>())
       {
-        if (io.Path != waitingForSetLastReadPath)
+        if (entry.Path != waitingForSetLastReadPath)
         {
           continue;
         }
         waitingForSetLastReadPath = string.Empty;
-        io.Parent.CollectionChanged -= LastReadParentOnCollectionChanged;
+        entry.Parent.CollectionChanged -= LastReadParentOnCollectionChanged;
         waitingForSetLastReadParent = null;
-        ElementScheduler.LastReadElement = io;
+        ElementScheduler.LastReadElement = entry;
       }
     }
 
