@@ -251,13 +251,13 @@ namespace Selroto.Mse.Interop.Wpf
     {
       try
       {
-        var ele = ElementScheduler.GetPreviousLogicAction(lastScheduledCommand, newCommand);
-        if (ele == null)
+        var playlistEntry = ElementScheduler.GetPreviousLogicAction(lastScheduledCommand, newCommand);
+        if (playlistEntry == null)
         {
           return;
         }
 
-        ElementScheduler.ScheduleAction(ele);
+        ElementScheduler.ScheduleAction(playlistEntry);
       }
       catch (Exception e)
       {
