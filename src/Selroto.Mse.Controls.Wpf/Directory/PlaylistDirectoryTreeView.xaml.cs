@@ -234,9 +234,9 @@ namespace Selroto.Mse.Controls.Wpf.Directory
             if ((null != selectedItem) && (null != DirectoryItemAction))
             {
                 var list = new List<PlaylistDirectoryItem>();
-                foreach(var k in ((ListBox)this.treeListView).SelectedItems)
+                foreach(var item in ((ListBox)this.treeListView).SelectedItems)
                 {
-                    list.Add(k as PlaylistDirectoryItem);
+                    list.Add(item as PlaylistDirectoryItem);
                 }
                 DirectoryItemAction(this, new DirectoryItemActionEventArgs(selectedItem, list, action));
             }
