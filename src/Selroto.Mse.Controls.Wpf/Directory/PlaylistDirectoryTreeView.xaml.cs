@@ -68,7 +68,7 @@ namespace Selroto.Mse.Controls.Wpf.Directory
         {
             // This is null when nothing is selected or the selected node is not a
             // PlaylistDirectoryItem.
-            get { return ((Selector)treeListView).SelectedItem as PlaylistDirectoryItem; }
+            get { return treeListView.SelectedItem as PlaylistDirectoryItem; }
         }
 
         internal TreeListView TreeView
@@ -168,7 +168,7 @@ namespace Selroto.Mse.Controls.Wpf.Directory
             // This reads the current DataContext, not args.NewValue. Root is reassigned only when
             // it differs, which avoids a needless rebuild.
             if (treeView.treeListView.Root != treeView.PlaylistDirectory.Root)
-                treeView.treeListView.Root = (ITreeNode)treeView.PlaylistDirectory.Root;
+                treeView.treeListView.Root = treeView.PlaylistDirectory.Root;
         }
 
         #endregion
@@ -234,7 +234,7 @@ namespace Selroto.Mse.Controls.Wpf.Directory
             if ((null != selectedItem) && (null != DirectoryItemAction))
             {
                 var list = new List<PlaylistDirectoryItem>();
-                foreach(var item in ((ListBox)this.treeListView).SelectedItems)
+                foreach(var item in this.treeListView.SelectedItems)
                 {
                     list.Add(item as PlaylistDirectoryItem);
                 }
