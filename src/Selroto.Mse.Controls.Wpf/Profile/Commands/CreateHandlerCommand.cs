@@ -26,8 +26,8 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Commands
 		{
 			if (parameter is string)
 			{
-				var t = parameter as string;
-				if (t.Equals("viz"))
+				var handlerType = parameter as string;
+				if (handlerType.Equals("viz"))
 				{
 					// The dialog gets the profile's current publishing points and warning text, so
 					// it can list them and show the warning before any handler exists.
@@ -52,7 +52,7 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Commands
 						}
 					}
 				}
-				else if (t.Equals("video"))
+				else if (handlerType.Equals("video"))
 				{
 					// A new video handler starts with clip channel 1 and alternate clip channel 2.
 					// Capabilities stay null when there is no MSE connection.
