@@ -203,7 +203,7 @@ namespace Selroto.Mse.Interop.Wpf
         {
             // Every entry below the invisible root is selected, so deleting the selection removes
             // the whole playlist. Deletion of loaded entries still depends on force.
-            this.ViewModel.Playlist.SelectEntries(e => true, (PlaylistEntry)this.ViewModel.Playlist.InvisibleRoot);
+            this.ViewModel.Playlist.SelectEntries(e => true, this.ViewModel.Playlist.InvisibleRoot);
             this.DeleteSelected(force);
         }
 
