@@ -160,10 +160,10 @@ namespace Selroto.Mse.Controls.Wpf.Directory
             // The handler is removed from the old directory before it is added to the new one.
             // Without this, a replaced directory keeps refreshing this tree.
             if (playlistDirOld != null)
-                ((NotifyPropertyChangedBase)playlistDirOld).PropertyChanged -= treeView.PlaylistDir_PropertyChanged;
+                playlistDirOld.PropertyChanged -= treeView.PlaylistDir_PropertyChanged;
 
             if (playlistDirNew != null)
-                ((NotifyPropertyChangedBase)playlistDirNew).PropertyChanged += treeView.PlaylistDir_PropertyChanged;
+                playlistDirNew.PropertyChanged += treeView.PlaylistDir_PropertyChanged;
 
             // This reads the current DataContext, not args.NewValue. Root is reassigned only when
             // it differs, which avoids a needless rebuild.

@@ -23,7 +23,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist
 
 		public PlaylistTreeListView()
 		{
-			((INotifyCollectionChanged)Rows).CollectionChanged += RowsCollectionChanged;
+			Rows.CollectionChanged += RowsCollectionChanged;
 		}
 
 		/// <summary>

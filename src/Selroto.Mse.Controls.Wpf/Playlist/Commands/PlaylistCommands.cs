@@ -151,7 +151,7 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Commands
             SelectNextReady = new RelayCommand(_ => vm.Playlist.SelectNextReady(false), _ => HasElements());
             SelectPreviousReady = new RelayCommand(_ => vm.Playlist.SelectPreviousReady(false), _ => HasElements());
             ReloadThumbnail = new RelayCommand(_ => GetSelectedEntry().ReloadThumbnail(), _ => OneSelected());
-            ReloadAllThumbnails = new RelayCommand(_ => vm.Playlist.ReloadThumbnails((PlaylistEntry)vm.Playlist.InvisibleRoot));
+            ReloadAllThumbnails = new RelayCommand(_ => vm.Playlist.ReloadThumbnails(vm.Playlist.InvisibleRoot));
             // Only enabled when there is an error hint to copy, so Clipboard.SetText never
             // receives null or an empty string.
             CopyThumbnailError = new RelayCommand(_ => Clipboard.SetText(GetSelectedEntry().ThumbnailErrorHint),

@@ -114,8 +114,8 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Commands
 								createdVideoHandler.PublishingPointUri = config.SelectedPublishingPoint.Uri;
 								createdVideoHandler.PublishingPointId = config.SelectedPublishingPoint.Id;
 							}
-							((HandlerBaseModel)createdVideoHandler.HandlerModel).Enabled = false;
-							((HandlerBaseModel)createdVideoHandler.HandlerModel).Enabled = true;
+							createdVideoHandler.HandlerModel.Enabled = false;
+							createdVideoHandler.HandlerModel.Enabled = true;
 						}
 					}
 				}
