@@ -183,7 +183,7 @@ namespace Selroto.Mse.Interop.Wpf
                 throw new ArgumentException();
             }
 
-            this.ViewModel.Playlist.ElementScheduler = (ElementScheduler)elementSchedulerGuestModule.ElementScheduler;
+            this.ViewModel.Playlist.ElementScheduler = elementSchedulerGuestModule.ElementScheduler;
         }
 
         /// <summary>
@@ -917,11 +917,11 @@ namespace Selroto.Mse.Interop.Wpf
             if (playlistVideoCompositeGroup == null)
             {
                 // An empty string is returned when the path is not a video composite group. A
-                // composite without a video makes the cast below throw.
+                // composite without a video makes the Path read below throw.
                 return string.Empty;
             }
 
-            return ((PlaylistEntry)playlistVideoCompositeGroup.GetCompositeVideo()).Path;
+            return playlistVideoCompositeGroup.GetCompositeVideo().Path;
         }
 
         /// <summary>
@@ -1484,7 +1484,7 @@ namespace Selroto.Mse.Interop.Wpf
                 if (entry.Path == this.tmpPath)
                 {
                     this.ViewModel.Playlist.DoSelectEntry(entry, false);
-                    ((PlaylistEntry)entry.Parent).CollectionChanged -= this.ParentOnCollectionChanged;
+                    entry.Parent.CollectionChanged -= this.ParentOnCollectionChanged;
                     this.tmpPath = string.Empty;
                 }
             }
