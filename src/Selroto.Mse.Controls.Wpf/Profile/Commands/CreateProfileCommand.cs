@@ -14,10 +14,10 @@ namespace Selroto.Mse.Controls.Wpf.Profile.Commands
 		{
 			// The new profile always gets the fixed name "New Profile". Edit mode opens straight
 			// away so the operator can rename it in place.
-			var NewProfile = ViewModel.CreateProfile("New Profile");
+			var newProfile = ViewModel.CreateProfile("New Profile");
 			// The view model wrapper is looked up from the model so that the selection binds to
 			// the entry shown in the list.
-			ViewModel.SelectedProfile = ViewModel.Profiles.FindViewModelForModel(NewProfile);
+			ViewModel.SelectedProfile = ViewModel.Profiles.FindViewModelForModel(newProfile);
 			ViewModel.SelectedProfile.InvokeEditMode();
 		}
 	}
