@@ -21,17 +21,17 @@ namespace Selroto.Mse.Controls.Wpf.Profile
         /// </summary>
         private void StackPanel_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var uiel = sender as FrameworkElement;
-            if (uiel == null) { return; }
+            var element = sender as FrameworkElement;
+            if (element == null) { return; }
 
             // The panel inherits the control's DataContext; any other view-model type is ignored.
-            if (uiel.DataContext is HandlerViewModel)
+            if (element.DataContext is HandlerViewModel)
             {
-                ((HandlerViewModel)uiel.DataContext).Model.RefreshStatus();
+                ((HandlerViewModel)element.DataContext).Model.RefreshStatus();
             }
-            else if (uiel.DataContext is OutputViewModel)
+            else if (element.DataContext is OutputViewModel)
             {
-                ((OutputViewModel)uiel.DataContext).Model.RefreshStatus();
+                ((OutputViewModel)element.DataContext).Model.RefreshStatus();
             }
 
         }
