@@ -153,16 +153,14 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
 
         private void SetHandler(Mse.Handler.VdcpHandler handler)
         {
-            // Here oldHandler holds the incoming handler and newHandler the stored one, until the
-            // assignment below swaps them.
-            var oldHandler = handler;
-            var newHandler = this.handler;
+            var newHandler = handler;
+            var oldHandler = this.handler;
 
-            if (oldHandler == newHandler) { return; }
+            if (newHandler == oldHandler) { return; }
 
-            if (newHandler != null)
+            if (oldHandler != null)
             {
-                newHandler.Target.PropertyChanged -= this.OnHandlerTargetPropertyChanged;
+                oldHandler.Target.PropertyChanged -= this.OnHandlerTargetPropertyChanged;
             }
 
             // Selections refer to the previous handler's targets, so they are cleared before the
@@ -172,7 +170,7 @@ namespace Selroto.Mse.Controls.Wpf.Vdcp
                 candidate.SelectedAs = VdcpTargetKinds.None;
             }
 
-            this.handler = newHandler = oldHandler;
+            this.handler = newHandler;
 
             if (newHandler != null)
             {
