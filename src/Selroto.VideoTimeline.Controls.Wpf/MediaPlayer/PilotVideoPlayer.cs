@@ -698,13 +698,13 @@ namespace Selroto.VideoTimeline.Controls.Wpf.MediaPlayer
 				// leaving a position at or past the end.
 				if (IsGreaterOrRoughlyEqual((TimeSpan)e.OldValue, MediaDuration))
 				{
-					// VIZ-44469 Work around this strange video element behavior:
+					// Work around this strange video element behavior:
 					// When the playback had reached the end the previous time, seeking to a different position in a paused video
 					// will flicker and display stale rendered content from the end of the media, then jump to the seek position.
 					// Working around this (simpler than by resetting the video element) requires first seeking to another
 					// position in the video, then performing the intended seek.
 					//
-					// In addition, VIZ-44469 adds a Z-index to the video element. Without that setting, a few changes in the position when a
+					// In addition, this workaround adds a Z-index to the video element. Without that setting, a few changes in the position when a
 					// pause is immediately followed by a seek will still display the stale frame with a jump afterwards.	
 					SetHtmlMediaPlayerMediaPosition(GetInitialSafeSeekPosition(constrainedTargetPosition));
 				}
@@ -990,7 +990,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf.MediaPlayer
 		}
 
 		/// <summary>
-		/// Exit strategy for PILOT-2364's proposed workaround for the Chrome endless seeking issue.
+		/// Exit strategy for the proposed workaround for the Chrome endless seeking issue.
 		/// This workaround allows the user to move past the end of the media without first having to move away from the end,
 		/// by setting the position to the last safe position instead. The justification for this approach is that encoders and compositors
 		/// usually do not operate across clip boundaries, so moving to the magic offset behind the last frame will have the same result anyway.
@@ -1022,7 +1022,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf.MediaPlayer
 			lastCertainHtmlMediaPosition = position;
 		}
 
-		// VIZ-44469: The WebBrowser reports a smaller buffer than what the browser actually has available to render. This workaround
+		// The WebBrowser reports a smaller buffer than what the browser actually has available to render. This workaround
 		// adjusts the displayed buffer to compensate by using the last known rendered frame.
 		private void AdjustBufferCorrection(TimeSpan justSeekedTo)
 		{
@@ -1204,7 +1204,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf.MediaPlayer
 			// seeks, so a seek before then can never trigger a reload.
 			if (!hasEndOfMediaBeenVisited)
 			{
-				// VIZ-44644: Workaround for messed up frame picking when encountering the end of the video for the first time.
+				// Workaround for messed up frame picking when encountering the end of the video for the first time.
 				// Do nothing now, we will forcibly reload the player after an appropriate delay.
 				return;
 			}
@@ -1431,7 +1431,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf.MediaPlayer
 			}
 		}
 
-		// VIZ-44644: As a final stop-gap workaround, reload the media file if it gets too stuck.
+		// As a final stop-gap workaround, reload the media file if it gets too stuck.
 		private void OnSeekingTimerTick(object sender, EventArgs e)
 		{
 			// Stops the timer first so the reload runs once per stuck seek. The captured state
