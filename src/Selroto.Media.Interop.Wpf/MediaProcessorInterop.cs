@@ -241,11 +241,10 @@ namespace Selroto.Media.Interop.Wpf
         {
             foreach (var kvp in fieldNameToNewValue)
             {
-                var kvp1 = kvp;
                 // Field names are matched case-sensitively, and only the first field with a given
                 // name is updated.
-                var scalarField = scalarFields.FirstOrDefault(f => f.Name.Equals(kvp1.Key));
-                if (scalarField != null) scalarField.Value = kvp1.Value;
+                var scalarField = scalarFields.FirstOrDefault(f => f.Name.Equals(kvp.Key));
+                if (scalarField != null) scalarField.Value = kvp.Value;
             }
         }
 
