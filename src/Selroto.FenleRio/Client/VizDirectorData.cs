@@ -110,8 +110,7 @@ namespace Selroto.FenleRio.Client
                     return TimeSpan.Zero;
                 }
                 // durations is in the format: "start in ms" "end in ms duration in frames (repeated until the next director in the template)
-                var duration = TimeSpan.FromSeconds(durationNumbers[1] - durationNumbers[0]);
-                return duration;
+                return TimeSpan.FromSeconds(durationNumbers[1] - durationNumbers[0]);
             }
             catch (OverflowException)
             {
