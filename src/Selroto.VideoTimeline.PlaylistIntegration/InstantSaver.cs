@@ -93,12 +93,11 @@ namespace Selroto.VideoTimeline.PlaylistIntegration
         
         public void OnDragEnded(SecondaryEventItem item, PlaylistEntry entryToOperateOn, string markIn)
         {
-            var entryToUpdate = entryToOperateOn;
             // Unlike the other handlers, no null check on the video here; an entry without a video
             // throws.
             var video = PlaylistVideoTimelineIntegrator.GetVideo(entryToOperateOn);
             var fps = video.FrameRate;
-            UpdateEntryFromItem(entryToUpdate, item, markIn, fps);
+            UpdateEntryFromItem(entryToOperateOn, item, markIn, fps);
         }
 
         public void OnRemovedItem(SecondaryEventItem item, PlaylistEntry entryToOperateOn)
