@@ -59,7 +59,6 @@ namespace Selroto.VideoTimeline.Controls.Wpf.MediaPlayer
         {
             var combinedScripts = string.Concat(scripts.Select(scriptSource => "<script>" + scriptSource + "</script>"));
             var combinedStyles = string.Concat(styles.Select(styleSource => "<style>" + styleSource + "</style>"));
-            var combinedBody = bodySource;
             // The template is read fresh on every call, so Assemble can be repeated after further
             // additions without stale output.
             var lTextReplacementResult = new StringBuilder(ResourceUtility.ReadResource("pilot video player template.html"));
@@ -67,7 +66,7 @@ namespace Selroto.VideoTimeline.Controls.Wpf.MediaPlayer
             lTextReplacementResult.Replace("<style>/*PLACEHOLDER*/</style>", combinedStyles);
             // If SetBody was never called, bodySource is null and StringBuilder.Replace with null
             // removes the body placeholder entirely, leaving no body tag.
-            lTextReplacementResult.Replace("<body>/*PLACEHOLDER*/</body>", combinedBody);
+            lTextReplacementResult.Replace("<body>/*PLACEHOLDER*/</body>", bodySource);
             return lTextReplacementResult.ToString();
         }
     }
