@@ -226,13 +226,13 @@ namespace Selroto.Media.Imaging.Photoshop
                     case ColorMode.Duotone:
                     {                    
                         decodedChannels = Math.Min(sourceChannels, 2);
-                        outByteData = InterleaveClannels(imageHeader, br, decodedChannels, mapChannels);
+                        outByteData = InterleaveChannels(imageHeader, br, decodedChannels, mapChannels);
                         break;
                     }
 
                     case ColorMode.Rgb:
                     {                        
-                        outByteData = InterleaveClannels(imageHeader, br, decodedChannels, mapChannels);
+                        outByteData = InterleaveChannels(imageHeader, br, decodedChannels, mapChannels);
                         break;
                     }
 
@@ -241,7 +241,7 @@ namespace Selroto.Media.Imaging.Photoshop
                         // Convert the CMYK information to the proper format
                         decodedChannels = Math.Min(sourceChannels, 5);
                         int interleavedChannels = decodedChannels;
-                        outByteData = InterleaveClannels(imageHeader, br, decodedChannels, false);
+                        outByteData = InterleaveChannels(imageHeader, br, decodedChannels, false);
                         decodedChannels = decodedChannels = Math.Min(sourceChannels, 4);
                         bool hasAlphaChannel = interleavedChannels > 4;
 
@@ -278,7 +278,7 @@ namespace Selroto.Media.Imaging.Photoshop
             return outByteData;
         }    
         
-        private byte[] InterleaveClannels(PsdHeader imageHeader, BinaryReader br, int outputChannelCount, bool mapChannels = true)
+        private byte[] InterleaveChannels(PsdHeader imageHeader, BinaryReader br, int outputChannelCount, bool mapChannels = true)
         {
             int width = imageHeader.Width;
             int height = imageHeader.Height;
