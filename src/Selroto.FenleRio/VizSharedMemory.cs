@@ -13,16 +13,16 @@ namespace Selroto.FenleRio
 
             using (var sharedMem = MemoryMappedFile.OpenExisting("ENGINE_STATUS"))
             {
-                var systemCharactersticsSize = Marshal.SizeOf(typeof(SystemCharacteristics));
+                var systemCharacteristicsSize = Marshal.SizeOf(typeof(SystemCharacteristics));
                 using (var stream = sharedMem.CreateViewStream())
                 {
                     var reader = new BinaryReader(stream);
                     // The leading Int32 is the byte length of the status array. A length of three
                     // struct sizes gives three entries. A trailing partial entry is ignored.
-                    var systemCount = reader.ReadInt32() / systemCharactersticsSize;
+                    var systemCount = reader.ReadInt32() / systemCharacteristicsSize;
                     for (var i = 0; i < systemCount; i++)
                     {
-                        var systemCharacteristicsBytes = reader.ReadBytes(systemCharactersticsSize);
+                        var systemCharacteristicsBytes = reader.ReadBytes(systemCharacteristicsSize);
                         // The bytes are pinned so that the structure can be marshalled from a
                         // stable address.
                         var handle = GCHandle.Alloc(systemCharacteristicsBytes, GCHandleType.Pinned);
