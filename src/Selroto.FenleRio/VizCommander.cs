@@ -108,7 +108,7 @@ namespace Selroto.FenleRio
             // Wait() rethrows a connect failure as an AggregateException. The engine vitals are
             // read only after the connection has succeeded.
             Client.Connect(host, port).Wait();
-            InterogateVizVitals();
+            InterrogateVizVitals();
         }
 
 
@@ -129,7 +129,7 @@ namespace Selroto.FenleRio
                     throw t.Exception.InnerException;
                 }
                 // This runs on a thread-pool thread and blocks it while waiting for ON AIR.
-                InterogateVizVitals();
+                InterrogateVizVitals();
             });
         }
 
@@ -556,7 +556,7 @@ namespace Selroto.FenleRio
         /// <returns></returns>
         public Task<LoginResponse> Login(string user, string password, string hubname, string host, int port)
         {
-            // Version is set only by InterogateVizVitals, so it is null when connecting with
+            // Version is set only by InterrogateVizVitals, so it is null when connecting with
             // initialisation turned off.
             if (Client.State.Version != null)
             {
@@ -856,7 +856,7 @@ namespace Selroto.FenleRio
             throw new Exception("Unsupported text encoding : " + encoding);
         }
 
-        private void InterogateVizVitals()
+        private void InterrogateVizVitals()
         {
             // The internal constructor can turn this off, and then a connect never changes the ON
             // AIR state.
