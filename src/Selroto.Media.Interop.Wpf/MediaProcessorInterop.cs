@@ -260,9 +260,9 @@ namespace Selroto.Media.Interop.Wpf
             var result = cropToolWrapper.ShowModal();
             if (result)
             {
-                var croppedMagner = cropToolWrapper.Result;
+                var croppedImage = cropToolWrapper.Result;
                 // The PNG stream from the wrapper is passed straight to the upload.
-                return IngestImage(mediaInfo, croppedMagner);
+                return IngestImage(mediaInfo, croppedImage);
             }
             return null;
         }
