@@ -119,11 +119,11 @@ namespace Selroto.VideoTimeline.Interop.Wpf
 			}
 		}
 
-		public void TimelineSaved(bool succeded, string id, string message)
+		public void TimelineSaved(bool succeeded, string id, string message)
 		{
 			if (hostService != null)
 			{
-				hostService.OnTimelineSaved(succeded, id, message);
+				hostService.OnTimelineSaved(succeeded, id, message);
 			}
 		}
 
