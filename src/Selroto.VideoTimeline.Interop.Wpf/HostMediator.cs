@@ -181,7 +181,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
 			idMediator.PrepareOutboundSecondaryEventFeed(feed);
 			// The id annotation runs first. Inline payloads are then looked up by each entry's
 			// atom:id.
-			AddInlinePayloadFromDictWhereApropriate(feed);
+			AddInlinePayloadFromDictWhereAppropriate(feed);
 		}
 
 		public void PrepareInboundSecondaryEventFeed(XElement feed)
@@ -255,7 +255,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
 			}
 		}
 
-		private void AddInlinePayloadFromDictWhereApropriate(XElement feed)
+		private void AddInlinePayloadFromDictWhereAppropriate(XElement feed)
 		{
 			XNamespace atomNs = AssetSearchConstants.AtomNs;
 
