@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 
 namespace Selroto.Media.Interop.Wpf
 {
-    public static class StringEnumeratorExtenstion
+    public static class StringEnumeratorExtension
     {
         /// <summary>
         /// Gets the elements of the specified IStringEnumerator object as a collection of strings.
