@@ -596,20 +596,20 @@ namespace Selroto.VideoTimeline.Interop.Wpf
         /// Loads the preview video when there is one, otherwise starts a timeline without video;
         /// returns the overlay timeline URI, which may be null.
         /// </summary>
-        private async Task<Uri> ProcessAssetEntryAsync(AssetItem assetitem, CancellationToken cancellationToken)
+        private async Task<Uri> ProcessAssetEntryAsync(AssetItem assetItem, CancellationToken cancellationToken)
         {
             SetLoadingStatus("Loading initial video data", false);
-            viewModel.VideoTitle = assetitem.Title;
-            viewModel.FrameRate = assetitem.FrameRate;
+            viewModel.VideoTitle = assetItem.Title;
+            viewModel.FrameRate = assetItem.FrameRate;
             try
             {
                 if (assetItem.PreviewUri != null)
                 {
-                    await viewModel.LoadVideo(assetitem.PreviewUri, cancellationToken, assetItem.Duration).ConfigureAwait(true);
+                    await viewModel.LoadVideo(assetItem.PreviewUri, cancellationToken, assetItem.Duration).ConfigureAwait(true);
                     // A zero preview duration means no limit is applied.
-                    if (assetitem.PreviewDuration != TimeSpan.Zero)
+                    if (assetItem.PreviewDuration != TimeSpan.Zero)
                     {
-                        viewModel.VideoPlayer.LimitMediaDuration(assetitem.PreviewDuration);
+                        viewModel.VideoPlayer.LimitMediaDuration(assetItem.PreviewDuration);
                     }
                 }
                 else
@@ -617,7 +617,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
                     await viewModel.InitializeIndependentTimeline(cancellationToken, assetItem.Duration).ConfigureAwait(false);
                 }
 
-                return assetitem.PlayableRelativeTimelineUri;
+                return assetItem.PlayableRelativeTimelineUri;
             }
             catch (OperationCanceledException)
             {
@@ -625,7 +625,7 @@ namespace Selroto.VideoTimeline.Interop.Wpf
             }
             catch (MediaLoadingFailedException ex)
             {
-                var detailsForUser = ex.Message + "\n\nSource uri:\n" + assetitem.PreviewUri;
+                var detailsForUser = ex.Message + "\n\nSource uri:\n" + assetItem.PreviewUri;
                 throw new TimelineEditorInitializationException(ex.Message, detailsForUser, ex);
             }
             catch (Exception ex)
