@@ -56,8 +56,8 @@ namespace Selroto.VizProtocol
                     throw new VizException(RawSizeErrorMessage);
                 }
 
-                int width = BinaryParsing.ReadInt32LittleEndian(imageData, 10);
-                int height = BinaryParsing.ReadInt32LittleEndian(imageData, HeaderSize);
+                int width = BinaryParsing.ReadInt32LittleEndian(imageData, RawHeader.RawWidthOffset);
+                int height = BinaryParsing.ReadInt32LittleEndian(imageData, RawHeader.RawHeightOffset);
                 if (width == 0 || height == 0)
                 {
                     const string CaptureErrorMessage = "VizEngine returned invalid capture response with width/height zero";
