@@ -75,14 +75,13 @@ namespace Selroto.VizProtocol
                 throw new ArgumentNullException(nameof(imageData));
             }
 
-            const int RleHeaderSize = 24;
-            int skip = imageData.Length - RleHeaderSize;
+            int skip = imageData.Length - RleHeader.RleHeaderSize;
             // First scan header of compressed data to get dimensions for decompressed image.
             var header = new RleHeader(imageData, 0);
 
             // Decompress RLE commands.
             var decoder = new RleDecoder(header);
-            decoder.DecodeBuffer(imageData, skip, RleHeaderSize);
+            decoder.DecodeBuffer(imageData, skip, RleHeader.RleHeaderSize);
 
             return decoder.CreateRawResult();
         }
