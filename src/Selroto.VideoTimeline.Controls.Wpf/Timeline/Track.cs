@@ -443,18 +443,16 @@ namespace Selroto.VideoTimeline.Controls.Wpf.Timeline
 
         private void DetermineDragOperation(TrackItem trackItem, Point relativeMousePosition)
         {
-            const double mouseMargin = 5;
-
             // East is tested first, so on clips narrower than two margins, east wins where the
             // zones overlap. With a width of 6, any X above 1 resizes east.
-            if (relativeMousePosition.X > trackItem.ActualWidth - mouseMargin)
+            if (relativeMousePosition.X > trackItem.ActualWidth - MouseMargin)
             {
                 currentCursor = Cursors.SizeWE;
                 dragOperation = DragOperation.ResizeEast;
                 return;
             }
 
-            if (relativeMousePosition.X < mouseMargin)
+            if (relativeMousePosition.X < MouseMargin)
             {
                 currentCursor = Cursors.SizeWE;
                 dragOperation = DragOperation.ResizeWest;
