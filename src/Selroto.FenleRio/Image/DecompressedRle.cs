@@ -19,7 +19,7 @@ namespace Selroto.FenleRio.Image
     }
 
     /// <summary>
-    /// The 24-byte header in front of an RLE snapshot, laid out as 046's RleHeader reads it:
+    /// The 24-byte header in front of an RLE snapshot, laid out as Selroto.VizProtocol's RleHeader reads it:
     /// int32 id 444445, marker, version, int32 width, int32 height, byte order, bit depth, split
     /// channels, optimized alpha (integers little-endian).
     /// </summary>
@@ -27,7 +27,7 @@ namespace Selroto.FenleRio.Image
     {
         public const int HeaderSize = 24;
         private const int RleId = 444445;
-        // Byte orders from 2 on are BGRA, lower ones RGBA (as 046's RleDecoder reads them).
+        // Byte orders from 2 on are BGRA, lower ones RGBA (as Selroto.VizProtocol's RleDecoder reads them).
         private const int ByteOrderBgra = 2;
 
         public byte Marker { get; private set; }

@@ -3,7 +3,7 @@ using Selroto.VizProtocol;
 namespace Selroto.FenleRio.Image
 {
     /// <summary>
-    /// The 22-byte header in front of a RAW snapshot's pixels, read through 046's
+    /// The 22-byte header in front of a RAW snapshot's pixels, read through Selroto.VizProtocol's
     /// <see cref="RawHeader"/>.
     /// </summary>
     public class SnapshotRawHeader
