@@ -139,12 +139,12 @@ namespace Selroto.FenleRio.Image {
 				int pixels = outputBytes.Length / elemSize;
 				// Start at all the different channel offsets in outputBytes.
 				// First is B (If bgra) is always 0.
-				int gOffset = pixels, rOffset = pixels * 2, aOffset = pixels * 3, current2 = 0;
+				int gOffset = pixels, rOffset = pixels * 2, aOffset = pixels * 3, bOffset = 0;
 				// Example: for 2 pixels with planes B0 B1 G0 G1 R0 R1 A0 A1, the output is B0 G0
 				// R0 A0 B1 G1 R1 A1.
 				for (int i = 0; i < outputBytes.Length; ) {
 					// Append values in linear order
-					splitChannelsDecompressedOutput[i++] = outputBytes[current2++];
+					splitChannelsDecompressedOutput[i++] = outputBytes[bOffset++];
 					splitChannelsDecompressedOutput[i++] = outputBytes[gOffset++];
 					splitChannelsDecompressedOutput[i++] = outputBytes[rOffset++];
 					splitChannelsDecompressedOutput[i++] = outputBytes[aOffset++];
