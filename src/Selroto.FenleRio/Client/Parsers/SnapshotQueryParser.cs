@@ -32,7 +32,7 @@ namespace Selroto.FenleRio.Client.Parsers
             var splitted = request.Request.Split(new[] { ' ' });
 
             var pixelFormat = GetFormat(splitted[4]);
-            var format = splitted[7].ToString();
+            var format = splitted[7];
 
             if (input.Length < offset + 4 )
             {
