@@ -63,13 +63,13 @@ namespace Selroto.FenleRio.Client.Parsers
             var success = result == 1;
             if(!success)
             {
-                var tempOffset2 = 0;
+                var textReadBytes = 0;
                 var parser = new TextQueryParser();
-                var textResponse = parser.ParseResponse(request, input, offset, out tempOffset2, out neededBytes) as VizResponse<string>;
+                var textResponse = parser.ParseResponse(request, input, offset, out textReadBytes, out neededBytes) as VizResponse<string>;
                 if (textResponse != null)
                 {
                     var errorMessage = textResponse.PayLoad;
-                    readBytes = tempOffset2;
+                    readBytes = textReadBytes;
                     return new VizResponse<VizSnapshot>
                            {
                                Request = request,
