@@ -64,9 +64,9 @@ namespace Selroto.FenleRio.Client
 
             // Empty brackets are kept so the two groups stay in position: the first is the
             // duration, the second the keyframe list.
-            var info2 = BracketParser.GetTokens(data, '{', '}', false);
-            var def = info2.First();
-            var keyframeString = info2.Skip(1).First();
+            var bracketGroups = BracketParser.GetTokens(data, '{', '}', false);
+            var def = bracketGroups.First();
+            var keyframeString = bracketGroups.Skip(1).First();
 
             // The name is the text between the quotes, whatever words it holds; the id follows it.
             var nameStart = data.IndexOf('"') + 1;
