@@ -40,15 +40,15 @@ namespace Selroto.FenleRio.Client.Parsers
             // the application.
             if (IsTextErrorResponse(input, offset, dataLength, encoding))
             {
-                var tempOffset = 0;
+                var textReadBytes = 0;
                 var parser = new TextQueryParser();
                 // The text parser resumes at the original offset, so the whole error line is
                 // consumed as text.
-                var textResponse = parser.ParseResponse(request, input, offset, out tempOffset, out neededBytes) as VizResponse<string>;
+                var textResponse = parser.ParseResponse(request, input, offset, out textReadBytes, out neededBytes) as VizResponse<string>;
                 if (textResponse != null)
                 {
                     var errorMessage = textResponse.PayLoad;
-                    readBytes = tempOffset;
+                    readBytes = textReadBytes;
                     return new VizResponse<VizRawIcon>
                            {
                                Request = request,
