@@ -214,8 +214,8 @@ namespace Selroto.Media.Controls.Wpf.Imaging
             {
                 height = width / CropInfo.AspectRatio;
 
-                CheckinMinXWithAspectRatio(ref x, ref width, ref height);
-                CheckinMaxHeightWithAspectRatio(rect, ref x, ref width, ref height);
+                CheckMinXWithAspectRatio(ref x, ref width, ref height);
+                CheckMaxHeightWithAspectRatio(rect, ref x, ref width, ref height);
             }
             else
             {
@@ -314,8 +314,8 @@ namespace Selroto.Media.Controls.Wpf.Imaging
                 // not changed.
                 double height = width / CropInfo.AspectRatio;
 
-                CheckinMinXWithAspectRatio(ref x, ref width, ref height);
-                CheckinMaxHeightWithAspectRatio(rect, ref x, ref width, ref height);
+                CheckMinXWithAspectRatio(ref x, ref width, ref height);
+                CheckMaxHeightWithAspectRatio(rect, ref x, ref width, ref height);
                 CheckMinHeight(ref height);
 
                 rect.Height = height;
@@ -369,7 +369,7 @@ namespace Selroto.Media.Controls.Wpf.Imaging
         /// <summary>
         /// checks if max height is not exeded, and changes border, width and height with aspect ratio in mind..
         /// </summary>
-        private void CheckinMaxHeightWithAspectRatio(Rect rect, ref double x, ref double width, ref double height)
+        private void CheckMaxHeightWithAspectRatio(Rect rect, ref double x, ref double width, ref double height)
         {
             // When the bottom would pass Bounds.Height, the height is cut to fit, the width is
             // re-derived, and X moves so the right edge stays at rect.X + rect.Width. Example:
@@ -459,7 +459,7 @@ namespace Selroto.Media.Controls.Wpf.Imaging
         /// <summary>
         /// checks if min x is not exeded, and changes border, width and height with aspect ratio in mind..
         /// </summary>
-        private void CheckinMinXWithAspectRatio(ref double x, ref double width, ref double height)
+        private void CheckMinXWithAspectRatio(ref double x, ref double width, ref double height)
         {
             // A negative X is cut to 0 by shortening the width by the overshoot, then the height
             // is re-derived. Example: x -10, width 210 and ratio 2 give x 0, width 200, height
