@@ -137,9 +137,9 @@ namespace Selroto.FenleRio.Client {
 					info.ClipName = msg.ClipName;
 					expectedClipNames.Remove(key);
 					expectedClipNames.Add(info.ClipName, info);
-					var foo = setPositionTasks[key];
+					var setPositionTask = setPositionTasks[key];
 					setPositionTasks.Remove(key);
-					setPositionTasks.Add(info.ClipName, foo);
+					setPositionTasks.Add(info.ClipName, setPositionTask);
 					containsExpectedClip = true;
 				}
 			}
