@@ -891,7 +891,7 @@ namespace Selroto.VideoTimeline.PlaylistIntegration
             {
                 // ShouldUpdateViewModel is passed so the item can apply the same dirty and reload
                 // rules when server values change.
-                var event1 = new PlaylistSecondaryEventItem(entry, video, ShouldUpdateViewModel);
+                var secondaryEventItem = new PlaylistSecondaryEventItem(entry, video, ShouldUpdateViewModel);
 
                 //expectedNewEntries is used to control the "page" display refresh behaviour when the vdom is changed. 
                 //For example if we add item to the timeline, the vdom will be changed and we don't want the item to be removed, 
@@ -909,9 +909,9 @@ namespace Selroto.VideoTimeline.PlaylistIntegration
 
                 // Any existing item with the same id is removed first, so a re-added entry
                 // replaces it rather than being duplicated.
-                RemoveItemWithoutFiringEvents(event1.Id);
-                event1.ManipulationEnded += ItemOnManipulationEnded;
-                timelineEditorViewModel.AddItem(event1);
+                RemoveItemWithoutFiringEvents(secondaryEventItem.Id);
+                secondaryEventItem.ManipulationEnded += ItemOnManipulationEnded;
+                timelineEditorViewModel.AddItem(secondaryEventItem);
             }
         }
 
