@@ -661,8 +661,8 @@ namespace Selroto.VideoTimeline.Controls.Wpf
             var descriptor = DependencyPropertyDescriptor.FromProperty(PilotVideoPlayerWithOverlays.TimelinePositionProperty, typeof(PilotVideoPlayerWithOverlays));
             descriptor.AddValueChanged(media, OnVideoPlayerTimelinePositionChanged);
 
-            var descriptor2 = DependencyPropertyDescriptor.FromProperty(PilotVideoPlayer.SourceProperty, typeof(PilotVideoPlayer));
-            descriptor2.AddValueChanged(media, OnVideoPlayerSourceChanged);
+            var sourceDescriptor = DependencyPropertyDescriptor.FromProperty(PilotVideoPlayer.SourceProperty, typeof(PilotVideoPlayer));
+            sourceDescriptor.AddValueChanged(media, OnVideoPlayerSourceChanged);
 
             media.InternalError += OnPilotVideoPlayerInternalError;
 
