@@ -311,42 +311,42 @@ namespace Selroto.UI.Styles
 
             internal static Brush ErrorBrush
             {
-                get { return GerBrush(ref errorBrush, "SelrotoRed_Brush"); }
+                get { return GetBrush(ref errorBrush, "SelrotoRed_Brush"); }
             }
 
             internal static Brush ErrorLineBrush
             {
-                get { return GerBrush(ref errorLineBrush, "SelrotoGrey010_Brush"); }
+                get { return GetBrush(ref errorLineBrush, "SelrotoGrey010_Brush"); }
             }
 
             internal static Brush WarningBrush
             {
-                get { return GerBrush(ref warningBrush, "SelrotoOrange_Brush"); }
+                get { return GetBrush(ref warningBrush, "SelrotoOrange_Brush"); }
             }
 
             internal static Brush WarningLineBrush
             {
-                get { return GerBrush(ref warningLineBrush, "SelrotoGrey090_Brush"); }
+                get { return GetBrush(ref warningLineBrush, "SelrotoGrey090_Brush"); }
             }
 
             internal static Brush InfoBrush
             {
-                get { return GerBrush(ref infoBrush, "SelrotoBlue_Gradient01_Brush"); }
+                get { return GetBrush(ref infoBrush, "SelrotoBlue_Gradient01_Brush"); }
             }
 
             internal static Brush InfoLineBrush
             {
-                get { return GerBrush(ref infoLineBrush, "SelrotoGrey090_Brush"); }
+                get { return GetBrush(ref infoLineBrush, "SelrotoGrey090_Brush"); }
             }
 
             internal static Brush OKBrush
             {
-                get { return GerBrush(ref okBrush, "SelrotoGreen_Gradient01_Brush"); }
+                get { return GetBrush(ref okBrush, "SelrotoGreen_Gradient01_Brush"); }
             }
 
             internal static Brush OKLineBrush
             {
-                get { return GerBrush(ref okLineBrush, "SelrotoGrey090_Brush"); }
+                get { return GetBrush(ref okLineBrush, "SelrotoGrey090_Brush"); }
             }
 
             /// <summary>
@@ -354,7 +354,7 @@ namespace Selroto.UI.Styles
             /// calls. A failed lookup is not stored, so it is tried again on the next call.
             /// Resources defined on individual elements are never consulted.
             /// </summary>
-            private static Brush GerBrush(ref Brush brush, string key)
+            private static Brush GetBrush(ref Brush brush, string key)
             {
                 if (brush != null)
                 {
