@@ -22,7 +22,7 @@ namespace Selroto.UI.Styles
         /// <summary>
         /// The current styledictionary. Default the one merged into the root dictionary.
         /// </summary>
-        ThemeDictionary currentStyleDictonary;
+        ThemeDictionary currentStyleDictionary;
 
         /// <summary>
         /// Event to fire when property changes.
@@ -64,10 +64,10 @@ namespace Selroto.UI.Styles
         /// <summary>
         /// The current Theme for the root.
         /// </summary>
-        public Theme Theme { get { return currentStyleDictonary.Theme; } set {
+        public Theme Theme { get { return currentStyleDictionary.Theme; } set {
                 // Assigning the current theme again changes nothing and raises no event.
-                if (value == currentStyleDictonary.Theme) return;
-                currentStyleDictonary.Theme = value;
+                if (value == currentStyleDictionary.Theme) return;
+                currentStyleDictionary.Theme = value;
                 OnPropertyChanged("Theme");
             } }
 
@@ -103,31 +103,31 @@ namespace Selroto.UI.Styles
         {
             if(rootResourceDictionary is ThemeDictionary)
             {
-                currentStyleDictonary = (ThemeDictionary)rootResourceDictionary;
+                currentStyleDictionary = (ThemeDictionary)rootResourceDictionary;
             }
             else
             {
                 // Only the first merged ThemeDictionary is used, and this is null when there is
                 // none.
-                currentStyleDictonary = rootResourceDictionary.MergedDictionaries.OfType<ThemeDictionary>().FirstOrDefault();
+                currentStyleDictionary = rootResourceDictionary.MergedDictionaries.OfType<ThemeDictionary>().FirstOrDefault();
             }
-            if (currentStyleDictonary == null)
+            if (currentStyleDictionary == null)
             {
-                CreateAndAddDefaultStyleDictioanary();
+                CreateAndAddDefaultStyleDictionary();
                 // Runs after the new dictionary exists, because the Theme setter dereferences it.
                 TryFindAndReplaceMergedStyles();
             }
-            if (currentStyleDictonary is DesignTimeThemeDictionary)
+            if (currentStyleDictionary is DesignTimeThemeDictionary)
             {
                 // Replace the design time dictionary, keeping its theme.
-                var theme = currentStyleDictonary.Theme;
+                var theme = currentStyleDictionary.Theme;
                 // The replacement is appended at the end of the merged list, so it moves after any
                 // other merged dictionaries.
-                rootResourceDictionary.MergedDictionaries.Remove(currentStyleDictonary);
-                CreateAndAddDefaultStyleDictioanary();
+                rootResourceDictionary.MergedDictionaries.Remove(currentStyleDictionary);
+                CreateAndAddDefaultStyleDictionary();
                 // Set on the dictionary directly rather than through the setter, so no
                 // PropertyChanged is raised.
-                currentStyleDictonary.Theme = theme;
+                currentStyleDictionary.Theme = theme;
             }
         }
 
@@ -135,11 +135,11 @@ namespace Selroto.UI.Styles
         /// Creates a new <c>ThemeDictionary</c> and adds it to the <c>MergedDictionaries</c>.
         /// Should only be used if non are found.
         /// </summary>
-        private void CreateAndAddDefaultStyleDictioanary()
+        private void CreateAndAddDefaultStyleDictionary()
         {
-            var styleDictonary = new ThemeDictionary();
-            rootResourceDictionary.MergedDictionaries.Add(styleDictonary);
-            currentStyleDictonary = styleDictonary;
+            var styleDictionary = new ThemeDictionary();
+            rootResourceDictionary.MergedDictionaries.Add(styleDictionary);
+            currentStyleDictionary = styleDictionary;
         }
         /// <summary>
         /// Tries to find merged Selroto Styles and replace them with a <c>ThemeDictionary</c>.
