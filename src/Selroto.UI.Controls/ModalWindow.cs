@@ -30,7 +30,7 @@ namespace Selroto.UI.Controls
         public static readonly DependencyProperty WindowTemplateProperty =
             DependencyProperty.Register("WindowTemplate", typeof(ModalWindowTemplate), typeof(ModalWindow), new PropertyMetadata(null, WindowTemplateChanged));
 
-        private static readonly DependencyProperty[] LinkedDependecyProperties =
+        private static readonly DependencyProperty[] LinkedDependencyProperties =
         {
             WindowsModalWindow.HasCloseProperty, WindowsModalWindow.KeepInCenterProperty,
             Window.TitleProperty, Window.ResizeModeProperty, Window.IconProperty, Window.WindowStyleProperty, SelrotoModalWindow.WindowTypeProperty,
@@ -220,7 +220,7 @@ namespace Selroto.UI.Controls
                 return;
             }
 
-            foreach (var dp in LinkedDependecyProperties)
+            foreach (var dp in LinkedDependencyProperties)
             {
                 var bindingExpression = GetBindingExpression(dp);
                 var valueSource = DependencyPropertyHelper.GetValueSource(this, dp);
@@ -247,7 +247,7 @@ namespace Selroto.UI.Controls
                 return;
             }
 
-            foreach (var dp in LinkedDependecyProperties)
+            foreach (var dp in LinkedDependencyProperties)
             {
                 BindingOperations.ClearBinding(contentControl, dp);
             }
