@@ -43,8 +43,8 @@ namespace Selroto.UI.Controls
 
         static ModalWindow()
         {
-            MinWidthProperty.OverrideMetadata(typeof(ModalWindow), new FrameworkPropertyMetadata(280.0));
-            MinHeightProperty.OverrideMetadata(typeof(ModalWindow), new FrameworkPropertyMetadata(120.0));
+            MinWidthProperty.OverrideMetadata(typeof(ModalWindow), new FrameworkPropertyMetadata(ModalWindowHelper.DefaultMinWidth));
+            MinHeightProperty.OverrideMetadata(typeof(ModalWindow), new FrameworkPropertyMetadata(ModalWindowHelper.DefaultMinHeight));
             // This element is always collapsed and measures to zero, so it takes no layout space.
             // The dialog itself appears in a separate window.
             VisibilityProperty.OverrideMetadata(typeof(ModalWindow), new FrameworkPropertyMetadata(Visibility.Collapsed, null, CoerceVisibility));

@@ -31,8 +31,8 @@ namespace Selroto.UI.Controls
 
             // Overrides only the defaults for this type, so a caller may still set other limits
             // through IModalWindow.
-            MinWidthProperty.OverrideMetadata(typeof(WindowsModalWindow), new FrameworkPropertyMetadata(280.0));
-            MinHeightProperty.OverrideMetadata(typeof(WindowsModalWindow), new FrameworkPropertyMetadata(120.0));
+            MinWidthProperty.OverrideMetadata(typeof(WindowsModalWindow), new FrameworkPropertyMetadata(ModalWindowHelper.DefaultMinWidth));
+            MinHeightProperty.OverrideMetadata(typeof(WindowsModalWindow), new FrameworkPropertyMetadata(ModalWindowHelper.DefaultMinHeight));
             ResizeModeProperty.OverrideMetadata(typeof(WindowsModalWindow), new FrameworkPropertyMetadata(ResizeMode.NoResize));
         }
 
