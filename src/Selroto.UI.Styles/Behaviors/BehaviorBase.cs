@@ -27,7 +27,7 @@ namespace Selroto.UI.Styles.Behaviors
         /// <summary>
         /// Property-changed handler for bool switches: true attaches, anything else detaches.
         /// </summary>
-        protected static void AttachDeatachBoolHandler(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        protected static void AttachDetachBoolHandler(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (e.NewValue is bool && (bool)e.NewValue)
                 GetOrAttach(d as FrameworkElement);
@@ -38,7 +38,7 @@ namespace Selroto.UI.Styles.Behaviors
         /// <summary>
         /// Property-changed handler for values: a non-null value attaches, null detaches.
         /// </summary>
-        protected static void AttachDeatachHandler(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        protected static void AttachDetachHandler(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (e.NewValue != null)
                 GetOrAttach(d as FrameworkElement);

@@ -15,7 +15,7 @@ namespace Selroto.UI.Styles.Behaviors
     public class Draggable : BehaviorBase<Draggable>
     {
         public static readonly DependencyProperty IsDraggableProperty = DependencyProperty.RegisterAttached("IsDraggable", typeof(bool), typeof(Draggable),
-            new PropertyMetadata(false, AttachDeatachBoolHandler));
+            new PropertyMetadata(false, AttachDetachBoolHandler));
         public static readonly DependencyProperty DragTargetProperty = DependencyProperty.RegisterAttached("DragTarget", typeof(UIElement), typeof(Draggable),
             new PropertyMetadata(null, DragTargetChangedCallback));
         public static readonly DependencyProperty KeepInBoundsProperty = DependencyProperty.RegisterAttached("KeepInBounds", typeof(bool), typeof(Draggable),

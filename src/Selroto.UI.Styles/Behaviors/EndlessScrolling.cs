@@ -60,7 +60,7 @@ namespace Selroto.UI.Styles.Behaviors
         public static readonly DependencyProperty FetchMoreCommandProperty = DependencyProperty.RegisterAttached(
             "FetchMoreCommand",
             typeof(ICommand),
-            typeof(EndlessScrolling), new PropertyMetadata(default(ICommand), AttachDeatachHandler));
+            typeof(EndlessScrolling), new PropertyMetadata(default(ICommand), AttachDetachHandler));
 
         /// <summary>
         /// command parameter to be provided when triggering the command.

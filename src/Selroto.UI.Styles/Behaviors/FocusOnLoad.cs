@@ -14,7 +14,7 @@ namespace Selroto.UI.Styles.Behaviors
                 "FocusOnLoad",
                 typeof (bool),
                 typeof (FocusOnLoad),
-                new PropertyMetadata(default(bool), AttachDeatachBoolHandler));
+                new PropertyMetadata(default(bool), AttachDetachBoolHandler));
 
         public static bool GetFocusOnLoad(DependencyObject obj)
         {

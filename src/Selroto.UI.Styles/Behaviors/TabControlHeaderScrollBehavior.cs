@@ -21,7 +21,7 @@ namespace Selroto.UI.Styles.Behaviors
 			"IsEnhanced",
 			typeof (bool),
 			typeof (TabControlHeaderScrollBehavior),
-			new PropertyMetadata (false, AttachDeatachBoolHandler));
+			new PropertyMetadata (false, AttachDetachBoolHandler));
 
 		/// <summary>
 		/// NaN means "not driven". Any other value scrolls the viewer, so animating this property

@@ -20,7 +20,7 @@ namespace Selroto.UI.Styles.Behaviors
             "AutoSelect",
             typeof (bool),
             typeof (TextBoxSelectBehavior),
-            new PropertyMetadata (false, AttachDeatachBoolHandler));
+            new PropertyMetadata (false, AttachDetachBoolHandler));
 
         bool initialized;
         TextBox textbox;
