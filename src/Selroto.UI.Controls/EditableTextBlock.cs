@@ -40,7 +40,7 @@ namespace Selroto.UI.Controls
 		/// </summary>
 		public static readonly DependencyProperty TextDecorationsProperty =
 			TextBlock.TextDecorationsProperty.AddOwner(typeof(EditableTextBlock),
-				new FrameworkPropertyMetadata(ReturnFreezed(new TextDecorationCollection()),
+				new FrameworkPropertyMetadata(ReturnFrozen(new TextDecorationCollection()),
 					FrameworkPropertyMetadataOptions.AffectsRender));
 
 		/// <summary>
@@ -444,7 +444,7 @@ namespace Selroto.UI.Controls
 		/// Frozen so the single default collection shared by every instance cannot be changed
 		/// through any one of them.
 		/// </summary>
-		private static Freezable ReturnFreezed(Freezable freezable)
+		private static Freezable ReturnFrozen(Freezable freezable)
 		{
 			freezable.Freeze();
 			return freezable;

@@ -11,7 +11,7 @@ namespace Selroto.UI.Styles
     /// <summary>
     /// Constant true, kept for switching the freeze check.
     /// </summary>
-    private const bool VerifyFreezed = true;
+    private const bool VerifyFrozen = true;
 
     protected bool AddFromAssembly(string assemblyName, string subPath)
     {
