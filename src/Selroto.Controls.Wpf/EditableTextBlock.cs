@@ -345,13 +345,13 @@ namespace Selroto.Controls.Wpf
 
                 for (int n = 0; n < text.Length; n++)
                 {
-                    ushort glypIndex;
-                    if (!glyphTypeface.CharacterToGlyphMap.TryGetValue(text[n], out glypIndex))
+                    ushort glyphIndex;
+                    if (!glyphTypeface.CharacterToGlyphMap.TryGetValue(text[n], out glyphIndex))
                         return double.NaN;
 
-                    glyphIndexes[n] = glypIndex;
+                    glyphIndexes[n] = glyphIndex;
 
-                    double width = glyphTypeface.AdvanceWidths[glypIndex]*renderingEmSize;
+                    double width = glyphTypeface.AdvanceWidths[glyphIndex]*renderingEmSize;
 
                     advanceWidths[n] = width;
 

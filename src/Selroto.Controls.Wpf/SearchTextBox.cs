@@ -134,7 +134,7 @@ namespace Selroto.Controls.Wpf
 			// At this point the delay is still the default zero span, so an instant search fires
 			// on the next dispatcher tick unless a delay is set.
 			searchEventDelayTimer.Interval = SearchEventTimeDelay.TimeSpan;
-			searchEventDelayTimer.Tick += OnSeachEventDelayTimerTick;
+			searchEventDelayTimer.Tick += OnSearchEventDelayTimerTick;
 		}
 
 		/// <summary>
@@ -444,7 +444,7 @@ namespace Selroto.Controls.Wpf
 		/// </summary>
 		/// <param name="o">The object that send the event.</param>
 		/// <param name="e">Object containing the event data.</param>
-		private void OnSeachEventDelayTimerTick(object o, EventArgs e)
+		private void OnSearchEventDelayTimerTick(object o, EventArgs e)
 		{
 			// The timer is stopped first so each run raises exactly one search instead of
 			// repeating every interval.
