@@ -95,7 +95,7 @@ namespace Selroto.Utilities.General
 
             var reader = new StringReader(expression);
 
-            int parantesisCounter = 0;
+            int parenthesisCounter = 0;
             while (reader.Peek() > -1)
             {
                 var current = (char)reader.Read();
@@ -104,14 +104,14 @@ namespace Selroto.Utilities.General
                 {
                     case '(':
                         operatorStack.Push(current);
-                        parantesisCounter++;
+                        parenthesisCounter++;
                         break;
 
                     case ')':
 
                         // A close parenthesis without a matching open makes the counter go
                         // negative, and operators are popped until the stack is empty.
-                        parantesisCounter--;
+                        parenthesisCounter--;
 
                         char t;
                         while (operatorStack.Count > 0)
@@ -193,7 +193,7 @@ namespace Selroto.Utilities.General
                 postFix.Enqueue(new Token { Operator = op });
             }
 
-            return parantesisCounter == 0 ? postFix : null;
+            return parenthesisCounter == 0 ? postFix : null;
         }
 
         /// <summary>
