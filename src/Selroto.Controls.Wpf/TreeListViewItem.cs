@@ -307,10 +307,10 @@ namespace Selroto.Controls.Wpf
 
         if (IsSelected && Keyboard.Modifiers == ModifierKeys.None)
         {
-          var ume = this.FindVisualChild<EditableTextBlock>();
+          var editableTextBlock = this.FindVisualChild<EditableTextBlock>();
           // While the row is being edited inline, the selection collapses to this row. The event
           // stays unhandled so editing keeps working.
-          if (null != ume && ume.IsInEditMode)
+          if (null != editableTextBlock && editableTextBlock.IsInEditMode)
           {
             if (tlv.SelectedItems.Count > 0)
             {

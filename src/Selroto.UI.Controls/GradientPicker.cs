@@ -184,8 +184,8 @@ namespace Selroto.UI.Controls
             var view = (IEditableCollectionViewAddNewItem)Items;
             if (view.CanAddNewItem)
             {
-                var temp = view.AddNew();
-                newThumb = ItemContainerGenerator.ContainerFromItem(temp) as GradientPickerThumb;
+                var newItem = view.AddNew();
+                newThumb = ItemContainerGenerator.ContainerFromItem(newItem) as GradientPickerThumb;
             }
             else
             {

@@ -343,15 +343,15 @@ namespace Selroto.Browsing.Feeds.Models
     /// </summary>
     private static string GetSelfLink(SyndicationItem item)
     {
-      var firstOrDefault = item.Links.FirstOrDefault(link => link.RelationshipType != null && link.RelationshipType.Equals("self") && link.MediaType != null && link.MediaType.StartsWith("application/atom+xml"));
+      var selfLink = item.Links.FirstOrDefault(link => link.RelationshipType != null && link.RelationshipType.Equals("self") && link.MediaType != null && link.MediaType.StartsWith("application/atom+xml"));
       
-      if (firstOrDefault == null)
+      if (selfLink == null)
       {
         return null;
       }
 
-      var uri2 = firstOrDefault.GetAbsoluteUri();
-      return uri2 == null ? null : uri2.ToString();
+      var selfUri = selfLink.GetAbsoluteUri();
+      return selfUri == null ? null : selfUri.ToString();
     }
 
     private static OpenSearchUrlTemplate GetOpenSearchUrlTemplate(Uri openSearchDocumentUri, Func<string, IDownloadUriResult> uriGetterFunc)

@@ -567,12 +567,12 @@ namespace Selroto.Utilities.Wpf.Extensions
             //Set all remaining column widths as a percentage of the
             //listView's available space, using the listView's actual size
             var newWidths = new double[relativeColumnWidths.Length];
-            var index2 = 0;
+            var newWidthIndex = 0;
 
             foreach (double relColumnWidth in relativeColumnWidths)
             {
                 // Relative widths are percentages. For example, 450 / 100 * 40 gives 180.
-                newWidths[index2++] = availableSpace / 100 * relColumnWidth;
+                newWidths[newWidthIndex++] = availableSpace / 100 * relColumnWidth;
             }
 
             // Widths below DefaultMinSize are raised to it, and the difference is taken from the
