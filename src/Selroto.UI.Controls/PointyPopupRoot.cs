@@ -101,8 +101,8 @@ namespace Selroto.UI.Controls
 			{
 				// Hidden, not Collapsed, keeps unused handles in layout, so their RenderSize stays
 				// valid for the clamping above.
-				pointHandles[i].Visibility = (i == (int)handleIndex) ? Visibility.Visible : Visibility.Hidden;
-				if (i == (int)handleIndex)
+				pointHandles[i].Visibility = (i == handleIndex) ? Visibility.Visible : Visibility.Hidden;
+				if (i == handleIndex)
 				{
 					pointTransforms[i].X = newX;
 					pointTransforms[i].Y = newY;
