@@ -79,8 +79,7 @@ namespace Selroto.Browsing.Feeds
       var stringBuilder = new StringBuilder();
       doc.Save(new XmlTextWriter(new StringWriter(stringBuilder)));
 
-      var reader = new XmlTextReader(new StringReader(stringBuilder.ToString()));
-      return reader;
+      return new XmlTextReader(new StringReader(stringBuilder.ToString()));
     }
 
     private static void FixBaseAndRelativeLinks(XDocument xdoc, string baseUriString)

@@ -16,8 +16,7 @@ namespace Selroto.Utilities.Wpf
 			Int32 intVal = System.Convert.ToInt32(value);
 			// Level 1 gives no indent, and each deeper level adds 20. For example, level 3 gives
 			// (3 - 1) * 20 = 40.
-			Double indentValue = (intVal - 1) * Indentation;
-			return indentValue;
+			return (intVal - 1) * Indentation;
 		}
 	}
 }

@@ -27,8 +27,7 @@ namespace Selroto.Utilities.Wpf
 		{
 			// Same result as the depth-first search: the first match in pre-order, not necessarily
 			// the shallowest.
-			var ret = FindVisualChildDepthFirstSearch<T>(obj);
-			return ret;
+			return FindVisualChildDepthFirstSearch<T>(obj);
 		}
 
 		/// <summary>

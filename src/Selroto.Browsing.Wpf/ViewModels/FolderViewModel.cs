@@ -365,8 +365,7 @@ namespace Selroto.Browsing.Wpf.ViewModels
             // The cast throws if the list holds a view model that is not a FolderViewModel.
             foreach (var model in FolderViewModels.Cast<FolderViewModel>())
             {
-                var closuredModel = model;
-                task = task.ContinueWith(t => closuredModel.RefreshRecursively(), taskSchedulerForGui).Unwrap();
+                task = task.ContinueWith(t => model.RefreshRecursively(), taskSchedulerForGui).Unwrap();
             }
             return task;
         }
@@ -523,8 +522,7 @@ namespace Selroto.Browsing.Wpf.ViewModels
             // deeper.
             foreach (var ifolder in ancestors.Skip(1)) // Skip own IFolder
             {
-                var parent1 = ifolder;
-                var folderViewModel = parentFolder.FolderViewModels().FirstOrDefault(f => f.Path.Equals(parent1.Path));
+                var folderViewModel = parentFolder.FolderViewModels().FirstOrDefault(f => f.Path.Equals(ifolder.Path));
                 if (folderViewModel == null)
                 {
                     // Descent stops at the first ancestor not present in the loaded tree, and the

@@ -62,8 +62,7 @@ namespace Selroto.Utilities.General
 
                 using (StreamReader sr = new StreamReader(inStream, Encoding.UTF8))
                 {
-                    string s = sr.ReadToEnd();
-                    return s;
+                    return sr.ReadToEnd();
                 }
 
             }, ReturnErrorContent, out status);
