@@ -24,7 +24,7 @@ namespace Selroto.Browsing.Core.Models
       var folders = Generate<DummyFolder>(Enumerable.Range(65, 3).Select(n => "Folder " + (char)n)).ToList();
       // Each lambda captures its own loop folder, so "Folder B" yields "I", "II", "III" and "Entry
       // B1" to "Entry B3".
-      foreach (var @folder in folders)
+      foreach (var folder in folders)
       {
         // ReSharper disable once AccessToModifiedClosure
         folder.GenerateFunc =
