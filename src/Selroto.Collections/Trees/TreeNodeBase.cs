@@ -137,7 +137,7 @@ namespace Selroto.Collections.Trees {
                 // Only a node without a parent reaches here. Wrapping goes to the last node of its
                 // tree, or to null when it has no children, rather than returning itself.
                 var lastChild = GetLastTreeNode();
-                return lastChild != (object)this 
+                return lastChild != this 
                     ? lastChild 
                     : null;
             }
@@ -156,7 +156,7 @@ namespace Selroto.Collections.Trees {
 
             // Parent is cleared only if it still points here, so a child already moved elsewhere
             // keeps its new parent while it leaves this list.
-            if (child.Parent == (object)this)
+            if (child.Parent == this)
                 child.Parent = null;
 
             RemoveChildInternally(child);

@@ -76,7 +76,7 @@ namespace Selroto.Utilities.Wpf.DragDrop
 
 				if (firstItemInControl != null)
 				{
-					itemContainer = VisualHelper.FindVisualAncestor(firstItemInControl.GetType(), bottomMostVisual) as FrameworkElement;
+					itemContainer = VisualHelper.FindVisualAncestor(firstItemInControl.GetType(), bottomMostVisual);
 					if (itemContainer != null && itemContainer.DataContext != null)
 					{
 						FrameworkElement container = itemsControl.ItemContainerGenerator.ContainerFromItem(itemContainer.DataContext) as FrameworkElement;
@@ -214,7 +214,7 @@ namespace Selroto.Utilities.Wpf.DragDrop
 			ListBoxItem lbi = VisualHelper.FindVisualAncestor<ListBoxItem>(sender as DependencyObject);
 
 			if (lbi != null && lbi.DataContext is T)
-				return (T)lbi.DataContext as T;
+				return lbi.DataContext as T;
 
 			return null;
 		}
