@@ -39,8 +39,8 @@ namespace Selroto.Utilities.General
             try { 
                 // CreateInstanceAndUnwrap needs a public parameterless constructor on the named
                 // class.
-                var assembly = AppDomain.CurrentDomain.CreateInstanceAndUnwrap(assemblyName, className);
-                return assembly as IPortableDispatcher;
+                var instance = AppDomain.CurrentDomain.CreateInstanceAndUnwrap(assemblyName, className);
+                return instance as IPortableDispatcher;
             }
             catch (Exception)
             {
