@@ -56,11 +56,11 @@ namespace Selroto.Utilities.General
         /// <param name="key">Ini file key within the given section</param>
         public string ReadIniValue(string section, string key)
         {
-            var barr = new StringBuilder(255);            
+            var buffer = new StringBuilder(255);            
             // Values longer than 254 characters are cut off, because the buffer holds 255
             // including the terminator. A missing key gives an empty string.
-            GetPrivateProfileString(section, key, String.Empty, barr, 255, path);
-            return barr.ToString();
+            GetPrivateProfileString(section, key, String.Empty, buffer, 255, path);
+            return buffer.ToString();
         } 
 
         /// <summary>

@@ -150,8 +150,8 @@ namespace Selroto.Utilities.Logging
             }
             // The sublogger is given a relay logger with its own threshold and prefix, and the
             // relay forwards into this logger.
-            var i = new Logger(prefix).SetLevel(threshold).AddHandler(this);
-            sublogger.AddHandler(i);
+            var relay = new Logger(prefix).SetLevel(threshold).AddHandler(this);
+            sublogger.AddHandler(relay);
             return sublogger;
         }
 
