@@ -691,7 +691,7 @@ namespace Selroto.FenleRio
                 task = task.ContinueWith(p => Renderer.ShowPosition("$O"));
             }
             // Set the Other scene - Concurrently
-            var scenePath = ((ISceneInfoBase)sceneInfo).ScenePath.GetPoolObjectPath();
+            var scenePath = sceneInfo.ScenePath.GetPoolObjectPath();
             var toggleLoc = Renderer.RendererId + "*TREE*$" + layer + "*FUNCTION*Toggle";
             var toggleQuery = toggleLoc + "*object SET GEOM*";
             toggleQuery += scenePath;

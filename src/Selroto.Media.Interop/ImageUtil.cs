@@ -38,7 +38,7 @@ namespace Selroto.Media.Interop
                 MemoryStream memory = new MemoryStream();
                 responseStream.CopyTo(memory);
                 memory.Position = 0;
-                SetImage((Stream)memory);
+                SetImage(memory);
             }
         }
 

@@ -47,7 +47,7 @@ namespace Selroto.VideoTimeline.PlaylistIntegration.Interop.Wpf
 			// The tracer is a guest module of its own and needs the same host; the control's Mse
 			// is taken only after the base has set it.
 			base.SetMseHost(host);
-			((MseGuestModuleBase)tracer).SetMseHost(host);
+			tracer.SetMseHost(host);
 			userControl.Mse = Mse;
 		}
 

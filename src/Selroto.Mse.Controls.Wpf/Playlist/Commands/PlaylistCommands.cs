@@ -139,12 +139,12 @@ namespace Selroto.Mse.Controls.Wpf.Playlist.Commands
             // each entry's new state, so "true", "false" and "not selected" give all, none and
             // inverse.
             SelectAll =
-                new RelayCommand(_ => vm.Playlist.SelectEntries(e => true, (PlaylistEntry)vm.Playlist.InvisibleRoot),
+                new RelayCommand(_ => vm.Playlist.SelectEntries(e => true, vm.Playlist.InvisibleRoot),
                     _ => HasElements());
-            SelectInverse = new RelayCommand(_ => vm.Playlist.SelectEntries(e => !e.IsSelected, (PlaylistEntry)vm.Playlist.InvisibleRoot),
+            SelectInverse = new RelayCommand(_ => vm.Playlist.SelectEntries(e => !e.IsSelected, vm.Playlist.InvisibleRoot),
                     _ => HasElements());
             SelectNone =
-                new RelayCommand(_ => vm.Playlist.SelectEntries(e => false, (PlaylistEntry)vm.Playlist.InvisibleRoot),
+                new RelayCommand(_ => vm.Playlist.SelectEntries(e => false, vm.Playlist.InvisibleRoot),
                     _ => HasElements());
             SelectElementAfterLastLocallyTaken = new RelayCommand(_ => vm.Playlist.SelectElementAfterLastLocallyTaken(false),
                     _ => (HasElements() && GetLastLocallyTakenEntry() != null));

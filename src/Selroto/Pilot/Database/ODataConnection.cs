@@ -697,7 +697,7 @@ namespace Selroto.Pilot.Database
                 {
                     // This is set to 0, not null, unlike AddCategory, which stores null for "no
                     // channel".
-                    item.category.channel_id = (short) 0;
+                    item.category.channel_id = 0;
                     serviceTracking.UpdateObject(item);
                 }
                 serviceTracking.SaveChanges();

@@ -1625,14 +1625,14 @@ namespace Selroto.Pilot.Database
         private static IList<string> GetDescriptions(IDataElementList mresult)
         {
             // Projects each element's description in list order.
-            return ((IEnumerable)EntityLists.ToArray(mresult)).Cast<DataElement>().Select(d => d.Description).ToArray();
+            return EntityLists.ToArray(mresult).Cast<DataElement>().Select(d => d.Description).ToArray();
         }
 
         private static IList<DateTime> GetTimestamps(IDataElementList mresult)
         {
             // Projects each element's saved date in list order. It is used when OrderByDate makes
             // date order the thing being compared.
-            return ((IEnumerable)EntityLists.ToArray(mresult)).Cast<DataElement>().Select(d => d.SavedDate).ToArray();
+            return EntityLists.ToArray(mresult).Cast<DataElement>().Select(d => d.SavedDate).ToArray();
         }
 
         /// <summary>
