@@ -206,7 +206,7 @@ namespace Selroto.Browsing.Feeds.Controls.Wpf
             }
 
             // Create and populate the refresh context
-            IRefreshContext refreshContext = new FeedRefreshContext()
+            return new FeedRefreshContext()
             {
                 Token = token,
                 Credentials = credentials,
@@ -215,7 +215,6 @@ namespace Selroto.Browsing.Feeds.Controls.Wpf
                 DownloadUriFunc = DownloadUriFunc,
                 MustLoadRelatedPath = this.MustLoadRelatedPath,
             };
-            return refreshContext;
         }
 
         /// <summary>

@@ -424,7 +424,7 @@ namespace Selroto.GH.Importer.Library
 
     private static Dictionary<string, List<string>> CreateBase64Mapping()
     {
-      var returnVal = new Dictionary<string, List<string>>
+      return new Dictionary<string, List<string>>
         {
           {"plakat_data", new List<string> {"content", "default_alternatives", "content_data"}},
           {"control_scenes", new List<string> {"template_xml"}},
@@ -434,12 +434,11 @@ namespace Selroto.GH.Importer.Library
           {"plakat_data_cmd", new List<string> {"strdata"}},
           {"template_updatescript", new List<string> {"update_script"}}
         };
-      return returnVal;
     }
 
     private static Dictionary<string, Dictionary<string, string>> CreateColumnMapping()
     {
-      var returnVal = new Dictionary<string, Dictionary<string, string>>
+      return new Dictionary<string, Dictionary<string, string>>
         {
           {
             "plakat_info", new Dictionary<string, string>
@@ -579,7 +578,6 @@ namespace Selroto.GH.Importer.Library
               }
           },
         };
-      return returnVal;
     }
 
   }

@@ -113,7 +113,7 @@ namespace Selroto.GH.Importer.Library
         /// </summary>
         private static Dictionary<string, List<KeyValuePair<string, string>>> CreateDefaultValueDictionary()
         {
-            Dictionary<string, List<KeyValuePair<string, string>>> valueDictionary = new Dictionary<string, List<KeyValuePair<string, string>>>()
+            return new Dictionary<string, List<KeyValuePair<string, string>>>()
             {
                 {"concepts", new List<KeyValuePair<string, string>>() {
                 new KeyValuePair<string,string>("{CC8E3A1B-2974-40C5-A89879E9AB11A0D7}", "")
@@ -199,7 +199,6 @@ namespace Selroto.GH.Importer.Library
                 }
                 }
             };
-            return valueDictionary;
         }
 
         public static Dictionary<string, string> SequenceDefaultValueMap { get { return _sequenceDefaultValueMap; } }
@@ -237,7 +236,7 @@ namespace Selroto.GH.Importer.Library
         /// </summary>
         private static List<string> CreateParameterList()
         {
-            List<string> parameters = new List<string>()
+            return new List<string>()
                 {
                     // Cannot be changed
                     "vcp_schema_name",
@@ -302,7 +301,6 @@ namespace Selroto.GH.Importer.Library
                     "live_update_interval",
                     "data_server_url"
                 };
-            return parameters;
         }
 
         /// <summary>
@@ -395,7 +393,7 @@ namespace Selroto.GH.Importer.Library
         /// </summary>
         private static Dictionary<string, string> CreateSeqDefaultValueMap()
         {
-            Dictionary<string, string> result = new Dictionary<string, string>()
+            return new Dictionary<string, string>()
             {
                 {"seq_category_id", "0"},
                 {"seq_changelog_id", "0"},
@@ -410,7 +408,6 @@ namespace Selroto.GH.Importer.Library
                 {"seq_tag_id", "0"},
                 {"seq_variant_id", "1"}
             };
-            return result;
         }
 
         /// <summary>
@@ -420,14 +417,13 @@ namespace Selroto.GH.Importer.Library
         /// </summary>
         private static Dictionary<string, List<string>> CreateSourceWhereClauseMapOnlyLibraryElements()
         {
-            Dictionary<string, List<string>> result = new Dictionary<string, List<string>>()
+            return new Dictionary<string, List<string>>()
             {
                 {"plakat_data", new List<string>() { "lib_template = 1" } },
                 {"plakat_data_cmd", new List<string>() { "dnr in (select dnr from PLAKAT_DATA where LIB_TEMPLATE = 1)" } },
                 {"plakat_data_struct", new List<string>() { "dnr in (select dnr from PLAKAT_DATA where LIB_TEMPLATE = 1)" } },
                 {"plakat_data_thumbnail_variants", new List<string>() { "dnr in (select dnr from PLAKAT_DATA where LIB_TEMPLATE = 1)" } }
             };
-            return result;
         }
 
         private static Dictionary<string, List<string>> CreateSourceWhereClauseMap()

@@ -51,7 +51,7 @@ namespace Selroto.GH.Importer.Library
 
     private static Dictionary<StatusEvent, ProgressEvent> CreateStatusProgressMap()
     {
-      var retVal = new Dictionary<StatusEvent, ProgressEvent>
+      return new Dictionary<StatusEvent, ProgressEvent>
         {
           {StatusEvent.CleaningTables, ProgressEvent.ProgressCleaningTables},
           {StatusEvent.ResettingSequences, ProgressEvent.ProgressResettingSequences},
@@ -61,7 +61,6 @@ namespace Selroto.GH.Importer.Library
           {StatusEvent.DeleteTask, ProgressEvent.DeleteTaskCleanup},
           {StatusEvent.IntegrityCheck, ProgressEvent.ProgressIntegrityCheck}
         };
-      return retVal;
     }
 
     public enum StatusEvent

@@ -720,9 +720,8 @@ namespace Selroto.VideoTimeline.Interop.Wpf
             try
             {
                 hostMediator.PrepareInboundSecondaryEventFeed(timelineXml);
-                var timelineData = await playableRelativeTimelineProcessor
+                return await playableRelativeTimelineProcessor
                     .LoadFromXmlAsync(timelineXml, cancellationToken).ConfigureAwait(false);
-                return timelineData;
             }
             catch (OperationCanceledException)
             {

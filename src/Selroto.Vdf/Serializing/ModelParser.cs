@@ -471,11 +471,10 @@ namespace Selroto.Vdf.Serializing
             // throws on duplicates, so two views with the same type, or two untyped views with the
             // same name, fail. A view with neither attribute gets a null key, which ToDictionary
             // rejects.
-            var dict = modelElem
+            return modelElem
                 .Elements(VdfConstants.ViewTag)
                 .Select(view => ParseView(view, fieldDefs))
                 .ToDictionary(p => string.IsNullOrEmpty(p.Type) ? p.Name : p.Type);
-            return dict;
         }
 
         private PayloadParser payloadParser;

@@ -297,7 +297,7 @@ namespace Selroto.Pilot.Database
 
         private static Concept FillConcept(Konsept result)
         {
-            var res = new Concept
+            return new Concept
             {
                 Active = result.konsept.active == 1,
                 Used = result.konsept.used == 1,
@@ -307,7 +307,6 @@ namespace Selroto.Pilot.Database
                 Name = result.konsept.navn,
                 AuditDate = !result.konsept.audit_date.HasValue ? new DateTime(1899, 12, 30, 0, 0, 0) : result.konsept.audit_date.Value
             };
-            return res;
         }
 
         /// <summary>
@@ -330,7 +329,7 @@ namespace Selroto.Pilot.Database
 
         private static VariantInfo FillVariantDetails(VariantPlakatVariantsKonsept res)
                 {
-            var info = new VariantInfo()
+            return new VariantInfo()
             {
                 Identity = new IdentifiedText()
                 {
@@ -350,7 +349,6 @@ namespace Selroto.Pilot.Database
                 CategoryId = res.variant.category_id ?? -1,
                 Material = res.variant.material
             };
-            return info;
         }
 
         /// <summary>
