@@ -209,10 +209,11 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
                 }
                 else
                 {
-                    // Only a field with a media type has its own row, so that row's selection is
-                    // used; otherwise the choice is just the feed URI.
+                    // Only a field with a media type has its own row, found by the field's name as
+                    // the rows may be sorted, so that row's selection is used; otherwise the choice
+                    // is just the feed URI.
                     Choice choice = fieldDef.TypeDef.MediaType != null
-                                        ? new Choice(FieldDefChoiceScope, new CollectionSource(new Uri(SelectedFeed), Fields[0].SelectedItem.Mode, Fields[0].SelectedItem.LinkRel, false))
+                                        ? new Choice(FieldDefChoiceScope, new CollectionSource(new Uri(SelectedFeed), Fields.First(f => f.Name == fieldDef.Name).SelectedItem.Mode, Fields.First(f => f.Name == fieldDef.Name).SelectedItem.LinkRel, false))
                                         : new Choice(FieldDefChoiceScope, new Uri(SelectedFeed));
                     transformedSubfields = from subfield in fieldDef.SubFieldDefs
                                           let field = Fields.First(f => f.Name == subfield.Name)
