@@ -427,9 +427,14 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
             // The continuation runs on the dispatcher thread because ParseFeed and the flags set
             // here are dependency properties with thread affinity. On any failure, t.Result is
             // null, ParseFeed records that and returns, and the error text has already been posted
-            // by the background task.
+            // by the background task. A load superseded by a newer request leaves its state alone.
+            WebRequest current = request;
             RefreshLinkRelsAsync().ContinueWith(t =>
                                                 {
+                                                    if (request != current)
+                                                    {
+                                                        return;
+                                                    }
                                                     ParseFeed(t.Result);
                                                     request = null;
                                                     IsLoading = false;
@@ -438,21 +443,23 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
 
         /// <summary>
         /// Runs on a thread-pool thread, so it must not touch dependency properties directly.
-        /// Errors are sent to the UI thread through Dispatcher.BeginInvoke, and null is returned.
+        /// Errors are sent to the UI thread through Dispatcher.BeginInvoke, and null is returned;
+        /// the error of a load superseded by a newer request is not shown.
         /// </summary>
         private Task<SyndicationFeed> RefreshLinkRelsAsync()
         {
+            WebRequest current = request;
             return Task<SyndicationFeed>.Factory.StartNew(() =>
                                                           {
                                                               WebResponse response;
                                                               try
                                                               {
-                                                                  response = request.GetResponse();
+                                                                  response = current.GetResponse();
                                                               }
                                                               catch (Exception ex)
                                                               {
                                                                   string message = ex.Message;
-                                                                  Dispatcher.BeginInvoke(new Action(() => LastFeedLoadError = message));
+                                                                  Dispatcher.BeginInvoke(new Action(() => { if (request == current) LastFeedLoadError = message; }));
                                                                   return null;
                                                               }
                                                               using (Stream stream = response.GetResponseStream())
@@ -470,7 +477,7 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
                                                                   catch (Exception ex)
                                                                   {
                                                                       string message = ex.Message;
-                                                                      Dispatcher.BeginInvoke(new Action(() => LastFeedLoadError = message));
+                                                                      Dispatcher.BeginInvoke(new Action(() => { if (request == current) LastFeedLoadError = message; }));
                                                                       return null;
                                                                   }
                                                               }
