@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -126,8 +127,14 @@ namespace Selroto.Utilities.Wpf
 				// ends with the placeholder.
 				if (bitmap != null) {
 					// Frozen so the source can be cached and handed to callbacks on other threads.
-					genericBitmapSource = Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-					genericBitmapSource.Freeze();
+					// The source holds its own copy of the pixels, so the GDI bitmap is deleted.
+					IntPtr hBitmap = bitmap.GetHbitmap();
+					try {
+						genericBitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+						genericBitmapSource.Freeze();
+					} finally {
+						DeleteObject(hBitmap);
+					}
 				}
 			}
 
@@ -205,6 +212,10 @@ namespace Selroto.Utilities.Wpf
 			}
 			return hasOnlyOnePendingRequest;
 		}
+
+		[DllImport("gdi32.dll")]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool DeleteObject(IntPtr hObject);
 
 		#endregion
 	}
