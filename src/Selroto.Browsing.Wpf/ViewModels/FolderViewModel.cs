@@ -580,7 +580,7 @@ namespace Selroto.Browsing.Wpf.ViewModels
             // them.
             if (cancellationTokenSource != null)
                 cancellationTokenSource.Cancel();
-            cancellationTokenSource = new CancellationTokenSource();
+            var source = cancellationTokenSource = new CancellationTokenSource();
             var token = cancellationTokenSource.Token;
 
             IRefreshContext context = CreateRefreshContext(token, Credentials, Path, filter);
@@ -589,7 +589,7 @@ namespace Selroto.Browsing.Wpf.ViewModels
             // loaded the related path.
             HasLoadedRelatedPath = context.MustLoadRelatedPath;
 
-            Action<Task<ICollection<IEntry>>, bool> continuationFunction = OnRefreshFinished;
+            Action<Task<ICollection<IEntry>>, bool, CancellationTokenSource> continuationFunction = OnRefreshFinished;
             
             Func<ICollection<IEntry>> refreshFunction = () =>
             {
@@ -611,17 +611,19 @@ namespace Selroto.Browsing.Wpf.ViewModels
             // The result is applied on the GUI scheduler, because the collections are bound to
             // WPF. The trailing empty continuation takes the new token, so the returned task shows
             // as cancelled once a newer refresh supersedes this one.
-            return RefreshTask = entriesTask.ContinueWith(t => continuationFunction(t, mustLoadSubFolders), Browser.TaskSchedulerForGui).ContinueWith(t =>
+            return RefreshTask = entriesTask.ContinueWith(t => continuationFunction(t, mustLoadSubFolders, source), Browser.TaskSchedulerForGui).ContinueWith(t =>
             {
 
             }, token, TaskContinuationOptions.None, Browser.TaskSchedulerForBackground);
         }
 
-        private void OnRefreshFinished(Task<ICollection<IEntry>> t, bool isFolderRefreshed)
+        private void OnRefreshFinished(Task<ICollection<IEntry>> t, bool isFolderRefreshed, CancellationTokenSource source)
         {
             // Clearing the source here means a later refresh will not cancel a token that has
-            // already finished.
-            cancellationTokenSource = null;
+            // already finished. Only this run's own source is cleared, so a superseded run leaves
+            // the newer refresh's source for the next refresh to cancel.
+            if (cancellationTokenSource == source)
+                cancellationTokenSource = null;
             if (!Folders.Dispatcher.CheckAccess())
             {
                 // Collections and CollectionViews must be touched on the dispatcher thread. A
