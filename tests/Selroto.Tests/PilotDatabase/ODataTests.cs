@@ -127,6 +127,27 @@ namespace Selroto.Tests.PilotDatabase
     }
 
     [Fact]
+    public void SaveTemplateUpdateScriptCommands_KeepsTheOldCommandsWhenAnInsertFails()
+    {
+      using (var c = DatabaseBoundaryFactory.CreateConnection(ODataConfig(Root())))
+      {
+        var actions = ListTypes.Create<IUpdateActionList>();
+        actions.Add(new UpdateAction { Command = "take", Timeout = 5 });
+        c.SaveTemplateUpdateScriptCommands(10000, actions);
+        Assert.Contains("rolled back", Assert.Throws<Exception>(() => c.SaveTemplateUpdateScriptCommands(10000, new FailingActions())).Message);
+        Assert.Equal(new[] { "take" }, PilotDb.All<UpdateAction>(c.GetTemplateUpdateScriptCommands(10000)).Select(a => a.Command));
+      }
+    }
+
+    /// <summary>Two commands whose second cannot be read, as a save that fails after its first insert.</summary>
+    private sealed class FailingActions : IUpdateActionList
+    {
+      public int Count { get { return 2; } }
+      public UpdateAction this[int index] { get { if (index > 0) throw new InvalidOperationException(); return new UpdateAction { Command = "cue", Timeout = 1 }; } }
+      public void Add(UpdateAction item) { }
+    }
+
+    [Fact]
     public void DeleteDataElement_DeletesAnElementThatHasNoStopRow()
     {
       var root = Root();

@@ -189,11 +189,23 @@ namespace Selroto.Pilot.Database {
 
         public void DeleteUpdateScriptCommands(int templateId)
         {
+            DeleteUpdateScriptCommands(templateId, Guid.Empty);
+        }
+
+        /// <summary>
+        /// The deletes carry the transaction ID, so a rollback of that transaction restores the
+        /// commands.
+        /// </summary>
+        private void DeleteUpdateScriptCommands(int templateId, Guid transactionId)
+        {
             try
             {
                 var query = from q in serviceTracking.TemplateUpdateScriptCommand.AddQueryOption("cs", "template_updatescript_command/template_id") where q.template_updatescript_command.template_id == templateId select q;
                 foreach (var d in query.ToList())
+                {
+                    d.transaction_id = transactionId;
                     serviceTracking.DeleteObject(d);
+                }
                 serviceTracking.SaveChanges();
             }
             catch(InvalidOperationException){}

@@ -65,8 +65,8 @@ namespace Selroto.Pilot.Database
                 }
 
                 // Existing commands are removed before saving so the commands inserted below
-                // replace them rather than add to them.
-                DeleteUpdateScriptCommands(templateId);
+                // replace them rather than add to them; the deletes belong to the same transaction.
+                DeleteUpdateScriptCommands(templateId, activeTransaction.transaction_id);
                 
                 try
                 {

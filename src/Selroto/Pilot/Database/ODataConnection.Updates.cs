@@ -219,19 +219,16 @@ namespace Selroto.Pilot.Database
 
         public void SaveTemplateUpdateScriptCommands(int templateId, IUpdateActionList actions)
         {
-            // Old commands are deleted before the transaction starts, so a later rollback cannot
-            // restore them. A failure while inserting leaves the template with none or only some
-            // of its commands.
-            DeleteUpdateScriptCommands(templateId);
             Transaction transaction = StartTransaction();
             try
             {
+                // The old commands are deleted and the new ones inserted in the same transaction,
+                // so a failure midway rolls back to the old commands.
+                DeleteUpdateScriptCommands(templateId, transaction.transaction_id);
                 for (int i = 0; i < actions.Count; i++)
                 {
                     var action = actions[i];
-                    // The transaction is never passed to the insert, so rollback covers only
-                    // whatever the service ties to the transaction by other means.
-                    InsertTemplateUpdateScriptCommand(templateId, action.Command, action.Timeout);
+                    InsertTemplateUpdateScriptCommandInternal(templateId, action.Command, action.Timeout, transaction.transaction_id);
                 }
             }
             catch (Exception)
