@@ -127,6 +127,28 @@ namespace Selroto.Tests.PilotDatabase
     }
 
     [Fact]
+    public void SaveTemplateDesign_OverwriteKeepsTheCreationDateAndCreator()
+    {
+      var root = Root();
+      using (var c = DatabaseBoundaryFactory.CreateConnection(ODataConfig(root)))
+      {
+        c.InsertScript("util", PilotDb.Blob("x"), PilotDb.Blob("h"));
+        var id = Store(c);
+        var service = new ODataServerLib.Views.Container(new Uri(root));
+        var row = service.GeneratedTemplates.Where(q => q.generated_templates.gid == id).Single();
+        row.generated_templates.created = new DateTime(2001, 2, 3);
+        row.generated_templates.created_by = "ALICE";
+        service.UpdateObject(row);
+        service.SaveChanges();
+        var template = c.GetGeneratedTemplate(id);
+        template.Controls = PilotDb.Blob("ctl");
+        c.SaveTemplateDesign(false, template, 1, null, null, new UpdateInfo(), -1);
+        var saved = c.GetGeneratedTemplate(id);
+        Assert.Equal("2001-02-03 ALICE TESTER", saved.Created.ToString("yyyy-MM-dd") + " " + saved.CreatedBy + " " + saved.ModifiedBy);
+      }
+    }
+
+    [Fact]
     public void SaveTemplateUpdateScriptCommands_KeepsTheOldCommandsWhenAnInsertFails()
     {
       using (var c = DatabaseBoundaryFactory.CreateConnection(ODataConfig(Root())))

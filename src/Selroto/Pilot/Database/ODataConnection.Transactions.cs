@@ -623,8 +623,6 @@ namespace Selroto.Pilot.Database
                 generatedTemplateRows[0].generated_templates.scene_name = template.SceneName;
                 generatedTemplateRows[0].generated_templates.live_update = (short)template.LiveUpdate;
                 generatedTemplateRows[0].generated_templates.custom_logic = ToBase64(template.CustomLogic, true);
-                generatedTemplateRows[0].generated_templates.created = DateTime.Now;
-                generatedTemplateRows[0].generated_templates.created_by = currentUser;
                 generatedTemplateRows[0].generated_templates.modified = DateTime.Now;
                 generatedTemplateRows[0].generated_templates.modified_by = currentUser;
                 generatedTemplateRows[0].transaction_id = transactionId;
