@@ -101,8 +101,8 @@ namespace Selroto.Pilot.Database
 			p.AddWithValue("@backgroundScene", backgroundScene);
 			p.AddWithValue("@layerName", layer != null ? layer.Value : string.Empty);
 			// @layerValue takes the root's name attribute, not the layer's value, and it is read
-			// only when a layer entry exists.
-			p.AddWithValue("@layerValue", layer != null ? pid.Value : string.Empty);
+			// only when a layer entry exists; a root without a name gives an empty string.
+			p.AddWithValue("@layerValue", layer != null && pid != null ? pid.Value : string.Empty);
 			p.AddWithValue("@loadMethod", loadMethod != null ? loadMethod.Value : string.Empty);
 
 			// The upsert query returns the scene id as a scalar, and ToInt32 maps DBNull to 0.

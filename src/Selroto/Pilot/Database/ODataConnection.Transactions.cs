@@ -412,8 +412,9 @@ namespace Selroto.Pilot.Database
                 single.control_scenes.template_xml = ToBase64(sceneXml, false);
                 single.control_scenes.layer_name = (layer != null ? layer.Value : string.Empty);
                 // layer_value comes from the name attribute of the top-level element, not from the
-                // layer element. It is read only when a layer entry exists.
-                single.control_scenes.layer_value = (layer != null ? annoAtt.Value : string.Empty);
+                // layer element. It is read only when a layer entry exists; a top-level element
+                // without a name gives an empty string.
+                single.control_scenes.layer_value = (layer != null && annoAtt != null ? annoAtt.Value : string.Empty);
                 single.control_scenes.load_method = (load != null ? load.Value : string.Empty);
                 single.transaction_id = transactionId;
 
@@ -435,7 +436,7 @@ namespace Selroto.Pilot.Database
                         background_scene = backgroundScene,
                         template_xml = ToBase64(sceneXml, false),
                         layer_name = (layer != null ? layer.Value : string.Empty),
-                        layer_value = (layer != null ? annoAtt.Value : string.Empty),
+                        layer_value = (layer != null && annoAtt != null ? annoAtt.Value : string.Empty),
                         load_method = (load != null ? load.Value : string.Empty)
                     },
                     transaction_id = transactionId
