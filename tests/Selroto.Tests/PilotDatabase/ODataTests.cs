@@ -66,6 +66,7 @@ namespace Selroto.Tests.PilotDatabase
         var id = Store(c);
         Assert.Equal(10000, id);
         Assert.Equal("News", c.GetConcepts(true, false)[0].Name);
+        Assert.True(c.ConceptExists("news"));
         Assert.True(c.UpsertControlScene("<element><entry name=\"viz\"><entry name=\"layer\">main</entry></entry></element>", "Shows/Plain", "Bg") > 0);
         var templates = c.GetTemplateList(1, false);
         Assert.Equal("Lower third/3", templates[0].Identity.Text + "/" + templates[0].Thumbnail.Length);

@@ -173,6 +173,7 @@ namespace Selroto.Tests.PilotDatabase
 
         var concept = c.SaveConcept("Weather", 1, -1, "-1", "Sky");
         Assert.True(c.ConceptExists("WEATHER"));
+        Assert.True(c.ConceptExists("Weather"));
         Assert.True(c.UpsertControlScene("<element><entry name=\"viz\"><entry name=\"layer\">main</entry></entry></element>", "Shows/Plain", "Bg") > 0);
         Assert.Null(c.GetMaterialPath(concept));
         c.CopyTemplateToConcept(100, 1, concept);

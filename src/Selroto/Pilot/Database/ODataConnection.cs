@@ -413,11 +413,11 @@ namespace Selroto.Pilot.Database
 
         public bool ConceptExists(string conceptName)
         {
-            // Only the stored name is upper-cased. The comparison is exact, so conceptName must
-            // already be in upper case to match.
+            // Both names are upper-cased, so the check ignores case.
+            var upperName = conceptName != null ? conceptName.ToUpper() : null;
             var query = service.Konsept.AddQueryOption("cs", "konsept/kid")
                 .Where(q =>
-                    q.konsept.navn.ToUpper().Equals(conceptName));
+                    q.konsept.navn.ToUpper().Equals(upperName));
                 
             return query.Count() != 0;
         }

@@ -1,1 +1,1 @@
-select count(*) from konsept where upper(navn) = @conceptName
+select count(*) from konsept where upper(navn) = upper(@conceptName)
