@@ -149,10 +149,10 @@ namespace Selroto.Data.Vdf
                 // with an unknown variant is ignored entirely.
                 if (variant != null)
                 {
-                    // The concept is set before its variant, so the change notification fires
-                    // while the concept still holds its previous variant.
-                    this.SelectedConcept = selectedConcept;
+                    // The variant is set before the concept, so the change notification fires
+                    // once both are in place.
                     selectedConcept.SelectedVariant = variant;
+                    this.SelectedConcept = selectedConcept;
                 }
             }
         }

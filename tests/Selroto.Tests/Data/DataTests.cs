@@ -82,6 +82,10 @@ namespace Selroto.Tests.Data
 
       Assert.Equal("c1", other.SelectedConcept.Value);
       Assert.Equal("v2", other.SelectedConcept.SelectedVariant.Value);
+      string notified = null;
+      other.FieldValueChanged += (s, e) => notified = other.SelectedConcept.SelectedVariant.Value;
+      other.ApplyPayload(XElement.Parse("<field xmlns='" + Ns + "'><field name='concept'><value>c1</value></field><field name='variant'><value>v1</value></field></field>"));
+      Assert.Equal("v1", notified);
       other.ApplyPayload(XElement.Parse("<field xmlns='" + Ns + "'><field name='concept'><value>c2</value></field><field name='variant'><value>v9</value></field></field>"));
       Assert.Equal("c1", other.SelectedConcept.Value);
       Assert.Throws<Exception>(() => new ConceptVariantField(XElement.Parse("<fielddef xmlns='" + Ns + "'><choice><alternative/></choice></fielddef>")));
