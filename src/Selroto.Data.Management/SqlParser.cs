@@ -16,10 +16,10 @@ namespace Selroto.Data.Management
         internal static readonly Regex WhitespaceRe = new Regex(@"^\s+");
 
         /// <summary>
-        /// Requires at least two characters, so a one-letter unquoted name such as "a" does not
-        /// match and comes back as null.
+        /// A letter or underscore followed by any letters, digits or underscores, so a one-letter
+        /// unquoted name such as "a" matches too.
         /// </summary>
-        private static readonly Regex IdentifierRe = new Regex(@"^[a-zA-Z_][a-zA-Z_0-9]+");
+        private static readonly Regex IdentifierRe = new Regex(@"^[a-zA-Z_][a-zA-Z_0-9]*");
         private static readonly Regex KeywordRe = new Regex(@"^[a-zA-Z]+");
         private static readonly Regex OptionalWhitespaceRe = new Regex(@"^\s*");
 

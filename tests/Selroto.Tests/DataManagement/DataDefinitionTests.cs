@@ -58,6 +58,16 @@ namespace Selroto.Tests.DataManagement
     }
 
     [Fact]
+    public void OneLetterNamesAreRead()
+    {
+      var definition = new DataDefinition();
+      definition.LoadDefinitions("CREATE TABLE t (a NUMBER(10) NOT NULL, b VARCHAR2(20));\ncreate sequence s start with 3\n/\n");
+      Assert.Equal(new[] { "t" }, definition.TableNames);
+      Assert.Equal(new[] { "a", "b" }, Assert.Single(definition.Tables).Columns.Select(c => c.Name.Value));
+      Assert.Equal("s", Assert.Single(definition.Sequences).Name.Value);
+    }
+
+    [Fact]
     public void QuotedAlterTableGivesConstraintsOfItsTable()
     {
       var definition = new DataDefinition();
