@@ -235,7 +235,8 @@ namespace Selroto.Vdf.Serializing
             }
             else
             {
-                if (!typeMap.TryGetValue(typedef.Name, out typeDefElem))
+                bool filled = typeMap.TryGetValue(typedef.Name, out typeDefElem);
+                if (!filled)
                 {
                     typeDefElem = new XElement(VdfConstants.TypeDefTag);
                     typeMap.Add(typedef.Name, typeDefElem);
@@ -245,13 +246,16 @@ namespace Selroto.Vdf.Serializing
                 // A named type is referenced through the local type attribute even when its
                 // typedef element already exists.
                 fieldDefElem.SetAttributeValue(VdfConstants.LocalTypeAttr, typedef.Name);
+                // The shared typedef element was filled by the first field of this type.
+                if (filled)
+                {
+                    return;
+                }
             }
             // END as long as the VDF standard doesn't define this:
 
             if (typedef.RowModel != null)
             {
-                // For a named type reused by several fields, this and the following additions
-                // repeat on the same shared element for each field.
                 typeDefElem.Add(BuildListDefElement(typedef));
             }
 

@@ -61,6 +61,12 @@ namespace Selroto.Tests.Vdf
       Assert.Equal(3, again.FieldDefinitions[3].TypeDef.MaximumCount);
       Assert.Equal(1, again.FieldDefinitions[3].TypeDef.MinimumCount);
       Assert.Equal(new[] { "pv_title" }, again.FieldDefinitions[0].PublishingVariables);
+
+      // A typedef shared by two fields is written once.
+      var shared = Model.Parse("<model xmlns='" + Ns + "'><schema><typedef name='short' mediatype='text/plain'><maxlength>5</maxlength><regex>a+</regex></typedef>" +
+        "<fielddef name='a' localtype='short'/><fielddef name='b' localtype='short'/></schema></model>");
+      var typedef = XElement.Parse(shared.Redefine(shared.FieldDefinitions).ToString()).Descendants(XName.Get("typedef", Ns)).Single();
+      Assert.Equal(new[] { "maxlength", "regex" }, typedef.Elements().Select(e => e.Name.LocalName));
     }
 
     [Fact]
