@@ -312,17 +312,17 @@ namespace Selroto.Vdf.Modeling
 		/// <returns></returns>
 		public FieldDefOptions CloneOptions()
 		{
-			// The collections are passed by reference rather than copied; the constructors rebuild
-			// them through BuildFieldMarkerCollection.
+			// The collections are copied into writable lists, so the clone can be changed without
+			// touching this field's read-only collections.
 			return new FieldDefOptions
 			{
-				PublishingVariables = PublishingVariables,
-				IndexingVariables = IndexingVariables,
+				PublishingVariables = new List<string>(PublishingVariables),
+				IndexingVariables = new List<string>(IndexingVariables),
 				UpdateService = UpdateService,
 				Editable = Editable,
 				Visibility = Visibility,
 				Language = Language,
-				Extensions = this.extensions
+				Extensions = new List<VdfElementExtension>(this.extensions)
 			};
 		}
 

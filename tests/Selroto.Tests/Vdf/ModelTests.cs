@@ -129,6 +129,14 @@ namespace Selroto.Tests.Vdf
       var merged = model.MergedWith(Model.Parse(ModelXml)).FieldDefinitions[0];
       Assert.Empty(merged.SubFieldDefaultValueMap);
       Assert.Equal("title", merged.Clone().Name);
+
+      var options = model.FieldDefinitions[0].CloneOptions();
+      options.SpecifyUppercase(true);
+      options.PublishingVariables.Add("pv_more");
+      var upper = model.FieldDefinitions[0].Clone(options);
+      Assert.True(upper.Uppercase);
+      Assert.Equal(new[] { "pv_title", "pv_more" }, upper.PublishingVariables);
+      Assert.False(model.FieldDefinitions[0].Uppercase);
     }
 
     [Fact]
