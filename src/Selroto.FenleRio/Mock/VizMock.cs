@@ -292,8 +292,8 @@ namespace Selroto.FenleRio.Mock
                         ParseCommandAndSendResponse(Encoding.GetString(bytes, commandStart, i - commandStart));
                     }
 
-                    // Increment i and commandStart beyond the zero byte.
-                    i = commandStart = i + 1;
+                    // The next command starts after the zero byte; the loop moves i on to it.
+                    commandStart = i + 1;
                 }
             }
             unfinishedCommand = bytes.Skip(Math.Min(commandStart, bytes.Length)).ToArray();

@@ -304,5 +304,19 @@ namespace Selroto.Tests.FenleRio
         Assert.Equal("7 4.1.0.12345\0", Encoding.UTF8.GetString(reply, 0, n));
       }
     }
+
+    [Fact]
+    public void MockTakesEachCommandOfOneWrite()
+    {
+      var engine = new Engine();
+      engine.Mock.Start().Wait();
+      using (var client = new TcpClient())
+      {
+        client.Connect(IPAddress.Loopback, engine.Mock.Port);
+        var sent = Encoding.UTF8.GetBytes("1 MAIN VERSION\0\02 MAIN VERSION\0");
+        client.GetStream().Write(sent, 0, sent.Length);
+        Assert.Equal(new[] { "1 MAIN VERSION", "2 MAIN VERSION" }, engine.Received(2));
+      }
+    }
   }
 }
