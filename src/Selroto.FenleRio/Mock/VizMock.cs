@@ -349,8 +349,8 @@ namespace Selroto.FenleRio.Mock
             if (!serviced)
             {
                 // Unmatched commands get an acknowledgement that echoes the text before the first
-                // space.
-                Response(command.Substring(0, command.IndexOf(' ')) + " RECEIVED OK");
+                // space (all of it when there is none).
+                Response(command.Split(' ')[0] + " RECEIVED OK");
             }
         }
 

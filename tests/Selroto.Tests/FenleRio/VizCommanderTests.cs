@@ -318,5 +318,23 @@ namespace Selroto.Tests.FenleRio
         Assert.Equal(new[] { "1 MAIN VERSION", "2 MAIN VERSION" }, engine.Received(2));
       }
     }
+
+    [Fact]
+    public void MockAcknowledgesAnUnknownCommandWithoutSpaceAndReadsOn()
+    {
+      var engine = new Engine();
+      engine.Mock.Start().Wait();
+      using (var client = new TcpClient())
+      {
+        client.Connect(IPAddress.Loopback, engine.Mock.Port);
+        var stream = client.GetStream();
+        stream.ReadTimeout = 5000;
+        var reply = new byte[64];
+        stream.Write(Encoding.UTF8.GetBytes("PING\0"), 0, 5);
+        Assert.Equal("PING RECEIVED OK\0", Encoding.UTF8.GetString(reply, 0, stream.Read(reply, 0, reply.Length)));
+        stream.Write(Encoding.UTF8.GetBytes("7 MAIN VERSION\0"), 0, 15);
+        Assert.Equal("7 4.1.0.12345\0", Encoding.UTF8.GetString(reply, 0, stream.Read(reply, 0, reply.Length)));
+      }
+    }
   }
 }
