@@ -14,9 +14,9 @@ namespace Selroto.FenleRio.Commands {
 		}
 
 		public static string GetImportCommand(string vizArchiveFilePath, IEnumerable<string> objects) {
-			// The path is quoted because it may contain spaces, while the object names are joined
-			// unquoted with single spaces.
-			return "ARCHIVE IMPORT_FORCE \"" + vizArchiveFilePath + "\" " + string.Join(" ", objects);
+			// The path is quoted because it may contain spaces; the object names are joined with single
+			// spaces, and a name with spaces is quoted so the engine reads it as one argument.
+			return "ARCHIVE IMPORT_FORCE \"" + vizArchiveFilePath + "\" " + string.Join(" ", objects.Select(o => o.Contains(" ") ? "\"" + o + "\"" : o));
 		}
 
 		/// <summary>

@@ -149,6 +149,7 @@ namespace Selroto.Tests.FenleRio
 
       Assert.Equal(new[] { "SceneA", "SceneC", "ProjectB" }, objects);
       Assert.Equal("ARCHIVE IMPORT_FORCE \"C:/a b.via\" SceneA SceneC ProjectB", VizArchiveCommands.GetImportCommand("C:/a b.via", objects));
+      Assert.Equal("ARCHIVE IMPORT_FORCE \"C:/a.via\" \"SCENE*news/lower third\" GEOM*ball", VizArchiveCommands.GetImportCommand("C:/a.via", new[] { "SCENE*news/lower third", "GEOM*ball" }));
       Assert.Equal("MAIN IS_IMPORTABLE \"C:/a b.via\"", VizArchiveCommands.GetIsImportableCommand("C:/a b.via"));
       Assert.Throws<ArgumentException>(() => VizArchiveCommands.GetIsImportableCommand(""));
     }
