@@ -26,6 +26,12 @@ namespace Selroto.Tests.Mse
       Assert.Equal("error", Run(server, "3", "copy", "/a", "/c", "LastChild")[1]);
       Assert.Equal(new[] { "4", "error", "unknown command: frobnicate" }, Run(server, "4", "frobnicate", "/x"));
       Assert.Equal("<entry name=\"a\"><entry name=\"b\"/></entry>", Run(server, "5", "get", "/a")[2]);
+      // A rejected move leaves the node where it was.
+      Assert.Equal("error", Run(server, "6", "move", "/a/b", "/c", "middle")[1]);
+      Assert.Equal("error", Run(server, "7", "move", "/a/b", "/c", "before", "missing")[1]);
+      Assert.Equal("error", Run(server, "8", "move", "/a/b", "/a/b", "after", "b")[1]);
+      Assert.Equal("<entry name=\"a\"><entry name=\"b\"/></entry>", Run(server, "9", "get", "/a")[2]);
+      Assert.Empty(server.Messages);
     }
 
     [Fact]

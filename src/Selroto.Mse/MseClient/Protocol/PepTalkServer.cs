@@ -347,16 +347,9 @@ namespace Selroto.Mse.MseClient.Protocol
                 throw new DomException("Unable to move a node below itself!");
             }
 
-            // From here on a failed insert, such as a bad position or a missing reference node,
-            // leaves the node detached and the model changed without a notification.
-            fromParent.RemoveChild(msg[2].GetLastPathLevel());
-            // A move that also renames rewrites the "name" attribute before the node is serialised
-            // for reinsertion.
-            if (moved.Name != msg[3].GetLastPathLevel()) 
-            {   // need to change name attribute
-                moved.SetAttribute("name", msg[3].GetLastPathLevel(), out nameAttribute);
-            }
-
+            // The position and the reference node are checked before the node is removed, so a
+            // bad position or a missing reference (the moved node itself cannot be one) leaves the
+            // tree intact.
             Selroto.Collections.Trees.Where where = default(Selroto.Collections.Trees.Where); // Need to be set to something, but will be overwritten in next step
             if (msg[4].Equals("first") || msg[4].Equals("last"))
             {
@@ -367,10 +360,23 @@ namespace Selroto.Mse.MseClient.Protocol
                 ValidateParameterCount(msg, 6);
                 subPath = msg[5];
                 where = msg[4].Equals("before") ? Selroto.Collections.Trees.Where.Before : Selroto.Collections.Trees.Where.After;
+                DomNode reference;
+                if (!toParent.ChildMap.TryGetValue(subPath, out reference) || reference == moved)
+                {
+                    throw new DomException("What? Unable to find node: " + subPath);
+                }
             }
             else
             {
                 throw new DomException("Unknown position : " + msg[4] + ". first, last, before or after expected:");
+            }
+
+            fromParent.RemoveChild(msg[2].GetLastPathLevel());
+            // A move that also renames rewrites the "name" attribute before the node is serialised
+            // for reinsertion.
+            if (moved.Name != msg[3].GetLastPathLevel()) 
+            {   // need to change name attribute
+                moved.SetAttribute("name", msg[3].GetLastPathLevel(), out nameAttribute);
             }
 
             // The node is reinserted from its serialised XML, so a new node is created in the
