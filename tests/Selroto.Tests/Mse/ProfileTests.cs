@@ -35,6 +35,10 @@ namespace Selroto.Tests.Mse
         var output = Assert.Single(channel.Outputs);
         Assert.Equal("vh", output.Context["viz"]);
         Assert.True(channel.Model.IsVizChannel);
+        mse.SetChildText("/config/profiles/p1/execution_groups/A/o1/viz", "");
+        Assert.False(channel.Model.IsVizChannel);
+        mse.SetChildText("/config/profiles/p1/execution_groups/A/o1/viz", "vh");
+        Assert.True(channel.Model.IsVizChannel);
 
         mse.SetAttribute("/config/profiles/p1", "name", "p2");
         Assert.Equal("p2", profile.Name);

@@ -269,10 +269,7 @@ namespace Selroto.Mse.Profile.Model
                 default: throw new ArgumentOutOfRangeException("e.Action", "There is no case for: " + e.Action);
             }
 
-            // Replace does not recompute roles, so a value changed to or from empty keeps the
-            // earlier flags.
-            if (e.Action != NotifyCollectionChangedAction.Replace)
-               ResolveRoles();
+            ResolveRoles();
         }
 
         private void FireContextChangedEvent(System.Collections.IList items)
