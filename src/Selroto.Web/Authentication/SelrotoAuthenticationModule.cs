@@ -23,7 +23,9 @@ namespace Selroto.Web.Authentication
         {
             var challenges = ParseChallenge(challenge);
             Uri loginRequestUri = GetSelrotoLoginUri(challenges);
-            if (loginRequestUri == null)
+            // The password goes only to a login address at the challenged request's own scheme, host
+            // and port, where the ticket is also cached for later requests.
+            if (loginRequestUri == null || loginRequestUri.GetLeftPart(UriPartial.Authority) != request.RequestUri.GetLeftPart(UriPartial.Authority))
             {
                 return null;
             }

@@ -84,6 +84,22 @@ namespace Selroto.Tests.Web
     }
 
     [Fact]
+    public void ChallengeNamingAnotherServerGetsNoPassword()
+    {
+      AuthenticationManager.Register(new SelrotoAuthenticationModule());
+      using (var other = LoginServer())
+      using (var server = new HttpStandIn(request => new Reply(401, "text/plain", "no").With("WWW-Authenticate", "SelrotoLogin uri=\"" + other.At("login") + "\"")))
+      {
+        WebRequest.RegisterPrefix(server.Base.ToString(), new PlainRequests());
+
+        var error = Assert.Throws<WebException>(() => Read(server.At("secure"), new NetworkCredential("me", "pw")));
+
+        Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)error.Response).StatusCode);
+        Assert.Empty(other.Requests);
+      }
+    }
+
+    [Fact]
     public void ChallengeWithoutSelrotoLoginCredentialsIsNotAnswered()
     {
       AuthenticationManager.Register(new SelrotoAuthenticationModule());
