@@ -22,13 +22,13 @@ namespace Selroto.Web.OpenSearch
 		/// Parse an OpenSearch document. Throws an AssetSearchException if it is invalid.
 		/// </summary>
 		/// <returns>The <see cref="OpenSearchDocument"/>.</returns>
-		public static OpenSearchDocument Parse (XDocument document, CancellationToken cancel = default(CancellationToken))
+		public static OpenSearchDocument Parse (XDocument document, CancellationToken cancel = default(CancellationToken), Uri documentUri = null)
 		{
 			// An AtomPub service document is resolved to the description it points at and then
 			// validated like any other document, so the root checks below see the fetched
 			// document, not the service document.
 			if (document.Root is object && document.Root.Name == XName.Get ("service", "http://www.w3.org/2007/app"))
-				document = GetOpenSearchDocumentFromServiceDocument (document, cancel);
+				document = GetOpenSearchDocumentFromServiceDocument (document, cancel, documentUri);
 				
 			if (document.Root is null)
 				throw new AssetSearchException ("Invalid OpenSearch description document: the root element is missing or the document is empty.");
@@ -62,7 +62,7 @@ namespace Selroto.Web.OpenSearch
 			
 			public static OpenSearchDocument DownloadAndParse (Uri documentUri, CancellationToken cancel = default(CancellationToken))
 		{
-			return OpenSearchParser.Parse (WebRequestUtils.LoadXDocument (documentUri, "application/opensearchdescription+xml", cancel), cancel);	
+			return OpenSearchParser.Parse (WebRequestUtils.LoadXDocument (documentUri, "application/opensearchdescription+xml", cancel), cancel, documentUri);	
 		}
 
 		/// <summary>
@@ -152,7 +152,7 @@ namespace Selroto.Web.OpenSearch
 			.FirstOrDefault ();
 		}
 
-		internal static Uri GetOpenSearchDocumentUriFromServiceDocument (XDocument document)
+		internal static Uri GetOpenSearchDocumentUriFromServiceDocument (XDocument document, Uri documentUri)
 		{
 			var serviceDocument = ServiceDocument.Load (document.CreateReader ());
 
@@ -170,11 +170,12 @@ namespace Selroto.Web.OpenSearch
 			if (assetCollection is object) {
 				var openSearchDocUri = assetCollection.ElementExtensions.GetOpenSearchLinks ().FirstOrDefault ();
 				// An OpenSearch link extension takes precedence over the collection's own link; if
-				// neither exists, lookup continues with the extension-category fallback below.
+				// neither exists, lookup continues with the extension-category fallback below. A
+				// relative address is resolved against documentUri, when that is known.
 				if (openSearchDocUri is object)
-					return new Uri (openSearchDocUri);
+					return Uri.TryCreate (documentUri, openSearchDocUri, out var resolvedUri) ? resolvedUri : new Uri (openSearchDocUri);
 				else if (assetCollection.Link is object)
-					return assetCollection.Link;
+					return Uri.TryCreate (documentUri, assetCollection.Link, out var resolvedLink) ? resolvedLink : assetCollection.Link;
 			}
 
 			// Fallback for services that carry the asset category as an Atom element extension
@@ -184,7 +185,7 @@ namespace Selroto.Web.OpenSearch
 			if (collectionLink is null) {
 				var osDocUri = serviceDocument.Workspaces.SelectMany (w => w.Collections).SelectMany (c => c.ElementExtensions.GetOpenSearchLinks()).FirstOrDefault ();
 				if (osDocUri is object)
-					return new Uri (osDocUri);
+					return Uri.TryCreate (documentUri, osDocUri, out var resolvedUri) ? resolvedUri : new Uri (osDocUri);
 				else
 					throw new Exception ("No categories in the service document have the asset category term and no opensearch link was found.");
 			} else {
@@ -201,11 +202,11 @@ namespace Selroto.Web.OpenSearch
 			}
 		}
 
-		internal static XDocument GetOpenSearchDocumentFromServiceDocument (XDocument document, CancellationToken cancel)
+		internal static XDocument GetOpenSearchDocumentFromServiceDocument (XDocument document, CancellationToken cancel, Uri documentUri)
 		{
 			// Every path of this lookup either returns a Uri or throws, so the null check below
 			// does not fire for it.
-			var osDocUri = GetOpenSearchDocumentUriFromServiceDocument (document);
+			var osDocUri = GetOpenSearchDocumentUriFromServiceDocument (document, documentUri);
 			
 			if (osDocUri is null)
 				throw new Exception ("Found no opensearch links in the service document.");

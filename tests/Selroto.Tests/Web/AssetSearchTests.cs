@@ -47,6 +47,10 @@ namespace Selroto.Tests.Web
         {
           case "/osd":
             return Reply.Xml(supports == null ? Description(server.Base) : Description(server.Base, supports), "application/opensearchdescription+xml");
+          case "/service":
+            return Reply.Xml("<service xmlns='http://www.w3.org/2007/app' xmlns:atom='http://www.w3.org/2005/Atom'><workspace><atom:title>w</atom:title>" +
+              "<collection href='osd'><atom:title>images</atom:title><categories fixed='yes'><atom:category scheme='http://www.selroto.com/types' term='asset'/>" +
+              "<atom:category scheme='http://www.selroto.com/types' term='search'/></categories></collection></workspace></service>", "application/atomsvc+xml");
           case "/tags":
             return Reply.Xml("<categories xmlns='http://www.w3.org/2007/app' xmlns:atom='http://www.w3.org/2005/Atom' scheme='http://www.selroto.com/tags'>" +
               "<atom:category term='pets' label='Pets'/><atom:category term='news'/><atom:category term='x' scheme='http://other'/></categories>");
@@ -140,6 +144,7 @@ namespace Selroto.Tests.Web
         var uncategorized = XDocument.Parse("<service xmlns='http://www.w3.org/2007/app' xmlns:atom='http://www.w3.org/2005/Atom'><workspace><atom:title>w</atom:title>" +
           "<collection href='images'><atom:title>images</atom:title><atom:link rel='search' type='application/opensearchdescription+xml' href='osd'/></collection></workspace></service>");
         Assert.Equal(server.At("osd"), OpenSearchParser.GetManyOpenSearchDocumentUriFromServiceDocument(server.Base, uncategorized, "asset").Single());
+        Assert.IsType<AssetSearchDocument>(OpenSearchParser.DownloadAndParse(server.At("service")));
       }
     }
 
