@@ -96,7 +96,9 @@ namespace Selroto.Mse.Rest
             return GetSettingFromSettingsFeed(settingsUrl, "preview-server")
                 .ContinueWith(task =>
                 {
-                    var payload = task.Result;
+                    // A feed without the setting's item or payload gives null; the setting then
+                    // starts from an empty payload.
+                    var payload = task.Result ?? new Payload();
 
                     // A null URL stores a null host, which resets the server to the preview
                     // renderer on the local host.

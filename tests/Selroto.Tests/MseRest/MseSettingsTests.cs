@@ -64,6 +64,10 @@ namespace Selroto.Tests.MseRest
         server.Link = server.Root + "settings";
         Assert.True(MseSettings.SetPreviewServerUrl(new Uri(server.Root + "service"), null).Wait(10000));
         Assert.True(string.IsNullOrEmpty(server.Stored("preview-server/host")));
+
+        server.Payload = "";
+        Assert.True(MseSettings.SetPreviewServerUrl(new Uri(server.Root + "service"), new Uri("http://ps:54001/")).Wait(10000));
+        Assert.Equal("http://ps:54001/", server.Stored("preview-server/host"));
       }
     }
 
