@@ -40,6 +40,16 @@ namespace Selroto.Tests.FenleRio
         return commander;
       }
 
+      /// <summary>Starts the mock and connects a plain socket to it, whose reads time out after 5 s.</summary>
+      public TcpClient ConnectRaw()
+      {
+        Mock.Start().Wait();
+        var client = new TcpClient();
+        client.Connect(IPAddress.Loopback, Mock.Port);
+        client.GetStream().ReadTimeout = 5000;
+        return client;
+      }
+
       /// <summary>The commands received so far, once at least <paramref name="count"/> have arrived (5 s at most).</summary>
       public string[] Received(int count = 0)
       {
@@ -290,15 +300,12 @@ namespace Selroto.Tests.FenleRio
     public void MockJoinsACommandSplitAcrossReads()
     {
       var engine = new Engine();
-      engine.Mock.Start().Wait();
-      using (var client = new TcpClient())
+      using (var client = engine.ConnectRaw())
       {
-        client.Connect(IPAddress.Loopback, engine.Mock.Port);
         var stream = client.GetStream();
         stream.Write(Encoding.UTF8.GetBytes("7 MAIN VER"), 0, 10);
         Thread.Sleep(200);
         stream.Write(Encoding.UTF8.GetBytes("SION\0"), 0, 5);
-        stream.ReadTimeout = 5000;
         var reply = new byte[64];
         var n = stream.Read(reply, 0, reply.Length);
         Assert.Equal("7 4.1.0.12345\0", Encoding.UTF8.GetString(reply, 0, n));
@@ -309,10 +316,8 @@ namespace Selroto.Tests.FenleRio
     public void MockTakesEachCommandOfOneWrite()
     {
       var engine = new Engine();
-      engine.Mock.Start().Wait();
-      using (var client = new TcpClient())
+      using (var client = engine.ConnectRaw())
       {
-        client.Connect(IPAddress.Loopback, engine.Mock.Port);
         var sent = Encoding.UTF8.GetBytes("1 MAIN VERSION\0\02 MAIN VERSION\0");
         client.GetStream().Write(sent, 0, sent.Length);
         Assert.Equal(new[] { "1 MAIN VERSION", "2 MAIN VERSION" }, engine.Received(2));
@@ -323,12 +328,9 @@ namespace Selroto.Tests.FenleRio
     public void MockAcknowledgesAnUnknownCommandWithoutSpaceAndReadsOn()
     {
       var engine = new Engine();
-      engine.Mock.Start().Wait();
-      using (var client = new TcpClient())
+      using (var client = engine.ConnectRaw())
       {
-        client.Connect(IPAddress.Loopback, engine.Mock.Port);
         var stream = client.GetStream();
-        stream.ReadTimeout = 5000;
         var reply = new byte[64];
         stream.Write(Encoding.UTF8.GetBytes("PING\0"), 0, 5);
         Assert.Equal("PING RECEIVED OK\0", Encoding.UTF8.GetString(reply, 0, stream.Read(reply, 0, reply.Length)));
