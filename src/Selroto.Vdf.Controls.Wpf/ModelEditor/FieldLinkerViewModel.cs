@@ -429,7 +429,7 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
             // null, ParseFeed records that and returns, and the error text has already been posted
             // by the background task. A load superseded by a newer request leaves its state alone.
             WebRequest current = request;
-            RefreshLinkRelsAsync().ContinueWith(t =>
+            RefreshLinkRelsAsync(current).ContinueWith(t =>
                                                 {
                                                     if (request != current)
                                                     {
@@ -446,9 +446,8 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
         /// Errors are sent to the UI thread through Dispatcher.BeginInvoke, and null is returned;
         /// the error of a load superseded by a newer request is not shown.
         /// </summary>
-        private Task<SyndicationFeed> RefreshLinkRelsAsync()
+        private Task<SyndicationFeed> RefreshLinkRelsAsync(WebRequest current)
         {
-            WebRequest current = request;
             return Task<SyndicationFeed>.Factory.StartNew(() =>
                                                           {
                                                               WebResponse response;
