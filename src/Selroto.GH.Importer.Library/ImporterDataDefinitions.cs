@@ -613,7 +613,7 @@ namespace Selroto.GH.Importer.Library
             },
             {
                 "element_thumbnails", new Tuple<string, string>(
-                    "SELECT HQL_DATALEN ([element_thumbnails].[thumbnail]) FROM [element_thumbnails], [elements] WHERE @WHERE",
+                    "SELECT HQL_DATALEN ([element_thumbnails].[thumbnail]) FROM [element_thumbnails] WHERE @WHERE",
                     "-;SIZE:@1 Bytes")
             },
             {

@@ -22,11 +22,13 @@ namespace Selroto.Tests.GHImporter
           insert into categories (category_id, channel_id) values (1, 1), (2, 9);
           insert into variants (template_id, concept_id, variant_id, variant_name, scene_name, category_id, external_id) values
             (10001, 1, 2, 'Default', 'S', 1, null), (10001, 1, 4, 'Lost category', 'S', 77, null), (999, 1, 3, 'Orphan', 'Gone', 1, 55);
+          insert into element_thumbnails (element_id, template_id, concept_id, variant_id, thumbnail) values (7, 999, 1, 3, '\x0102');
           update seq_changelog_id set value = 41;");
         var importer = new LoggingImporter();
         importer.Init(stores.Settings(Mode.PilotIntegrityWork), false);
         var report = importer.CheckPilotDataIntegrity();
         Assert.Contains(report, r => r.SequenceEqual(new[] { "variants", "VARIANT_NAME:Orphan", "SCENE_NAME:Gone,MODIFIED:", "templates/template_id: 999" }));
+        Assert.Contains(report, r => r.SequenceEqual(new[] { "element_thumbnails", "-", "SIZE:2 Bytes", "templates/template_id: 999" }));
         Assert.Equal(0, importer.StartIntegrityCleanup());
         Assert.Equal("2:1,4:", stores.GhScalar("select string_agg(variant_id || ':' || coalesce(category_id::text, ''), ',' order by variant_id) from variants"));
         Assert.Equal("1:1,2:", stores.GhScalar("select string_agg(category_id || ':' || coalesce(channel_id::text, ''), ',' order by category_id) from categories"));
