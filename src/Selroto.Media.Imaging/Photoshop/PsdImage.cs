@@ -46,7 +46,7 @@ namespace Selroto.Media.Imaging.Photoshop
 
         public void Load(string fileName)
         {
-            using (FileStream stream = new FileStream(fileName, FileMode.Open))
+            using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 Load(stream);
             }

@@ -59,6 +59,13 @@ namespace Selroto.Tests.MediaImaging
     {
       var planes = new[] { new byte[] { 255, 0 }, new byte[] { 0, 0 }, new byte[] { 0, 255 } };
       AssertArgb(Load(Psd(ColorMode.Rgb, 8, false, planes)), 0xFFFF0000, 0xFF0000FF);
+
+      // A file that another reader holds open loads too, as loading only reads it.
+      var path = Path.GetTempFileName();
+      File.WriteAllBytes(path, Psd(ColorMode.Rgb, 8, false, planes));
+      using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+        new PsdImage().Load(path);
+      File.Delete(path);
     }
 
     [Fact]
