@@ -393,15 +393,23 @@ namespace Selroto.Vdf.Controls.Wpf.ModelEditor
             IsLoading = true;
             // When a loader delegate is supplied, the document is loaded synchronously on this
             // thread and no web request is made. A null document leaves the feed marked invalid
-            // without an error message.
+            // without an error message; a document that is no feed leaves it invalid with the
+            // parser's message.
             if (uriToXDocument != null)
             {
                 XDocument doc = uriToXDocument(feed);
                 if (doc != null)
                 {
-                    using (XmlReader xmlReader = doc.CreateReader())
+                    try
                     {
-                        ParseFeed(SyndicationFeed.Load(xmlReader));
+                        using (XmlReader xmlReader = doc.CreateReader())
+                        {
+                            ParseFeed(SyndicationFeed.Load(xmlReader));
+                        }
+                    }
+                    catch (XmlException ex)
+                    {
+                        LastFeedLoadError = ex.Message;
                     }
                 }
                 IsLoading = false;
