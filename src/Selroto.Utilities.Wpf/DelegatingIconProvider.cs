@@ -149,8 +149,10 @@ namespace Selroto.Utilities.Wpf
 			}
 
 			// The placeholder is cached too, so a later request for a failed path gets it from the
-			// cache unless forceLoading is set.
-			IconCache[scenepath] = new WeakReference(bitmap);
+			// cache unless forceLoading is set. The cache is locked because GetBitmapAsync reads and
+			// removes entries on other threads.
+			lock (IconCache)
+				IconCache[scenepath] = new WeakReference(bitmap);
 
 			lock (PendingRequests)
 			{
@@ -175,15 +177,18 @@ namespace Selroto.Utilities.Wpf
 			ImageSource image = null;
 			// Dead references are only cleared here, so an entry stays in the dictionary until its
 			// path is looked up again.
-			if (IconCache.ContainsKey(resourceId))
+			lock (IconCache)
 			{
-				if (IconCache[resourceId].IsAlive)
+				if (IconCache.ContainsKey(resourceId))
 				{
-					image = IconCache[resourceId].Target as ImageSource;
-				}
-				else
-				{
-					IconCache.Remove(resourceId);
+					if (IconCache[resourceId].IsAlive)
+					{
+						image = IconCache[resourceId].Target as ImageSource;
+					}
+					else
+					{
+						IconCache.Remove(resourceId);
+					}
 				}
 			}
 			return image;
